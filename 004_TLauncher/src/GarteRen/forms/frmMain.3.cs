@@ -1,0 +1,96 @@
+using System.Collections.Concurrent;
+using System.IO.Compression;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Windows.Forms;
+using Telerik.WinControls.Data;
+using Telerik.WinControls.UI;
+using GarteRen.controls;
+using GarteRen.Helpers;
+using GarteRen.helpers.api;
+using GarteRen.helpers.api.services;
+using GarteRen.varie.CopiaFiles;
+using GarteRen.varie.CopiaFiles.UI;
+using GarteRen.varie.servizi;
+using GarteRen.varie.viewModels;
+using GarteRen.varie.viewModels.szOrdini;
+using DalriNixCommon;
+using DalriNixIO.functions;
+using VelreVio.Applicazione.Helpers;
+using VelreVio.Applicazione.MonitorPrestazioni;
+using VelreVio.Applicazione.varie;
+using WindowsShortcutFactory;
+using static GarteRen.Configurazione.CGestoreConfigurazioni;
+using DalriNixWorker.Library;
+using GarteRen.GestioneUtenti;
+using DalriNixLib.Comunicazione;
+using static VelreVio.Applicazione.varie.Utility;
+using VelreVio.Applicazione.Configurazione;
+using VelreVio.Applicazione.Varie;
+using GarteRen.varie;
+using GarteRen.Configurazione;
+using GarteRen.helpers.api.clients;
+using GarteRen.varie.servizi.pulizie;
+using System.ServiceProcess;
+using VelreVio.Applicazione.Monitor;
+using static GarteRen.varie.controls.SceltaDataRangeForm;
+using VelreVio.Applicazione.Varie.DataProtection;
+using GarteRen.Comunicazione.BrowserRequests;
+using GarteRen.Telemetry;
+using GarteRen.GestioneUtenti.CopiaConfigUtente;
+using VelreVio.Applicazione.Varie.tipiSoftware;
+using VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
+using System.Diagnostics.Eventing.Reader;
+using GarteRen.varie.controls;
+using Microsoft.Win32;
+using GarteRen.forms.dialogs;
+using System.Diagnostics.CodeAnalysis;
+using Newtonsoft.Json.Linq;
+using Telerik.WinControls;
+using GarteRen.varie.dialogs;
+
+namespace GarteRen.forms
+{
+    public partial class frmMain : frmBase
+    {
+        /// <summary>
+        /// Adds the account entries to whatever menu or container is passed in. pDoveAggiungere is
+        /// used through dynamic, so any object with an Items collection works, and one without it
+        /// fails only at run time when the first item is added.
+        /// </summary>
+        private void AggiungiVociMenuAccount(CUtente account, object pDoveAggiungere)
+        {
+            RadMenuItem menuDettagli = new RadMenuItem("Dettagli utente...");
+            // Each lambda captures this call's account, so an entry always acts on the account it
+            // was built for, even when several accounts get menus.
+            menuDettagli.Click += (s, e) => dettagliAccount_Click(s, e, "", account);
+            ((dynamic)pDoveAggiungere).Items.Add(menuDettagli);
+            
+            // The token refresh entry exists only while advanced operations are enabled when the
+            // menu is built; changing the flag later does not update a menu that is already built.
+            if (CContestoApplicazione.AbilitaOperazioniAvanzate)
+            {
+                RadMenuItem menuRefreshToken = new RadMenuItem("Refresh token...");
+                menuRefreshToken.Click += (s, e) => refreshToken_Click(s, e, "", account);
+                ((dynamic)pDoveAggiungere).Items.Add(menuRefreshToken);
+            }
+
+            RadMenuItem menuDashboard = new RadMenuItem("Accedi alla dashboard...");
+            menuDashboard.Click += (s, e) => App.ApriDashBoard(account, null, null);
+            ((dynamic)pDoveAggiungere).Items.Add(menuDashboard);
+
+            RadMenuItem menuAssistenza = new RadMenuItem("Chiedi assistenza remota...");
+            // Remote support and licence reload use shared handlers that do not receive the
+            // account, unlike the entries above.
+            menuAssistenza.Click += BtnAssistenzaRemota_Click;
+            ((dynamic)pDoveAggiungere).Items.Add(menuAssistenza);
+
+            ((dynamic)pDoveAggiungere).Items.Add(new RadMenuSeparatorItem());
+
+            // Licence reload is placed after a separator, apart from the per-account actions.
+            RadMenuItem menuRicaricaDatiLicenza = new RadMenuItem("Ricarica dati licenza");
+            menuRicaricaDatiLicenza.Click += ricaricaLicenze_Click;
+            ((dynamic)pDoveAggiungere).Items.Add(menuRicaricaDatiLicenza);
+        }
+    }
+}

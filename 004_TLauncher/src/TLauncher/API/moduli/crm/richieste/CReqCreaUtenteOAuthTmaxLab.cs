@@ -1,0 +1,9 @@
+namespace TLauncher.API.moduli.crm.richieste;
+
+/// <summary>
+/// Email for creating an account through this flow.
+/// </summary>
+public class CReqCreaUtenteOAuthTmaxLab
+{
+    public string email { get; set; }
+}

@@ -1,0 +1,13 @@
+namespace TLauncher.API.moduli.crm.richieste;
+
+/// <summary>
+/// Username based login with the workstation name.
+/// </summary>
+public class CReqLoginTMax
+{
+    public string username { get; set; }
+
+    public string password { get; set; }
+
+    public string postazione { get; set; }
+}

@@ -1,0 +1,13 @@
+using TLauncher.API.responses;
+
+namespace TLauncher.API.moduli.crm.richieste;
+
+/// <summary>
+/// Token pair returned by this login, named access and refresh.
+/// </summary>
+public class CResLoginTMax : CResponseApiBase
+{
+    public string access { get; set; }
+
+    public string refresh { get; set; }
+}

@@ -1,0 +1,44 @@
+using RestSharp;
+using System.Diagnostics.CodeAnalysis;
+using TLauncher.API.responses;
+using TLauncher.Database;
+using TLauncher.varie;
+
+namespace TLauncher.API.moduli.varie
+{
+    public class CApiServerVarie : CApiServer
+    {
+        /// <summary>
+        /// The base is created with empty values; the URL is passed in full to each call instead.
+        /// </summary>
+        public CApiServerVarie() : base("", "", "", "")
+        {
+
+        }
+
+        public async Task<CResult<List<CAnagraficaGeco>>> GetAnagraficheDaTelefono(string urlBase, string pTelefono, CancellationToken pCancellationToken)
+        {
+            var api = CreaIstanzaApi();
+            // The phone number is appended as the last path segment exactly as given, without
+            // encoding.
+            var url = urlBase + $"/{pTelefono}";
+
+            var res = await api.EseguiApiConParametri(url, Method.Get, pCancellationToken);
+
+            // Only an outcome marked Errore stops here; a Warning goes on to deserialisation.
+            if (res.Esito.IsErrore)
+            {
+                return new CErrorResult<List<CAnagraficaGeco>>(res.Esito.descrizione);
+            }
+
+            // Deserializza in lista di CAnagraficaGeco
+            CResult<List<CAnagraficaGeco>> ritorno = CApiClientRS.Deserializza<List<CAnagraficaGeco>>(res.Content);
+            // A body that cannot be parsed becomes an error result carrying the parse message.
+            if (ritorno.Failure)
+            {
+                return new CErrorResult<List<CAnagraficaGeco>>(ritorno.GetMessage());
+            }
+            return new CSuccessResult<List<CAnagraficaGeco>>(ritorno.Data);
+        }
+    }
+}

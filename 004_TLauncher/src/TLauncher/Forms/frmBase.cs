@@ -1,0 +1,46 @@
+using Microsoft.Win32;
+using RestSharp;
+using System;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Windows;
+using System.Windows.Forms;
+using TLauncher.Applicazione;
+using TLauncher.Applicazione.Notifiche;
+using TLauncher.Applicazione.wv2;
+using TLauncher.Bootstrap;
+using TLauncher.Configurazione;
+using TLauncher.GestioneUtenti;
+using TLauncher.tlVoipCore;
+using TLauncher.Varie;
+using TLauncher.varie;
+using TLauncher.varie.agent;
+using TLauncher.varie.tipiSoftware.tipo.Geco;
+using Telerik.WinControls.UI;
+using DalriNixLab;
+using DalriNixLab.varie;
+using static TLauncher.Varie.CInstallParams;
+using Form = System.Windows.Forms.Form;
+using frmMessageBox = TLauncher.forms.frmMessageBox;
+
+namespace TLauncher.forms
+{
+	/// <summary>
+	/// Has no members.
+	/// </summary>
+	public class myDummy3
+	{
+	}
+
+	/// <summary>
+	/// One row of the VoIP call log: time, caller number, switchboard name and caller name.
+	/// </summary>
+	public class CRigaLogChiamataVoIP
+	{
+		public DateTime DataOra { get; set; }
+		public string NumeroChiamante { get; set; }
+		public string NomeCentralino { get; set; }
+		public string NomeChiamante { get; set; }
+	}
+
+}

@@ -1,0 +1,10 @@
+namespace VelreVio.Applicazione.Forms.Wizard
+{
+    /// <summary>
+    /// Empty base for per-wizard state; the engine holds one in its Stato property, and derived
+    /// wizards add their own fields.
+    /// </summary>
+    class CWizardState
+    {
+    }
+}

@@ -1,0 +1,5 @@
+namespace VelreVio.Applicazione.Forms.wizard {
+    enum ColoriMessaggiEnum {
+        green=0, orange=1, red=2, blue=3
+    }
+}

@@ -1,0 +1,9 @@
+namespace VelreVio.Applicazione.MonitorPrestazioni {
+    /// <summary>
+    /// Selects which monitoring area applies: general performance or the TBox device.
+    /// </summary>
+    public enum CategoriaMonitoraggioEnum {
+        Prestazioni,
+        TBox
+    }
+}

@@ -22,5 +22,15 @@ namespace DalriVex
         {
             return dateTime.ToString(formato, System.Globalization.CultureInfo.InvariantCulture);
         }
+
+        /// <summary>
+        /// As Formatta, converting to UTC first when pUniversale is set; a date never set
+        /// (DateTime.MinValue) gives pTestoDataNonDisponibile.
+        /// </summary>
+        public static string Formatta(this DateTime dateTime, String formato, bool pUniversale, String pTestoDataNonDisponibile)
+        {
+            if (dateTime == DateTime.MinValue) return pTestoDataNonDisponibile;
+            return (pUniversale ? dateTime.ToUniversalTime() : dateTime).Formatta(formato);
+        }
     }
 }

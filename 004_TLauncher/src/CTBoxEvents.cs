@@ -1,4 +1,4 @@
-using VelreVio.Applicazione.MonitorPrestazioni;
+using TLauncher.Applicazione.MonitorPrestazioni;
 
 /// <summary>
 /// Carries one data sample from the appliance at Ip; ToString labels it "Alert" even though it

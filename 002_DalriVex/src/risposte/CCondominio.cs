@@ -439,6 +439,144 @@ namespace DalriVex.risposte
 
         }
 
+        // Metodo temporaneo per estrarre la lista dei servizi condominiali che devono comparire nell'output
+        private List<string> EstraiTuttiCodiciServiziCondominiali()
+        {
+            // HashSet keeps each service code once however many condominiums use it.
+            var serviziCondominiali = new HashSet<string>();
+
+            foreach (var licenzaGestionale in this.licenze_gestionali)
+            {
+                foreach (var condominio in licenzaGestionale.condomini)
+                {
+                    foreach (var servizioCondominio in condominio.servizi_condomini)
+                    {
+                        serviziCondominiali.Add(servizioCondominio.codice_servizio);
+                    }
+                }
+            }
+
+            return serviziCondominiali.ToList();
+        }
+
+        /// <summary>
+        /// Builds one synthetic "02" header per condominium service code by aggregating every
+        /// matching condominium record.
+        /// </summary>
+        private string CostruisciTestataServizioCondominioGartevia(string pCodiceServizio)
+        {
+            // Testata og_vers: 02|CS|2024-05-02 23:59:59.000000|1|2025-05-02|1|||5|1|1|1|
+
+            var record_servizi = this.licenze_gestionali
+                .SelectMany(l => l.condomini)
+                .SelectMany(c => c.servizi_condomini)
+                .Where(s => s.codice_servizio == pCodiceServizio).ToList();
+
+            // Cannot happen for codes taken from EstraiTuttiCodiciServiziCondominiali; an empty
+            // result makes the caller skip the block.
+            if (record_servizi.Count == 0)
+            {
+                System.Diagnostics.Debugger.Break();
+                return string.Empty;
+            }
+
+            // Earliest activation, longest validity, latest expiry; active if any record is
+            // active.
+            var data_attivazione = record_servizi.Min(s => s.data_attivazione);
+            var anno_validita = record_servizi.Max(s => s.anno_validita);
+            var data_scadenza = record_servizi.Max(s => s.data_scadenza);
+            var attivo = record_servizi.Any(s => s.attivo);
+
+            // Min on strings takes the ordinal-smallest reseller, and null when every value is
+            // null.
+            var rivenditore = record_servizi.Min(s => s.rivenditore);
+
+            // The remaining fields have no per-condominium source and get fixed values.
+            var sospeso = false;
+            var versione_minima = "";
+            var giorni_tolleranza = 0;
+            var contratto = true;
+            var acconto = true;
+            var saldo = true;
+
+            return $"02|{pCodiceServizio}|{data_attivazione.Formatta(_formatoDataAttivazione)}|{anno_validita}|" +
+                   $"{data_scadenza.Formatta(CDatiLicenzeServizi._formatoDataScadenza)}|{(attivo ? 1 : 0)}|{rivenditore}|{(sospeso ? 1 : 0)}|" +
+                   $"{versione_minima}|{giorni_tolleranza}|{(contratto ? 1 : 0)}|{(acconto ? 1 : 0)}|{(saldo ? 1 : 0)}|";
+        }
+
+        /// <summary>
+        /// Output order: 00, 01 header, each licence with its services, then each condominium
+        /// code's header followed by its 03 lines and their 04 lines.
+        /// </summary>
+        public string ConversioneTracciatoPosizionalePerGartevia()
+        {
+            string risposta = "";
+            try
+            {
+                risposta += "00" + _terminatore;
+                // The 01 field order is code|name|accounting|company, matching the "01" case in
+                // DaFormatoGestionale.
+                risposta += "01" + _separatore + this.codice_risposta + _separatore + this.ragione_sociale + _separatore + this.situazione_contabile + _separatore + this.id_societa + _terminatore;
+
+                foreach (var licenzaGestionale in this.licenze_gestionali)
+                {
+                    risposta += licenzaGestionale.ConvertiInTracciatoVecchio() + _terminatore;
+                    foreach (var serviziNonCondominiale in licenzaGestionale.servizi)
+                    {
+                        risposta += serviziNonCondominiale.ConvertiInTracciatoVecchio() + _terminatore;
+                    }
+                }
+
+                // Metodo temporaneo per estrarre la lista dei servizi condominiali che devono comparire nell'output
+                var serviziCondominiali = this.EstraiTuttiCodiciServiziCondominiali();
+
+                // Cerca tutti i condomini anche duplicati e riporta in testa i servizi relativi
+                foreach (var codServCond in serviziCondominiali)
+                {
+                    // Costruisci testata servizio del condominio agendo sul campo rivenditore e date
+                    var testataServCond = this.CostruisciTestataServizioCondominioGartevia(codServCond);
+                    if (!string.IsNullOrEmpty(testataServCond))
+                    {
+                        risposta += testataServCond + _terminatore;
+                        foreach (var condominio in this.licenze_gestionali
+                                     .SelectMany(l => l.condomini)
+                                     .SelectMany(c => c.servizi_condomini)
+                                     .Where(s => s.codice_servizio == codServCond).ToList())
+                        {
+                            risposta += condominio.ConvertiInTracciatoVecchio() + _terminatore;
+
+                            // A 04 line is written only when the code belongs to the fiscal or
+                            // online list; other codes' extra data is dropped.
+                            if (condominio.dati_aggiuntivi != null)
+                            {
+                                if (ServiziFiscali().Contains(condominio.codice_servizio))
+                                {
+                                    var datiAggiuntivi = Newtonsoft.Json.JsonConvert.DeserializeObject<CDatiAggiuntiviFiscali>(condominio.dati_aggiuntivi);
+                                    risposta += datiAggiuntivi.ConvertiFormatoGestionale() + _terminatore;
+                                }
+
+                                if (ServiziOnline().Contains(condominio.codice_servizio))
+                                {
+                                    var datiAggiuntivi = Newtonsoft.Json.JsonConvert.DeserializeObject<CDatiAggiuntiviGecoOnline>(condominio.dati_aggiuntivi);
+
+                                    risposta += datiAggiuntivi.ConvertiFormatoGestionale() + _terminatore;
+                                }
+
+                            }
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                // Any failure replaces the whole output with the error text, so callers get no
+                // partial output.
+                risposta = $"Errore {e}";
+            }
+
+            return risposta;
+        }
+
         public static List<String> ServiziFiscali()
         {
             List<String> risultato = new List<string>();

@@ -1,10 +1,10 @@
 using System;
-using GarteRen.Configurazione;
-using GarteRen.Forms.Varie;
-using GarteRen.varie.tipiSoftware;
+using TLauncher.Configurazione;
+using TLauncher.Forms.Varie;
+using TLauncher.varie.tipiSoftware;
 using System.Windows.Forms;
 
-namespace GarteRen
+namespace TLauncher
 {
     /// <summary>
     /// Classe ausiliaria per gestire la vista e i dati della configurazione di Database.

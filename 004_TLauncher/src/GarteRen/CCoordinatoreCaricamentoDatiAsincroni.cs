@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace GarteRen
+namespace TLauncher
 {
 	/// <summary>
 	/// Raises CaricamentoCompletato once, two seconds after both loads are reported, in either

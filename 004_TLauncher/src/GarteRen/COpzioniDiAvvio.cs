@@ -1,6 +1,6 @@
 using CommandLine;
 
-namespace GarteRen
+namespace TLauncher
 {
 	/// <summary>
 	/// Startup options read by CommandLineParser. Every option is optional, and an empty string

@@ -1,4 +1,4 @@
-namespace GarteRen
+namespace TLauncher
 {
 	partial class frmClienteDettagli
 	{

@@ -1,12 +1,12 @@
 using System.Drawing;
 using System.Windows.Forms;
 using Telerik.WinControls.UI;
-using GarteRen.GestioneUtenti;
-using GarteRen.varie;
-using GarteRen.varie.tipiSoftware;
+using TLauncher.GestioneUtenti;
+using TLauncher.varie;
+using TLauncher.varie.tipiSoftware;
 using DalriVex.risposte;
 
-namespace GarteRen
+namespace TLauncher
 {
 	public partial class frmClienteDettagli : forms.frmBase
 	{

@@ -1,11 +1,11 @@
-using GarteRen.Configurazione;
-using GarteRen.forms;
-using GarteRen.Forms.ValidationUtils;
-using GarteRen.varie;
+using TLauncher.Configurazione;
+using TLauncher.forms;
+using TLauncher.Forms.ValidationUtils;
+using TLauncher.varie;
 using System;
 using System.Windows.Forms;
 
-namespace GarteRen;
+namespace TLauncher;
 
 public partial class frmIDCallRichiesta : frmBase
 {

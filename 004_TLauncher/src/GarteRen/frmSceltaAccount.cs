@@ -8,12 +8,12 @@ using System.Windows.Forms;
 using Telerik.WinControls;
 using Telerik.WinControls.Primitives;
 using Telerik.WinControls.UI;
-using GarteRen;
-using GarteRen.forms;
-using GarteRen.GestioneUtenti;
-using GarteRen.varie;
+using TLauncher;
+using TLauncher.forms;
+using TLauncher.GestioneUtenti;
+using TLauncher.varie;
 
-namespace GarteRen
+namespace TLauncher
 {
 	public class frmSceltaAccount : frmBase
 	{

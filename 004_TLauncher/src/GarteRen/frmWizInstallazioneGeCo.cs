@@ -10,17 +10,16 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Telerik.WinControls.UI;
-using GarteRen.Configurazione;
-using GarteRen.forms;
-using GarteRen.API.moduli.aggiornamenti.richieste;
-using GarteRen.moduli;
-using GarteRen.varie;
-using GarteRen.Varie;
-using GarteRen.varie.tipiSoftware;
+using TLauncher.Configurazione;
+using TLauncher.forms;
+using TLauncher.API.moduli.aggiornamenti.richieste;
+using TLauncher.varie;
+using TLauncher.Varie;
+using TLauncher.varie.tipiSoftware;
 using DalriNixCommon;
-using VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
+using TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
 
-namespace GarteRen
+namespace TLauncher
 {
     public partial class frmWizInstallazioneGeCo : frmBase
     {
@@ -662,7 +661,7 @@ namespace GarteRen
 
         private async Task<CEsitoOperazione> FaseDownloadFilesAsync(CInstallazioneRuntimeData runtime, CancellationToken ct)
         {
-            var apiHelper = VelreVio.Applicazione.API.CApiServerFactory.GetApiAggiornamenti();
+            var apiHelper = TLauncher.Applicazione.API.CApiServerFactory.GetApiAggiornamenti();
             CDownloadLastVersionReq apiReq = new CDownloadLastVersionReq
             {
                 licenza = _ctx.InstallParams.cliente.codiceLicenzaGeco,
@@ -697,7 +696,7 @@ namespace GarteRen
                 this,
                 async (token, progress) =>
                 {
-                    GarteRen.varie.CResult<bool> esitoOpDecomp = await CUtility.DecomprimiFilesAggiornamentoInCartellaAsync(runtime.PathDownloadZip, runtime.PathInstallSw, true, null, token);
+                    TLauncher.varie.CResult<bool> esitoOpDecomp = await CUtility.DecomprimiFilesAggiornamentoInCartellaAsync(runtime.PathDownloadZip, runtime.PathInstallSw, true, null, token);
                     return esitoOpDecomp.Failure
                         ? new CEsitoOperazione(EsitoOperazioneEnum.Errore, esitoOpDecomp.GetMessage())
                         : new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Copia completata.");

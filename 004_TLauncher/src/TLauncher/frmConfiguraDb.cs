@@ -12,7 +12,7 @@ using TLauncher.Database;
 using TLauncher.forms;
 using TLauncher.Forms.ValidationUtils;
 using TLauncher.varie.tipiSoftware;
-using VelreVio.Applicazione.GestioneAccount;
+using TLauncher.Applicazione.GestioneAccount;
 
 namespace TLauncher
 {

@@ -38,7 +38,7 @@ namespace TLauncher
 
         internal class CDettagliEccezioneApp
         {
-			public VelreVio.Applicazione.Varie.CGestioneEccezioni.ETipoEccezioneGlobale Tipo { get; init; }
+			public TLauncher.Applicazione.Varie.CGestioneEccezioni.ETipoEccezioneGlobale Tipo { get; init; }
 
             public Exception Eccezione { get; init; }
 
@@ -287,8 +287,8 @@ namespace TLauncher
 					Titolo = "Apertura ticket da errore/eccezione imprevista",
 					Oggetto = "Apertura ticket da errore/eccezione imprevista",
 					Messaggio = $"{this.txtEccezione.Text} {this.txtDettagli.Text}",
-					Gruppo = VelreVio.Applicazione.API.moduli.ticket.GruppiTicketEnum.AssistenzaTecnica,
-					Priorita = VelreVio.Applicazione.API.moduli.ticket.PrioritaTicketEnum.Media,
+					Gruppo = TLauncher.Applicazione.API.moduli.ticket.GruppiTicketEnum.AssistenzaTecnica,
+					Priorita = TLauncher.Applicazione.API.moduli.ticket.PrioritaTicketEnum.Media,
 					CampiDaBloccare = frmInvioTicket.CampiTicket.Oggetto | frmInvioTicket.CampiTicket.Gruppo,
 
 					Allegati = allegati

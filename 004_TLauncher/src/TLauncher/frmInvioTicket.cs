@@ -14,10 +14,10 @@ using TLauncher.GestioneAccount;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using DalriNixCommon;
-using VelreVio.Applicazione;
-using VelreVio.Applicazione.API;
-using VelreVio.Applicazione.API.moduli.ticket;
-using VelreVio.Applicazione.Forms.UserControls;
+using TLauncher.Applicazione;
+using TLauncher.Applicazione.API;
+using TLauncher.Applicazione.API.moduli.ticket;
+using TLauncher.Applicazione.Forms.UserControls;
 
 namespace TLauncher;
 

@@ -1,10 +1,6 @@
-using Telerik.WinControls.Layouts;
 using Telerik.WinControls.UI;
 using TLauncher.forms;
 using TLauncher.varie;
-using ZenveRo.crm;
-using ZenveRo.net;
-using ZenveRo.Serialization;
 
 namespace TLauncher
 {

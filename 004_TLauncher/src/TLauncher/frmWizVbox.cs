@@ -2,10 +2,8 @@ using TLauncher.forms;
 using TLauncher.GestioneUtenti;
 using TLauncher.Varie;
 using TLauncher.Varie.GestioneBackup;
-using TLauncher.Varie.JSonizzable;
 using DalriNixCommon;
-using VelreVio.Applicazione.Forms.Wizard.WizardVbox;
-using VelreVio.Applicazione.Forms.Wizard.WizardVbox.DTO;
+using TLauncher.Applicazione.Forms.Wizard.WizardVbox;
 
 namespace TLauncher
 {

@@ -1,4 +1,3 @@
-using Postalizzazione.CommonMirror;
 using Telerik.WinControls;
 using Telerik.WinControls.Localization;
 using Telerik.WinControls.UI;
@@ -11,10 +10,8 @@ using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.Varie.GestioneBackup;
 using TLauncher.varie.tipiSoftware;
-using TLauncher.varie.Validazione;
 using DalriNixCommon;
 using DalriVex.risposte;
-using static TLauncher.varie.Validazione.ValidatoreForm;
 
 namespace TLauncher;
 

@@ -4,39 +4,24 @@ using MessaggiTrayGeco.CRM;
 using MessaggiTrayGeco.Fiscali;
 using MessaggiTrayGeco.PagoPA;
 using System.Collections.Concurrent;
-using System.Net.Http.Json;
 using System.Net.NetworkInformation;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Windows.Forms;
-using GarteRen.Applicazione.API;
-using GarteRen.APP;
-using GarteRen.asistente;
-using GarteRen.Asyl;
-using GarteRen.asyl.client;
-using GarteRen.Configurazione;
-using GarteRen.Database;
-using GarteRen.GestioneAccount;
-using GarteRen.Login;
-using GarteRen.forms;
-using GarteRen.sondaInstallazione;
-using GarteRen.varie;
-using GarteRen.varie.Tacticos;
-using GarteRenCommon;
-using GarteRenCommon.Addon.Common.IPC.Servizi;
-using GarteRenCommon.Messaggi.GestoreAggiornamenti;
-using GarteRenCommon.Messaggi.LauncherNotifiche;
-using GarteRenCommon.Messaggi.ServizioLauncher;
-using TMaxCommon;
-using TMaxCommon.Log;
-using TMaxCommon.Messaggi;
-using VelreVio.Applicazione.API.moduli.fiscali;
-using TMaxLicensing;
+using TLauncher.Applicazione.API;
+using TLauncher.Configurazione;
+using TLauncher.Database;
+using TLauncher.GestioneAccount;
+using TLauncher.forms;
+using TLauncher.varie;
+using DalriNixCommon;
+using DalriNixCommon;
+using TLauncher.Applicazione.API.moduli.fiscali;
 using NorriNo;
 using NorriNo.ClassiEventi;
 using LorbeLor;
 
-namespace GarteRen.Comunicazioni
+namespace TLauncher.Comunicazioni
 {
     public partial class CGestoreComunicazioni : IDisposable
 
@@ -186,7 +171,7 @@ namespace GarteRen.Comunicazioni
             {
                 codice_fiscale_condominio = flusso.codice_fiscale_condominio,
                 submission_id = flusso.submission_id,
-                Esito = new TMaxCommon.CEsitoOperazione()
+                Esito = new DalriNixCommon.CEsitoOperazione()
             };
         }
 
@@ -252,10 +237,10 @@ namespace GarteRen.Comunicazioni
             // The reply fields get default values before the call, so the object sent is never
             // half-initialised.
             outValore.Anagrafica = new CResGetAnaCliCaronte();
-            outValore.Esito = new TMaxCommon.CEsitoOperazione();
+            outValore.Esito = new DalriNixCommon.CEsitoOperazione();
             try
             {
-                var resCRM = await VelreVio.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetAnaCli(preVerifica.utenteCliente.utente, inValore);
+                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetAnaCli(preVerifica.utenteCliente.utente, inValore);
                 // A CRM failure is reported to the client with the service's message and ends
                 // processing. No OK reply follows.
                 if (resCRM.Failure) { InviaMessaggioRispostaErrore(preVerifica.msgRisposta, pClientData, resCRM.GetMessage()); return; }
@@ -280,10 +265,10 @@ namespace GarteRen.Comunicazioni
             var preVerifica = result.Data;
             var outValore = new TRisposta();
             outValore.Anagrafiche = new List<CResGetAnaCliCaronte>();
-            outValore.Esito = new TMaxCommon.CEsitoOperazione();
+            outValore.Esito = new DalriNixCommon.CEsitoOperazione();
             try
             {
-                var resCRM = await VelreVio.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetClientiCaronte(preVerifica.utenteCliente.utente);
+                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetClientiCaronte(preVerifica.utenteCliente.utente);
                 if (resCRM.Failure) { InviaMessaggioRispostaErrore(preVerifica.msgRisposta, pClientData, resCRM.GetMessage()); return; }
 
                 outValore.Anagrafiche = resCRM.Data;
@@ -303,10 +288,10 @@ namespace GarteRen.Comunicazioni
             var preVerifica = result.Data;
             // Unlike the other handlers, Condomini is left at its default until the CRM answers.
             var outValore = new TRisposta();
-            outValore.Esito = new TMaxCommon.CEsitoOperazione();
+            outValore.Esito = new DalriNixCommon.CEsitoOperazione();
             try
             {
-                var resCRM = await VelreVio.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetCondomini(preVerifica.utenteCliente.utente);
+                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetCondomini(preVerifica.utenteCliente.utente);
                 if (resCRM.Failure) { InviaMessaggioRispostaErrore(preVerifica.msgRisposta, pClientData, resCRM.GetMessage()); return; }
 
                 outValore.Condomini = resCRM.Data;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using GarteRen.Configurazione;
+using TLauncher.Configurazione;
 
-namespace GarteRen.GestioneAccount
+namespace TLauncher.GestioneAccount
 {
     public class COpzioniGestionale
     {

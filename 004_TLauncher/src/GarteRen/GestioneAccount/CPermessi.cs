@@ -1,6 +1,6 @@
-using GarteRen.GestioneUtenti;
+using TLauncher.GestioneUtenti;
 
-namespace GarteRen.GestioneAccount
+namespace TLauncher.GestioneAccount
 {
     public class CPermessi
     {

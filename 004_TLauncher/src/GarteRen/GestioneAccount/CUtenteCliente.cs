@@ -1,6 +1,6 @@
-using GarteRen.GestioneUtenti;
+using TLauncher.GestioneUtenti;
 
-namespace GarteRen.GestioneAccount;
+namespace TLauncher.GestioneAccount;
 
 /// <summary>
 /// Pairs a user with the customer record it acts for; both start null.

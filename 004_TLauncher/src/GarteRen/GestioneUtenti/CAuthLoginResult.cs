@@ -1,4 +1,4 @@
-namespace GarteRen.GestioneUtenti
+namespace TLauncher.GestioneUtenti
 {
     public class CAuthLoginResult
     {

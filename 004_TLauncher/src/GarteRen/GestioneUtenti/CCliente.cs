@@ -1,9 +1,9 @@
 using System;
 using DalriVex.risposte;
-using GarteRen.Configurazione;
-using GarteRen.Varie;
+using TLauncher.Configurazione;
+using TLauncher.Varie;
 
-namespace GarteRen.GestioneUtenti
+namespace TLauncher.GestioneUtenti
 {
     public class CCliente
     {

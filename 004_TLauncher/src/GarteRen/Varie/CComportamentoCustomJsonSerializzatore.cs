@@ -7,9 +7,9 @@ using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using GarteRen.GestioneUtenti;
+using TLauncher.GestioneUtenti;
 
-namespace GarteRen.Varie
+namespace TLauncher.Varie
 {
     [AttributeUsage(AttributeTargets.Property)]
     public class JsonEncryptAttribute : Attribute

@@ -1,15 +1,15 @@
 using System.Drawing;
-using GarteRen.GestioneUtenti;
+using TLauncher.GestioneUtenti;
 using DalriNixCommon;
 using Telerik.WinControls;
 using System.IO;
 using Telerik.WinControls.Primitives;
 using System.Windows.Forms;
-using GarteRen.varie;
+using TLauncher.varie;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 
-namespace GarteRen.Varie
+namespace TLauncher.Varie
 {
     /// <summary>
     /// ImageFileNames and ImageCache are plain dictionaries with no locking, so loading, ClearCache

@@ -1,7 +1,7 @@
 using System.Drawing;
 using Telerik.WinControls;
 
-namespace GarteRen.Varie
+namespace TLauncher.Varie
 {
     /// <summary>
     /// Image descriptor. Each subclass fixes Tipo in both constructors so it always matches the

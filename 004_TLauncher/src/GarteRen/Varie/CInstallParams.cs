@@ -1,9 +1,9 @@
 using System.Net.NetworkInformation;
-using GarteRen.GestioneUtenti;
+using TLauncher.GestioneUtenti;
 using DalriNixCommon;
 using DalriVex.risposte;
 
-namespace GarteRen.Varie
+namespace TLauncher.Varie
 {
     /// <summary>
     /// Rappresenta i parametri per l'installazione o il recupero di un servizio gestionale.

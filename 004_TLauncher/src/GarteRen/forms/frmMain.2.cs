@@ -6,24 +6,22 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using AutoUpdaterDotNET;
-using Microsoft.Web.WebView2.Core;
 using Serilog;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
-using GarteRen.API;
-using GarteRen.API.moduli.crm;
-using GarteRen.API.moduli.crm.risposte;
-using GarteRen.API.responses;
-using GarteRen.Configurazione;
-using GarteRen.Database;
-using GarteRen.FormNavigation;
-using GarteRen.GestioneAccount;
-using GarteRen.GestioneUtenti;
-using GarteRen.varie;
-using GarteRen.Varie.GestioneBackup;
+using TLauncher.API;
+using TLauncher.API.moduli.crm;
+using TLauncher.API.moduli.crm.risposte;
+using TLauncher.API.responses;
+using TLauncher.Configurazione;
+using TLauncher.Database;
+using TLauncher.GestioneAccount;
+using TLauncher.GestioneUtenti;
+using TLauncher.varie;
+using TLauncher.Varie.GestioneBackup;
 using DalriNixCommon;
 
-namespace GarteRen.forms;
+namespace TLauncher.forms;
 
 public partial class frmMain : frmBase
 {

@@ -5,51 +5,24 @@ using System.Text.Json;
 using System.Windows.Forms;
 using Telerik.WinControls.Data;
 using Telerik.WinControls.UI;
-using GarteRen.controls;
-using GarteRen.Helpers;
-using GarteRen.helpers.api;
-using GarteRen.helpers.api.services;
-using GarteRen.varie.CopiaFiles;
-using GarteRen.varie.CopiaFiles.UI;
-using GarteRen.varie.servizi;
-using GarteRen.varie.viewModels;
-using GarteRen.varie.viewModels.szOrdini;
+using TLauncher.varie.viewModels;
 using DalriNixCommon;
-using DalriNixIO.functions;
-using VelreVio.Applicazione.Helpers;
-using VelreVio.Applicazione.MonitorPrestazioni;
-using VelreVio.Applicazione.varie;
+using TLauncher.Applicazione.MonitorPrestazioni;
 using WindowsShortcutFactory;
-using static GarteRen.Configurazione.CGestoreConfigurazioni;
-using DalriNixWorker.Library;
-using GarteRen.GestioneUtenti;
-using DalriNixLib.Comunicazione;
-using static VelreVio.Applicazione.varie.Utility;
-using VelreVio.Applicazione.Configurazione;
-using VelreVio.Applicazione.Varie;
-using GarteRen.varie;
-using GarteRen.Configurazione;
-using GarteRen.helpers.api.clients;
-using GarteRen.varie.servizi.pulizie;
+using TLauncher.GestioneUtenti;
+using TLauncher.Applicazione.Varie;
+using TLauncher.varie;
+using TLauncher.Configurazione;
 using System.ServiceProcess;
-using VelreVio.Applicazione.Monitor;
-using static GarteRen.varie.controls.SceltaDataRangeForm;
-using VelreVio.Applicazione.Varie.DataProtection;
-using GarteRen.Comunicazione.BrowserRequests;
-using GarteRen.Telemetry;
-using GarteRen.GestioneUtenti.CopiaConfigUtente;
-using VelreVio.Applicazione.Varie.tipiSoftware;
-using VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
+using TLauncher.Applicazione.Varie.tipiSoftware;
+using TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
 using System.Diagnostics.Eventing.Reader;
-using GarteRen.varie.controls;
 using Microsoft.Win32;
-using GarteRen.forms.dialogs;
 using System.Diagnostics.CodeAnalysis;
 using Newtonsoft.Json.Linq;
 using Telerik.WinControls;
-using GarteRen.varie.dialogs;
 
-namespace GarteRen.forms
+namespace TLauncher.forms
 {
     public partial class frmMain : frmBase
     {

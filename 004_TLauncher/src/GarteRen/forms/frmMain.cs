@@ -16,31 +16,27 @@ using Serilog.Core;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using DalriNixCommon;
-using GarteRen.Configurazione;
-using GarteRen.forms.DettaglioGestionali;
-using GarteRen.forms.Notifiche;
-using GarteRen.forms.userControls;
-using GarteRen.Varie;
-using GarteRen.Varie.Grafica;
-using GarteRen.varie;
-using GarteRen.varie.viewModels;
-using GarteRen.varie.GestioneAggiornamenti;
-using GarteRen.forms;
-using GarteRen.GestioneUtenti;
-using VelreVio.Applicazione.MonitorPrestazioni;
-using VelreVio.Applicazione.Varie;
-using VelreVio.Applicazione.Varie.AssistenzaRemota;
-using VelreVio.Applicazione.Varie.CopiaFiles;
-using VelreVio.Applicazione.HelpersWinForms;
+using TLauncher.Configurazione;
+using TLauncher.forms.Notifiche;
+using TLauncher.forms.userControls;
+using TLauncher.Varie;
+using TLauncher.varie;
+using TLauncher.varie.viewModels;
+using TLauncher.varie.GestioneAggiornamenti;
+using TLauncher.forms;
+using TLauncher.GestioneUtenti;
+using TLauncher.Applicazione.MonitorPrestazioni;
+using TLauncher.Applicazione.Varie;
+using TLauncher.Applicazione.Varie.CopiaFiles;
 
 using Control = System.Windows.Forms.Control;
 using Message = System.Windows.Forms.Message;
 using Timer = System.Windows.Forms.Timer;
-using GarteRen.Varie.Logging;
-using GarteRen.varie.tipiSoftware;
-using VelreVio.Applicazione.API.moduli.ticket;
+using TLauncher.Varie.Logging;
+using TLauncher.varie.tipiSoftware;
+using TLauncher.Applicazione.API.moduli.ticket;
 
-namespace GarteRen.forms {
+namespace TLauncher.forms {
 	public partial class frmMain : frmBase {
 
 		public delegate void CambioStatoAggiornamentiHandler(CStatoAggiornamento stato);

@@ -3,7 +3,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using TLauncher.API.responses;
 using TLauncher.varie;
-using TMaxCommon;
+using DalriNixCommon;
 
 namespace TLauncher.API
 {

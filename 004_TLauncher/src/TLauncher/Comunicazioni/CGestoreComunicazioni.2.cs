@@ -8,27 +8,18 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using TLauncher.GestioneAccount;
 using TLauncher.GestioneUtenti;
-using TLauncher.GestioneUtenti.Condomini;
 using TLauncher.Varie.Logging;
 using DalriNixCommon;
-using VelreVio.Applicazione.API;
-using VelreVio.Varie;
-using VelreVio.Varie.Configurazione;
-using VelreVio.VIsuaOur;
+using TLauncher.Applicazione.API;
+using TLauncher.Varie;
 using NorriNo;
 using NorriNo.ClassiEventi;
-using static TLauncher.Varie.Configurazione.CConfigurazioneApplicazioneLauncher;
 using TLauncher.Varie;
 using TLauncher.varie;
 using TLauncher.varie.tipiSoftware;
-using VelreVio.MessaggiTrayGeco.Varie;
-using VelreVio.MessaggiTrayGeco.Fiscali;
 using System.Security.AccessControl;
-using TLauncher.Comunicazioni.Telemetria;
 using RestSharp;
 using TLauncher.Configurazione;
-using VelreVio.Servizi.ApiV3;
-using VelreVio.MessaggiTrayGeco.Postalizzazione;
 
 namespace TLauncher.Comunicazioni
 {

@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using TLauncher.API.moduli.avvisi;
 using TLauncher.API.moduli.crm;
 using TLauncher.API.moduli.crm.richieste;
 using TLauncher.API.moduli.crm.risposte;
@@ -19,22 +18,13 @@ using TLauncher.API.moduli.fatturazione.richieste;
 using TLauncher.Configurazione;
 using TLauncher.GestioneAccount;
 using TLauncher.GestioneUtenti;
-using TLauncher.Licenze;
-using TLauncher.Logic;
 using TLauncher.varie;
 using TLauncher.Varie;
 using DalriNixCommon;
-using VelreVio.Applicazione.API;
-using VelreVio.MessaggiTrayGeco;
-using VelreVio.MessaggiTrayGeco.Aggiornamento;
-using VelreVio.MessaggiTrayGeco.Caronte;
-using VelreVio.MessaggiTrayGeco.GestioneConfigurazione;
-using VelreVio.MessaggiTrayGeco.Varie;
-using VelreVio.MessaggiTrayGeco.VoipCloud;
+using TLauncher.Applicazione.API;
 using NorriNo;
 using NorriNo.ClassiEventi;
 using LorbeLor;
-using static TLauncher.varie.tipiSoftware;
 
 
 

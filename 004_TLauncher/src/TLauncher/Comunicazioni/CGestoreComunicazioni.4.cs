@@ -1,12 +1,11 @@
 using MessaggiTrayGeco;
 using TLauncher.varie;
-using TMaxCommon;
+using DalriNixCommon;
 using NorriNo;
 using NorriNo.ClassiEventi;
 using System.IO.Compression;
 using DalriVex.richieste;
-using VelreVio.Applicazione.API;
-using VelreVio.Applicazione.Interfacce;
+using TLauncher.Applicazione.API;
 
 using TLauncher.API;
 using TLauncher.API.moduli.pago_pa.richieste;
@@ -122,7 +121,7 @@ namespace TLauncher.Comunicazioni
 
             var lRisposta = new TRisposta();
 
-            TMaxCommon.CEsitoOperazione esitoPermesso = VerificaPermessoUtentePagoPA(
+            DalriNixCommon.CEsitoOperazione esitoPermesso = VerificaPermessoUtentePagoPA(
                                 App.Configurazione.GestioneUtenti.AccountAttivo);
 
             if (esitoPermesso.IsErrore)

@@ -1,21 +1,12 @@
 using TLauncher.API;
-using TLauncher.API.moduli.gestionale.richieste;
-using TLauncher.API.moduli.gestionale.risposte;
 using TLauncher.API.moduli.pago_pa;
-using TLauncher.API.moduli.pago_pa.modulo;
 using TLauncher.API.moduli.pago_pa.richieste;
 using TLauncher.API.moduli.pago_pa.risposte;
 using TLauncher.API.responses;
 using TLauncher.varie;
 using DalriNixCommon;
-using VelreVio.Applicazione;
-using VelreVio.Applicazione.API;
-using VelreVio.Applicazione.GestoreStati;
-using VelreVio.Comunicazioni.Servizio;
-using VelreVio.Dialogs;
-using VelreVio.Modulo;
-using VelreVio.Trace;
-using VelreVio.Util;
+using TLauncher.Applicazione;
+using TLauncher.Applicazione.API;
 using MessaggiTrayGeco;
 using System.CodeDom.Compiler;
 using System.Dynamic;
@@ -27,7 +18,6 @@ using NorriNo.ClassiEventi;
 using CommandLine;
 using PdfSharp.Drawing;
 using RestSharp;
-using TLauncher.types;
 
 namespace TLauncher.Comunicazioni
 {

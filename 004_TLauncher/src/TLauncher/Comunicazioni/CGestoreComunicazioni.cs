@@ -1,9 +1,9 @@
 using System.Windows.Forms;
 using MessaggiTrayGeco;
-using VelreVio.Applicazione.API;
-using VelreVio.Applicazione.API.moduli.fiscali;
+using TLauncher.Applicazione.API;
+using TLauncher.Applicazione.API.moduli.fiscali;
 using TLauncher.varie;
-using TMaxCommon;
+using DalriNixCommon;
 using NorriNo;
 using NorriNo.ClassiEventi;
 using LorbeLor;

@@ -9,7 +9,7 @@ using TLauncher.API.moduli.fatturazione.richieste;
 using TLauncher.Configurazione;
 using TLauncher.GestioneAccount;
 using TLauncher.varie;
-using VelreVio.Applicazione.API;
+using TLauncher.Applicazione.API;
 using NorriNo.ClassiEventi;
 
 namespace TLauncher.Comunicazioni

@@ -1,7 +1,6 @@
 using MessaggiTrayGeco;
-using TMaxCommon;
-using VelreVio.Applicazione.API;
-using TMaxLogLibrary;
+using DalriNixCommon;
+using TLauncher.Applicazione.API;
 using NorriNo;
 using NorriNo.ClassiEventi;
 using ZenveRo;

@@ -23,7 +23,7 @@ namespace TLauncher.Configurazione
     /// Application settings root, serialized with Newtonsoft.Json; members marked JsonIgnore are
     /// rebuilt at runtime and never persisted.
     /// </summary>
-    public class CConfigurazione : DalriNixLabCommon.CAppSettings<CConfigurazione>
+    public class CConfigurazione : CAppSettings<CConfigurazione>
     {
         /// <summary>
         /// Filled at runtime and marked NotMapped, but without JsonIgnore it still appears in the

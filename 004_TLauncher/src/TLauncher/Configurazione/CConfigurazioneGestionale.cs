@@ -13,12 +13,11 @@ using TLauncher.varie.GestioneAggiornamenti;
 using TLauncher.varie.tipiSoftware;
 using TLauncher.Varie;
 using TLauncher.Varie.Logging;
-using TLauncher.Varie.UtilityOSHardware;
 using DalriNixCommon;
 using DalriVex.richieste;
 using DalriVex.risposte;
-using VelreVio.Applicazione.Varie;
-using VelreVio.Applicazione.Varie.WireGuard;
+using TLauncher.Applicazione.Varie;
+using TLauncher.Applicazione.Varie.WireGuard;
 
 namespace TLauncher.Configurazione;
 

@@ -7,50 +7,32 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Telerik.Licensing;
 using TLauncher.forms.Notifiche;
 using TLauncher.Varie;
-using Winsw;
 using Timer = System.Timers.Timer;
 using TLauncher.varie.viewModels;
 using TLauncher.varie;
 using System.Linq.Expressions;
 using TLauncher.varie.tipiSoftware;
 using DalriNixCommon;
-using VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
-using VelreVio.forms;
-using VelreVio.forms.ticket;
-using VelreVio.Applicazione.API.moduli.ticket;
-using VelreVio.Applicazione.API.moduli.ticket.dto;
-using VelreVio.Applicazione.Varie.Installers;
-using VelreVio.Applicazione.rappresentazioneOggetti;
-using VelreVio.Applicazione.Varie;
+using TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
+using TLauncher.forms;
+using TLauncher.Applicazione.API.moduli.ticket;
+using TLauncher.Applicazione.Varie;
 using System.Net.Http;
-using Microsoft.Web.WebView2.WinForms;
-using VelreVio.Applicazione.Varie.Dump;
 
-using TLauncher.varie.crypt;
 using Telerik.WinControls.UI;
-using TLauncher.forms.browserModules;
 using static Citazioni.CGestoreCitazioni;
-using TLauncher.varie.updates;
 
 using AutoUpdaterDotNET;
-using TLauncher.varie.tools;
-using TLauncher.varie.installazioni;
-using static TLauncher.varie.GestioneAggiornamenti;
 
-using VelreVio.Applicazione.Varie.Wallpapers;
-using TLauncher.Varie.Common;
 using System.Net.Sockets;
 
 using System.Net.NetworkInformation;
 using System.ServiceProcess;
-using Microsoft.Win32.TaskScheduler;
-using TLauncher.Startup;
-using VelreVio.Applicazione.Varie.WireGuard;
-using VelreVio.Applicazione.Varie.Vpn.OpenVpn;
-using static VelreVio.Applicazione.Varie.WireGuard.CWireGuardManager;
+using TLauncher.Applicazione.Varie.WireGuard;
+using TLauncher.Applicazione.Varie.Vpn.OpenVpn;
+using static TLauncher.Applicazione.Varie.WireGuard.CWireGuardManager;
 
 
 namespace TLauncher.forms

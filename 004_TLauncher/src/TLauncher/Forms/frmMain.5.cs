@@ -14,7 +14,6 @@ using TLauncher.varie.tipiSoftware;
 using TLauncher.varie.viewModels;
 using Telerik.WinControls.Data;
 using Telerik.WinControls.UI;
-using DalriNixLab;
 using WindowsShortcutFactory;
 
 namespace TLauncher.forms
@@ -102,7 +101,7 @@ namespace TLauncher.forms
 					parametri.MonitorTBox.Abilita = false;
 					pGestionaleImpostato.TBoxIp = "";
 					await db.SalvaParametriGlobaliLauncher(parametri);
-					await VelreVio.Applicazione.MonitorPrestazioni.CTBoxConnectionManager.Instance.StopConnectionAsync(parametri.MonitorTBox?.IpServizioMonitoraggio);
+					await TLauncher.Applicazione.MonitorPrestazioni.CTBoxConnectionManager.Instance.StopConnectionAsync(parametri.MonitorTBox?.IpServizioMonitoraggio);
 				}
 				else
 				{

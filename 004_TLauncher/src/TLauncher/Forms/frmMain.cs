@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using VelreVio.Applicazione;
+using TLauncher.Applicazione;
 using TLauncher.Configurazione;
 using TLauncher.forms.userControls;
 using TLauncher.varie;
@@ -13,8 +13,6 @@ using TLauncher.Varie.Logging;
 using System.Windows.Forms;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
-using TLauncher.Varie.Logging.EventDto;
-using DalriNixLab.NamedPipeEvents.Models;
 using TLauncher.Comunicazioni;
 
 
@@ -27,7 +25,7 @@ namespace TLauncher.forms
         public void CambioStatoConnettivita()
         {
             // Connessione al server riuscita
-            VelreVio.Applicazione.Varie.CStatoConnettivita statoConnettivita = App.GestoreConnettivita.StatoConnettivita;
+            TLauncher.Applicazione.Varie.CStatoConnettivita statoConnettivita = App.GestoreConnettivita.StatoConnettivita;
 
             Varie.ChiaveImmagineEnum connesioneColor = Varie.ChiaveImmagineEnum.Connessione_Verde;
 

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using TLauncher.varie;
-using DalriNixLab.varie;
 
 namespace TLauncher.forms
 {

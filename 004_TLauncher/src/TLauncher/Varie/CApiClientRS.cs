@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using TLauncher.API;
 using TLauncher.API.responses;
 using TLauncher.GestioneUtenti;
-using TLauncher.Licensing;
 using TLauncher.Varie.Logging;
 using DalriNixCommon;
 
@@ -524,7 +523,7 @@ namespace TLauncher.varie
         {
           Debugger.Break();
           risultato.IsSuccess = false;
-          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, message: $"Errore in chiamata API {this.EndPoint} - La response è nulla");
+          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Errore in chiamata API {this.EndPoint} - La response è nulla");
           risultato.RispostaAPI = null;
           return risultato;
         }
@@ -543,7 +542,7 @@ namespace TLauncher.varie
         if (risultato.ErroreDiRete)
         {
           risultato.IsSuccess = false;
-          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, message: $"Errore di networking durante la chiamata a '{GetFullApiUrl()}' con dettagli: '{_restResponse.ErrorMessage}'");
+          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Errore di networking durante la chiamata a '{GetFullApiUrl()}' con dettagli: '{_restResponse.ErrorMessage}'");
           return risultato;
         }
 
@@ -555,7 +554,7 @@ namespace TLauncher.varie
           string m = "Errore in chiamata API " + this.EndPoint + " - Non è stato definito un delegato per interpretare l'oggetto risposta.";
           _logger.LogError(m);
           risultato.IsSuccess = esitoChiamata.Success;
-          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, message: m);
+          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: m);
           risultato.RispostaAPI = null;
           return risultato;
         }
@@ -567,7 +566,7 @@ namespace TLauncher.varie
           string m = $"Errore Api '{GetFullApiUrl()}': status: {_restResponse.StatusCode} dettagli: {_restResponse.ErrorMessage}";
           _logger.LogError(m);
           risultato.IsSuccess = esitoChiamata.Success;
-          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, message: m);
+          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: m);
           risultato.RispostaAPI = null;
           return risultato;
         }
@@ -589,7 +588,7 @@ namespace TLauncher.varie
           // IsSuccess mirrors the transport result from ChiamataAPI, while Esito carries the
           // interpreted outcome. The two are set separately.
           risultato.IsSuccess = esitoChiamata.Success;
-          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.OK, message: "");
+          risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.OK, descrizione: "");
           risultato.RispostaAPI = lista;
         }
         else
@@ -604,7 +603,7 @@ namespace TLauncher.varie
       catch (Exception ex)
       {
         risultato.IsSuccess = false;
-        risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, message: $"Errore imprevisto in '{CUtility.GetFunzioneChiamante(nameof(CreaCRisultatoApi))}' - {ex}");
+        risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Errore imprevisto in '{CUtility.GetFunzioneChiamante(nameof(CreaCRisultatoApi))}' - {ex}");
         _logger.LogError(risultato.Esito.descrizione);
         risultato.RispostaAPI = null;
       }

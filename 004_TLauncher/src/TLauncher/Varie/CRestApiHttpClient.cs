@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Reflection.PortableExecutable;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,7 +13,7 @@ using System.Web;
 using TLauncher.API;
 using TLauncher.API.responses;
 using TLauncher.Varie.Logging;
-using TMaxCommon;
+using DalriNixCommon;
 using static TLauncher.varie.CRestApiHttpClient;
 
 namespace TLauncher.varie

@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using RestSharp;
 using RestSharp.Serializers;
-using RestSharp.Serializers.NewtonsoftJson;
 using System.Diagnostics;
 using System.Net;
 using System.Threading;
@@ -12,7 +11,7 @@ using TLauncher.API;
 using TLauncher.API.responses;
 using TLauncher.GestioneUtenti;
 using TLauncher.Varie.Logging;
-using TMaxCommon;
+using DalriNixCommon;
 
 namespace TLauncher.varie
 {

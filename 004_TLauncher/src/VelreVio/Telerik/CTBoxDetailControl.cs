@@ -1,9 +1,7 @@
 using AutoUpdaterDotNET;
 using Telerik.WinControls.UI;
-using TLauncher.Log;
-using VelreVio.Applicazione;
-using VelreVio.Applicazione.MonitorPrestazioni;
-using VelreVio.Applicazione.Varie;
-using VelreVio.Extensions;
+using TLauncher.Applicazione;
+using TLauncher.Applicazione.MonitorPrestazioni;
+using TLauncher.Applicazione.Varie;
 
-namespace VelreVio.Telerik;
+namespace TLauncher.Applicazione.MonitorPrestazioni;

@@ -5,14 +5,14 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using GarteRen.API.moduli.aggiornamenti.richieste;
-using GarteRen.API.moduli.aggiornamenti.risposte;
-using GarteRen.Configurazione;
-using GarteRen.varie.GestioneAggiornamenti;
-using GarteRen.varie.viewModels;
-using GarteRen.Varie;
+using TLauncher.API.moduli.aggiornamenti.richieste;
+using TLauncher.API.moduli.aggiornamenti.risposte;
+using TLauncher.Configurazione;
+using TLauncher.varie.GestioneAggiornamenti;
+using TLauncher.varie.viewModels;
+using TLauncher.Varie;
 
-namespace GarteRen.varie.GestioneAggiornamenti
+namespace TLauncher.varie.GestioneAggiornamenti
 {
     /// <summary>
     /// Classe per la gestione degli aggiornamenti dei
@@ -467,9 +467,9 @@ namespace GarteRen.varie.GestioneAggiornamenti
                  .Distinct().ToList(); // quelli con stesso SoftwareId e stessa versione possono essere affrontati insieme;
         }
 
-        private static GarteRen.varie.tipiSoftware.CSoftware? GetSoftware(CDataRowGestionali row)
+        private static TLauncher.varie.tipiSoftware.CSoftware? GetSoftware(CDataRowGestionali row)
         {
-            var software = GarteRen.varie.tipiSoftware.CGestoreTipiSoftware.GetSoftware(row);
+            var software = TLauncher.varie.tipiSoftware.CGestoreTipiSoftware.GetSoftware(row);
             if (software.Failure)
             {
                 // Debugger.Break stops only when a debugger is attached. Returning null leaves
@@ -596,7 +596,7 @@ namespace GarteRen.varie.GestioneAggiornamenti
                             // The failure flag of this lookup is not checked; a failed lookup
                             // reaches the copy call through Data! and the exception propagates out
                             // of EffettuaAggiornamento.
-                            var software = GarteRen.varie.tipiSoftware.CGestoreTipiSoftware.GetSoftware(gestionale.TipoSoftware);
+                            var software = TLauncher.varie.tipiSoftware.CGestoreTipiSoftware.GetSoftware(gestionale.TipoSoftware);
 
                             var result = await software.Data!.CancellaECopiaFilesAggiornamentoGestionale(gestionale, kvp.Value.filesFolder,
                                     kvp.Value.SetupExe,

@@ -2,9 +2,9 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Forms;
-using GarteRen.varie;
+using TLauncher.varie;
 
-namespace GarteRen.Varie.GestioneApriBrowser
+namespace TLauncher.Varie.GestioneApriBrowser
 {
     public class CGestoreApriBrowser
     {

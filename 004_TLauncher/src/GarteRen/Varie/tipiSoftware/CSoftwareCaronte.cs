@@ -4,28 +4,22 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Telerik.WinControls.UI;
 using System.Diagnostics;
-using TMaxLabCommon;
+using DalriNixCommon;
 using NorriNo;
-using GarteRen.API.moduli.aggiornamenti.risposte;
-using GarteRen.API.moduli.aggiornamenti.richieste;
-using GarteRen.API.moduli.clienti;
-using GarteRen.API.moduli.moduli.Installazione;
-using GarteRen.API.moduli.moduli.Installazione.richieste;
-using GarteRen.Configurazione;
-using GarteRen.Database;
-using GarteRen.GestioneUtenti;
-using GarteRen.varie.GestioneAggiornamenti;
-using GarteRen.WindowsService;
-using DalriVex.Oggetti.Licenze;
+using TLauncher.API.moduli.aggiornamenti.risposte;
+using TLauncher.API.moduli.aggiornamenti.richieste;
+using TLauncher.Configurazione;
+using TLauncher.Database;
+using TLauncher.GestioneUtenti;
+using TLauncher.varie.GestioneAggiornamenti;
 using DalriVex.risposte;
 
 using System.IO;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Net.Http;
-using GarteRen.API.moduli.Archivi_DB_con_versione;
 
-namespace GarteRen.varie.tipiSoftware
+namespace TLauncher.varie.tipiSoftware
 {
     public class CSoftwareCaronte : CSoftware
     {

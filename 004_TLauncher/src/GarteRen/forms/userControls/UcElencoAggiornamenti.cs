@@ -8,15 +8,15 @@ using System.Windows.Forms;
 using Telerik.WinControls;
 using Telerik.WinControls.Primitives;
 using Telerik.WinControls.UI;
-using GarteRen.Configurazione;
-using GarteRen.varie;
-using GarteRen.varie.viewModels;
-using GarteRen.varie.tipiSoftware;
-using GarteRen.varie.GestioneAggiornamenti;
-using GarteRen.Varie.Logging;
-using GarteRen.Varie;
+using TLauncher.Configurazione;
+using TLauncher.varie;
+using TLauncher.varie.viewModels;
+using TLauncher.varie.tipiSoftware;
+using TLauncher.varie.GestioneAggiornamenti;
+using TLauncher.Varie.Logging;
+using TLauncher.Varie;
 
-namespace GarteRen.forms.userControls;
+namespace TLauncher.forms.userControls;
 
 public class UcElencoAggiornamenti : UserControl
 {

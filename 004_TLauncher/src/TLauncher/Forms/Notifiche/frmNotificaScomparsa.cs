@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Telerik.WinControls.UI;
-using TLauncher.forms.ViewModel;
 using TLauncher.Varie;
 
 namespace TLauncher.forms.Notifiche

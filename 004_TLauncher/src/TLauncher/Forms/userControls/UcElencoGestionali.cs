@@ -12,7 +12,6 @@ using TLauncher.varie;
 using TLauncher.varie.tipiSoftware;
 using TLauncher.varie.viewModels;
 using DalriNixCommon;
-using static TLauncher.Varie.Logging.CLogHelper;
 
 namespace TLauncher.forms.userControls
 {

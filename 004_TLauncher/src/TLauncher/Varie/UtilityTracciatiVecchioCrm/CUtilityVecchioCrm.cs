@@ -1,16 +1,11 @@
 using TLauncher.API;
 using System;
 using System.Collections.Generic;
-using TLauncher.Comandi;
-using TLauncher.API.agente_fiscale;
 using TLauncher.Varie;
-using TLauncher.http;
 using TLauncher;
 using TLauncher.API.moduli.crm;
 using TLauncher.API.moduli.crm.richieste;
-using TLauncher.Varie.messaggiInTray;
 using TLauncher.GestioneUtenti;
-using TLauncher.WebSocketServerTMaxLab;
 using TLauncher.varie;
 using System.IO;
 

@@ -8,8 +8,7 @@ using TLauncher.Varie;
 using TLauncher.varie.GestioneAggiornamenti;
 using Telerik.WinControls;
 using DalriVex.risposte;
-using VelreVio.Varie;
-using System.Net.Http.Json;
+using TLauncher.Varie;
 using System.Runtime;
 using TLauncher.forms;
 using ConfigurazioneGestionale = TLauncher.Configurazione.CConfigurazioneGestionale;
@@ -18,7 +17,7 @@ using TLauncher.Applicazione.Varie;
 using TLauncher.API.moduli.aggiornamenti;
 using TLauncher.API.moduli.aggiornamenti.richieste;
 using DalriNixCommon;
-using VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
+using TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
 
 namespace TLauncher.varie.tipiSoftware;
 

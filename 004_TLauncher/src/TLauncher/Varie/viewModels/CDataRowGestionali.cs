@@ -13,7 +13,7 @@ using TLauncher.GestioneUtenti;
 using TLauncher.varie.GestioneAggiornamenti;
 using TLauncher.varie.tipiSoftware;
 
-using VelreVio.Applicazione.Varie.WireGuard;
+using TLauncher.Applicazione.Varie.WireGuard;
 
 using DalriNixCommon;
 using DalriVex.risposte;

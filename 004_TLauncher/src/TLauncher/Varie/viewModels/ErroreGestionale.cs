@@ -1,5 +1,5 @@
-using TMaxCommon;
-using TMaxLabCommon;
+using DalriNixCommon;
+using DalriNixCommon;
 
 namespace TLauncher.varie.viewModels
 {

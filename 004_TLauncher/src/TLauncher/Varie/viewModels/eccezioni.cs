@@ -12,7 +12,7 @@ public sealed record ErrorePostgresObsoleto(
 (
     "DB-004",
     eCategoriaErrore.Database,
-    TMaxCommon.EsitoOperazioneEnum.Warn,
+    DalriNixCommon.EsitoOperazioneEnum.Warn,
     "Versione motore db postgres obsoleta.",
     dettaglioTecnico
 );
@@ -23,7 +23,7 @@ public sealed record ErroreArchivioNonCreato(
 (
     "DB-005",
     eCategoriaErrore.Database,
-    TMaxCommon.EsitoOperazioneEnum.Warn,
+    DalriNixCommon.EsitoOperazioneEnum.Warn,
     "Archivio non creato.",
     dettaglioTecnico
 );
@@ -38,7 +38,7 @@ public sealed record ErroreAggiornamento(
 (
     "AGG-001",
     eCategoriaErrore.Aggiornamento,
-    TMaxCommon.EsitoOperazioneEnum.Warn,
+    DalriNixCommon.EsitoOperazioneEnum.Warn,
     "Errore durante la verifica o l'esecuzione dell'aggiornamento.",
     dettaglioTecnico
 );

@@ -1,10 +1,10 @@
 using TLauncher;
-using VelreVio.Applicazione.API.moduli.gestione_backup;
-using VelreVio.Applicazione.API.moduli.postalizzazione;
-using VelreVio.Applicazione.API.moduli.privacy;
-using VelreVio.Applicazione.API.moduli.ticket;
+using TLauncher.Applicazione.API.moduli.gestione_backup;
+using TLauncher.Applicazione.API.moduli.postalizzazione;
+using TLauncher.Applicazione.API.moduli.privacy;
+using TLauncher.Applicazione.API.moduli.ticket;
 
-namespace VelreVio.Applicazione.API
+namespace TLauncher.Applicazione.API
 {
     /// <summary>
     /// Factory che produce l'api server appropriato a seconda del brand scelto.

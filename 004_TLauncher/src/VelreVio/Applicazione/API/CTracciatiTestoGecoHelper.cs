@@ -1,11 +1,10 @@
 using MessaggiTrayGeco;
 using MessaggiTrayGeco.Geco;
 using System.Text.Json;
-using TLauncher.GestioneMessaggistica;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 
-namespace VelreVio.Applicazione.API
+namespace TLauncher.Applicazione.API
 {
     internal class CTracciatiTestoGecoHelper
     {

@@ -9,7 +9,7 @@ using TLauncher;
 using TLauncher.Database;
 using TLauncher.varie;
 
-namespace VelreVio.Applicazione.GestioneAccount
+namespace TLauncher.Applicazione.GestioneAccount
 {
     /// <summary>
     /// Singleton that decides once, from the account id and a local file, whether developer mode is

@@ -8,10 +8,10 @@ using TLauncher;
 using TLauncher.Configurazione;
 using TLauncher.varie;
 using TLauncher.Varie.Logging;
-using TMaxCommon;
-using VelreVio.Applicazione.Varie.Vpn.OpenVpn;
+using DalriNixCommon;
+using TLauncher.Applicazione.Varie.Vpn.OpenVpn;
 
-namespace VelreVio.Applicazione.Migrations
+namespace TLauncher.Applicazione.Migrations
 {
     /// <summary>
     ///     Gestisce le migrazioni specifiche da eseguire all'avvio del launcher,

@@ -2,12 +2,10 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
-using QLauncher.UI.Tbox;
 using TLauncher;
 using TLauncher.varie;
-using static TLauncher.Varie;
 
-namespace VelreVio.Applicazione.MonitorPrestazioni
+namespace TLauncher.Applicazione.MonitorPrestazioni
 {
 	internal class CTBoxAlertManager
 	{

@@ -3,7 +3,7 @@ using System.Text.Json;
 using TLauncher;
 using TLauncher.varie;
 
-namespace VelreVio.Applicazione.MonitorPrestazioni
+namespace TLauncher.Applicazione.MonitorPrestazioni
 {
     /// <summary>
     /// Process-wide singleton holding one connection per device IP; IPs compare case-insensitively

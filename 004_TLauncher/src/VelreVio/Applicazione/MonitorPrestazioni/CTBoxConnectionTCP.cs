@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using TLauncher.Varie.Logging;
 
-namespace VelreVio.Applicazione.MonitorPrestazioni
+namespace TLauncher.Applicazione.MonitorPrestazioni
 {
     /// <summary>
     /// Owns one link to one appliance: a background loop connects, reads newline-delimited JSON

@@ -1,7 +1,7 @@
 using System;
 
 using TLauncher;
-namespace VelreVio.Applicazione.MonitorPrestazioni
+namespace TLauncher.Applicazione.MonitorPrestazioni
 {
     /// <summary>
     /// Immutable rules deciding which alert transitions reach the user; the shared presets are safe

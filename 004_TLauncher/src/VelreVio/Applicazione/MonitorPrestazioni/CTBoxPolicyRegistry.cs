@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace VelreVio.Applicazione.MonitorPrestazioni
+namespace TLauncher.Applicazione.MonitorPrestazioni
 {
     /// <summary>
     /// Maps alert ids to notify policies by prefix, ignoring case.

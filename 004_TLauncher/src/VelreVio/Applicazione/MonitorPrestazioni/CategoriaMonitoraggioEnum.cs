@@ -1,4 +1,4 @@
-namespace VelreVio.Applicazione.MonitorPrestazioni {
+namespace TLauncher.Applicazione.MonitorPrestazioni {
     /// <summary>
     /// Selects which monitoring area applies: general performance or the TBox device.
     /// </summary>

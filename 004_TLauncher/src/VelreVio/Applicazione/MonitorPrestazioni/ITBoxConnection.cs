@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace VelreVio.Applicazione.MonitorPrestazioni {
+namespace TLauncher.Applicazione.MonitorPrestazioni {
     internal interface ITBoxConnection : IAsyncDisposable {
         /// <summary>
         /// Both are nullable and stay null until the first data has arrived.

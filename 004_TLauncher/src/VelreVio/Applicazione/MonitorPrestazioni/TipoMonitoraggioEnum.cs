@@ -1,8 +1,8 @@
 using Newtonsoft.Json;
 using System.Net.Sockets;
-using VelreVio.Applicazione.Varie;
+using TLauncher.Applicazione.Varie;
 
-namespace VelreVio.Applicazione.MonitorPrestazioni {
+namespace TLauncher.Applicazione.MonitorPrestazioni {
     /// <summary>
     /// Chooses between historical data and the live feed from the device.
     /// </summary>

@@ -1,7 +1,6 @@
-using VelreVio.Applicazione.Varie;
-using VelreVio.Applicazione.VarieNuovoLab;
+using TLauncher.Applicazione.Varie;
 
-namespace VelreVio.Applicazione.MonitorPrestazioni {
+namespace TLauncher.Applicazione.MonitorPrestazioni {
     /// <summary>
     /// Describes how an alert changed between two readings; None means no change.
     /// </summary>

@@ -2,7 +2,7 @@ using TLauncher;
 using TLauncher.varie;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.Varie;
+namespace TLauncher.Applicazione.Varie;
 
 /// <summary>
 /// Result of starting an external command, carrying a CAvvioComandoEsternoResult.

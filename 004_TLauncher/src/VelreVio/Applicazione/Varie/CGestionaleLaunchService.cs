@@ -15,9 +15,9 @@ using TLauncher.Varie.Logging;
 using CSoftwareGeco = TLauncher.varie.tipiSoftware.CSoftwareGeco;
 using EnumTipoSoftware = TLauncher.varie.tipiSoftware.EnumTipoSoftware;
 using DalriNixCommon;
-using VelreVio.Applicazione.Varie.WireGuard;
+using TLauncher.Applicazione.Varie.WireGuard;
 
-namespace VelreVio.Applicazione.Varie;
+namespace TLauncher.Applicazione.Varie;
 
 internal sealed class CGestionaleLaunchService
 {

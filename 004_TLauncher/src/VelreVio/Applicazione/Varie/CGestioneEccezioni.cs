@@ -12,7 +12,7 @@ using TLauncher;
 using TLauncher.varie;
 using static TLauncher.frmEccezioni;
 
-namespace VelreVio.Applicazione.Varie;
+namespace TLauncher.Applicazione.Varie;
 
 /// <summary>
 /// Routes the WinForms UI thread, AppDomain and unobserved Task exceptions to one handler that

@@ -2,7 +2,7 @@ using System;
 using TLauncher;
 using TLauncher.varie;
 
-namespace VelreVio.Applicazione.Varie;
+namespace TLauncher.Applicazione.Varie;
 
 /// <summary>
 /// Snapshot delle capacità di rete/autenticazione rilevate al momento dei test.

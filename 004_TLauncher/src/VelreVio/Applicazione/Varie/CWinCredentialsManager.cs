@@ -3,7 +3,7 @@ using System.Diagnostics;
 using TLauncher.varie;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.Varie
+namespace TLauncher.Applicazione.Varie
 {
     internal static class CWinCredentialsManager
     {

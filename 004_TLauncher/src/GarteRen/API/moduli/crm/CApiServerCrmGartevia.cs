@@ -1,20 +1,18 @@
 using MessaggiTrayGeco;
 using Newtonsoft.Json;
-using GarteRen.API.moduli.crm.responses;
-using GarteRen.API.moduli.crm.richieste;
-using GarteRen.API.moduli.crm.risposte;
-using GarteRen.API.responses;
-using GarteRen.GestioneAccount;
-using GarteRen.GestioneUtenti;
-using GarteRen.varie;
+using TLauncher.API.moduli.crm.richieste;
+using TLauncher.API.moduli.crm.risposte;
+using TLauncher.API.responses;
+using TLauncher.GestioneAccount;
+using TLauncher.GestioneUtenti;
+using TLauncher.varie;
 using DalriVex.richieste;
 using DalriVex.risposte;
-using VelreVio.Applicazione.Varie;
-using VelreVio.Applicazione.API.moduli.crm.risposte;
-using VelreVio.Applicazione.Core.Varie;
-using VelreVio.Applicazione.API.moduli.crm.richieste;
+using TLauncher.Applicazione.Varie;
+using TLauncher.Applicazione.API.moduli.crm.risposte;
+using TLauncher.Applicazione.API.moduli.crm.richieste;
 
-namespace GarteRen.API.moduli.crm;
+namespace TLauncher.API.moduli.crm;
 
 
 public class CApiServerCrmGartevia : CApiServer, IApiCrm
@@ -553,7 +551,7 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
     }
  
 
-    public async Task<CResult<string>> GetServiziLicenzaPerGestionale(CUtenteCliente pUtenteCliente, GarteRen.Configurazione.CConfigurazioneGestionale pGestionale, bool pServizi, bool pCondomini, CancellationToken pCancellationToken)
+    public async Task<CResult<string>> GetServiziLicenzaPerGestionale(CUtenteCliente pUtenteCliente, TLauncher.Configurazione.CConfigurazioneGestionale pGestionale, bool pServizi, bool pCondomini, CancellationToken pCancellationToken)
     {
         // If loading fails, the answer falls back to the licences already in the cache and still
         // reports success, so the caller gets the last known data.
@@ -755,7 +753,7 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
     /// Reads the condominiums from an XML file and uploads them for the licence found by GetIdSw.
     /// Geco software uses the quicondominio endpoint and all other software uses quicondominiohub.
     /// </summary>
-    public async Task<CResult<string>> AggiornaCondomini(CUtenteCliente pUtenteCliente, CFileXmlCondominiRequest pRequest, GarteRen.Configurazione.CConfigurazioneGestionale pGestionale, CancellationToken pCancellationToken)
+    public async Task<CResult<string>> AggiornaCondomini(CUtenteCliente pUtenteCliente, CFileXmlCondominiRequest pRequest, TLauncher.Configurazione.CConfigurazioneGestionale pGestionale, CancellationToken pCancellationToken)
     {
         try
         {
@@ -773,7 +771,7 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
                 return new CErrorResult<string>(resultIdSw.GetMessage());
             }
 
-            string comando = pGestionale.Software.TipoSoftware == GarteRen.varie.tipiSoftware.EnumTipoSoftware.Geco ? "quicondominio/condomini" : "quicondominiohub/condomini";
+            string comando = pGestionale.Software.TipoSoftware == TLauncher.varie.tipiSoftware.EnumTipoSoftware.Geco ? "quicondominio/condomini" : "quicondominiohub/condomini";
             // Throws if id_sw is not an integer, and the catch below returns that as an error
             // result.
             condomini.licenza_id = int.Parse(id_sw);
@@ -913,7 +911,7 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
 
         return new CSuccessResult<bool>(true);
     }
-    public async Task<CResult<List<CCondominio>>> GetCondomini(CUtenteCliente pUtenteCliente, GarteRen.Configurazione.CConfigurazioneGestionale pGestionale, string pCodiceLicenza, string pPasswordLicenza, CancellationToken pCancellationToken)
+    public async Task<CResult<List<CCondominio>>> GetCondomini(CUtenteCliente pUtenteCliente, TLauncher.Configurazione.CConfigurazioneGestionale pGestionale, string pCodiceLicenza, string pPasswordLicenza, CancellationToken pCancellationToken)
     {
         var apiClient = CreaIstanzaApi();
         //se non ho già licenzeServizi caricate => errore

@@ -8,26 +8,26 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using RestSharp;
-using GarteRen.API.moduli.crm;
-using GarteRen.API.moduli.crm.richieste;
-using GarteRen.API.moduli.crm.risposte;
-using GarteRen.API.responses;
-using GarteRen.Configurazione;
-using GarteRen.GestioneAccount;
-using GarteRen.GestioneUtenti;
+using TLauncher.API.moduli.crm;
+using TLauncher.API.moduli.crm.richieste;
+using TLauncher.API.moduli.crm.risposte;
+using TLauncher.API.responses;
+using TLauncher.Configurazione;
+using TLauncher.GestioneAccount;
+using TLauncher.GestioneUtenti;
 using DalriVex.risposte;
-using GarteRen.varie;
-using GarteRen.varie.tipiSoftware;
-using GarteRen.Varie.UtilityTracciatiVecchioCrm;
+using TLauncher.varie;
+using TLauncher.varie.tipiSoftware;
+using TLauncher.Varie.UtilityTracciatiVecchioCrm;
 using Newtonsoft.Json;
 using System.Net.Http;
 using DalriVex.richieste;
 using MessaggiTrayGeco;
-using VelreVio.Applicazione.API.moduli.crm.richieste;
-using VelreVio.Applicazione.API.moduli.crm.risposte;
+using TLauncher.Applicazione.API.moduli.crm.richieste;
+using TLauncher.Applicazione.API.moduli.crm.risposte;
 using System.Xml.Serialization;
 
-namespace GarteRen.API.moduli.crm
+namespace TLauncher.API.moduli.crm
 {
     /// <summary>
     /// Connector for the licensing server. It turns server answers into the licence model and

@@ -24,7 +24,7 @@ using TLauncher.varie;
 using DalriNixCommon;
 using DalriVex.richieste;
 using DalriVex.risposte;
-using VelreVio.Applicazione.Varie;
+using TLauncher.Applicazione.Varie;
 
 namespace TLauncher.API.moduli.crm
 {

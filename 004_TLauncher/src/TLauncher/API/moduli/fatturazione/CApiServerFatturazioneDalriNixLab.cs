@@ -8,7 +8,6 @@ using TLauncher.API.moduli.fatturazione.richieste;
 using TLauncher.API.responses;
 using TLauncher.varie;
 using TLauncher.GestioneAccount;
-using TLauncher.GestioneLog.mediatore;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Microsoft.VisualBasic.Logging;

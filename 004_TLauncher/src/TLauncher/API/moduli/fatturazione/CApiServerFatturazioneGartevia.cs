@@ -8,13 +8,11 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using TLauncher.API.managers;
 using TLauncher.API.moduli.fatturazione.richieste;
 using TLauncher.API.responses;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.GestioneAccount;
-using TLauncher.GestioneLog.mediatore;
 using TLauncher.API.moduli.fatturazione.risposte;
 using MessaggiTrayGeco.ClassiDati.Fatturazione;
 

@@ -6,7 +6,7 @@ using TLauncher.GestioneAccount;
 using TLauncher.varie;
 using TLauncher.varie.tipiSoftware;
 using DalriNixCommon;
-using VelreVio.Applicazione.API.moduli.fiscali;
+using TLauncher.Applicazione.API.moduli.fiscali;
 
 namespace TLauncher.API.moduli.fiscali
 {

@@ -5,10 +5,9 @@ using TLauncher.API.moduli.pago_pa.richieste;
 using TLauncher.API.moduli.pago_pa.risposte;
 using TLauncher.API.responses;
 using TLauncher.varie;
-using TMaxCommon;
+using DalriNixCommon;
 using TLauncher.Configurazione;
 using TLauncher.GestioneAccount;
-using TLauncher.Utility;
 using RestSharp;
 
 namespace TLauncher.API.moduli.pago_pa;

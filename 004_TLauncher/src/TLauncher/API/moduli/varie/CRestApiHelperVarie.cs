@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using TLauncher.API.moduli.atlante;
 using TLauncher.API.moduli.durc;
 using System.Threading;
 using TLauncher.API.responses;

@@ -8,10 +8,9 @@ using Telerik.WinControls.Primitives;
 using Telerik.WinControls.UI;
 using TLauncher;
 using TLauncher.forms;
-using TLauncher.frmInvioTicket;
 using TLauncher.Varie;
 
-namespace VelreVio.Applicazione.Forms.UserControls;
+namespace TLauncher.Applicazione.Forms.UserControls;
 
 /// <summary>
 /// User control per la gestione di un singolo slot allegato:

@@ -1,7 +1,7 @@
 using System;
 using Telerik.WinControls.UI.Localization;
 
-namespace VelreVio.Applicazione.Forms.Varie
+namespace TLauncher.Applicazione.Forms.Varie
 {
     /// <summary>
     /// Italian texts for RadGridView. The grid uses them only after an instance is set as the

@@ -3,7 +3,7 @@ using System.Windows;
 using Telerik.WinControls.UI;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.Forms.wizard
+namespace TLauncher.Applicazione.Forms.wizard
 {
     class CStepWizard
     {

@@ -7,7 +7,7 @@ using Telerik.WinControls.UI;
 using TLauncher;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.Forms.wizard
+namespace TLauncher.Applicazione.Forms.wizard
 {
     // Engine per gestire il wizard
     class CWizardEngine

@@ -1,4 +1,4 @@
-namespace VelreVio.Applicazione.Forms.Wizard
+namespace TLauncher.Applicazione.Forms.Wizard
 {
     /// <summary>
     /// Empty base for per-wizard state; the engine holds one in its Stato property, and derived

@@ -1,8 +1,8 @@
-namespace VelreVio.Applicazione.Varie.CopiaFiles
+namespace TLauncher.Applicazione.Varie.CopiaFiles
 {
     using System.Security.Cryptography;
     using Newtonsoft.Json;
-    using VelreVio.Applicazione.Varie.tipiSoftware;
+    using TLauncher.Applicazione.Varie.tipiSoftware;
     using DalriNixCommon;
     using TLauncher;
     using TLauncher.varie;

@@ -16,7 +16,7 @@ using TLauncher.forms;
 using TLauncher.varie;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.Varie.WireGuard
+namespace TLauncher.Applicazione.Varie.WireGuard
 {
     /// <summary>
     /// 

@@ -14,7 +14,7 @@ using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.varie.tipiSoftware;
 
-namespace VelreVio.Applicazione.API.moduli.fiscali
+namespace TLauncher.Applicazione.API.moduli.fiscali
 {
     /// <summary>
     /// Tax filing service; the software type selects which management program the call is made for.

@@ -4,7 +4,7 @@ using TLauncher.GestioneAccount;
 using TLauncher.varie;
 using TLauncher.Varie;
 
-namespace VelreVio.Applicazione.API.moduli.gestione_backup
+namespace TLauncher.Applicazione.API.moduli.gestione_backup
 {
     /// <summary>
     /// Api server dedicata alla gestione API del modulo Gestione Backup

@@ -3,9 +3,8 @@ using TLauncher.GestioneAccount;
 using TLauncher.Varie.Logging;
 using TLauncher.varie.tipiSoftware;
 using DalriNixCommon;
-using VelreVio.MessaggiTrayGeco.Postalizzazione;
 
-namespace VelreVio.Applicazione.API.moduli.postalizzazione
+namespace TLauncher.Applicazione.API.moduli.postalizzazione
 {
     /// <summary>
     /// Postal dispatch queries: each call builds a dispatcher from the licence data in the request

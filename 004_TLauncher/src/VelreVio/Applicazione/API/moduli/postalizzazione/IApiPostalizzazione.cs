@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using MessaggiTrayGeco;
 
 using DalriVex.richieste;
-using VelreVio.MessaggiTrayGeco.Postalizzazione;
 
 using TLauncher.API.moduli.crm.risposte;
 using TLauncher.API.moduli.crm.richieste;
@@ -14,7 +13,7 @@ using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.varie.tipiSoftware;
 
-namespace VelreVio.Applicazione.API.moduli.postalizzazione
+namespace TLauncher.Applicazione.API.moduli.postalizzazione
 {
     /// <summary>
     /// Postal mailing service, scoped by software type like the tax filing service.

@@ -7,7 +7,7 @@ using TLauncher.GestioneAccount;
 using TLauncher.varie;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.API.moduli.privacy
+namespace TLauncher.Applicazione.API.moduli.privacy
 {
     /// <summary>
     /// Api server dedicata alla gestione API del prodotto privacy.

@@ -18,7 +18,7 @@ using Newtonsoft.Json;
 
 
 
-namespace VelreVio.Applicazione.API.moduli.privacy
+namespace TLauncher.Applicazione.API.moduli.privacy
 {
     /// <summary>
     /// Sends the privacy data one building at a time. A failure on one building is collected and

@@ -8,7 +8,7 @@ using TLauncher.GestioneAccount;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 
-namespace VelreVio.Applicazione.API.moduli.privacy
+namespace TLauncher.Applicazione.API.moduli.privacy
 {
     /// <summary>
     /// Internal to this assembly, unlike the other service interfaces.

@@ -7,7 +7,7 @@ using TLauncher.varie;
 using TLauncher.GestioneAccount;
 using Newtonsoft.Json;
 
-namespace VelreVio.Applicazione.API.moduli.ticket
+namespace TLauncher.Applicazione.API.moduli.ticket
 {
     /// <summary>
     /// Opens tickets through a form post with the licence credentials rather than with the bearer

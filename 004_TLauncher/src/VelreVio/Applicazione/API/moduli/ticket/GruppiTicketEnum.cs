@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace VelreVio.Applicazione.API.moduli.ticket
+namespace TLauncher.Applicazione.API.moduli.ticket
 {
 	/// <summary>
 	/// The text shown for each group comes from its Description attribute, not from the member

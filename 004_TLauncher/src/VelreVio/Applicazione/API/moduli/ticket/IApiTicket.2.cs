@@ -2,11 +2,10 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading;
 using System.Threading.Tasks;
-using TLauncher.API.Dati;
 using TLauncher.GestioneAccount;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.API.moduli.ticket {
+namespace TLauncher.Applicazione.API.moduli.ticket {
     internal interface IApiTicket {
         /// <summary>
         /// Priority defaults to Base, duplicate check is on and text check and customer visibility

@@ -1,7 +1,7 @@
 using DalriNixCommon;
 using TLauncher.GestioneAccount;
 
-namespace VelreVio.Applicazione.API.moduli.ticket
+namespace TLauncher.Applicazione.API.moduli.ticket
 {
     /// <summary>
     /// Built only when the return code is 1. Messaggio holds the server's contents text.

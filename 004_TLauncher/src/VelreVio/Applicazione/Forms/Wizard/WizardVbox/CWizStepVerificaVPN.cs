@@ -1,9 +1,9 @@
 using System.Threading.Tasks;
 using Telerik.WinControls.UI;
 using DalriNixCommon;
-using VelreVio.Applicazione.Forms.wizard;
+using TLauncher.Applicazione.Forms.wizard;
 
-namespace VelreVio.Applicazione.Forms.Wizard.WizardVbox
+namespace TLauncher.Applicazione.Forms.Wizard.WizardVbox
 {
     /// <summary>
     /// Step that writes a progress line in orange, then returns the base result of nessunRisultato.

@@ -1,6 +1,6 @@
 using TLauncher.Configurazione;
 
-namespace VelreVio.Applicazione.Forms.Wizard.WizardVbox
+namespace TLauncher.Applicazione.Forms.Wizard.WizardVbox
 {
     class CWizardVboxState : CWizardState
     {
@@ -13,7 +13,7 @@ namespace VelreVio.Applicazione.Forms.Wizard.WizardVbox
     /// Wizard built on the engine; the user and gestionale passed in are not stored by this
     /// constructor.
     /// </summary>
-    class CWizardVbox : VelreVio.Applicazione.Forms.wizard.CWizardEngine
+    class CWizardVbox : TLauncher.Applicazione.Forms.wizard.CWizardEngine
     {
 
         public CWizardVbox(Telerik.WinControls.UI.RadWizard pWizard, Telerik.WinControls.UI.WizardWelcomePage pPaginaBenvenuto, Telerik.WinControls.UI.WizardCompletionPage pPaginaFinale, 

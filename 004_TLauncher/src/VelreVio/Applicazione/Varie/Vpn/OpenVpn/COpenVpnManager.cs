@@ -10,7 +10,7 @@ using System.Linq;
 using System.ServiceProcess;
 using Microsoft.Win32;
 
-namespace VelreVio.Applicazione.Varie.Vpn.OpenVpn
+namespace TLauncher.Applicazione.Varie.Vpn.OpenVpn
 {
     internal sealed class COpenVpnManager
     {

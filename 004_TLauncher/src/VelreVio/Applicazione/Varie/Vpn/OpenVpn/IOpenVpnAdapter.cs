@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace VelreVio.Applicazione.Varie.Vpn.OpenVpn {
+namespace TLauncher.Applicazione.Varie.Vpn.OpenVpn {
     internal interface IOpenVpnAdapter {
 
         COpenVpnManager.VpnClientTypeEnum ClientType { get; }

@@ -7,7 +7,7 @@ using TLauncher.varie;
 using TLauncher.Varie.Logging;
 using forms = TLauncher.forms;
 
-namespace VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
+namespace TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
 
 public abstract class CModuloSoftware
 {

@@ -3,7 +3,7 @@ using System.IO.Compression;
 using System.Text;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
+namespace TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
 
 public class CSMFonts : CModuloSoftware
 {

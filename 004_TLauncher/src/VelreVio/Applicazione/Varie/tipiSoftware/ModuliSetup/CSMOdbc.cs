@@ -1,7 +1,7 @@
 using Microsoft.Win32;
 using DalriNixCommon;
 
-namespace VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup;
+namespace TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
 
 public class CSMOdbc : CModuloSoftware
 {

@@ -3,17 +3,14 @@ using System.Text;
 using Microsoft.Win32;
 using TLauncher;
 using TLauncher.varie;
-using TLauncher.Login;
 using System.Linq;
-using Microsoft.Extensions.Logging;
-using DalriNixCommon.Logger;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
-using VelreVio;
+using TLauncher;
 using System.Text.Json;
 using TLauncher.Applicazione.Varie.tipiSoftware;
 
-namespace VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup
+namespace TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup
 {
     public class CSMPostgreSQL : CModuloSoftware
     {

@@ -1,12 +1,6 @@
-namespace VelreVio.Applicazione.Varie.tipiSoftware.ModuliSetup
+namespace TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup
 {
-    using Microsoft.Web.WebView2.Core;
-    using VelreVio.Applicazione.Varie.tipiSoftware;
-    using VelreVio.Applicazione.Varie.tipiSoftware.Finestre;
-    using VelreVio.Applicazione.Varie.varie;
-    using VelreVio.Applicazione.Varie.winrun.modello;
-    using VelreVio.Applicazione.Varie.winrun.varie;
-    using VelreVio.Applicazione.Varie.winrun.widget;
+    using TLauncher.Applicazione.Varie.tipiSoftware;
     using DalriNixCommon;
     using TLauncher.varie;
 

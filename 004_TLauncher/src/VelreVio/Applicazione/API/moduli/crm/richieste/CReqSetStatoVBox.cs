@@ -3,7 +3,7 @@ using TLauncher.API.responses;
 using TLauncher.GestioneAccount;
 using TLauncher.varie;
 
-namespace VelreVio.Applicazione.API.moduli.crm.richieste
+namespace TLauncher.Applicazione.API.moduli.crm.richieste
 {
     /// <summary>
     /// Request body that sets the configuration state of the device with this id.

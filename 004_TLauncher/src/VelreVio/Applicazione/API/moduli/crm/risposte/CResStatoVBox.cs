@@ -3,7 +3,7 @@ using TLauncher.API.moduli.crm.richieste;
 using TLauncher.GestioneAccount;
 using TLauncher.varie;
 
-namespace VelreVio.Applicazione.API.moduli.crm.risposte
+namespace TLauncher.Applicazione.API.moduli.crm.risposte
 {
     /// <summary>
     /// Response with the configuration state of the device.

@@ -24,13 +24,13 @@ namespace DalriVex
         }
 
         /// <summary>
-        /// As Formatta, converting to UTC first when pUniversale is set; a date never set
+        /// As Formatta, converting to local time first when pOraLocale is set; a date never set
         /// (DateTime.MinValue) gives pTestoDataNonDisponibile.
         /// </summary>
-        public static string Formatta(this DateTime dateTime, String formato, bool pUniversale, String pTestoDataNonDisponibile)
+        public static string Formatta(this DateTime dateTime, String formato, bool pOraLocale, String pTestoDataNonDisponibile)
         {
             if (dateTime == DateTime.MinValue) return pTestoDataNonDisponibile;
-            return (pUniversale ? dateTime.ToUniversalTime() : dateTime).Formatta(formato);
+            return (pOraLocale ? dateTime.ToLocalTime() : dateTime).Formatta(formato);
         }
     }
 }

@@ -6,7 +6,9 @@ namespace DalriNixCommon
     public class CEsitoOperazione
     {
         public EsitoOperazioneEnum esito { get; set; }
-        public TipoErroreEnum tipoErrore { get; set; }
+        public TipoErroreEnum codiceErrore { get; set; }
+        public string CodiceErroreString { get; set; }
+        public string identificativo { get; set; }
         public string descrizione { get; set; }
         public object datoAggiuntivo { get; set; }
         public List<CEsitoOperazione> listaSottoEsiti { get; set; } = new List<CEsitoOperazione>();
@@ -17,7 +19,7 @@ namespace DalriNixCommon
         public CEsitoOperazione(EsitoOperazioneEnum esito, TipoErroreEnum tipoErrore, string descrizione = "")
         {
             this.esito = esito;
-            this.tipoErrore = tipoErrore;
+            this.codiceErrore = tipoErrore;
             this.descrizione = descrizione;
         }
 
@@ -33,7 +35,7 @@ namespace DalriNixCommon
         public void AssegnaEsito(EsitoOperazioneEnum esito, TipoErroreEnum tipoErrore, string descrizione)
         {
             this.esito = esito;
-            this.tipoErrore = tipoErrore;
+            this.codiceErrore = tipoErrore;
             this.descrizione = descrizione;
         }
 
@@ -43,12 +45,15 @@ namespace DalriNixCommon
                 string.IsNullOrEmpty(contesto) ? ex.Message : contesto + ": " + ex.Message);
         }
 
+        /// <summary>Takes level, kind of error and text of another outcome.</summary>
+        public void AssegnaEsitoDaAltraOperazione(CEsitoOperazione altro) => AssegnaEsito(altro.esito, altro.codiceErrore, altro.descrizione);
+
         /// <summary>Adds a sub-outcome; with pAssumiEsito the sub-outcome's level and text become this one's.</summary>
         public void AggiungiSottoEsito(CEsitoOperazione sottoEsito, bool pAssumiEsito = false)
         {
             listaSottoEsiti.Add(sottoEsito);
             if (pAssumiEsito)
-                AssegnaEsito(sottoEsito.esito, sottoEsito.tipoErrore, sottoEsito.descrizione);
+                AssegnaEsitoDaAltraOperazione(sottoEsito);
         }
 
         /// <summary>The texts of this outcome and of its sub-outcomes that are errors, one a line.</summary>

@@ -38,7 +38,7 @@ public partial class CGestoreComunicazioni : IDisposable
         {
             case varie.tipiSoftware.EnumBrandSoftware.NonDefinito:
                 throw new NotImplementedException("Brand non definito/gestito");
-            case varie.tipiSoftware.EnumBrandSoftware.TMaxLab:
+            case varie.tipiSoftware.EnumBrandSoftware.DalriNixLab:
                 return Utils.GetPipeName(Utils.CanaliComunicazione.NPLauncherServer_Tmaxlab);
             case varie.tipiSoftware.EnumBrandSoftware.Gartevia:
                 return Utils.GetPipeName(Utils.CanaliComunicazione.NPLauncherServer_Gartevia);
@@ -53,7 +53,7 @@ public partial class CGestoreComunicazioni : IDisposable
         {
             case varie.tipiSoftware.EnumBrandSoftware.NonDefinito:
                 throw new NotImplementedException("Brand non definito/gestito");
-            case varie.tipiSoftware.EnumBrandSoftware.TMaxLab:
+            case varie.tipiSoftware.EnumBrandSoftware.DalriNixLab:
                 return Utils.GetPipeName(Utils.CanaliComunicazione.NPLauncherServerLinks_Tmaxlab);
             case varie.tipiSoftware.EnumBrandSoftware.Gartevia:
                 return Utils.GetPipeName(Utils.CanaliComunicazione.NPLauncherServerLinks_Gartevia);

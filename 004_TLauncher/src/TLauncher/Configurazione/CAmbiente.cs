@@ -40,7 +40,7 @@ namespace TLauncher.Configurazione
             Urls = new()
             {
                 {
-                    EnumBrandSoftware.TMaxLab, new()
+                    EnumBrandSoftware.DalriNixLab, new()
                     {
                         {
                             AmbienteEnum.Produzione, new()

@@ -11,9 +11,9 @@ using TLauncher.GestioneUtenti;
 using TLauncher.Varie;
 using TLauncher.varie;
 using Telerik.WinControls.UI;
+using TLauncher.Forms.Validazione;
 using static TLauncher.Varie.CInstallParams;
 using Form = System.Windows.Forms.Form;
-using frmMessageBox = TLauncher.forms.frmMessageBox;
 
 namespace TLauncher.forms
 {
@@ -35,4 +35,101 @@ namespace TLauncher.forms
 		public string NomeChiamante { get; set; }
 	}
 
+	/// <summary>
+	/// Base of every launcher window: the application context, the distributor's theme, the field validation with
+	/// its error marks, and the hooks OnFormPronta (once, when the window is loaded) and OnVisualizzazione (each
+	/// time it becomes visible).
+	/// </summary>
+	public class frmBase : RadForm
+	{
+		protected ErrorProvider _errorProvider = new ErrorProvider { BlinkStyle = ErrorBlinkStyle.NeverBlink };
+
+		public static CContestoApplicazione App => CContestoApplicazione.GetInstance();
+
+		public static CTemaDistributore TemaDistributore => App.Configurazione?.TemaDistributore;
+
+		public CValidatoreForm ValidatoreForm { get; }
+
+		public frmBase()
+		{
+			ValidatoreForm = new CValidatoreForm(this);
+			StartPosition = FormStartPosition.CenterScreen;
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			if (DesignMode) return;
+			ConfiguraValidatore();
+			ApplicaPersonalizzazioniTema();
+			OnFormPronta();
+		}
+
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			if (Visible && !DesignMode) OnVisualizzazione();
+		}
+
+		protected virtual void OnFormPronta() { }
+
+		protected virtual void OnVisualizzazione() { }
+
+		/// <summary>Colours of the distributor's theme on the window and its buttons and grids.</summary>
+		protected virtual void ApplicaStile()
+		{
+			if (TemaDistributore == null) return;
+			BackColor = TemaDistributore.ColoreSfondo;
+			StilizzaBottoni();
+			StilizzaGrids();
+		}
+
+		protected virtual void ApplicaPersonalizzazioniTema() { }
+
+		protected virtual void ConfiguraValidatore() { }
+
+		/// <summary>The checks registered in ValidatoreForm; forms with their own rules override it.</summary>
+		protected virtual CResult<bool> Validazione() => ValidatoreForm.Valida();
+
+		public static void SegnalaErroreValidazione(string pMessaggio) =>
+			MessageBox.Show(pMessaggio, "Dati non validi", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+
+		public void SetStatoErroreControllo(RadControl pControllo, string pMessaggio) => _errorProvider.SetError(pControllo, pMessaggio);
+
+		public void ResetStatoErroreControllo(RadControl pControllo) => _errorProvider.SetError(pControllo, "");
+
+		/// <summary>The Telerik theme named by the distributor's theme, for every window.</summary>
+		public static void ApplicaTemaTelerik()
+		{
+			if (!string.IsNullOrEmpty(TemaDistributore?.NomeTemaTelerik))
+				Telerik.WinControls.ThemeResolutionService.ApplicationThemeName = TemaDistributore.NomeTemaTelerik;
+		}
+
+		public void StilizzaBottoni()
+		{
+			if (TemaDistributore == null) return;
+			foreach (var bottone in GetControlliDiTipo<RadButton>(this))
+			{
+				bottone.BackColor = TemaDistributore.ColorePrincipale;
+				bottone.ForeColor = Color.White;
+			}
+		}
+
+		public void StilizzaGrids()
+		{
+			if (TemaDistributore == null) return;
+			foreach (var griglia in GetControlliDiTipo<RadGridView>(this))
+				griglia.BackColor = TemaDistributore.ColorePannelli;
+		}
+
+		/// <summary>Every control of type T inside pContenitore, at any depth.</summary>
+		public static IEnumerable<T> GetControlliDiTipo<T>(Control pContenitore) where T : Control
+		{
+			foreach (Control figlio in pContenitore.Controls)
+			{
+				if (figlio is T trovato) yield return trovato;
+				foreach (var nipote in GetControlliDiTipo<T>(figlio)) yield return nipote;
+			}
+		}
+	}
 }

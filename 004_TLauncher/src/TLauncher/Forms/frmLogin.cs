@@ -140,7 +140,7 @@ namespace TLauncher.forms
             chkMantieniAccesso.Checked = false;
             switch (App.Configurazione.TemaDistributore.Brand)
             {
-                case TipiSoftware.EnumBrandSoftware.TMaxLab:
+                case TipiSoftware.EnumBrandSoftware.DalriNixLab:
                     chkMantieniAccesso.Checked = true;
                     break;
                 case TipiSoftware.EnumBrandSoftware.Gartevia:
@@ -174,12 +174,12 @@ namespace TLauncher.forms
             if (App.Configurazione.TemaDistributore.Brand == TipiSoftware.EnumBrandSoftware.Gartevia)
             {
                 ValidatoreForm.AggiungiControllo(this.txtLogin, "Login", CValidationUtils.ValidaCampoEmail);
-                ValidatoreForm.AggiungiControllo(this.txtPassword, "Password", CValidationUtils.ValidaCampoPassword, lunghezzaMinima: App.GetLunghezzaMinimaPasswordPerBrand());
+                ValidatoreForm.AggiungiControllo(this.txtPassword, "Password", CValidationUtils.ValidaCampoPassword, pLunghezzaMinima: App.GetLunghezzaMinimaPasswordPerBrand());
             }
             else
             {
-                ValidatoreForm.AggiungiControllo(this.txtLogin, "Login", CValidationUtils.ValidaCampoObbligatorio, lunghezzaMinima: App.GetLunghezzaMinimaLoginPerBrand());
-                ValidatoreForm.AggiungiControllo(this.txtPassword, "Password", CValidationUtils.ValidaCampoObbligatorio, lunghezzaMinima: App.GetLunghezzaMinimaPasswordPerBrand());
+                ValidatoreForm.AggiungiControllo(this.txtLogin, "Login", CValidationUtils.ValidaCampoObbligatorio, pLunghezzaMinima: App.GetLunghezzaMinimaLoginPerBrand());
+                ValidatoreForm.AggiungiControllo(this.txtPassword, "Password", CValidationUtils.ValidaCampoObbligatorio, pLunghezzaMinima: App.GetLunghezzaMinimaPasswordPerBrand());
 
                 this.lblEmail.Text = "Nome utente";
                 this.txtLogin.NullText = "Inserisci il nome utente";
@@ -197,7 +197,7 @@ namespace TLauncher.forms
                 return;
             }
 
-            if (App.Configurazione.TemaDistributore.Brand == TipiSoftware.EnumBrandSoftware.TMaxLab)
+            if (App.Configurazione.TemaDistributore.Brand == TipiSoftware.EnumBrandSoftware.DalriNixLab)
             {
                 var form = new frmRegistrazioneUtenteTMaxLab();
 

@@ -22,7 +22,6 @@ using TLauncher.Applicazione.Varie;
 using System.Net.Http;
 
 using Telerik.WinControls.UI;
-using static Citazioni.CGestoreCitazioni;
 
 using AutoUpdaterDotNET;
 

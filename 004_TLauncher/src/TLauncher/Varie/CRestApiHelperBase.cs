@@ -163,7 +163,7 @@ namespace TLauncher.varie
             if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.Gartevia)
                 return new TLauncher.API.moduli.crm.CRestApiHelperCrmGartevia();
 
-            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.BelteDex)
+            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)
                 return new TLauncher.API.moduli.crm.CRestApiHelperCrmBelteDex();
 
             throw new NotImplementedException($"In '{CUtility.GetFunzioneChiamante()}' " +
@@ -176,7 +176,7 @@ namespace TLauncher.varie
             if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.Gartevia)
                 return new TLauncher.API.moduli.fatturazione.CRestApiHelperFatturazioneGartevia();
 
-            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.BelteDex)
+            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)
                 return new TLauncher.API.moduli.fatturazione.CRestApiHelperFatturazioneBelteDex();
 
             throw new NotImplementedException($"In '{CUtility.GetFunzioneChiamante()}' " +
@@ -190,7 +190,7 @@ namespace TLauncher.varie
             if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.Gartevia)
                 return new TLauncher.API.moduli.durc.CRestApiHelperDurcGartevia();
 
-            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.BelteDex)
+            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)
                 return new TLauncher.API.moduli.durc.CRestApiHelperDurcBelteDex();
 
             throw new NotImplementedException($"In '{CUtility.GetFunzioneChiamante()}' " +
@@ -209,8 +209,8 @@ namespace TLauncher.varie
             if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.Gartevia)
                 return new TLauncher.API.moduli.aggiornamenti.CApiAggiornamentiGartevia();
 
-            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.BelteDex)
-                return new TLauncher.API.moduli.aggiornamenti.CApiAggiornamentiBelteDex();
+            if (context.Configurazione.TemaDistributore.Brand == varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)
+                return new TLauncher.API.moduli.aggiornamenti.CApiAggiornamentiDalrinixLab();
 
 
             throw new NotImplementedException($"In '{CUtility.GetFunzioneChiamante()}' " +

@@ -41,7 +41,7 @@ public static class CGestoreTipiSoftware
     {
         var pApp = CContestoApplicazione.GetInstance();
 
-        string urlMasterTMax = CAmbiente.GetUrl(EnumBrandSoftware.TMaxLab, AmbienteEnum.Produzione, TipoUrlEnum.Download);
+        string urlMasterTMax = CAmbiente.GetUrl(EnumBrandSoftware.DalriNixLab, AmbienteEnum.Produzione, TipoUrlEnum.Download);
         string urlMasterGartevia = CAmbiente.GetUrl(EnumBrandSoftware.Gartevia, AmbienteEnum.Produzione, TipoUrlEnum.Download);
 
         // Clearing first makes repeated calls replace the registry instead of appending
@@ -51,7 +51,7 @@ public static class CGestoreTipiSoftware
         SoftwareGestiti.Add(new CSoftwareGeco()
         {
             TipoSoftware = EnumTipoSoftware.Geco,
-            BrandSoftware = EnumBrandSoftware.TMaxLab,
+            BrandSoftware = EnumBrandSoftware.DalriNixLab,
             NomeEseguibile = "Geco2010.exe",
             NomeUninstallExe = "uninstall.exe",
             DefaultCartellaEsegubile = "GeCoMax",
@@ -87,7 +87,7 @@ public static class CGestoreTipiSoftware
         SoftwareGestiti.Add(new CSoftwareGeco()
         {
             TipoSoftware = EnumTipoSoftware.Geco,
-            BrandSoftware = EnumBrandSoftware.TMaxLab,
+            BrandSoftware = EnumBrandSoftware.DalriNixLab,
             NomeEseguibile = "GestioneCondominiale.exe",
             NomeUninstallExe = "uninstall.exe",
             DefaultCartellaEsegubile = "GestioneCondominiale",
@@ -104,7 +104,7 @@ public static class CGestoreTipiSoftware
         SoftwareGestiti.Add(new CSoftwareCaronte()
         {
             TipoSoftware = EnumTipoSoftware.Caronte,
-            BrandSoftware = EnumBrandSoftware.TMaxLab,
+            BrandSoftware = EnumBrandSoftware.DalriNixLab,
             NomeEseguibile = "Caronte.exe",
             NomeUninstallExe = "unins000.exe",
             DefaultCartellaEsegubile = "Caronte",
@@ -200,7 +200,7 @@ public static class CGestoreTipiSoftware
             var key = (sw.TipoSoftware, sw.BrandSoftware, sw.WhiteLabel);
             _cacheSoftwareByTipoBrandWhiteLabel.TryAdd(key, sw);
 
-            if (sw.BrandSoftware == EnumBrandSoftware.TMaxLab && !_cacheSoftwareTMaxByTipo.ContainsKey(sw.TipoSoftware))
+            if (sw.BrandSoftware == EnumBrandSoftware.DalriNixLab && !_cacheSoftwareTMaxByTipo.ContainsKey(sw.TipoSoftware))
             {
                 _cacheSoftwareTMaxByTipo.Add(sw.TipoSoftware, sw);
             }

@@ -10,9 +10,9 @@ using TLauncher.Applicazione.API.moduli.fiscali;
 
 namespace TLauncher.API.moduli.fiscali
 {
-    public class CApiServerFiscaliBelteDex : CApiServer, IApiFiscali
+    public class CApiServerFiscaliDalriNixLab : CApiServer, IApiFiscali
     {
-        public CApiServerFiscaliBelteDex() : base(CContestoApplicazione.GetInstance().Configurazione.Ambiente.UrlServerApiFiscali, "", "", "")
+        public CApiServerFiscaliDalriNixLab() : base(CContestoApplicazione.GetInstance().Configurazione.Ambiente.UrlServerApiFiscali, "", "", "")
         {
 
         }

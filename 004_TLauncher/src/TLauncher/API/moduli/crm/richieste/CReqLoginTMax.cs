@@ -3,7 +3,7 @@ namespace TLauncher.API.moduli.crm.richieste;
 /// <summary>
 /// Username based login with the workstation name.
 /// </summary>
-public class CReqLoginTMax
+public class CReqLoginDalriNix
 {
     public string username { get; set; }
 

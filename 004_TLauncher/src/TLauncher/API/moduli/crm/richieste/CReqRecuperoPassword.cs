@@ -8,7 +8,7 @@ public class CReqRecuperoPassword
     public string mail { get; set; }
 }
 
-public class CReqRecuperoPasswordTMaxLab
+public class CReqRecuperoPasswordDalriNixLab
 {
     public string email { get; set; }
 }

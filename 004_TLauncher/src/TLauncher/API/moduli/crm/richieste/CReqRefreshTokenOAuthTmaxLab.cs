@@ -3,7 +3,7 @@ namespace TLauncher.API.moduli.crm.richieste;
 /// <summary>
 /// Refresh request; grant_type defaults to "refresh_token".
 /// </summary>
-public class CReqRefreshTokenOAuthTmaxLab
+public class CReqRefreshTokenOAuthDalrinixLab
 {
     public string refresh_token { get; set; }
 

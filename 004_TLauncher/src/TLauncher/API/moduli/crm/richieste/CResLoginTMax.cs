@@ -5,7 +5,7 @@ namespace TLauncher.API.moduli.crm.richieste;
 /// <summary>
 /// Token pair returned by this login, named access and refresh.
 /// </summary>
-public class CResLoginTMax : CResponseApiBase
+public class CResLoginDalriNix : CResponseApiBase
 {
     public string access { get; set; }
 

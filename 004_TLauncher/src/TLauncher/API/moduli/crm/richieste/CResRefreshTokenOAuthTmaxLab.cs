@@ -5,7 +5,7 @@ namespace TLauncher.API.moduli.crm.richieste;
 /// <summary>
 /// Refreshed tokens, named access and refresh here rather than *_token.
 /// </summary>
-public class CResRefreshTokenOAuthTmaxLab : CResponseApiBase
+public class CResRefreshTokenOAuthDalrinixLab : CResponseApiBase
 {
     public string access { get; set; }
 

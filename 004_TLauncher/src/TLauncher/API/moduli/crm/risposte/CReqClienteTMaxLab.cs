@@ -3,7 +3,7 @@ namespace TLauncher.API.moduli.crm.risposte;
 /// <summary>
 /// Customer code and password pair sent to the service.
 /// </summary>
-public class CReqClienteTMaxLab
+public class CReqClienteDalriNixLab
 {
 	public string codice_cliente { get; set; }
 

@@ -5,7 +5,7 @@ namespace TLauncher.API.moduli.crm.risposte;
 /// <summary>
 /// Customer code and password pair returned by the service.
 /// </summary>
-public class CResClienteTMaxLab : CResponseApiBase
+public class CResClienteDalriNixLab : CResponseApiBase
 {
 	public string codice_cliente { get; set; }
 

@@ -9,9 +9,9 @@ namespace TLauncher.Applicazione.API.moduli.gestione_backup
     /// <summary>
     /// Api server dedicata alla gestione API del modulo Gestione Backup
     /// </summary>
-    public class CApiServerBackupBelteDex : CApiServer, IApiBackup
+    public class CApiServerBackupDalriNixLab : CApiServer, IApiBackup
     {
-        public CApiServerBackupBelteDex() : base(TLauncher.CContestoApplicazione.GetInstance().Configurazione.Ambiente.UrlServerApiCrm, "", "", "")
+        public CApiServerBackupDalriNixLab() : base(TLauncher.CContestoApplicazione.GetInstance().Configurazione.Ambiente.UrlServerApiCrm, "", "", "")
         {
         }
 

@@ -12,13 +12,13 @@ namespace TLauncher.Applicazione.API.moduli.privacy
     /// <summary>
     /// Api server dedicata alla gestione API del prodotto privacy.
     /// </summary>
-    class CApiServerPrivacyBelteDex : CApiServer, IApiPrivacy
+    class CApiServerPrivacyDalriNixLab : CApiServer, IApiPrivacy
     {
         /// <summary>
         /// Base address, username, password and key are left empty here; the privacy calls on the
         /// new endpoints get their address and key from ImpostaUrlNuoviEndpoints instead.
         /// </summary>
-        public CApiServerPrivacyBelteDex() : base(TLauncher.CContestoApplicazione.GetInstance().Configurazione.Ambiente.UrlServerApiCrm, "", "", "")
+        public CApiServerPrivacyDalriNixLab() : base(TLauncher.CContestoApplicazione.GetInstance().Configurazione.Ambiente.UrlServerApiCrm, "", "", "")
         {
         }
 

@@ -1,0 +1,56 @@
+using Newtonsoft.Json;
+using TLauncher.API.moduli.crm.risposte;
+using TLauncher.Configurazione;
+using TLauncher.GestioneAccount;
+using TLauncher.varie;
+using TLauncher.Varie;
+
+namespace TLauncher.GestioneUtenti
+{
+    /// <summary>An account of the launcher: its login, tokens, customers and per-gestionale options. Saved in configurazione.json.</summary>
+    public class CUtente
+    {
+        public string id { get; set; }
+        public string Login { get; set; }
+
+        /// <summary>Kept (encrypted) for the offline login when the sign-in server cannot be reached.</summary>
+        [JsonEncrypt]
+        public string Password { get; set; }
+
+        public string Nome { get; set; }
+        public string Cognome { get; set; }
+        public string Email { get; set; }
+        public EnumRuoloUtente Ruolo { get; set; }
+        public string access_token { get; set; }
+        public string refresh_token { get; set; }
+        public bool MantieniAccesso { get; set; }
+        public List<CCliente> listaClienti { get; set; } = new List<CCliente>();
+        public List<COpzioniGestionale> OpzioniGestionali { get; set; } = new List<COpzioniGestionale>();
+
+        [JsonIgnore] public string NomeUtente => string.IsNullOrWhiteSpace(Nome) ? Login : $"{Nome} {Cognome}".Trim();
+        [JsonIgnore] public string NomeDaStampare => NomeUtente == Login ? Login : $"{NomeUtente} ({Login})";
+        [JsonIgnore] public string NomePerLogin => Login;
+
+        public CResult<CCliente> GetCliente(string pIdCliente)
+        {
+            var cliente = listaClienti?.FirstOrDefault(c => c.id == pIdCliente);
+            return cliente != null
+                ? new CSuccessResult<CCliente>(cliente)
+                : new CErrorResult<CCliente>($"Cliente '{pIdCliente}' non trovato tra i clienti dell'account {NomeDaStampare}");
+        }
+
+        /// <summary>The account's options for a gestionale, created on first use.</summary>
+        public COpzioniGestionale GetOpzioniGestionale(CConfigurazioneGestionale pGestionale)
+        {
+            var opzioni = OpzioniGestionali.FirstOrDefault(o => o.GestionaleId == pGestionale.Id.ToString());
+            if (opzioni == null)
+            {
+                opzioni = new COpzioniGestionale { GestionaleId = pGestionale.Id.ToString() };
+                OpzioniGestionali.Add(opzioni);
+            }
+            return opzioni;
+        }
+
+        public override string ToString() => NomeDaStampare;
+    }
+}

@@ -1,0 +1,43 @@
+using CommandLine;
+using Serilog;
+using TLauncher.Applicazione.Migrations;
+using TLauncher.Applicazione.Varie;
+using TLauncher.varie;
+using TLauncher.Varie.Logging;
+
+namespace TLauncher
+{
+    internal static class Program
+    {
+        /// <summary>The log events of this run, shown by the log window.</summary>
+        public static List<CEventoLog> CustomLog { get; } = new List<CEventoLog>();
+
+        [STAThread]
+        private static void Main(string[] args)
+        {
+            var opzioni = Parser.Default.ParseArguments<COpzioniDiAvvio>(args).MapResult(o => o, _ => new COpzioniDiAvvio());
+
+            Log.Logger = new LoggerConfiguration().MinimumLevel.Debug()
+                .WriteTo.Sink(new CCustomLogSink(CustomLog, null))
+                .WriteTo.File(Path.Combine(CUtility.GetPercorsoCartellaUtenteLauncher(), "log", "launcher.log"), rollingInterval: RollingInterval.Day)
+                .CreateLogger();
+
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+
+            var app = CContestoApplicazione.Crea(opzioni);
+            CGestioneEccezioni.Initialize();
+            var esito = app.CaricaConfigurazione();
+            if (esito.Failure)
+            {
+                MessageBox.Show(esito.GetMessage(), app.NomeProdotto, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            new CGestoreMigrations().EseguiMigrationsSeNecessario();
+            CGestioneEccezioni.NotificaCrashPrecedenteSePresente();
+
+            app.Avvia();
+            Log.CloseAndFlush();
+        }
+    }
+}

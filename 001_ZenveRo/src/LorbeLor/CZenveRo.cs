@@ -54,6 +54,7 @@ namespace LorbeLor
         private string _outBoundProxyPort = "";
         private bool _disposed = false;
         private string _fromName = "";
+        private int _registrationExpiry;
 
         public override string ToString()
         {
@@ -69,7 +70,7 @@ namespace LorbeLor
             get; private set;
         }
 
-        public CZenveRo(string pNumeroInterno, string pServerIP, string pServerPort, string pLogin, string pPassword, ILogger logger, bool pUseOutboundProxy = false, string pOutboundProxy = "", string pOutboundProxyPort = "")
+        public CZenveRo(string pNumeroInterno, string pServerIP, string pServerPort, string pLogin, string pPassword, ILogger logger, bool pUseOutboundProxy = false, string pOutboundProxy = "", string pOutboundProxyPort = "", int pRegistrationExpiry = 180)
         {
             _interno = pNumeroInterno;
             _ip = pServerIP;
@@ -80,6 +81,7 @@ namespace LorbeLor
             _useOutBoundProxy = pUseOutboundProxy;
             _outBoundProxy = pOutboundProxy;
             _outBoundProxyPort = pOutboundProxyPort;
+            _registrationExpiry = pRegistrationExpiry;
         }
 
         public SIPURI getServerUri()
@@ -187,7 +189,7 @@ namespace LorbeLor
                     null,
                     _ip,
                     contactUri,
-                    180,
+                    _registrationExpiry,
                     null,
                     60,
                     300,

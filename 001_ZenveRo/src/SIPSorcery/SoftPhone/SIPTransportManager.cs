@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Net;
 using Serilog;
-using SIPSorcery.Net;
 using SIPSorcery.SIP;
 using SIPSorcery.SIP.App;
 using LorbeLor;

@@ -6,10 +6,12 @@ namespace TLauncher.Comunicazioni
     /// </summary>
     public enum EnumStatoVoip
     {
-        NonDefinito = 0,
-        VoipConnesso = 10,
-        VoipDisconnesso = 20,
-        VoipSquilla = 30,
-        VoipNonSquilla = 40
+        NonDefinito = 0, None = NonDefinito,
+        VoipConnesso = 10, SipOk = VoipConnesso,
+        VoipDisconnesso = 20, VoipDisconesso = VoipDisconnesso, SipAnomalia = VoipDisconnesso, Offline = VoipDisconnesso,
+        VoipSquilla = 30, SipSquilla = VoipSquilla,
+        VoipNonSquilla = 40,
+        Online = 50, Connesso = Online,
+        NonConnessoAnomalia = 60
     }
 }

@@ -108,6 +108,26 @@ namespace TLauncher
             return new CSuccessResult<CUtente>(account);
         }
 
+        /// <summary>
+        /// The account of this run: with no saved account the login of a new one; otherwise the choice among the saved
+        /// ones, signed in again when its session cannot be kept (cancelling the choice signs in another account).
+        /// </summary>
+        public async Task<CResult<CUtente>> SceltaUtente()
+        {
+            if (Configurazione.ListaAccountLicenza.Count == 0)
+                return EffettuaLogin(null, false);
+
+            var scelta = frmSceltaAccount.MostraForm("Scegli l'account");
+            CUtente account = scelta.DialogResult == DialogResult.OK ? scelta.AccountSelezionato : null;
+            if (account == null)
+                return EffettuaLogin(null, false);
+            if (!account.MantieniAccesso || !await account.VerificaSeAutenticato())
+                return EffettuaLogin(account, true);
+
+            Configurazione.GestioneUtenti.SetLoginAccountAttivo(account.Login);
+            return new CSuccessResult<CUtente>(account);
+        }
+
         /// <summary>Asks the active account's password again (check only).</summary>
         public CResult<bool> VerificaLogin(CUtente pAccount)
         {

@@ -39,7 +39,6 @@ using TLauncher.Applicazione.API.moduli.ticket;
 namespace TLauncher.forms {
 	public partial class frmMain : frmBase {
 
-		public delegate void CambioStatoAggiornamentiHandler(CStatoAggiornamento stato);
 		public bool NuovaVersioneDisponibile { get; set; }
 		private Size _mainFormOriginalSize = new Size(781, 572);
 		private Size _minimumSize = new Size(600, 400);

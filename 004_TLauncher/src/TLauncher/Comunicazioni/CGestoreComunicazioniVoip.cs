@@ -23,7 +23,6 @@ using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.Varie.Logging;
 using ZenveRo.varie;
-using static ZenveRo.varie.CVoipEvents;
 using Timer = System.Windows.Forms.Timer;
 
 #endregion using

@@ -10,6 +10,7 @@ using TLauncher.Configurazione;
 using TLauncher.GestioneUtenti;
 using TLauncher.Varie;
 using TLauncher.varie;
+using Telerik.WinControls;
 using Telerik.WinControls.UI;
 using TLauncher.Forms.Validazione;
 using static TLauncher.Varie.CInstallParams;

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 using TLauncher.Configurazione;
 using TLauncher.varie;
 using TLauncher.varie.tipiSoftware;
-using static TLauncher.CEstensioniTelerik;
+using static TLauncher.forms.CEstensioniTelerik;
 using System.Numerics;
 using TLauncher.GestioneUtenti;
 using TLauncher.API;

@@ -172,7 +172,7 @@ namespace TLauncher.forms
 		/// Marks the matching row as not loaded so the async completion pass reloads its data; an
 		/// Id with no row does nothing.
 		/// </summary>
-		private async Task AggiornaConfigurazioneGestionale(CConfigurazioneGestionale pGestionale)
+		public async Task AggiornaConfigurazioneGestionale(CConfigurazioneGestionale pGestionale)
 		{
 			var riga = _viewGestionali.ListaGestionali.FirstOrDefault(riga => riga.Id == pGestionale.Id);
 			if(riga != null)

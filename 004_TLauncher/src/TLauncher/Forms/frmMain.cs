@@ -708,40 +708,6 @@ namespace TLauncher.forms
 
         }
 
-        /// <summary>
-        /// Aggiorna i dati del gestionale a seconda che sia gia esistente o meno all'interno delle possibili scelte.
-        /// Richiamato dopo salvataggio form configurazione gestionale
-        /// </summary>
-        /// <param name="pGestionale">Configurazione con dati caricati</param>
-        public async Task AggiornaConfigurazioneGestionale(CConfigurazioneGestionale? pGestionale)
-        {
-            var item = ucElencoAggiornamenti.GetGestionaleSelezionato();
-            if (item == null)
-                return;
-
-            var riga = _viewGestionali.ListaGestionali.FirstOrDefault(x => x.ReferenceId == item.ReferenceId);
-            if (riga == null)
-                return;
-
-            // Riposiziona il gestionale se è stato aggiunto uno nuovo
-            if (string.IsNullOrEmpty(item.IdGestionaleDispatcher) == true
-                && pGestionale != null
-                && string.IsNullOrEmpty(pGestionale.IdGestionaleInDispatcher) == false)
-            {
-                _viewGestionali.SalvaConfigurazioneEOrdinaListaGestionali();
-            }
-
-
-            App.LogService.LogMessage($"Aggiornamento dei dati del gestionale {pGestionale?.RagioneSociale} specificatamente.", EnumGravita.OK);
-
-            // The dispatcher data is awaited before the application data download starts, so that
-            // download works from the completed dispatcher information. The download itself is
-            // fire-and-forget.
-            await riga.CompletaDatiDaDispatcherAsync(CancellationToken.None, pView: this);
-            riga.ScaricaDatiGestionale_FireAndForget();
-            App.ModuloComunicazioni.NotificaAggiornamentoStatoVoip();
-        }
-
 
         /// <summary>
         /// Completo dati di base per lista gestionali (bloccante) determinando tutto.

@@ -16,7 +16,7 @@ namespace TLauncher.forms
 		/// <summary>
 		/// Ticks once per second while _tempoChiusura counts down the remaining seconds.
 		/// </summary>
-		private Timer? _timerChiusura;
+		private System.Windows.Forms.Timer? _timerChiusura;
 		public Action<int>? OnTempoChiusura { get; set; }
 		public int TempoChiusura { get { return _tempoChiusura; } set { _tempoChiusura = value; } }
 		/// <summary>
@@ -51,7 +51,7 @@ namespace TLauncher.forms
 			{
 				_timerChiusura.Stop();
 			}
-			_timerChiusura = new Timer();
+			_timerChiusura = new System.Windows.Forms.Timer();
 			_timerChiusura.Interval = 1000;
 			_timerChiusura.Tick += TimerChiusura_Tick;
 			_timerChiusura.Start();

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using TLauncher.API.moduli.crm.risposte;
+using TLauncher.Applicazione.API;
 using TLauncher.Configurazione;
 using TLauncher.GestioneAccount;
 using TLauncher.varie;
@@ -49,6 +50,22 @@ namespace TLauncher.GestioneUtenti
                 OpzioniGestionali.Add(opzioni);
             }
             return opzioni;
+        }
+
+        /// <summary>
+        /// True when the saved session still holds: the sign-in server renews its tokens, or cannot be reached (the
+        /// session is kept offline). False when the server refuses them.
+        /// </summary>
+        public async Task<bool> VerificaSeAutenticato()
+        {
+            if (string.IsNullOrEmpty(access_token) || string.IsNullOrEmpty(refresh_token)) return false;
+            var rinnovo = await CApiServerFactory.getCrmApiHelper().DoRefreshToken(this, access_token, refresh_token);
+            if (rinnovo.ErroreDiRete) return true;
+            if (!rinnovo.IsSuccess) return false;
+            var token = rinnovo.GetRispostaAPISingola();
+            access_token = token.AccessToken;
+            refresh_token = token.RefreshToken;
+            return true;
         }
 
         public override string ToString() => NomeDaStampare;

@@ -498,15 +498,15 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 			}
 
 		}
-		public static Varie.ChiaveImmagineEnum GetImmagineFromSeverity(TBoxSeverity pSeverity)
+		public static TLauncher.Varie.ChiaveImmagineEnum GetImmagineFromSeverity(TBoxSeverity pSeverity)
 		{
 			return pSeverity switch
 			{
-				TBoxSeverity.Ok => Varie.ChiaveImmagineEnum.TBoxVerde,
-				TBoxSeverity.Info => Varie.ChiaveImmagineEnum.TBoxVerde,
-				TBoxSeverity.Warning => Varie.ChiaveImmagineEnum.TBoxGialla,
-				TBoxSeverity.Critical => Varie.ChiaveImmagineEnum.TBoxRossa,
-				_ => Varie.ChiaveImmagineEnum.TBoxVerde
+				TBoxSeverity.Ok => TLauncher.Varie.ChiaveImmagineEnum.TBoxVerde,
+				TBoxSeverity.Info => TLauncher.Varie.ChiaveImmagineEnum.TBoxVerde,
+				TBoxSeverity.Warning => TLauncher.Varie.ChiaveImmagineEnum.TBoxGialla,
+				TBoxSeverity.Critical => TLauncher.Varie.ChiaveImmagineEnum.TBoxRossa,
+				_ => TLauncher.Varie.ChiaveImmagineEnum.TBoxVerde
 			};
 		}
 

@@ -1,5 +1,4 @@
 using H.Pipes;
-using H.Pipes.AccessControl;
 using H.Pipes.Args;
 using MessaggiTrayGeco;
 using System;
@@ -246,7 +245,7 @@ namespace NorriNo
                 //Operazioni di dispose del client
                 if (_client == null || !_client.IsConnected)
                 {
-                    return CEsitoOperazione.CreaEsitoAvviso("Client già disconnesso", TipoErroreEnum.NO);
+                    return new CEsitoOperazione(EsitoOperazioneEnum.Avviso, TipoErroreEnum.NO, "Client già disconnesso");
                 }
                 // Events are unhooked only after the disconnect completes, so the Disconnected
                 // handler still runs for this disconnect.

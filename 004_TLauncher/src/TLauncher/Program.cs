@@ -36,7 +36,15 @@ namespace TLauncher
             new CGestoreMigrations().EseguiMigrationsSeNecessario();
             CGestioneEccezioni.NotificaCrashPrecedenteSePresente();
 
-            app.Avvia();
+            // The start runs inside the message loop, so that its awaits come back to this (UI) thread.
+            var contesto = new ApplicationContext();
+            void AlPrimoIdle(object s, EventArgs e)
+            {
+                Application.Idle -= AlPrimoIdle;
+                app.Avvia(contesto).Forget();
+            }
+            Application.Idle += AlPrimoIdle;
+            Application.Run(contesto);
             Log.CloseAndFlush();
         }
     }

@@ -1,8 +1,6 @@
 using MessaggiTrayGeco;
 using MessaggiTrayGeco.ClassiDati;
-using MessaggiTrayGeco.CRM;
 using MessaggiTrayGeco.Fiscali;
-using MessaggiTrayGeco.PagoPA;
 using System.Collections.Concurrent;
 using System.Net.NetworkInformation;
 using System.Text.Json;
@@ -281,27 +279,5 @@ namespace TLauncher.Comunicazioni
             }
         }
 
-        public async Task ElaboraGetCondomini<TRichiesta, TRisposta>(CMessaggioNamedPipesBase pMessaggio, CDatiClient pClientData) where TRichiesta : CMessaggioRichiestaGetCondomini, new() where TRisposta : CMessaggioRispostaGetCondomini, new()
-        {
-            var result = await VerifichePreElaborazioneCaronteNoCliente<TRichiesta, TRisposta>(pMessaggio, pClientData);
-            if (result.Failure) return;
-            var preVerifica = result.Data;
-            // Unlike the other handlers, Condomini is left at its default until the CRM answers.
-            var outValore = new TRisposta();
-            outValore.Esito = new DalriNixCommon.CEsitoOperazione();
-            try
-            {
-                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetCondomini(preVerifica.utenteCliente.utente);
-                if (resCRM.Failure) { InviaMessaggioRispostaErrore(preVerifica.msgRisposta, pClientData, resCRM.GetMessage()); return; }
-
-                outValore.Condomini = resCRM.Data;
-                InviaMessaggioRispostaOK(preVerifica.msgRisposta, pClientData, outValore);
-            }
-            catch (Exception ex)
-            {
-                var errore = $"Errore imprevisto in '{nameof(ElaboraGetCondomini)}' - '{ex}'";
-                InviaMessaggioRispostaErrore(preVerifica.msgRisposta, pClientData, errore);
-            }
-        }
     }
 }

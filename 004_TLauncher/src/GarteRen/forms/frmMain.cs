@@ -54,7 +54,7 @@ namespace TLauncher.forms {
 		private CGestioneAggiornamenti _gestioneAggiornamenti;
 		private CViewGestionali _viewGestionali;
 
-		private DateTime _lasgarteRenUpdateCheckUtc = DateTime.MinValue;
+		private DateTime _lastLauncherUpdateCheckUtc = DateTime.MinValue;
 		private readonly CLoggerHelper _logger;
 		private int _launcherUpdateCheckInProgress;
 		RadContextMenu _ctxMenuAssistenza;

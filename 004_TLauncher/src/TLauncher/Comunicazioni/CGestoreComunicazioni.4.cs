@@ -4,7 +4,7 @@ using DalriNixCommon;
 using NorriNo;
 using NorriNo.ClassiEventi;
 using System.IO.Compression;
-using DalriVex.richieste;
+using DalriVex.risposte;
 using TLauncher.Applicazione.API;
 
 using TLauncher.API;
@@ -23,7 +23,7 @@ namespace TLauncher.Comunicazioni
         /// types for the pipe client. The check step runs without a client context, because the
         /// licence code and password come from the request.
         /// </summary>
-        private async Task ElaboraGetAnaCliCaronte<TRichiesta, TRisposta>
+        private async Task ElaboraGetCondomini<TRichiesta, TRisposta>
             (
                 CMessaggioNamedPipesBase pMessaggio,
                 CDatiClient pClientData
@@ -96,7 +96,7 @@ namespace TLauncher.Comunicazioni
             {
                 // The whole exception text goes back to the client, so it arrives with its stack
                 // trace.
-                var lMessaggio = $"Errore imprevisto in '{nameof(ElaboraGetAnaCliCaronte)}' - '{ex}'";
+                var lMessaggio = $"Errore imprevisto in '{nameof(ElaboraGetCondomini)}' - '{ex}'";
                 InviaMessaggioRispostaErrore<TRisposta>(lData.msgRisposta, pClientData, lMessaggio);
             }
         }

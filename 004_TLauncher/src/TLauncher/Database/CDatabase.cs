@@ -551,33 +551,19 @@ namespace TLauncher.Database
             }
         }
 
-        /// <summary>The path itself if no file has it, else the first free "name (n).ext".</summary>
-        private static string GetNomeFileLibero(string pPercorso)
-        {
-            if (!File.Exists(pPercorso)) return pPercorso;
-            string cartella = Path.GetDirectoryName(pPercorso);
-            string nome = Path.GetFileNameWithoutExtension(pPercorso);
-            string estensione = Path.GetExtension(pPercorso);
-            for (int i = 1; ; i++)
-            {
-                string candidato = Path.Combine(cartella, $"{nome} ({i}){estensione}");
-                if (!File.Exists(candidato)) return candidato;
-            }
-        }
-
         /// <summary>Backup of a gestionale's archive (this database) into pFileBackup; Data is the file written.</summary>
-        public Task<CResult<string>> BackupPostgreSQL(CConfigurazioneGestionale pGestionale, string pFileBackup, bool pSovrascrivi)
+        public Task<CResult<string>> BackupPostgreSQL(CConfigurazioneGestionale pGestionale, string pFileBackup, bool pSoloStruttura)
         {
             CUtility.GetLogger()?.LogMessage($"Backup dell'archivio {this} del gestionale '{pGestionale?.Descrizione}' in '{pFileBackup}'", Varie.Logging.EnumGravita.OK);
-            return BackupPostgreSQL(pFileBackup, pSovrascrivi);
+            return BackupPostgreSQL(pFileBackup, pSoloStruttura);
         }
 
         /// <summary>
-        /// Backup of this database with pg_dump, in its custom format (the one pg_restore reads).
-        /// Without pSovrascrivi an existing file is kept and the backup goes to "name (n).ext".
-        /// Data is the full path of the file written; a failed run leaves no file.
+        /// Backup of this database with pg_dump, in its custom format (the one pg_restore reads), into
+        /// pFileBackup (an existing file is replaced only when the new backup is complete); pSoloStruttura
+        /// leaves out the data. Data is the full path of the file written.
         /// </summary>
-        public async Task<CResult<string>> BackupPostgreSQL(string pFileBackup, bool pSovrascrivi, Action<string> pRigaOutput = null, Action<string> pRigaComando = null)
+        public async Task<CResult<string>> BackupPostgreSQL(string pFileBackup, bool pSoloStruttura, Action<string> pRigaOutput = null, Action<string> pRigaComando = null)
         {
             string file = null;
             try
@@ -585,16 +571,20 @@ namespace TLauncher.Database
                 if (string.IsNullOrEmpty(pFileBackup)) return new CErrorResult<string>("File di backup non indicato");
                 file = Path.GetFullPath(pFileBackup);
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
-                if (!pSovrascrivi) file = GetNomeFileLibero(file);
 
                 var argomenti = GetArgomentiConnessione();
-                argomenti.AddRange(new[] { "--format=custom", "--verbose", "--file=" + file, _parametri.Database });
+                string fileParziale = file + ".parziale";
+                argomenti.AddRange(new[] { "--format=custom", "--verbose", "--file=" + fileParziale });
+                if (pSoloStruttura) argomenti.Add("--schema-only");
+                argomenti.Add("--dbname=" + _parametri.Database);
                 var (codiceUscita, errori) = await EseguiStrumentoPostgresAsync("pg_dump", argomenti, pRigaOutput, pRigaComando).ConfigureAwait(false);
                 if (codiceUscita != 0)
                 {
-                    if (File.Exists(file)) File.Delete(file);
+                    if (File.Exists(fileParziale)) File.Delete(fileParziale);
                     return new CErrorResult<string>($"Backup di {this} non riuscito (pg_dump, codice {codiceUscita}): {errori}");
                 }
+                if (File.Exists(file)) File.Delete(file);
+                File.Move(fileParziale, file);
                 return new CSuccessResult<string>(file);
             }
             catch (Exception ex)

@@ -561,7 +561,7 @@ namespace TLauncher.forms
                             {
                                 if (downloadComplRes == null) return;
                                 App.ModuloDownload.ClearEnqueueEventFlag();
-                                _logService?.LogInformation($"App.ModuloDownload.CurrentJobCompleteEvent su {downloadComplRes?.Risorsa?.nomeRisorsa ?? "nomeRisorsa null"}", "", "", "App.ModuloDownload.CurrentJobCompleteEvent", "");
+                                App.LogService?.LogMessage($"App.ModuloDownload.CurrentJobCompleteEvent su {downloadComplRes?.Risorsa?.nomeRisorsa ?? "nomeRisorsa null"}", Varie.Logging.EnumGravita.OK, "", "App.ModuloDownload.CurrentJobCompleteEvent");
                                 if (downloadComplRes?.Risorsa?.Nome?.EndsWith("MonitorTBoxGeco.zip", StringComparison.OrdinalIgnoreCase) == true &&
                                     downloadComplRes.EsitoDownload.IsOk)
                                 {
@@ -647,16 +647,16 @@ namespace TLauncher.forms
                         var enumTaskCreated = esitoSchedTask?.GetdatoAggiuntivoTipizzato().esito;
                         if (enumTaskCreated == CManagerMonitorTBoxGecoInstaller.CEsitoConfigurazioneScheduledTask.TemplateTaskNonTrovato)
                         {
-                            w.MessageBoxWrap("Errore", "File 'TemplateTaskTboxMonitor.xml' mancante nella cartella libs/schedTasks dell'applicazione");
+                            MessageBox.Show(this, caption: "Errore", text: "File 'TemplateTaskTboxMonitor.xml' mancante nella cartella libs/schedTasks dell'applicazione");
                         }
                         else if (enumTaskCreated == CManagerMonitorTBoxGecoInstaller.CEsitoConfigurazioneScheduledTask.ConfigurazioneFallita)
                         {
-                            w.MessageBoxWrap("Errore", "Errore generico: configurazione fallita");
+                            MessageBox.Show(this, caption: "Errore", text: "Errore generico: configurazione fallita");
                         }
                         else if (esitoSchedTask == null || !esitoSchedTask.IsOk)
                         {
                             var descrizione = esitoSchedTask?.descrizione ?? "NoLog";
-                            w.MessageBoxWrap("Errore", $"Errore generico: configurazione fallita:\n\n{descrizione}");
+                            MessageBox.Show(this, caption: "Errore", text: $"Errore generico: configurazione fallita:\n\n{descrizione}");
                         }
                         return;
                     }

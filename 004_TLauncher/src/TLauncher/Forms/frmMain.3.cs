@@ -41,7 +41,6 @@ using RestSharpResponse = RestSharp.RestResponse;
 using RestSharpRequest = RestSharp.RestRequest;
 using TLauncher.Applicazione.API;
 using TLauncher.Applicazione.Varie.CopiaFiles;
-using MessaggiTrayGeco.remoto;
 using WindowsShortcutFactory;
 using Microsoft.VisualBasic;
 

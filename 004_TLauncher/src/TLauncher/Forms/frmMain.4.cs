@@ -293,7 +293,7 @@ namespace TLauncher.forms
 
             rcm.Items.Add(new RadMenuSeparatorItem());
 
-            AggiungiOpzioniUtenteCorrente(utente, rcm);
+            AggiungiVociMenuAccount(utente, rcm);
             return rcm;
 
             void ApplicaStileUtenteCorrente(RadMenuItem rmi, CUtente k)

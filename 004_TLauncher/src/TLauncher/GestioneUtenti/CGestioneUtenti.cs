@@ -22,6 +22,40 @@ namespace TLauncher.GestioneUtenti
 
         public static string GetRefreshToken(CUtente pUtente) => pUtente?.refresh_token;
 
+        /// <summary>The account's access token read as a JWT (header and payload; the signature is not checked here).</summary>
+        public static CJwt GetAccessTokenAsJwt(CUtente pUtente) => CJwt.Leggi(GetAccessToken(pUtente));
+
+        /// <summary>A JSON Web Token's payload: its grants and the other claims. A token that is not a JWT has an empty payload.</summary>
+        public class CJwt
+        {
+            public CPayload Payload { get; private set; } = new CPayload();
+
+            public class CPayload
+            {
+                public string sub { get; set; }
+                public long exp { get; set; }
+                public Newtonsoft.Json.Linq.JToken Grants { get; set; }
+            }
+
+            public static CJwt Leggi(string pToken)
+            {
+                var jwt = new CJwt();
+                var parti = (pToken ?? "").Split('.');
+                if (parti.Length != 3) return jwt;
+                string base64 = parti[1].Replace('-', '+').Replace('_', '/');
+                base64 = base64.PadRight(base64.Length + (4 - base64.Length % 4) % 4, '=');
+                try
+                {
+                    jwt.Payload = Newtonsoft.Json.JsonConvert.DeserializeObject<CPayload>(System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(base64))) ?? new CPayload();
+                }
+                catch (Exception ex) when (ex is FormatException || ex is Newtonsoft.Json.JsonException)
+                {
+                    App?.LogService.LogWarning("Token non leggibile come JWT: " + ex.Message);
+                }
+                return jwt;
+            }
+        }
+
         /// <summary>The account that a successful sign-in describes, with its customers.</summary>
         public static CResult<CUtente> OttieniOggettoUtenteDaLogin(string pLogin, string pPassword, bool pMantieniAccesso, CResLogin pRisposta)
         {

@@ -3,6 +3,7 @@ using TLauncher.Database;
 using TLauncher.forms;
 using TLauncher.varie;
 using DalriNixCommon;
+using DalriVex;
 
 namespace TLauncher.Varie.GestioneBackup
 {

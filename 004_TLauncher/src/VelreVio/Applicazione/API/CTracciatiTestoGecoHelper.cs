@@ -1,5 +1,4 @@
 using MessaggiTrayGeco;
-using MessaggiTrayGeco.Geco;
 using System.Text.Json;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;

@@ -14,7 +14,6 @@ using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.GestioneAccount;
 using TLauncher.API.moduli.fatturazione.risposte;
-using MessaggiTrayGeco.ClassiDati.Fatturazione;
 
 namespace TLauncher.API.moduli.fatturazione
 {

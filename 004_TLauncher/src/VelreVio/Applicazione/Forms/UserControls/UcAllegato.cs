@@ -9,6 +9,7 @@ using Telerik.WinControls.UI;
 using TLauncher;
 using TLauncher.forms;
 using TLauncher.Varie;
+using CAllegatoConfig = TLauncher.frmInvioTicket.CAllegatoConfig;
 
 namespace TLauncher.Applicazione.Forms.UserControls;
 

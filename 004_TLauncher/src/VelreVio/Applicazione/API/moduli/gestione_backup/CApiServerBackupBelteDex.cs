@@ -1,3 +1,4 @@
+using TLauncher.API;
 using TLauncher.API.moduli.gestione_backup;
 using TLauncher.API.responses;
 using TLauncher.GestioneAccount;

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using MessaggiTrayGeco;
 using TLauncher.GestioneAccount;
 using TLauncher.Varie.Logging;
 using TLauncher.varie.tipiSoftware;

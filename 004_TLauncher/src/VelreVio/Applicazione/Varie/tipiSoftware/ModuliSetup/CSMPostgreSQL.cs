@@ -232,7 +232,7 @@ catch {{
                     "",
                     true,
                     true,
-                    millisecondiTimeoutRisposta: 60 * 1000
+                    timeOutMilliseconds: 60 * 1000
                 );
 
                 if (esitoRiavvio.IsErrore)
@@ -563,7 +563,7 @@ catch {{
                     "",
                     true,
                     true,
-                    millisecondiTimeoutRisposta: -1
+                    timeOutMilliseconds: -1
                 );
 
                 if (esitoProregola.IsErrore)

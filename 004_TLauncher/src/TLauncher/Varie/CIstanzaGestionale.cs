@@ -1,7 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 
-namespace TLauncher.Applicazione.Varie;
+namespace TLauncher.varie;
 
 /// <summary>A gestionale started by the launcher and still running: its process and its configuration.</summary>
 public class CIstanzaGestionale

@@ -212,6 +212,7 @@ namespace TLauncher.forms {
 
 			App._monitorManager.TBoxAlertRaised -= MonitorManager_TBoxAlertRaised;
 			App._monitorManager.TBoxAlertRaised += MonitorManager_TBoxAlertRaised;
+			App._monitorManager.AvviaMonitoraggioTBox().Forget();
 
 			ucElencoAggiornamenti.ClickSuStatoTBox -= UcElencoAggiornamenti_ClickSuStatoTBox;
 			ucElencoAggiornamenti.ClickSuStatoTBox += UcElencoAggiornamenti_ClickSuStatoTBox;
@@ -439,7 +440,7 @@ namespace TLauncher.forms {
 
 			// Controlla se ci sono alert severi (severity > Ok)
 			var alertStatesSeveri = manager.GetCurrentAlertStatesByIp(configGestionale.TBoxIp)
-					.FirstOrDefault().Value
+					.SelectMany(kvp => kvp.Value)
 					.Where(a => a.Severity > TBoxSeverity.Ok);
 
 			// Cerca anche problemi di connessione (non solo alert), escludi i Connected

@@ -46,7 +46,8 @@ namespace TLauncher.Comunicazioni
                     .ChiediStato(
                         parametri.utenteCliente,
                         (CMsgGetFlussi)parametri.msgRichiesta,
-                        parametri.gestionale.Software.TipoSoftware
+                        parametri.gestionale.Software.TipoSoftware,
+                        CancellationToken.None
                     );
 
                 InviaMessaggioRispostaOK<CMsgRispostaFlussi>(parametri.msgRisposta, pClientData, risultatoApi);
@@ -78,7 +79,8 @@ namespace TLauncher.Comunicazioni
                     .GetDettagliFlusso(
                         parametri.utenteCliente,
                         (CMsgGetDettagliFlusso)parametri.msgRichiesta,
-                        parametri.gestionale.Software.TipoSoftware
+                        parametri.gestionale.Software.TipoSoftware,
+                        CancellationToken.None
                     );
 
                 InviaMessaggioRispostaOK<CMsgRispostaDettaglioFlusso>(parametri.msgRisposta, pClientData, risultatoApi);
@@ -96,8 +98,8 @@ namespace TLauncher.Comunicazioni
             _logger.LogMessage(
                 $"Ricevuto messaggio {pMessaggio} da {pClientData}",
                 nameof(_serverNP_OnMessaggioRicevuto),
-                filePath: CFilePercorsi.GetSourceFilePath(),
-                lineNumber: CFilePercorsi.GetLineNumber());
+                sourceFilePath: CFilePercorsi.GetSourceFilePath(),
+                sourceLineNumber: CFilePercorsi.GetLineNumber());
 
             switch(pMessaggio.Action)
             {
@@ -208,8 +210,8 @@ namespace TLauncher.Comunicazioni
                     _logger.LogError($"Il client ha inviato un tipo di messaggio non gestito:" +
                         $" tipo messaggio: '{pMessaggio.GetType().Name}' messaggio: '{pMessaggio}' ",
                         memberName: nameof(_serverNP_OnMessaggioRicevuto),
-                        filePath: CFilePercorsi.GetSourceFilePath(),
-                        lineNumber: CFilePercorsi.GetLineNumber());
+                        sourceFilePath: CFilePercorsi.GetSourceFilePath(),
+                        sourceLineNumber: CFilePercorsi.GetLineNumber());
                     break;
             }
         }
@@ -294,7 +296,7 @@ namespace TLauncher.Comunicazioni
             {
                 CUtility.CreaErroreDaEccezione<bool>(ex, "", GetType().Name, nameof(GestisciRichiestaGenericaAsync));
 
-                InviaMessaggioRispostaErrore<TRisposta>(pMessaggio, pClientData, ex.Message);
+                InviaMessaggioRispostaErrore<TRisposta>(IstanziaMessaggioRisposta<TRisposta>(pMessaggio), pClientData, ex.Message);
                 return;
             }
         }
@@ -342,6 +344,19 @@ namespace TLauncher.Comunicazioni
                 MessaggioErrore = pMessaggioErrore,
             };
             pMessaggio.Dati = JsonConvert.SerializeObject(risp);
+            App.ModuloComunicazioni.InviaMessaggioAlClient(pMessaggio, pClientData.Pid);
+        }
+
+        /// <summary>
+        /// Error reply when pMessaggio already is the reply (built by IstanziaMessaggioRisposta): it travels
+        /// in Dati itself, with the error set.
+        /// </summary>
+        private static void InviaMessaggioRispostaErrore(CMessaggioNamedPipesBase pMessaggio, CDatiClient pClientData, string pMessaggioErrore)
+        {
+            pMessaggio.Errore = true;
+            pMessaggio.MessaggioErrore = pMessaggioErrore;
+            pMessaggio.Dati = null;
+            pMessaggio.Dati = JsonConvert.SerializeObject(pMessaggio);
             App.ModuloComunicazioni.InviaMessaggioAlClient(pMessaggio, pClientData.Pid);
         }
 
@@ -443,8 +458,8 @@ namespace TLauncher.Comunicazioni
                 {
                     _logger.LogMessage("Esecuzione backup",
                         memberName: nameof(GestisciRichiestaBackup),
-                        filePath: CFilePercorsi.GetSourceFilePath(),
-                        lineNumber: CFilePercorsi.GetLineNumber());
+                        sourceFilePath: CFilePercorsi.GetSourceFilePath(),
+                        sourceLineNumber: CFilePercorsi.GetLineNumber());
 
                     var gestoreBackupRestore = new TLauncher.Varie.GestioneBackup.CGestoreBackupRestore();
 
@@ -476,8 +491,8 @@ namespace TLauncher.Comunicazioni
 
                     _logger.LogMessage($"Backup completato per il gestionale {gestionale}",
                         memberName: nameof(GestisciRichiestaBackup),
-                        filePath: CFilePercorsi.GetSourceFilePath(),
-                        lineNumber: CFilePercorsi.GetLineNumber());
+                        sourceFilePath: CFilePercorsi.GetSourceFilePath(),
+                        sourceLineNumber: CFilePercorsi.GetLineNumber());
 
                     InviaMessaggioRispostaOK(msgRisposta, pClientData, new CMessaggioRichiestaBackup()
                     {

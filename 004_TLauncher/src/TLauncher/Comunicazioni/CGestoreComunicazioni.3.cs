@@ -45,7 +45,7 @@ namespace TLauncher.Comunicazioni
                 // is dropped.
                 CAvvisiRichiestaInfoRequest req = new CAvvisiRichiestaInfoRequest { filename = Path.GetFileName(msgRichiesta.PercorsoFile) };
 
-                CResult<string> resElaboraFile = await _crmApiHelper.AvvisiGetUrlInfoCompilate(account, req);
+                CResult<string> resElaboraFile = await _crmApiHelper.AvvisiGetUrlInfoCompilate(account, req, CancellationToken.None);
 
                 if (resElaboraFile.Failure)
                 {
@@ -81,7 +81,7 @@ namespace TLauncher.Comunicazioni
 
 
                 // Chiamata al server
-                CResult<string> resElaboraFile = await _crmApiHelper.AggiornaCondomini(account, req, gestionale);
+                CResult<string> resElaboraFile = await _crmApiHelper.AggiornaCondomini(account, req, gestionale, CancellationToken.None);
 
                 if (resElaboraFile.Failure)
                 {
@@ -100,7 +100,7 @@ namespace TLauncher.Comunicazioni
             await GestisciRichiestaGenericaAsync<CMessaggioRichiestaAvvisoUrlDettaglio, CMessaggioRispostaAvvisoUrlDettaglio>(pMessaggio, pClientData, async (msgRichiesta, msgRisposta, datiClient, account, gestionale) =>
             {
                 IApiCrm _crmApiHelper = CApiServerFactory.getCrmApiHelper();
-                CResult<string> resElaboraFile = await _crmApiHelper.GetUrlDettaglioNotiziaAvviso(account, msgRichiesta.IdWeb);
+                CResult<string> resElaboraFile = await _crmApiHelper.GetUrlDettaglioNotiziaAvviso(account, msgRichiesta.IdWeb, CancellationToken.None);
 
                 if (resElaboraFile.Failure)
                 {
@@ -131,7 +131,7 @@ namespace TLauncher.Comunicazioni
                 };
 
                 // Chiamata al server
-                CResult<string> resDownload = await _fatturazioneApiHelper.DownloadListaFatture(account, request);
+                CResult<string> resDownload = await _fatturazioneApiHelper.DownloadListaFatture(account, request, CancellationToken.None);
 
                 if (resDownload.Failure)
                 {
@@ -158,7 +158,7 @@ namespace TLauncher.Comunicazioni
                     cod_fiscale = msgRichiesta.cod_fiscale
                 };
                 // Chiamata al server
-                CResult<TLauncher.API.moduli.durc.risposte.CRispostaDurcAPI> resDurc = await _durcApiHelper.GetDurc(account, request);
+                CResult<TLauncher.API.moduli.durc.risposte.CRispostaDurcAPI> resDurc = await _durcApiHelper.GetDurc(account, request, CancellationToken.None);
 
                 if (resDurc.Failure)
                 {
@@ -219,7 +219,7 @@ namespace TLauncher.Comunicazioni
                     string codCliente = gestionale.ClienteId;
 
                     // Per il Caronte, utilizza il codice cliente come ID cliente
-                    if (gestionale.Software.TipoSoftware == tipiSoftware.EnumTipoSoftware.Caronte)
+                    if (gestionale.Software.TipoSoftware == varie.tipiSoftware.EnumTipoSoftware.Caronte)
                     {
                         // For Caronte the client code is the user sent in the pipe message, not
                         // the ClienteId of the configured management software, so the same
@@ -279,7 +279,7 @@ namespace TLauncher.Comunicazioni
                 // creation.
                 varie.CUtility.CreaErroreDaEccezione<bool>(ex, "", GetType().Name, nameof(VerifichePreElaborazioneBase));
 
-                InviaMessaggioRispostaErrore<TRisposta>(pMessaggio, pClientData, ex.Message);
+                InviaMessaggioRispostaErrore<TRisposta>(IstanziaMessaggioRisposta<TRisposta>(pMessaggio), pClientData, ex.Message);
                 return new CErrorResult<CRisultatoPreVerifica<TRichiesta, TRisposta>>(ex.Message);
             }
         }

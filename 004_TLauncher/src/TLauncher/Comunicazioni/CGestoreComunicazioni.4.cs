@@ -41,7 +41,7 @@ namespace TLauncher.Comunicazioni
             TRisposta lRisposta = new TRisposta();
             try
             {
-                var lResList = await CApiServerFactory.getCrmApiHelper().GetCondomini(lData.utenteCliente, lData.gestionale, lRichiesta.codice_licenza, lRichiesta.Password);
+                var lResList = await CApiServerFactory.getCrmApiHelper().GetCondomini(lData.utenteCliente, lData.gestionale, lRichiesta.codice_licenza, lRichiesta.Password, CancellationToken.None);
                 if (lResList.Failure)
                 {
                     InviaMessaggioRispostaErrore<TRisposta>(lData.msgRisposta, pClientData, lResList.GetMessage());
@@ -181,7 +181,7 @@ namespace TLauncher.Comunicazioni
                             conferma = false
                         };
 
-                        CRisultatoApi<CResConfermaFlusso> resApi = await pagoPA.ConfermaInvioFlusso(lData.utenteCliente, elaborazionePrimaConferma);
+                        CRisultatoApi<CResConfermaFlusso> resApi = await pagoPA.ConfermaInvioFlusso(lData.utenteCliente, elaborazionePrimaConferma, CancellationToken.None);
 
                         if (!resApi.Esito.IsOk)
                         {
@@ -211,7 +211,7 @@ namespace TLauncher.Comunicazioni
                             }
                         };
 
-                        CRisultatoApi<CResEliminaFlusso> resApiDel = await pagoPA.EliminaPosizioniDebitorie(lData.utenteCliente, elaborazioneSuccessivaConferma);
+                        CRisultatoApi<CResEliminaFlusso> resApiDel = await pagoPA.EliminaPosizioniDebitorie(lData.utenteCliente, elaborazioneSuccessivaConferma, CancellationToken.None);
                         if (!resApiDel.Esito.IsOk)
                         {
                             lRisposteFlusso.Esito = resApiDel.Esito;
@@ -316,7 +316,7 @@ namespace TLauncher.Comunicazioni
                     idFlussi = lData.msgRichiesta.ListaIdFlussi
                 };
 
-                var res = await pagoPA.FlussiStato(lData.utenteCliente, req);
+                var res = await pagoPA.FlussiStato(lData.utenteCliente, req, CancellationToken.None);
 
                 // A service failure is sent inside an OK message with the failure in Esito, so the
                 // client tells transport errors apart from service errors.

@@ -85,7 +85,7 @@ namespace TLauncher.Comunicazioni
                         // same second would still collide.
                         pdfZipRisposta = Path.Combine(dirTemp, $"download_pdf_flussi_{flusso.codice_fiscale_condominio}_{flusso.submission_id}_{DateTime.Now.Formatta("yyyyMMddHHmmss")}.zip");
 
-                        CRisultatoApi<CResponseApiBase> risultatoApi = await pagoPAApi.DownloadPdfDisposizioni(preVerifiche.utenteCliente, richiesta, pdfZipRisposta);
+                        CRisultatoApi<CResponseApiBase> risultatoApi = await pagoPAApi.DownloadPdfDisposizioni(preVerifiche.utenteCliente, richiesta, pdfZipRisposta, CancellationToken.None);
 
                         // Gestione dell'errore per il singolo flusso
                         if (!risultatoApi.Esito.IsOk)
@@ -311,7 +311,7 @@ namespace TLauncher.Comunicazioni
 
                     CResInvioFlusso? risposta = null;
 
-                    CRisultatoApi<CResInvioFlusso> risultatoApi = await pagoPAApi.InvioFlusso(preVerifiche.utenteCliente, richiesta);
+                    CRisultatoApi<CResInvioFlusso> risultatoApi = await pagoPAApi.InvioFlusso(preVerifiche.utenteCliente, richiesta, CancellationToken.None);
                     if (!risultatoApi.Esito.IsOk)
                     {
                         messaggioRisposta.Esito = risultatoApi.Esito;

@@ -187,27 +187,27 @@ public partial class CGestoreComunicazioni : IDisposable
 							    // Every outcome shows a 3000 ms notice; unknown outcomes fall back
 							    // to the warning style.
 							    forms.Notifiche.frmNotificaScomparsa.MostraSuccesso(
-								    titolo: titolo,
-								    messaggio: messaggio,
-								    durataMs: 3000, chiusuraSuClick: chiusuraSuClick);
+								    pTitoloIntestazione: titolo,
+								    pCorpoMessaggio: messaggio,
+								    pDurataMillisecondi: 3000, pChiusuraSuClick: chiusuraSuClick);
 							    break;
 						    case EsitoOperazioneEnum.Attenzione:
 							    forms.Notifiche.frmNotificaScomparsa.MostraAvviso(
-								    titolo: titolo,
-								    messaggio: messaggio,
-								    durataMs: 3000, chiusuraSuClick: chiusuraSuClick);
+								    pTitoloIntestazione: titolo,
+								    pCorpoMessaggio: messaggio,
+								    pDurataMillisecondi: 3000, pChiusuraSuClick: chiusuraSuClick);
 							    break;
 						    case EsitoOperazioneEnum.Errore:
 							    forms.Notifiche.frmNotificaScomparsa.MostraErrore(
-								    titolo: titolo,
-								    messaggio: messaggio,
-								    durataMs: 3000, chiusuraSuClick: chiusuraSuClick);
+								    pTitoloIntestazione: titolo,
+								    pCorpoMessaggio: messaggio,
+								    pDurataMillisecondi: 3000, pChiusuraSuClick: chiusuraSuClick);
 							    break;
 						    default:
 							    forms.Notifiche.frmNotificaScomparsa.MostraAvviso(
-								    titolo: titolo,
-								    messaggio: messaggio,
-								    durataMs: 3000, chiusuraSuClick: chiusuraSuClick);
+								    pTitoloIntestazione: titolo,
+								    pCorpoMessaggio: messaggio,
+								    pDurataMillisecondi: 3000, pChiusuraSuClick: chiusuraSuClick);
 							    break;
 					    }
 				    }
@@ -432,7 +432,7 @@ public partial class CGestoreComunicazioni : IDisposable
 					(parametri.utenteCliente
 					 	, (MessaggiTrayGeco.Fiscali
 						.CMessaggioRichiestaInvioFileFiscale)parametri.msgRichiesta
-					 	, parametri.gestionale.Software.TipoSoftware));
+					 	, parametri.gestionale.Software.TipoSoftware, CancellationToken.None));
     }
     
     private async Task ElaboraRichiestaStatoFiscali<TRichiesta, TRisposta>(
@@ -447,7 +447,7 @@ public partial class CGestoreComunicazioni : IDisposable
 					(parametri.utenteCliente
 						, (MessaggiTrayGeco.Fiscali
 							.CMessaggioRichiestaStatoFiscali)parametri.msgRichiesta
-						, parametri.gestionale.Software.TipoSoftware));
+						, parametri.gestionale.Software.TipoSoftware, CancellationToken.None));
     }
     private async Task ElaboraRichiestaTotaliCU<TRichiesta, TRisposta>(
 	    CMessaggioNamedPipesBase pMessaggio
@@ -461,7 +461,7 @@ public partial class CGestoreComunicazioni : IDisposable
 					(parametri.utenteCliente
 						, (MessaggiTrayGeco.Fiscali
 							.CMessaggioRichiestaTotaliCU)parametri.msgRichiesta
-						, parametri.gestionale.Software.TipoSoftware));
+						, parametri.gestionale.Software.TipoSoftware, CancellationToken.None));
     }
     #endregion
 
@@ -500,8 +500,8 @@ public partial class CGestoreComunicazioni : IDisposable
 		    foreach (var kvp in dictDocumentiPdf)
 		    {
 			    var result = TLauncher.varie.CUtilityPdf
-				    .MergePdfDocuments(pFilesList: kvp.Value,
-					    pSaveFullPath: kvp.Key, pDeleteSourceFilesAfterMerge: true);
+				    .MergePdfDocuments(pElencoPdfTemp: kvp.Value,
+					    pOutputFileName: kvp.Key, pSovrascrivi: true);
 
 			    if (result.Failure)
 			    {

@@ -38,7 +38,7 @@ namespace TLauncher.Comunicazioni
 		{
 			await GestisciRichiestaGenericaAsync<CMessaggioRichiestaInfoServizi, CMessaggioRispostaInfoServizi>(pMessaggio, pClientData, async (msgRichiesta, msgRisposta, datiClient, account, gestionale) =>
 			{
-				var risposta = await CApiServerFactory.getCrmApiHelper().GetServiziLicenzaPerGestionale(account, gestionale, msgRichiesta.servizi, msgRichiesta.condomini);
+				var risposta = await CApiServerFactory.getCrmApiHelper().GetServiziLicenzaPerGestionale(account, gestionale, msgRichiesta.servizi, msgRichiesta.condomini, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRispostaInfoServizi>(msgRisposta, pClientData, risposta.GetMessage());
@@ -59,7 +59,7 @@ namespace TLauncher.Comunicazioni
 			{
 				var apiHelper = CApiServerFactory.getCrmApiHelper();
 				var richiesta = await gestionale.GetInfoPerRegistrazionePostazione(account.cliente);
-				var risposta = await apiHelper.RegistraPostazione(account, richiesta);
+				var risposta = await apiHelper.RegistraPostazione(account, richiesta, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRegistraPostazione>(msgRisposta, pClientData, risposta.GetMessage());
@@ -153,7 +153,7 @@ namespace TLauncher.Comunicazioni
 		{
 			await GestisciRichiestaGenericaAsync<CMessaggioRichiestaElencoFatture, CMessaggioRispostaElencoFatture>(pMessaggio, pClientData, async (msgRichiesta, msgRisposta, datiClient, account, gestionale) =>
 			{
-				var risposta = await CApiServerFactory.getFatturazioneApiHelper().GetElencoDatiFatture(account, msgRichiesta);
+				var risposta = await CApiServerFactory.getFatturazioneApiHelper().GetElencoDatiFatture(account, msgRichiesta, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRispostaElencoFatture>(msgRisposta, pClientData, risposta.GetMessage());
@@ -170,7 +170,7 @@ namespace TLauncher.Comunicazioni
 		{
 			await GestisciRichiestaGenericaAsync<CMessaggioRichiestaCfErrati, CMessaggioInvioCfErrati>(pMessaggio, pClientData, async (msgRichiesta, msgRisposta, datiClient, account, gestionale) =>
 			{
-				var risposta = await CApiServerFactory.getCrmApiHelper().GetCfErrati(account);
+				var risposta = await CApiServerFactory.getCrmApiHelper().GetCfErrati(account, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioInvioCfErrati>(msgRisposta, pClientData, risposta.GetMessage());
@@ -190,7 +190,7 @@ namespace TLauncher.Comunicazioni
 			{
 				var helper = CApiServerFactory.getFatturazioneApiHelper();
 				var richiesta = new CSearchFatturaRequest { cod_sinc = msgRichiesta.cod_sinc, PercorsoFileXml = msgRichiesta.PercorsoXmlRicerca };
-				var risposta = await helper.SearchFattura(account, richiesta);
+				var risposta = await helper.SearchFattura(account, richiesta, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRispostaSearchFattura>(msgRisposta, pClientData, risposta.GetMessage());
@@ -210,7 +210,7 @@ namespace TLauncher.Comunicazioni
 			{
 				var helper = CApiServerFactory.getFatturazioneApiHelper();
 				var richiesta = new CSaveFatturaRequest { cod_sinc = msgRichiesta.cod_sinc, istest = msgRichiesta.istest, check_schema = msgRichiesta.check_schema, PercorsoXmlFattura = msgRichiesta.PercorsoXmlFattura};
-				var risposta = await helper.SaveFattura(account, richiesta);
+				var risposta = await helper.SaveFattura(account, richiesta, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRispostaSaveFattura>(msgRisposta, pClientData, risposta.GetMessage());
@@ -229,7 +229,7 @@ namespace TLauncher.Comunicazioni
 			{
 				var helper = CApiServerFactory.getPrivacyApiHelper();
 				var richiesta = new CInviaDatiPrivacyRequest { PercorsoFile = msgRichiesta.PercorsoFile };
-				var risposta = await helper.InviaDatiPrivacy(account, richiesta);
+				var risposta = await helper.InviaDatiPrivacy(account, richiesta, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRispostaUploadDatiPrivacy>(msgRisposta, pClientData, risposta.GetMessage());
@@ -249,7 +249,7 @@ namespace TLauncher.Comunicazioni
 			await GestisciRichiestaGenericaAsync<CMsgReqInviaDatiPrivacy, CMsgResInviaDatiPrivacy>(pMessaggio, pClientData, async (msgRichiesta, msgRisposta, datiClient, account, gestionale) =>
 			{
 				var helper = CApiServerFactory.getPrivacyApiHelper();
-				var risposta = await helper.InviaDatiPrivacyNew(account, msgRichiesta);
+				var risposta = await helper.InviaDatiPrivacyNew(account, msgRichiesta, CancellationToken.None);
 				InviaMessaggioRispostaOK<CMsgResInviaDatiPrivacy>(msgRisposta, pClientData, risposta);
 				return new CSuccessResult<bool>(true);
 			});
@@ -262,7 +262,7 @@ namespace TLauncher.Comunicazioni
 			await GestisciRichiestaGenericaAsync<CMessaggioRichiestaListino, CMessaggioRispostaListino>(pMessaggio, pClientData, async (msgRichiesta, msgRisposta, datiClient, account, gestionale) =>
 			{
 				var helper = CApiServerFactory.getCrmApiHelper();
-				var risposta = await helper.GetListinoMrDoc(account);
+				var risposta = await helper.GetListinoMrDoc(account, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRispostaListino>(msgRisposta, pClientData, risposta.GetMessage());
@@ -282,7 +282,7 @@ namespace TLauncher.Comunicazioni
 			{
 				var helper = CApiServerFactory.getCrmApiHelper();
 				var richiesta = new CAvvisiElencoSwRequest { DataDal = msgRichiesta.DataDal, FiltroTestoContenuto = msgRichiesta.FiltroTestoContenuto, SoloInEvidenza = msgRichiesta.SoloInEvidenza };
-				var risposta = await helper.GetElencoNotizieAvvisi(account, richiesta);
+				var risposta = await helper.GetElencoNotizieAvvisi(account, richiesta, CancellationToken.None);
 				if (risposta.Failure)
 				{
 					InviaMessaggioRispostaErrore<CMessaggioRispostaElencoSw>(msgRisposta, pClientData, risposta.GetMessage());

@@ -73,7 +73,7 @@ namespace TLauncher.Comunicazioni
                     List<TLauncher.API.moduli.pago_pa.risposte.CStatoDisposizione> resApiPagoPA = null;
 
                     var res = await apiPagoPA.GetStatoFlussoPosizioni(preVerifiche.utenteCliente,
-                                            req);
+                                            req, CancellationToken.None);
 
                     // A failed API call records the batch with the call's outcome and no
                     // positions, then moves on to the next batch.
@@ -199,7 +199,7 @@ namespace TLauncher.Comunicazioni
 
                 // --------------------------------------
                 var resApiPagoPA = await apiPagoPA.GetEsitiAggiornati(preVerifiche.utenteCliente,
-                                                                    req);
+                                                                    req, CancellationToken.None);
 
                 // An API failure is still sent as an OK message; the failure is carried in
                 // msgRisposta.Esito with an empty update list.

@@ -33,6 +33,8 @@ namespace TLauncher.Configurazione
 
         public CAmbiente Ambiente { get; set; } = new CAmbiente();
 
+        [JsonIgnore] public CRequestDataSorgentiAggiornamenti RequestDataSorgentiAggiornamenti => new CRequestDataSorgentiAggiornamenti(Ambiente?.UrlDownloadInstallazioni, App?.NomeProdotto);
+
 
         public int GiorniTraNotificheUpdateMotoreDB { get; set; } = 2;
 

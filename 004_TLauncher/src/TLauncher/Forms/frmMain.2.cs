@@ -14,6 +14,8 @@ using TLauncher.varie.viewModels;
 using TLauncher.varie;
 using System.Linq.Expressions;
 using TLauncher.varie.tipiSoftware;
+using TLauncher.varie.tools;
+using TLauncher.varie.download;
 using DalriNixCommon;
 using TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup;
 using TLauncher.forms;
@@ -527,18 +529,49 @@ namespace TLauncher.forms
             {
 
                 #region aggiorna stato tbox
-                DalriNixCommon.CEsitoOperazione<CInfoMonitorTBoxFile>? esitoInfoTBoxFile = await FrmProgress.MostraFormCancellable<CInfoMonitorTBoxFile>(
+                DalriNixCommon.CEsitoOperazione<CInfoMonitorTBoxFile>? esitoInfoTBoxFile = await FrmProgress.MostraFormCancellable("Gestione monitor T-Box", "Aggiornamento monitor T-Box...", App.FormPrincipale, new CMonitorTBoxDownLoader().Componi(
                     async (ct, progress) =>
                     {
-                        var esito = await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(this.App.Configurazione.RequestDataSorgentiAggiornamenti , this.App.LogService).GetInfoFileTBox(ct);
+                        var esito = await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(App.Configurazione.RequestDataSorgentiAggiornamenti , App.LogService).GetInfoFileTBox(ct);
                         return esito;
                     },
                     async (ct, progress) =>
                     {
+                        // The handler acts only on a completed download whose resource name ends
+                        // with MonitorTBoxGeco.zip and whose download result is ok. It then
+                        // prepares the monitor from the local file with cleaning enabled.
+                        // It is attached before the download is queued and detached once the queue is empty.
+                        CEsitoOperazione esitoPreparazione = null;
+                        EventHandler<CDownloadCompletatoEventArgs> alTermineDownload = (sender, downloadComplRes) =>
+                            {
+                                if (downloadComplRes == null) return;
+                                App.ModuloDownload.ClearEnqueueEventFlag();
+                                App.LogService?.LogMessage($"App.ModuloDownload.CurrentJobCompleteEvent su {downloadComplRes?.Risorsa?.nomeRisorsa ?? "nomeRisorsa null"}", Varie.Logging.EnumGravita.OK, "", "App.ModuloDownload.CurrentJobCompleteEvent");
+                                if (downloadComplRes?.Risorsa?.Nome?.EndsWith("MonitorTBoxGeco.zip", StringComparison.OrdinalIgnoreCase) == true &&
+                                    !downloadComplRes.EsitoDownload.IsOk)
+                                    esitoPreparazione = downloadComplRes.EsitoDownload;
+                                if (downloadComplRes?.Risorsa?.Nome?.EndsWith("MonitorTBoxGeco.zip", StringComparison.OrdinalIgnoreCase) == true &&
+                                    downloadComplRes.EsitoDownload.IsOk)
+                                {
+                                    App.ModuloDownload.ClearEnqueueEventFlag();
+                                    var localfileName = downloadComplRes.Risorsa?.LocalPath;
+                                    var newFileRes = TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance (App.Configurazione.RequestDataSorgentiAggiornamenti , App.LogService).SetupMonitorTBox(localfileName ?? "", pulisci: true);
+                                    esitoPreparazione = newFileRes;
+                                    if (!newFileRes.IsOk)
+                                    {
+                                        progress.Report(new CProgressoElaborazione(1, 1, $"Errore durante la preparazione del file monitor TBox: {newFileRes.descrizione} {newFileRes.GetEsitiErrore()}"));
+                                        return;
+                                    }
+                                    return;
+                                }
+                            };
+                        App.ModuloDownload.CurrentJobCompleteEvent += alTermineDownload;
+                        try
+                        {
 
                         // The enqueue flag is cleared before the update queues its downloads.
                         App.ModuloDownload.ClearEnqueueEventFlag();
-                        var esito = await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(this.App.Configurazione.RequestDataSorgentiAggiornamenti, this.App.LogService).UpdateMonitorTBoxGeco(App.CommandDownloader!, ct);
+                        var esito = await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(App.Configurazione.RequestDataSorgentiAggiornamenti, App.LogService).UpdateMonitorTBoxGeco(App.CommandDownloader!, ct);
                         if (!esito.IsOk)
                             return new CEsitoOperazione<CInfoMonitorTBoxFile>(EsitoOperazioneEnum.Errore, esito.descrizione);
 
@@ -554,41 +587,23 @@ namespace TLauncher.forms
                             }
                             continue;
                         }
-                        // The handler acts only on a completed download whose resource name ends
-                        // with MonitorTBoxGeco.zip and whose download result is ok. It then
-                        // prepares the monitor from the local file with cleaning enabled.
-                        App.ModuloDownload.CurrentJobCompleteEvent += (sender, downloadComplRes) =>
-                            {
-                                if (downloadComplRes == null) return;
-                                App.ModuloDownload.ClearEnqueueEventFlag();
-                                App.LogService?.LogMessage($"App.ModuloDownload.CurrentJobCompleteEvent su {downloadComplRes?.Risorsa?.nomeRisorsa ?? "nomeRisorsa null"}", Varie.Logging.EnumGravita.OK, "", "App.ModuloDownload.CurrentJobCompleteEvent");
-                                if (downloadComplRes?.Risorsa?.Nome?.EndsWith("MonitorTBoxGeco.zip", StringComparison.OrdinalIgnoreCase) == true &&
-                                    downloadComplRes.EsitoDownload.IsOk)
-                                {
-                                    App.ModuloDownload.ClearEnqueueEventFlag();
-                                    var localfileName = downloadComplRes.Risorsa?.LocalPath;
-                                    var newFileRes = TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance (this.App.Configurazione.RequestDataSorgentiAggiornamenti , this.App.LogService).SetupMonitorTBox(localfileName ?? "", pulisci: true);
-                                    if (!newFileRes.IsOk)
-                                    {
-                                        progress.Report(new CProgressoElaborazione(1, 1, $"Errore durante la preparazione del file monitor TBox: {newFileRes.descrizione} {newFileRes.datoAggiuntivoTestualeErrore}"));
-                                        return;
-                                    }
-                                    return;
-                                }
-                            };
+                        }
+                        finally
+                        {
+                            App.ModuloDownload.CurrentJobCompleteEvent -= alTermineDownload;
+                        }
 
-
-                        
-                        
-                        return
+                        return esitoPreparazione ??
                             new CEsitoOperazione (EsitoOperazioneEnum.Ok , "");
-                    },
-                        gestioneProvider: new CMonitorTBoxDownLoader() ,
-                        caption: "Gestione monitor T-Box",
-                        genitore: App.FormPrincipale);
+                    }));
 
                 // Stops when the info result is missing, has errors or carries no data.
-                if (esitoInfoTBoxFile == null || esitoInfoTBoxFile.HasErrorsOrNulldataResult ()) return;
+                if (esitoInfoTBoxFile == null || !esitoInfoTBoxFile.IsOk || esitoInfoTBoxFile.GetdatoAggiuntivoTipizzato() == null)
+                {
+                    if (esitoInfoTBoxFile?.IsErrore == true)
+                        MessageBox.Show(this, esitoInfoTBoxFile.descrizione, "Gestione monitor T-Box", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
 
                 #endregion
 
@@ -607,7 +622,7 @@ namespace TLauncher.forms
                         return;
 
            
-                    ((Button)sender).Focus();
+                    (sender as Control)?.Focus();
                     infoVolatileRes = frm.InfoVolatile;
                     if (infoVolatileRes == null)
                     {
@@ -634,11 +649,11 @@ namespace TLauncher.forms
                     infoVolatileRes.Tenant = frm.txtTenant.Text.Trim();
                     infoVolatileRes.EmailUtente = frm.txtEmailUtente.Text.Trim();
                     infoVolatileRes.CodiceCliente = frm.txtCodCliente.Text.Trim();
-                    var esitoSchedTask = await FrmProgress.MostraFormCancellable<CManagerMonitorTBoxGecoInstaller.CEsitoConfigurazioneScheduledTask>(
-                    async (ct, progress) => await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(this.App.Configurazione.RequestDataSorgentiAggiornamenti, this.App.LogService).CreaConfiguraScheduledTask(infoVolatileRes),
-                    "Configurazione attività TBoxMonitor",
-                    "Configurazione attività TBoxMonitor",
-                    genitore: App.FormPrincipale);
+                    var esitoSchedTask = await FrmProgress.MostraFormCancellable(
+                    pElaborazioneAsincrona: async (ct, progress) => await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(App.Configurazione.RequestDataSorgentiAggiornamenti, App.LogService).CreaConfiguraScheduledTask(infoVolatileRes),
+                    pTitolo: "Configurazione attività TBoxMonitor",
+                    pTestoProgress: "Configurazione attività TBoxMonitor",
+                    pPadre: App.FormPrincipale);
                     // A null result and a failed result are both handled here. The typed outcome
                     // selects a specific message, and any other failure gets the generic message
                     // with the description.

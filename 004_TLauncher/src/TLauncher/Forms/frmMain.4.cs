@@ -127,7 +127,8 @@ namespace TLauncher.forms
                 // An empty or null T-Box address is treated as monitoring off. The toggle caption
                 // depends only on that field, not on the monitor manager.
                 var tbAttivo = !string.IsNullOrEmpty(pGestionale.TBoxIp);
-                AggiungiVoceMenuGestionale(tBoxMenu.Items, tbAttivo ? "Ferma monitoraggio TBox" : "Attiva monitoraggio TBox", clickConfiguraMonitorTBox);
+                AggiungiVoceMenuGestionale(tBoxMenu.Items, tbAttivo ? "Ferma monitoraggio TBox" : "Attiva monitoraggio TBox", (s, e) => this.FireAndForgetSafeAsync(() => CambiaStatoMonitorTBox(GetGestionaleMenuContestuale(s)), App.LogService));
+                AggiungiVoceMenuGestionale(tBoxMenu.Items, "Configura monitor T-Box...", clickConfiguraMonitorTBox);
                 AggiungiVoceMenuGestionale(rcm.Items, "Prestazioni in tempo reale...", clickApriPrestazioniRealTime);
             }
             catch (Exception ex)

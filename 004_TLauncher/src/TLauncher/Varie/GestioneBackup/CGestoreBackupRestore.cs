@@ -206,7 +206,7 @@ namespace TLauncher.Varie.GestioneBackup
         }
 
         /// <summary>
-        /// Scheduled backup (--DoBackup): pDoBackup names the gestionale (its id or installation path),
+        /// Scheduled backup (--DoBackup): doBackup names the gestionale (its id or installation path),
         /// the file gets the default name in backupFolder and only the newest backupMaxFilesRetain
         /// backups of that archive are kept there (0 keeps all). Start and outcome go to OnNotifica.
         /// </summary>
@@ -468,5 +468,15 @@ namespace TLauncher.Varie.GestioneBackup
         };
 
         #endregion
+    }
+
+    /// <summary>Icon of the message box that shows an outcome of a backup or restore.</summary>
+    public static class CEstensioniEsitoBackup
+    {
+        public static MessageBoxIcon GetIconaPerMessageBox(this CEsitoOperazione pEsito)
+        {
+            if (pEsito == null || pEsito.IsErrore) return MessageBoxIcon.Error;
+            return pEsito.IsOk ? MessageBoxIcon.Information : MessageBoxIcon.Warning;
+        }
     }
 }

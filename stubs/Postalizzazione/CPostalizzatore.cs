@@ -65,6 +65,9 @@ namespace Postalizzazione
         /// (days included), filtered by state, channel and condominium when given; newest first.</summary>
         public Task<CEsitoOperazione<List<CFlussoPostale>>> GetFlussiAsync(DateTime? dal, DateTime? al, StatoInvioEnum? statoInvio, TipoCanaleEnum? tipoCanale, string codiceFiscaleCondominio)
         {
+            // DateTime.MinValue / MaxValue (a date the request left unset) mean no bound.
+            if (dal == DateTime.MinValue || dal == DateTime.MaxValue) dal = null;
+            if (al == DateTime.MinValue || al >= DateTime.MaxValue.Date) al = null;
             return Task.Run(() => Esegui<List<CFlussoPostale>>("GetFlussi", archivio => archivio.Flussi
                 .Where(f => Proprio(f)
                     && (!dal.HasValue || f.DataInvio >= dal.Value.Date)

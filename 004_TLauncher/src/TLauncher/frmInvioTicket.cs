@@ -514,12 +514,12 @@ public partial class frmInvioTicket : frmBase
     // ==== VALIDAZIONE E INVIO DATI ====
     protected override void ConfiguraValidatore()
     {
-        ValidatoreForm.AggiungiControllo<string>(
+        ValidatoreForm.AggiungiControllo(
             this.txtOggetto,
             "Oggetto",
             CValidationUtils.ValidaCampoObbligatorio);
 
-        ValidatoreForm.AggiungiControllo<string>(
+        ValidatoreForm.AggiungiControllo(
             this.txtMessaggio,
             "Messaggio",
             CValidationUtils.ValidaCampoObbligatorio);
@@ -692,10 +692,10 @@ public partial class frmInvioTicket : frmBase
             // The progress form passes the cancellation token to the API call and allows the user
             // to cancel.
             CEsitoOperazione<CDatiTicketCreato> result = await FrmProgress.MostraFormCancellable<CEsitoOperazione<CDatiTicketCreato>>(
-                   titolo: "Invio ticket",
-                   messaggioIniziale: "Invio ticket in corso...",
-                   form: this,
-                   operazione: async (ct, progress) =>
+                   pTitolo: "Invio ticket",
+                   pTestoProgress: "Invio ticket in corso...",
+                   pPadre: this,
+                   pElaborazioneAsincrona: async (ct, progress) =>
                    {
                        return await CApiServerFactory.getTicketApiHelper().InviaTicketCrm(
                                     utenteCliente,
@@ -709,8 +709,7 @@ public partial class frmInvioTicket : frmBase
                                     _config.VerificaTestoInCrm,
                                     _config.VisibileAlCliente
                            );
-                   }
-                   , permettiAnnullamento: true);
+                   });
 
 
             // A failed result keeps the dialog open and shows the description returned.

@@ -13,11 +13,11 @@ using TLauncher.GestioneAccount;
 using TLauncher.forms;
 using TLauncher.varie;
 using DalriNixCommon;
-using DalriNixCommon;
 using TLauncher.Applicazione.API.moduli.fiscali;
 using NorriNo;
 using NorriNo.ClassiEventi;
 using LorbeLor;
+using TLauncher.Varie.Logging;
 
 namespace TLauncher.Comunicazioni
 {
@@ -66,37 +66,76 @@ namespace TLauncher.Comunicazioni
 
         private static void MostraFormNotificaVoip(CConfigurazioneClientVoip pConfigVoip, CDatiGestioneChiamataVoip datiChiamataVoip, string testo)
         {
+            // ✅ Chiudi se era già aperta
+            // Only one call notice is open at a time. A new call replaces the previous notice
+            // instead of stacking a second one; the old notice is closed on its own UI thread.
+            var notificaPrecedente = CContestoApplicazione.FormNotificaVoip;
+            CContestoApplicazione.FormNotificaVoip = null;
+            if (notificaPrecedente != null && !notificaPrecedente.IsDisposed)
+            {
+                notificaPrecedente.UpdateThreadSafe(() => notificaPrecedente.Close());
+            }
+
+            int secondiChiusura = App.Configurazione.SecondiChiusuraNotificaVoip;
+            var formPrincipale = App.FormPrincipale;
+            if (formPrincipale == null || formPrincipale.IsDisposed || !formPrincipale.IsHandleCreated)
+            {
+                // The line can ring before the main form exists (VoIP starts with the pipe server)
+                // or after it is gone: the notice then gets a UI thread of its own.
+                MostraFormNotificaVoipSuThreadProprio(pConfigVoip, datiChiamataVoip, testo, secondiChiusura);
+                return;
+            }
+
             // Everything below touches forms, so it is marshalled onto the UI thread of the main
             // form. This keeps callers off the UI thread safe.
-            App.FormPrincipale.UpdateThreadSafe(() =>
+            formPrincipale.UpdateThreadSafe(() =>
             {
-                if (!App.FormPrincipale.Visible)
+                if (!formPrincipale.Visible)
                 {
-                    App.FormPrincipale.Show();
+                    formPrincipale.Show();
                 }
 
                 // Se è minimizzata, ripristinala
-                if (App.FormPrincipale.WindowState == FormWindowState.Minimized)
+                if (formPrincipale.WindowState == FormWindowState.Minimized)
                 {
-                    App.FormPrincipale.WindowState = FormWindowState.Normal;
-                }
-
-                // ✅ Chiudi se era già aperta
-                if (CContestoApplicazione.FormNotificaVoip != null)
-                {
-                    // Only one call notice is open at a time. A new call replaces the previous
-                    // notice instead of stacking a second one.
-                    CContestoApplicazione.FormNotificaVoip.Close();
-                    CContestoApplicazione.FormNotificaVoip = null;
+                    formPrincipale.WindowState = FormWindowState.Normal;
                 }
 
                 // The notice is owned by the main form, which is why the main form is shown and
                 // restored first. An owned window follows its owner's visibility and minimised
                 // state.
-                var notif = new frmNotificaChiamataVoip() { Owner = App.FormPrincipale };
+                var notif = new frmNotificaChiamataVoip() { Owner = formPrincipale };
                 notif.CaricaDati(datiChiamataVoip, pConfigVoip);
-                notif.MostraNotifica("Anagrafiche trovate", testo, App.Configurazione.SecondiChiusuraNotificaVoip);
+                CContestoApplicazione.FormNotificaVoip = notif;
+                notif.MostraNotifica("Anagrafiche trovate", testo, secondiChiusura);
             });
+        }
+
+        /// <summary>
+        /// Shows the notice on a new STA thread that runs its message loop until the notice is
+        /// closed.
+        /// </summary>
+        private static void MostraFormNotificaVoipSuThreadProprio(CConfigurazioneClientVoip pConfigVoip, CDatiGestioneChiamataVoip datiChiamataVoip, string testo, int secondiChiusura)
+        {
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    var notif = new frmNotificaChiamataVoip();
+                    notif.CaricaDati(datiChiamataVoip, pConfigVoip);
+                    CContestoApplicazione.FormNotificaVoip = notif;
+                    notif.MostraNotifica("Anagrafiche trovate", testo, secondiChiusura);
+                    Application.Run(notif);
+                }
+                catch (Exception ex)
+                {
+                    App.LogService.LogError($"Errore imprevisto nella notifica della chiamata VoIP: {ex.Message}", ex: ex);
+                }
+            });
+            thread.Name = "NotificaChiamataVoip";
+            thread.IsBackground = true;
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
         }
 
         public static void EseguiAzioniConfigurateSuChiamataVoip(CConfigurazioneClientVoip pConfigVoip, CDatiGestioneChiamataVoip datiChiamataVoip)
@@ -109,16 +148,15 @@ namespace TLauncher.Comunicazioni
             {
                 if (gestionaleAnagrafiche.Anagrafiche.Count > 0)
                 {
-                    // Each record's toast text goes on its own line. The blocks from different
-                    // management programs are appended with no separator, so the last record of
-                    // one and the first of the next end up on the same line.
+                    // Each record's toast text goes on its own line, also across the blocks of
+                    // different management programs.
                     var anagraficheTesto = string.Join("\n", gestionaleAnagrafiche.Anagrafiche.Select(a => a.GetTestoDaMostrateToast()));
-                    testoChiamata += anagraficheTesto;
+                    testoChiamata += (testoChiamata.Length > 0 ? "\n" : "") + anagraficheTesto;
                 }
             }
-            // ApriGestionale and Nulla both end in the same notice. The notice is also shown when
-            // no records were found and the text is empty.
-            if (azioneChiamata == EnumAzioneChiamataVoip.ApriGestionale || azioneChiamata == EnumAzioneChiamataVoip.Nulla)
+            // ApriGestionale and MostraSoloNotifica both end in the same notice (only the first
+            // offers to open the gestionale). The notice is also shown when no records were found.
+            if (azioneChiamata == EnumAzioneChiamataVoip.ApriGestionale || azioneChiamata == EnumAzioneChiamataVoip.MostraSoloNotifica)
             {
                 MostraFormNotificaVoip(pConfigVoip, datiChiamataVoip, testoChiamata);
                 return;
@@ -132,7 +170,7 @@ namespace TLauncher.Comunicazioni
             // discarded.
             if (azioneChiamata == EnumAzioneChiamataVoip.EseguireScript)
             {
-                App.LogService.LogMessage("Ricezione chiamata VoIP da '" + datiChiamataVoip.Chiamante.Numero + "': eseguire script powerShell con parametri: " + pConfigVoip.Parametri);
+                App.LogService.LogMessage("Ricezione chiamata VoIP da '" + datiChiamataVoip.Chiamante.Numero + "': eseguire script powerShell con parametri: " + pConfigVoip.Parametri, EnumGravita.OK);
                 EseguiScriptPowerShell(pConfigVoip.Parametri, datiChiamataVoip.Chiamante.Numero);
             }
         }
@@ -142,6 +180,10 @@ namespace TLauncher.Comunicazioni
             var psi = new System.Diagnostics.ProcessStartInfo
             {
                 FileName = "powershell.exe", // Oppure: "pwsh" per PowerShell Core
+                // Started directly (not through the shell, whose default differs between .NET
+                // Framework and .NET), without a window.
+                UseShellExecute = false,
+                CreateNoWindow = true,
                 WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden
             };
             // ArgumentList passes each item as a separate argument with its own quoting, so a path
@@ -155,10 +197,17 @@ namespace TLauncher.Comunicazioni
             psi.ArgumentList.Add("-NumeroTelefono");
             psi.ArgumentList.Add(numeroChiamante ?? "");
 
-            var process = new System.Diagnostics.Process { StartInfo = psi };
             // The process is started and not awaited. Its exit code, output and errors are not
-            // collected here, and the Process object is not disposed.
-            process.Start();
+            // collected here; a script that cannot be started is logged.
+            try
+            {
+                using var process = new System.Diagnostics.Process { StartInfo = psi };
+                process.Start();
+            }
+            catch (Exception ex)
+            {
+                App.LogService.LogError($"Avvio dello script '{pPathScript}' per la chiamata VoIP non riuscito: {ex.Message}", ex: ex);
+            }
         }
 
         public static OperazioniInCorsoManager _opManager { get; set; } = new CGestoreComunicazioni.OperazioniInCorsoManager();
@@ -238,7 +287,7 @@ namespace TLauncher.Comunicazioni
             outValore.Esito = new DalriNixCommon.CEsitoOperazione();
             try
             {
-                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetAnaCli(preVerifica.utenteCliente.utente, inValore);
+                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetAnaCli(preVerifica.utenteCliente.utente, inValore, CancellationToken.None);
                 // A CRM failure is reported to the client with the service's message and ends
                 // processing. No OK reply follows.
                 if (resCRM.Failure) { InviaMessaggioRispostaErrore(preVerifica.msgRisposta, pClientData, resCRM.GetMessage()); return; }
@@ -266,7 +315,7 @@ namespace TLauncher.Comunicazioni
             outValore.Esito = new DalriNixCommon.CEsitoOperazione();
             try
             {
-                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetClientiCaronte(preVerifica.utenteCliente.utente);
+                var resCRM = await TLauncher.Applicazione.API.CApiServerFactory.getCrmApiHelper().GetClientiCaronte(preVerifica.utenteCliente.utente, CancellationToken.None);
                 if (resCRM.Failure) { InviaMessaggioRispostaErrore(preVerifica.msgRisposta, pClientData, resCRM.GetMessage()); return; }
 
                 outValore.Anagrafiche = resCRM.Data;

@@ -264,7 +264,7 @@ namespace TLauncher.Comunicazioni
                             // the service's code and description only when errore is set.
                             if (lRispostaApiClienDebtId.errore != null)
                             {
-                                lResDp.Esito = new CEsitoOperazione(EsitoOperazioneEnum.ERRORE, lRispostaApiClienDebtId.errore.codice, lRispostaApiClienDebtId.errore.descrizione);
+                                lResDp.Esito = new CEsitoOperazione(EsitoOperazioneEnum.ERRORE, lRispostaApiClienDebtId.errore.descrizione) { CodiceErroreString = lRispostaApiClienDebtId.errore.codice };
                             }
 
                             lRisposteFlusso.disposizioni.Add(lResDp);

@@ -5,6 +5,7 @@ using TLauncher.API.moduli.pago_pa.risposte;
 using TLauncher.API.responses;
 using TLauncher.varie;
 using DalriNixCommon;
+using DalriVex;
 using TLauncher.Applicazione;
 using TLauncher.Applicazione.API;
 using MessaggiTrayGeco;
@@ -29,6 +30,7 @@ namespace TLauncher.Comunicazioni
         {
             string pdfZipRisposta = string.Empty;
             string cartellaTemp = string.Empty;
+            var fileTemporanei = new List<(string zip, string cartella)>();
 
             try
             {
@@ -52,16 +54,17 @@ namespace TLauncher.Comunicazioni
                     foreach (CDisposizioniPdfPagoPA flusso in preVerifiche.msgRichiesta.flussi)
                     {
                         // Per ogni flusso, inizializzo i percorsi di temp usati solo nel ciclo ed eventualmente puliti.
+                        fileTemporanei.Add((pdfZipRisposta, cartellaTemp));
                         pdfZipRisposta = string.Empty;
                         cartellaTemp = string.Empty;
 
-                        CRispostaPdfDisposizioniPagoPA risposta = CreaRispostaFlussoPdf<TRichiesta, TRisposta>(flusso);
+                        CRispostaPdfDisposizioniPagoPA risposta = CreaRispostaPdfVuota<TRichiesta, TRisposta>(flusso);
                         // Gestisco il fatto che non è stata indicata la cartella dove produrre i pdf
                         if (string.IsNullOrEmpty(flusso.nome_cartella_pdf))
                         {
                             // A missing destination folder fails only this flusso. Processing
                             // continues with the next one.
-                            risposta.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, extDescrizione: $"Per il flusso '{flusso.codice_fiscale_condominio}' non è stata indicata la cartella in cui produrre i pdf.");
+                            risposta.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Per il flusso '{flusso.codice_fiscale_condominio}' non è stata indicata la cartella in cui produrre i pdf.");
                             rispostaElaborazione.flussi.Add(risposta);
                             continue; // Non bloccante! Passo al prossimo flusso nella lista
                         }
@@ -102,7 +105,8 @@ namespace TLauncher.Comunicazioni
                         // NON deve bloccare la generazione degli altri flussi nella lista.
                         if (!File.Exists(pdfZipRisposta))
                         {
-                            risposta.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, extDescrizione: $"Errore: impossibile ottenere il file .zip con i pdf, file atteso: {pdfZipRisposta}");
+                            risposta.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Errore: impossibile ottenere il file .zip con i pdf, file atteso: {pdfZipRisposta}");
+                            rispostaElaborazione.flussi.Add(risposta);
                             // NON esco dal processo, passo al successivo ciclo
                             continue; // Non bloccante! Passo al prossimo flusso nella lista
                         }
@@ -115,10 +119,11 @@ namespace TLauncher.Comunicazioni
 
                         if (resDecomprimi.Failure)
                         {
-                            risposta.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, extDescrizione: $"Errore: impossibile decomprimere il file {pdfZipRisposta} in {cartellaTemp}: {resDecomprimi.GetMessage()}");
+                            risposta.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Errore: impossibile decomprimere il file {pdfZipRisposta} in {cartellaTemp}: {resDecomprimi.GetMessage()}");
+                            rispostaElaborazione.flussi.Add(risposta);
                             // This flusso's zip and folder are removed right away on failure. The
                             // loop then reuses the variables for the next flusso.
-                            CGestoreComunicazioni.PuliziaFilesTemporaneiDownloadPdfPagoPa(pdfZipRisposta: pdfZipRisposta, cartellaTemp: cartellaTemp);
+                            CGestoreComunicazioni.PuliziaFilesTemporaneiDownloadPdfPagoPa(zipFilePath: pdfZipRisposta, tempFolderUnzip: cartellaTemp);
                             continue; // Non bloccante! Passo al prossimo flusso nella lista
                         }
                         else
@@ -159,7 +164,7 @@ namespace TLauncher.Comunicazioni
                                 // of being read.
                                 if (!PercorsoInCartella(cartellaTemp, nomeFilePdfOriginale) || !File.Exists(nomeFilePdfOriginale))
                                 {
-                                    rispostaFile.esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, extDescrizione: $"Pdf per la disposizione {clientDebtPositionId} non trovato nella risposta API");
+                                    rispostaFile.esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Pdf per la disposizione {clientDebtPositionId} non trovato nella risposta API");
                                     risposta.disposizioni.Add(rispostaFile);
                                     continue; // Non bloccante! Passo al prossimo file nella lista
                                 }
@@ -171,7 +176,7 @@ namespace TLauncher.Comunicazioni
                                 // for this disposition only.
                                 if (!PercorsoInCartella(flusso.nome_cartella_pdf, nuovoFileName))
                                 {
-                                    rispostaFile.esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, extDescrizione: $"Nome del file pdf '{nomeFileConPdf}' non valido per la disposizione {clientDebtPositionId}");
+                                    rispostaFile.esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Nome del file pdf '{nomeFileConPdf}' non valido per la disposizione {clientDebtPositionId}");
                                     risposta.disposizioni.Add(rispostaFile);
                                     continue; // Non bloccante! Passo al prossimo file nella lista
                                 }
@@ -211,7 +216,6 @@ namespace TLauncher.Comunicazioni
                     {
                         esito.esito = EsitoOperazioneEnum.Errore;
                         esito.descrizione = "Errore nel merge dei files pdf.";
-                        InviaMessaggioRispostaErrore<TRisposta>(preVerifiche.msgRisposta, pClientData, esito.descrizione);
                     }
                     #endregion
                 }
@@ -224,12 +228,14 @@ namespace TLauncher.Comunicazioni
                 }
                 finally
                 {
-                    CGestoreComunicazioni.PuliziaFilesTemporaneiDownloadPdfPagoPa(pdfZipRisposta: pdfZipRisposta, cartellaTemp: cartellaTemp);
+                    fileTemporanei.Add((pdfZipRisposta, cartellaTemp));
+                    foreach (var (zip, cartella) in fileTemporanei)
+                        CGestoreComunicazioni.PuliziaFilesTemporaneiDownloadPdfPagoPa(zipFilePath: zip, tempFolderUnzip: cartella);
                 }
 
                 // The OK message carries all per-flusso and per-disposizione results, failed ones
                 // included.
-                if (esito.IsOk)
+                if (!esito.IsErrore)
                 {
                     InviaMessaggioRispostaOK<TRisposta>(preVerifiche.msgRisposta, pClientData, rispostaElaborazione);
                 }
@@ -341,7 +347,7 @@ namespace TLauncher.Comunicazioni
                     }
 
                     // Popolo il messaggio (quando esito = inProgramma, i Sotto_esiti vengono ritornati e non resettati)
-                    if (messaggioRisposta.Esito.IsOk)
+                    if (!messaggioRisposta.Esito.IsErrore)
                     {
                         messaggioRisposta.SubmissionID = risposta.codiceFlusso;
                         messaggioRisposta.IdFlusso = risposta.id;
@@ -394,7 +400,7 @@ namespace TLauncher.Comunicazioni
                     CStatoFlussoPagoPA siteRes = new CStatoFlussoPagoPA(EsitoOperazioneEnum.InProgramma, "", statoFlusso.cod_fiscale_condominio, statoFlusso.anno_riferimento, statoFlusso.cod_condominio);
 
                     CResInfoFlussoPagoPA? risposta = null;
-                    CRisultatoApi<CResInfoFlussoPagoPA> risultatoApi = await api.InfoFlusso(preVerifiche.utenteCliente, richiesta);
+                    CRisultatoApi<CResInfoFlussoPagoPA> risultatoApi = await api.InfoFlusso(preVerifiche.utenteCliente, richiesta, CancellationToken.None);
                     if (!risultatoApi.Esito.IsOk)
                     {
                         siteRes.Esito = risultatoApi.Esito;
@@ -433,7 +439,7 @@ namespace TLauncher.Comunicazioni
                         // The notice lookup uses the sanitized position id, while the payment
                         // lookup below uses the raw clientDebtPositionId.
                         CReqInfoStampaAvvisoPagoPA rReqInfoStampaAvviso = new CReqInfoStampaAvvisoPagoPA() { id_pendenza_client = item.clientDebtPositionId_Sanificato, chiave = preVerifiche.gestionale.ClienteId };
-                        CRisultatoApi<CResInfoStampaAvvisoPagoPA> rResStampaAvviso = await api.InfoStampaAvviso(preVerifiche.utenteCliente, rReqInfoStampaAvviso);
+                        CRisultatoApi<CResInfoStampaAvvisoPagoPA> rResStampaAvviso = await api.InfoStampaAvviso(preVerifiche.utenteCliente, rReqInfoStampaAvviso, CancellationToken.None);
                         // A failed notice lookup is not blocking. The URLs and amount keep their
                         // defaults and the disposition is still reported.
                         if (rResStampaAvviso.Esito.IsOk)
@@ -446,10 +452,10 @@ namespace TLauncher.Comunicazioni
                         disp.clientDebtPositionId_Sanificato = item.clientDebtPositionId_Sanificato;
                         // Before the payment lookup, the state reported by the flusso info is kept
                         // as the description and the raw id as additional data.
-                        disp.esito = new CEsitoOperazione(EsitoOperazioneEnum.InProgramma, "", item.stato_pendenza, item.clientDebtPositionId);
+                        disp.esito = new CEsitoOperazione(EsitoOperazioneEnum.InProgramma, item.stato_pendenza) { datoAggiuntivo = item.clientDebtPositionId };
 
                         #region Chiama le api delle info sulla posizione debitoria pagamento e ne ottiene lo stato, se OK lo aggiunge alle disposizioni
-                        CRisultatoApi<CResInfoPagamentoPagoPA> rRisultatoApi = await api.InfoPagamento(preVerifiche.utenteCliente, richiestaInfoPagamento);
+                        CRisultatoApi<CResInfoPagamentoPagoPA> rRisultatoApi = await api.InfoPagamento(preVerifiche.utenteCliente, richiestaInfoPagamento, CancellationToken.None);
                         if (rRisultatoApi.Esito.IsOk)
                         {
                             disp.esito = rRisultatoApi.Esito;

@@ -87,13 +87,21 @@ namespace TLauncher.Comunicazioni {
 				// Connection state is raised here as well as from the client's own state event, so
 				// listeners see the outcome of the first registration.
 				var esito = await _voipClient.EffettuaRegistrazione();
+
+				// The client is kept whatever the outcome: after a temporary failure it goes on
+				// trying, and stopping or restarting the lines must be able to close it. A line
+				// already there under the same id is closed first.
+				if (_voipClients.TryGetValue(pConfigVoip.Id, out var clientPrecedente) && !ReferenceEquals(clientPrecedente, _voipClient)) {
+					clientPrecedente.ChiudiRegistrazione();
+				}
+				_voipClients[pConfigVoip.Id] = _voipClient;
+
 				if (esito.Success) {
 					_logger.LogMessage($"Registrazione client voip {_voipClient} avvenuta con successo");
 					OnVoipConnectionStateChanged(EnumStatoVoip.VoipConnesso);
-					_voipClients.Add(pConfigVoip.Id, _voipClient);
 				}
 				else {
-					_logger.LogError($"Registrazione client voip {_voipClient} fallita");
+					_logger.LogError($"Registrazione client voip {_voipClient} fallita: {esito.Description}");
 					OnVoipConnectionStateChanged(EnumStatoVoip.VoipDisconesso);
 				}
 				return esito;
@@ -127,6 +135,9 @@ namespace TLauncher.Comunicazioni {
 														 , pConfigVoip.RegistrationExpiry
 														 );
 				var esito = await voipClient.EffettuaRegistrazione();
+				// The test line is removed from the switchboard and its transport closed, so that it
+				// neither keeps refreshing the registration nor holds its port.
+				voipClient.ChiudiRegistrazione();
 				return esito;
 			}
 			catch (Exception e) {
@@ -210,7 +221,7 @@ namespace TLauncher.Comunicazioni {
 					}
 					else
 					{
-						App.LogService.LogMessage("In ricezione chiamata rilevato tag VoIP:" + tag);
+						App.LogService.LogMessage("In ricezione chiamata rilevato tag VoIP:" + tag, EnumGravita.OK);
 					}
 				}
 				catch (Exception e)
@@ -242,8 +253,10 @@ namespace TLauncher.Comunicazioni {
 							continue;
 						}
 
+						// A gestionale without this tag is skipped; the others, the call log and the
+						// configured action still follow.
 						if(!string.IsNullOrEmpty(tag) && !opzioniSpecificheGestionale.Tags.Contains(tag)) {
-							return;
+							continue;
 						}
 					}
 
@@ -306,6 +319,11 @@ namespace TLauncher.Comunicazioni {
 				// per log delle chiamate voip
 				AggiungiRigaLogChiamataVoIP(pChiamante, pConfigVoIP, messaggioDaInviare);
 
+				// The ring goes into the line's call-log database too (one row per contact found,
+				// or one without contact), without holding up the notice.
+				RegistraNelLogVoip(pConfigVoIP, EnumTipoChiamataVoip.Squillo, messaggioDaInviare.GetAllAnagrafiche(),
+								   pChiamante.Numero, "");
+
 				if (CContestoApplicazione.isDebugging) {
 					string jsonDaInviare = JsonConvert.SerializeObject(messaggioDaInviare);
 				} // debugging
@@ -332,19 +350,23 @@ namespace TLauncher.Comunicazioni {
 			// with no action set still bring the main form forward.
 			if (azione == EnumAzioneChiamataVoip.ApriGestionale || azione == default(EnumAzioneChiamataVoip)) {
 				// Form changes are marshalled to the UI thread because this event comes from the
-				// phone client's thread.
-				App.FormPrincipale.UpdateThreadSafe(() =>
+				// phone client's thread. Before the main form exists (or after it is gone) only
+				// the notice is told; it marshals the change to its own thread.
+				var formPrincipale = App.FormPrincipale;
+				if (formPrincipale != null && !formPrincipale.IsDisposed && formPrincipale.IsHandleCreated) {
+					formPrincipale.UpdateThreadSafe(() =>
 															   {
-																   if (!App.FormPrincipale.Visible)
+																   if (!formPrincipale.Visible)
 																   {
-																	   App.FormPrincipale.Show();
+																	   formPrincipale.Show();
 																   }
-
-																   CContestoApplicazione
-																	   .FormNotificaVoip?.NotificaFineChiamata();
 															   }
 												  );
+				}
 			}
+
+			// The open notice (if any) says that the call has ended, whatever the action.
+			CContestoApplicazione.FormNotificaVoip?.NotificaFineChiamata();
 
 
 			return;
@@ -407,21 +429,28 @@ namespace TLauncher.Comunicazioni {
 			return;
 		} // VoipClient_OnCambioStatoConnessione
 
-		private void InviaMessaggioNP_A_Geco(CConfigurazioneClientVoip pConfigVoip, CIstanzaGestionale istanza, CConfigurazioneGestionale gestionaleCollegatoVoip,
+		private CResult<bool> InviaMessaggioNP_A_Geco(CConfigurazioneClientVoip pConfigVoip, CIstanzaGestionale istanza, CConfigurazioneGestionale gestionaleCollegatoVoip,
 												CDatiTrovatiPerGestionale datiChiamataVoip, CChiamante pChiamante)
 		{
 			// The message goes to one process by id. The reply is sent both as an object and as
 			// its JSON text.
-			App.ModuloComunicazioni.InviaMessaggioAlClient(
+			var esitoInvio = App.ModuloComunicazioni.InviaMessaggioAlClient(
 				new CMessaggioRicezioneChiamataVoip() { Dettagli = datiChiamataVoip.RispostaPerGestionale,
 														Dati = JsonConvert.SerializeObject(datiChiamataVoip
 																							.RispostaPerGestionale)}
 				, istanza.ProcessID);
+			if (esitoInvio.Failure) {
+				_logger.LogError($"Invio della chiamata VoIP al gestionale '{gestionaleCollegatoVoip.Descrizione}' " +
+								 $"(processo {istanza.ProcessID}) non riuscito: {esitoInvio.GetMessage()}");
+				return esitoInvio;
+			}
 
 			// The log task is not awaited, so a failed insert does not stop delivery.
-			InserisciNelLogVoip(pConfigVoip, gestionaleCollegatoVoip, EnumTipoChiamataVoip.Risposta,
-								datiChiamataVoip.Anagrafiche, pChiamante.Numero,
-								istanza.ProcessID.ToString());
+			RegistraNelLogVoip(pConfigVoip, EnumTipoChiamataVoip.Risposta,
+							   datiChiamataVoip.Anagrafiche,
+							   pChiamante?.Numero ?? datiChiamataVoip.RispostaPerGestionale?.NumeroChiamante,
+							   istanza.ProcessID.ToString());
+			return esitoInvio;
 			
 		} // InviaMessaggioNP_A_Geco
 
@@ -463,22 +492,27 @@ namespace TLauncher.Comunicazioni {
 						}
 					}
 
-					CIstanzaGestionale? istanza = attesaIstanza.Data;
-					InviaMessaggioNP_A_Geco(configVoip, istanza, gestionale, datiChiamataVoip, datiChiamataVoip.Chiamante);
-					// A half-second pause after sending each message comes before the window is
-					// brought forward.
+					istanze = new List<CIstanzaGestionale> { attesaIstanza.Data };
+				}
+
+				// Every running instance of the application gets the message, not only one. A
+				// half-second pause after sending each message comes before the window is brought
+				// forward.
+				var errori = new List<string>();
+				foreach (var istanza in istanze) {
+					var esitoInvio = InviaMessaggioNP_A_Geco(configVoip, istanza, gestionale, datiChiamataVoip, datiChiamataVoip.Chiamante);
+					if (esitoInvio.Failure) {
+						errori.Add(esitoInvio.GetMessage());
+						continue;
+					}
 					await Task.Delay(500);
 					istanza.BringWindowToFront();
 				}
-				else {
-					// Every running instance of the application gets the message, not only one.
-					foreach (var istanza in istanze) {
-						InviaMessaggioNP_A_Geco(configVoip, istanza, gestionale, datiChiamataVoip, datiChiamataVoip.Chiamante);
-						await Task.Delay(500);
-						istanza.BringWindowToFront();
-					}
-				}
 
+				// Delivered when at least one instance got the message.
+				if (errori.Count == istanze.Count) {
+					return new CErrorResult<bool>($"Chiamata non inviata al gestionale '{gestionale.Descrizione}': {string.Join("; ", errori)}");
+				}
 				return new CSuccessResult<bool>(true);
 			}
 			catch (Exception ex) {
@@ -486,11 +520,36 @@ namespace TLauncher.Comunicazioni {
 			}
 		}
 
+		/// <summary>
+		/// True when the line has a call-log database: its server and database name are set. (The
+		/// global CConfigurazione.IsVoipLogConfigurato is always false, so the log database is
+		/// decided per line, where its settings are.)
+		/// </summary>
+		public static bool IsLogVoipConfigurato(CConfigurazioneClientVoip pConfigVoip) =>
+			!string.IsNullOrWhiteSpace(pConfigVoip?.ConfigurazioneDatabaseLog?.Host)
+			&& !string.IsNullOrWhiteSpace(pConfigVoip.ConfigurazioneDatabaseLog.Database);
+
+		/// <summary>
+		/// Writes the call into the line's call-log database without waiting for it; a failed
+		/// write is only logged, so it never stops the handling of the call.
+		/// </summary>
+		private void RegistraNelLogVoip(CConfigurazioneClientVoip pConfigVoip, EnumTipoChiamataVoip tipo,
+										List<CAnagraficaGeco> anagrafiche, string numero_chiamante, string id_client)
+		{
+			if (!IsLogVoipConfigurato(pConfigVoip)) return;
+			Task.Run(async () => {
+				var esito = await InserisciNelLogVoip(pConfigVoip, null, tipo, anagrafiche, numero_chiamante, id_client);
+				if (esito.Failure) {
+					_logger.LogWarning(esito.GetMessage());
+				}
+			});
+		} // RegistraNelLogVoip
+
 		private async Task<CResult<bool>> InserisciNelLogVoip(
 			CConfigurazioneClientVoip pConfigVoip
 			, CConfigurazioneGestionale gestionale
 			, EnumTipoChiamataVoip tipo
-			, int id_anagrafica
+			, int? id_anagrafica
 			, string nome
 			, string cognome
 			, string ragione_sociale
@@ -502,32 +561,17 @@ namespace TLauncher.Comunicazioni {
 
 				// With no log database configured this counts as success, so callers cannot tell a
 				// skipped write from a done one.
-				if (!CConfigurazione.IsVoipLogConfigurato) {
+				if (!IsLogVoipConfigurato(pConfigVoip)) {
 
 					return new CSuccessResult<bool>(true);
 				}
 
-				// The null-forgiving operator assumes a log database is set whenever logging is
-				// configured globally.
-				CDatabase db = new CDatabase(pConfigVoip.ConfigurazioneDatabaseLog!.ConnectionString);
+				CDatabase db = new CDatabase(pConfigVoip.ConfigurazioneDatabaseLog.ConnectionString);
 
 				List<CLogChiamateVoip> items =
 					new() {
-						   new CLogChiamateVoip { tipo = tipo
-												  ,data_ora = DateTime.Now
-												  ,id_anagrafica = id_anagrafica
-												  ,nome = nome
-												  ,cognome = cognome
-												  ,ragione_sociale = ragione_sociale
-												  ,numero_chiamante = numero_chiamante
-												  ,id_client = id_client
-												  ,os_user = CUtility.GetUtenteWindowsCorrente()
-												  ,pc_name = CUtility.GetNomeComputer()
-												  ,ip_receiver = CUtility.GetLanEndpoint().Address
-																	   .ToString()
-												  ,interno = pConfigVoip.NumeroInterno
-												  ,
-						}
+						   CreaRigaLogVoip(pConfigVoip, tipo, id_anagrafica, nome, cognome, ragione_sociale,
+										   numero_chiamante, id_client)
 					}
 					;
 
@@ -556,36 +600,23 @@ namespace TLauncher.Comunicazioni {
 		{
 			try {
 
-				if (!CConfigurazione.IsVoipLogConfigurato) {
+				if (!IsLogVoipConfigurato(pConfigVoip)) {
 
 					return new CSuccessResult<bool>(true);
 				}
 
-				CDatabase db = new CDatabase(pConfigVoip.ConfigurazioneDatabaseLog!.ConnectionString);
+				CDatabase db = new CDatabase(pConfigVoip.ConfigurazioneDatabaseLog.ConnectionString);
 
-				// One row is written per record. An empty list produces no rows and no lookup
-				// entry for the call.
+				// One row is written per record; a call that matched no record gets one row
+				// without contact, so that every call is in the log.
 				List<CLogChiamateVoip> items = new List<CLogChiamateVoip>();
 
-				foreach (CAnagraficaGeco anagrafica in anagrafiche) {
-					items.Add(
-							  new CLogChiamateVoip {
-													   tipo = tipo
-													  ,data_ora = DateTime.Now
-													  ,id_anagrafica = anagrafica.id
-													  ,nome = anagrafica.nome
-													  ,cognome = anagrafica.cognome
-													  ,ragione_sociale = anagrafica.ragione_sociale
-													  ,numero_chiamante = numero_chiamante
-													  ,id_client = id_client
-													  ,os_user = CUtility.GetUtenteWindowsCorrente()
-													  ,pc_name = CUtility.GetNomeComputer()
-													  ,ip_receiver = CUtility.GetLanEndpoint().Address
-																	   .ToString()
-													  ,interno = pConfigVoip.NumeroInterno
-													  ,
-													  }
-							 );
+				foreach (CAnagraficaGeco anagrafica in anagrafiche ?? new List<CAnagraficaGeco>()) {
+					items.Add(CreaRigaLogVoip(pConfigVoip, tipo, anagrafica.id, anagrafica.nome, anagrafica.cognome,
+											  anagrafica.ragione_sociale, numero_chiamante, id_client));
+				}
+				if (items.Count == 0) {
+					items.Add(CreaRigaLogVoip(pConfigVoip, tipo, null, null, null, null, numero_chiamante, id_client));
 				}
 
 				CResult<bool> esito = await db.InserisciLogChiamateVoip(items);
@@ -602,6 +633,27 @@ namespace TLauncher.Comunicazioni {
 			}
 		} // InserisciNelLogVoip
 
+		/// <summary>One row of the call log, with the user, computer and LAN address of this PC.</summary>
+		private static CLogChiamateVoip CreaRigaLogVoip(CConfigurazioneClientVoip pConfigVoip, EnumTipoChiamataVoip tipo,
+														int? id_anagrafica, string nome, string cognome,
+														string ragione_sociale, string numero_chiamante, string id_client)
+		{
+			return new CLogChiamateVoip { tipo = tipo
+										  ,data_ora = DateTime.Now
+										  ,id_anagrafica = id_anagrafica
+										  ,nome = nome
+										  ,cognome = cognome
+										  ,ragione_sociale = ragione_sociale
+										  ,numero_chiamante = numero_chiamante
+										  ,id_client = id_client
+										  ,os_user = CUtility.GetUtenteWindowsCorrente()
+										  ,pc_name = CUtility.GetNomeComputer()
+										  ,ip_receiver = CUtility.GetLanEndpoint().Address
+															   .ToString()
+										  ,interno = pConfigVoip.NumeroInterno
+			};
+		} // CreaRigaLogVoip
+
 		private async Task<CResult<List<CAnagraficaGeco>>>
 			TrovaAnagraficaGecoDaDb(
 				CChiamante pChiamante
@@ -609,7 +661,15 @@ namespace TLauncher.Comunicazioni {
 		)
 		{
 			try {
-				var dbAnagrafiche = new CDatabase(gestionaleVoIP.ParametriDB.getConnectionString());
+				// A gestionale whose database settings cannot be read is searched in no database:
+				// the call goes on with the other gestionali.
+				var parametriDB = gestionaleVoIP.ParametriDB;
+				if (parametriDB == null) {
+					_logger.LogWarning($"Parametri del database del gestionale '{gestionaleVoIP.Descrizione}' non disponibili: " +
+									   $"anagrafica del numero {pChiamante.Numero} non cercata");
+					return new CSuccessResult<List<CAnagraficaGeco>>(new List<CAnagraficaGeco>());
+				}
+				var dbAnagrafiche = new CDatabase(parametriDB.getConnectionString());
 				CResult<List<CAnagraficaGeco>> res = await dbAnagrafiche.getAnagraficheGecoDaTelefono(
 																									  pChiamante.Numero
 																									 );

@@ -1,5 +1,6 @@
 using MessaggiTrayGeco;
 using DalriNixCommon;
+using DalriVex;
 using TLauncher.Applicazione.API;
 using NorriNo;
 using NorriNo.ClassiEventi;
@@ -14,6 +15,8 @@ namespace TLauncher.Comunicazioni
         public delegate void VoipConnectionStateHandler(object sender, EnumStatoVoip statoVoip);
 
         // ----------------------
+#if false // Left out: an older form of InvioStatoPagoPA (ElaboraRichiestaStatoPagoPA is the one dispatched) whose flows
+          // (codice_fiscale_condominio, submission_id, lista_clientDebtPositionId) and results are not those of the contract.
         public async Task VerificaStatoFlussoPagoPA<TRichiesta, TRisposta>(CMessaggioNamedPipesBase pMessaggio, CDatiClient pClientData)
             where TRichiesta : CMessaggioRichiestaStatoPagoPA, new()
             where TRisposta : CMessaggioRispostaStatoPagoPA, new()
@@ -171,8 +174,10 @@ namespace TLauncher.Comunicazioni
             }
         }
 
+#endif
+
         // ----------------------
-        public async Task VerificaStatoFlussoPagoPAUpdate<TRichiesta, TRisposta>(CMessaggioNamedPipesBase pMessaggio, CDatiClient pClientData)
+        public async Task ElaboraRichiestaStatoPagoPAUpdate<TRichiesta, TRisposta>(CMessaggioNamedPipesBase pMessaggio, CDatiClient pClientData)
             where TRichiesta : CMessaggioRichiestaStatoPagoPAUpdate, new()
             where TRisposta : CMessaggioRispostaStatoPagoPAUpdate, new()
         {

@@ -95,9 +95,9 @@ namespace TLauncher.forms
 		public static void SegnalaErroreValidazione(string pMessaggio) =>
 			MessageBox.Show(pMessaggio, "Dati non validi", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-		public void SetStatoErroreControllo(RadControl pControllo, string pMessaggio) => _errorProvider.SetError(pControllo, pMessaggio);
+		public void SetStatoErroreControllo(Control pControllo, string pMessaggio) => _errorProvider.SetError(pControllo, pMessaggio);
 
-		public void ResetStatoErroreControllo(RadControl pControllo) => _errorProvider.SetError(pControllo, "");
+		public void ResetStatoErroreControllo(Control pControllo) => _errorProvider.SetError(pControllo, "");
 
 		/// <summary>The Telerik theme named by the distributor's theme, for every window.</summary>
 		public static void ApplicaTemaTelerik()

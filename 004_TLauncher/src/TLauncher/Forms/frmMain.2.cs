@@ -231,7 +231,7 @@ namespace TLauncher.forms
 
         private void cmdTestNotifica_Click(object sender, EventArgs e)
         {
-            frmNotificaScomparsa.MostraErrore("Elaborazione completata con errori", $"L'elaborazione si è conclusa con tragedie greche.... ", msTimerClose: 30000);
+            frmNotificaScomparsa.MostraErrore("Elaborazione completata con errori", $"L'elaborazione si è conclusa con tragedie greche.... ", pDurataMillisecondi: 30000);
 
             frmNotificaAzioneUtente.Mostra("Alert tbox", "Ricevuto un alert grave, il disco è rotto\n\nSegnalare al più presto possibile questa anomalia alla nostra assistenza\nin quanto il problema sul disco potrebbe, se trascurato, portare alla perdita di dati importanti." , ChiaveImmagineEnum.Database , "1234");
         }

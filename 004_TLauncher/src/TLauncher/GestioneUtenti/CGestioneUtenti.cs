@@ -1,5 +1,10 @@
+using System.Diagnostics;
+using DalriNixCommon;
+using NorriNo.ClassiEventi;
 using TLauncher.API.moduli.crm.risposte;
+using TLauncher.Configurazione;
 using TLauncher.varie;
+using TLauncher.varie.tipiSoftware;
 
 namespace TLauncher.GestioneUtenti
 {
@@ -17,6 +22,74 @@ namespace TLauncher.GestioneUtenti
 
         public CResult<CUtente> GetAccountAttivo() =>
             AccountAttivo != null ? new CSuccessResult<CUtente>(AccountAttivo) : new CErrorResult<CUtente>("Nessun account attivo");
+
+        /// <summary>
+        /// The configured gestionale that a client of the pipe belongs to: the one the launcher started in the client's
+        /// process, else one installed in the folder of that process's program (with more than one there, the one whose
+        /// customer has pUtente, the request's licence code or customer id).
+        /// </summary>
+        public static CResult<CConfigurazioneGestionale> GetGestionaleAssociatoAlClient(CDatiClient pClientData, string pUtente)
+        {
+            try
+            {
+                var gestionali = App.Configurazione.ListaConfigurazioniGestionali;
+                var istanza = App.GetIstanzeGestionaliInEsecuzione().FirstOrDefault(i => i.ProcessID == pClientData.Pid);
+                var gestionale = istanza != null ? gestionali.FirstOrDefault(g => g.Id == istanza.ConfigId) : null;
+                if (gestionale == null)
+                {
+                    string cartella;
+                    try { cartella = Path.GetDirectoryName(Process.GetProcessById(pClientData.Pid).MainModule.FileName); }
+                    catch (Exception) { cartella = null; }
+                    var installati = gestionali.Where(g => cartella != null && !string.IsNullOrEmpty(g.CartellaGestionale)
+                        && string.Equals(Path.GetFullPath(g.CartellaGestionale).TrimEnd('\\', '/'), cartella.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase)).ToList();
+                    gestionale = installati.FirstOrDefault(g => g.ClienteId == pUtente
+                        || App.Configurazione.GestioneUtenti?.AccountAttivo?.listaClienti.FirstOrDefault(c => c.id == g.ClienteId)?.codiceLicenzaGeco == pUtente)
+                        ?? installati.FirstOrDefault();
+                }
+                return gestionale != null
+                    ? new CSuccessResult<CConfigurazioneGestionale>(gestionale)
+                    : new CErrorResult<CConfigurazioneGestionale>($"Il client {pClientData} non appartiene a nessun gestionale configurato");
+            }
+            catch (Exception ex)
+            {
+                return CUtility.CreaErroreDaEccezione<CConfigurazioneGestionale>(ex, "", nameof(CGestioneUtenti));
+            }
+        }
+
+        /// <summary>
+        /// The active account, when it may use pGestionale: the gestionale's customer is one of the account's and that
+        /// customer's licences (those last downloaded; downloaded now when there are none) hold the gestionale's service,
+        /// active, neither blocked nor suspended, and not expired beyond its days of tolerance. A Caronte-type service
+        /// without a customer of its own serves every customer of the account, so for it the account is enough.
+        /// </summary>
+        public async Task<CResult<CUtente>> AccountAttivoPuoUsareGestionale(CConfigurazioneGestionale pGestionale)
+        {
+            var account = AccountAttivo;
+            if (account == null) return new CErrorResult<CUtente>("Nessun account attivo");
+            if (pGestionale == null) return new CErrorResult<CUtente>("Gestionale non indicato");
+            if (string.IsNullOrEmpty(pGestionale.ClienteId))
+                return pGestionale.Software?.TipoSoftware == EnumTipoSoftware.Caronte
+                    ? new CSuccessResult<CUtente>(account)
+                    : new CErrorResult<CUtente>($"Il gestionale '{pGestionale.Descrizione}' non ha un cliente associato");
+
+            var cliente = account.GetCliente(pGestionale.ClienteId);
+            if (cliente.Failure) return new CErrorResult<CUtente>(cliente.GetMessage());
+            if (!(cliente.Data.licenzeServizi?.licenze_gestionali?.Count > 0))
+            {
+                var scaricate = await App.OttieniServiziCliente(account, cliente.Data);
+                if (scaricate.Failure) return new CErrorResult<CUtente>($"Licenze del cliente {cliente.Data} non disponibili: {scaricate.GetMessage()}");
+            }
+
+            var servizio = pGestionale.ServizioGestionale;
+            if (servizio == null)
+                return new CErrorResult<CUtente>($"Il cliente {cliente.Data} non ha una licenza per il gestionale '{pGestionale.Descrizione}'");
+            if (!servizio.attivo || servizio.bloccato || servizio.sospeso)
+                return new CErrorResult<CUtente>($"La licenza del gestionale '{pGestionale.Descrizione}' non è attiva");
+            var scadenza = servizio.VerificaScadenza();
+            if (scadenza.esito == EsitoOperazioneEnum.info || scadenza.IsErrore)
+                return new CErrorResult<CUtente>($"Licenza del gestionale '{pGestionale.Descrizione}': {scadenza.descrizione}");
+            return new CSuccessResult<CUtente>(account);
+        }
 
         public static string GetAccessToken(CUtente pUtente) => pUtente?.access_token;
 

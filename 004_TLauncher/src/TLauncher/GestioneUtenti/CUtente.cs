@@ -53,6 +53,23 @@ namespace TLauncher.GestioneUtenti
         }
 
         /// <summary>
+        /// The configured gestionali whose options of this account link them to the VoIP line pConfigVoip (in the
+        /// order of the settings' list): the ones an incoming call of that line is looked up in and handed to.
+        /// </summary>
+        public List<CConfigurazioneGestionale> GetGestionaliAssociatiVoip(CConfigurazioneClientVoip pConfigVoip)
+        {
+            if (pConfigVoip == null) return new List<CConfigurazioneGestionale>();
+            string idVoip = pConfigVoip.Id.ToString();
+            var idGestionali = new HashSet<string>(
+                OpzioniGestionali.Where(o => string.Equals(o.IdConfigurazioneVoipAssociata, idVoip, StringComparison.OrdinalIgnoreCase))
+                                 .Select(o => o.GestionaleId));
+            var gestionali = CContestoApplicazione.GetInstance()?.Configurazione?.ListaConfigurazioniGestionali ?? new List<CConfigurazioneGestionale>();
+            // GetOpzioniGestionale keys the options by the gestionale's Id; its GestionaleGuid (the key that outlives
+            // the run) is accepted too.
+            return gestionali.Where(g => idGestionali.Contains(g.Id.ToString()) || idGestionali.Contains(g.GestionaleGuid.ToString())).ToList();
+        }
+
+        /// <summary>
         /// True when the saved session still holds: the sign-in server renews its tokens, or cannot be reached (the
         /// session is kept offline). False when the server refuses them.
         /// </summary>

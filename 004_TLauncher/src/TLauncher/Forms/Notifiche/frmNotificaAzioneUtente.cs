@@ -143,23 +143,27 @@ namespace TLauncher.forms.Notifiche
                 }
             }
         }
-        public static void Mostra(String pTitoloIntestazione, String pCorpoMessaggio, ChiaveImmagineEnum pChiaveImmagine, Object pChiaveUnivoca, Size? pDimensione = null)
+        /// <summary>
+        /// The parameter names are those its callers pass by name (intestazione:, messaggio:, immagine:,
+        /// workSpaceid:, dimensioni:); workSpaceid is the key that keeps one such notice on screen at a time.
+        /// </summary>
+        public static void Mostra(String intestazione, String messaggio, ChiaveImmagineEnum immagine, Object workSpaceid, Size? dimensioni = null)
         {
             var _notifica = new frmNotificaAzioneUtente()
             {
-                _titolo = pTitoloIntestazione,
-                _messaggio = pCorpoMessaggio,
-                _icona = CImageManager.CaricaERidimensionaImmagine(pChiaveImmagine, 48, 48).Data,
-                ChiaveUnivoca = pChiaveUnivoca,
+                _titolo = intestazione,
+                _messaggio = messaggio,
+                _icona = CImageManager.CaricaERidimensionaImmagine(immagine, 48, 48).Data,
+                ChiaveUnivoca = workSpaceid,
                 ChiusuraSuClick = false,
                 DurataMillisecondi = 0
             };
             
             // An explicit size replaces the constructor's 350 by 120; PopolaLayout may still add
             // height afterwards.
-            if (pDimensione != null)
+            if (dimensioni != null)
             {
-                _notifica.Size = (Size)pDimensione;
+                _notifica.Size = (Size)dimensioni;
             }
 
             CNotificationManager.Instance.Show(_notifica);

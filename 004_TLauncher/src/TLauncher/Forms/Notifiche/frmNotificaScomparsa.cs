@@ -125,19 +125,20 @@ namespace TLauncher.forms.Notifiche
         }
 
         /// <summary>
-        /// Crea e mostra una NotificaScomparsa.
+        /// Crea e mostra una NotificaScomparsa. The parameter names are those its callers pass by name
+        /// (intestazione:, messaggio:, durataMs:, immagine:); a click closes it unless chiusuraSuClick is false.
         /// </summary>
-        public static void MostraNotifica(String pTitoloIntestazione, String pCorpoMessaggio, Int32 pDurataMillisecondi, ChiaveImmagineEnum pChiaveImmagine, Boolean pChiusuraSuClick)
+        public static void MostraNotifica(String intestazione, String messaggio, Int32 durataMs, ChiaveImmagineEnum immagine, Boolean chiusuraSuClick = true)
         {
             // No ChiaveUnivoca is set here, so these notices are never deduplicated against each
             // other.
             var _notifica = new frmNotificaScomparsa()
             {
-                _titolo = pTitoloIntestazione,
-                _messaggio = pCorpoMessaggio,
-                _icona = CImageManager.CaricaERidimensionaImmagine(pChiaveImmagine, 48, 48).Data,
-                ChiusuraSuClick = pChiusuraSuClick,
-                DurataMillisecondi = pDurataMillisecondi
+                _titolo = intestazione,
+                _messaggio = messaggio,
+                _icona = CImageManager.CaricaERidimensionaImmagine(immagine, 48, 48).Data,
+                ChiusuraSuClick = chiusuraSuClick,
+                DurataMillisecondi = durataMs
             };
             CNotificationManager.Instance.Show(_notifica);
         }

@@ -108,19 +108,42 @@ namespace TLauncher.forms.toast
 
         public async override void Execute(string json)
         {
+            // async void: whatever goes wrong is logged here, since nobody can await it.
+            try
+            {
+                var esito = await EseguiAsync(json);
+                if (esito.Failure)
+                {
+                    CContestoApplicazione.GetInstance()?.LogService.LogError(esito.GetMessage());
+                }
+            }
+            catch (Exception ex)
+            {
+                CContestoApplicazione.GetInstance()?.LogService.LogError($"Errore imprevisto in '{CUtility.GetFunzioneChiamante()}': {ex.Message}", ex: ex);
+            }
+        }
+
+        /// <summary>
+        /// The work of Execute, awaitable: the payload is a CDatiTrovatiPerGestionale; the softphone of its line is
+        /// started (when configured) and the call handed to its gestionale.
+        /// </summary>
+        public async Task<CResult<bool>> EseguiAsync(string json)
+        {
             // Stores the payload in _json so OttieniDatiJson can read it later.
             base.Execute(json);
-            // A null or empty json gives a null res, and a missing RispostaPerGestionale throws on
-            // the next check; neither is caught here.
-            CDatiTrovatiPerGestionale res = JsonConvert.DeserializeObject<CDatiTrovatiPerGestionale>(json);
+            var dati = OttieniDatiJson<CDatiTrovatiPerGestionale>();
+            if (dati.Failure || dati.Data == null)
+            {
+                return new CErrorResult<bool>("Dati della chiamata voip non leggibili: '" + json + "' " + dati.GetMessage());
+            }
+            CDatiTrovatiPerGestionale res = dati.Data;
             CContestoApplicazione ctx = CContestoApplicazione.GetInstance();
 
             // Without at least one contact the call is only logged: no softphone is started and no
             // reply is sent.
-            if (res.RispostaPerGestionale.Anagrafiche == null || res.RispostaPerGestionale.Anagrafiche.Count == 0)
+            if (res.RispostaPerGestionale?.Anagrafiche == null || res.RispostaPerGestionale.Anagrafiche.Count == 0)
             {
-                ctx.LogService.LogError("Arrivata richiesta di aprire gestionale per chiamate voip, ma la lista di anagrafiche è vuota: '" + json + "'");
-                return;
+                return new CErrorResult<bool>("Arrivata richiesta di aprire gestionale per chiamate voip, ma la lista di anagrafiche è vuota: '" + json + "'");
             }
 
             //Se è stata settata l'App gestionale (chiamata), la apro
@@ -128,18 +151,30 @@ namespace TLauncher.forms.toast
             // An unknown ConfigVoipID also stops before the reply message is sent.
             if (configurazioneClientVoip == null)
             {
-                ctx.LogService.LogError($"Configurazione Voip con id '{res.ConfigVoipID}' non trovata!!");
-                return;
+                return new CErrorResult<bool>($"Configurazione Voip con id '{res.ConfigVoipID}' non trovata!!");
             }
 
-            // The softphone is optional; the reply is still sent when it is not configured.
+            // The softphone is optional; the reply is still sent when it is not configured, or
+            // when it cannot be started.
             if (!string.IsNullOrEmpty(configurazioneClientVoip.SoftPhoneApp))
             {
-                System.Diagnostics.Process.Start(configurazioneClientVoip.SoftPhoneApp);
+                try
+                {
+                    System.Diagnostics.Process.Start(configurazioneClientVoip.SoftPhoneApp);
+                }
+                catch (Exception ex)
+                {
+                    ctx.LogService.LogWarning($"Avvio del softphone '{configurazioneClientVoip.SoftPhoneApp}' non riuscito: {ex.Message}");
+                }
+            }
+
+            if (ctx.ModuloComunicazioni == null)
+            {
+                return new CErrorResult<bool>("Modulo comunicazioni non avviato");
             }
 
             //Mando il messaggio di risposta
-            await ctx.ModuloComunicazioni.InviaMessaggioRicezioneChiamataVoip(res);
+            return await ctx.ModuloComunicazioni.InviaMessaggioRicezioneChiamataVoip(res);
         }
     }
     public class CComandoToastGenerico : CAzioneBase
@@ -159,7 +194,9 @@ namespace TLauncher.forms.toast
         public override void Execute(string json)
         {
             // The json payload is ignored and _json is never set for this command.
-            CContestoApplicazione.GetInstance().FormPrincipale.MostraForm(true);
+            var formPrincipale = CContestoApplicazione.GetInstance()?.FormPrincipale;
+            if (formPrincipale == null || formPrincipale.IsDisposed) return;
+            formPrincipale.UpdateThreadSafe(() => formPrincipale.MostraForm(true));
         }
     }
 

@@ -7,6 +7,9 @@ namespace TLauncher.Applicazione.Varie;
 /// <summary>Shortcuts (.lnk) of a gestionale on the user's desktop.</summary>
 public static class CShortcutHelper
 {
+    /// <summary>Characters Windows does not allow in a file name (the same on every system the launcher runs on).</summary>
+    private static readonly char[] CaratteriNonAmmessi = "<>:\"/\\|?*".ToCharArray().Concat(Path.GetInvalidFileNameChars()).ToArray();
+
     private static string GetCartellaDesktop() => Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
 
     /// <summary>
@@ -27,7 +30,7 @@ public static class CShortcutHelper
                 return new CErrorResult($"Il programma '{pPathEseguibile}' non esiste");
             }
 
-            string nomeFile = new string(pNomeCollegamento.Trim().Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c).ToArray());
+            string nomeFile = new string(pNomeCollegamento.Trim().Select(c => c < ' ' || CaratteriNonAmmessi.Contains(c) ? '_' : c).ToArray());
             string cartellaDesktop = GetCartellaDesktop();
             Directory.CreateDirectory(cartellaDesktop);
             string percorsoCollegamento = Path.Combine(cartellaDesktop, nomeFile + ".lnk");

@@ -152,6 +152,35 @@ namespace TLauncher.API.moduli.pago_pa
             return await service.EseguiApi<CReqConfermaFlusso, CResConfermaFlusso>("flusso/conferma", Method.Patch , pRequest, pCancellationToken);
         }
 
+        /// <summary>
+        /// The flow of a condominium, looked up by the creditor's tax code, the reference year and the
+        /// condominium's code; the reply lists the state of each of its positions.
+        /// </summary>
+        public async Task<CRisultatoApi<CResInfoFlussoPagoPA>> InfoFlusso(CUtenteCliente pUtenteCliente, CReqInfoFlussoPagoPA pRequest, CancellationToken pCancellationToken)
+        {
+            CApiClientRS service = CreaIstanzaApi();
+            return await service.EseguiApi<CReqInfoFlussoPagoPA, CResInfoFlussoPagoPA>("flusso/info", Method.Post, pRequest, pCancellationToken);
+        }
+
+        /// <summary>
+        /// The notice of one position, by its sanitised client id: addresses of the notice and of the payment slip,
+        /// and the amount.
+        /// </summary>
+        public async Task<CRisultatoApi<CResInfoStampaAvvisoPagoPA>> InfoStampaAvviso(CUtenteCliente pUtenteCliente, CReqInfoStampaAvvisoPagoPA pRequest, CancellationToken pCancellationToken)
+        {
+            CApiClientRS service = CreaIstanzaApi();
+            return await service.EseguiApi<CReqInfoStampaAvvisoPagoPA, CResInfoStampaAvvisoPagoPA>("posizioni-debitorie/avviso", Method.Post, pRequest, pCancellationToken);
+        }
+
+        /// <summary>
+        /// The payment state of one position of a condominium's flow.
+        /// </summary>
+        public async Task<CRisultatoApi<CResInfoPagamentoPagoPA>> InfoPagamento(CUtenteCliente pUtenteCliente, CReqInfoPagamentoPagoPA pRequest, CancellationToken pCancellationToken)
+        {
+            CApiClientRS service = CreaIstanzaApi();
+            return await service.EseguiApi<CReqInfoPagamentoPagoPA, CResInfoPagamentoPagoPA>("posizioni-debitorie/pagamento", Method.Post, pRequest, pCancellationToken);
+        }
+
         #endregion
 
         /// <summary>

@@ -80,5 +80,21 @@ namespace TLauncher.API.moduli.pago_pa
         /// Confirms a flow that has already been sent.
         /// </summary>
         public Task<CRisultatoApi<CResConfermaFlusso>> ConfermaInvioFlusso(CUtenteCliente pUtenteCliente, CReqConfermaFlusso pRequest, CancellationToken pCancellationToken);
+
+        /// <summary>
+        /// Flow of a condominium (creditor tax code, reference year, condominium code): its code, dates, files and
+        /// the state of each position.
+        /// </summary>
+        public Task<CRisultatoApi<CResInfoFlussoPagoPA>> InfoFlusso(CUtenteCliente pUtenteCliente, CReqInfoFlussoPagoPA pRequest, CancellationToken pCancellationToken);
+
+        /// <summary>
+        /// Printable notice of a position: the addresses of the notice and of the payment slip, and the amount.
+        /// </summary>
+        public Task<CRisultatoApi<CResInfoStampaAvvisoPagoPA>> InfoStampaAvviso(CUtenteCliente pUtenteCliente, CReqInfoStampaAvvisoPagoPA pRequest, CancellationToken pCancellationToken);
+
+        /// <summary>
+        /// Payment state of a position of a condominium's flow.
+        /// </summary>
+        public Task<CRisultatoApi<CResInfoPagamentoPagoPA>> InfoPagamento(CUtenteCliente pUtenteCliente, CReqInfoPagamentoPagoPA pRequest, CancellationToken pCancellationToken);
     }
 }

@@ -9,7 +9,7 @@ namespace TLauncher.API.moduli.varie
     public class CApiServerVarie : CApiServer
     {
         /// <summary>
-        /// The base is created with empty values; the URL is passed in full to each call instead.
+        /// The base is created with empty values; each call sets the URL it is given as the base.
         /// </summary>
         public CApiServerVarie() : base("", "", "", "")
         {
@@ -18,10 +18,15 @@ namespace TLauncher.API.moduli.varie
 
         public async Task<CResult<List<CAnagraficaGeco>>> GetAnagraficheDaTelefono(string urlBase, string pTelefono, CancellationToken pCancellationToken)
         {
+            // The configured URL (e.g. http://host/anagrafiche/telefono) is the client's base and
+            // the number its last path segment, escaped: a REST client needs a non-empty base.
+            if (string.IsNullOrWhiteSpace(urlBase))
+            {
+                return new CErrorResult<List<CAnagraficaGeco>>("Indirizzo del servizio di ricerca anagrafiche non configurato");
+            }
+            BaseUrl = urlBase.TrimEnd('/');
             var api = CreaIstanzaApi();
-            // The phone number is appended as the last path segment exactly as given, without
-            // encoding.
-            var url = urlBase + $"/{pTelefono}";
+            var url = Uri.EscapeDataString(pTelefono ?? "");
 
             var res = await api.EseguiApiConParametri(url, Method.Get, pCancellationToken);
 

@@ -24,6 +24,8 @@ namespace DalriNixCommon
         BliccatoLogicamente = Errore, ERRORE_SERVER_RISPOSTA_NON_VALIDA = Errore,
         DB_CONN = 11,
         FallitoForzaChiudiProgramma = 12,
+        /// <summary>An installation or update running on a row: above every outcome.</summary>
+        Operazione_In_Corso_Installazione = 100,
     }
 
     /// <summary>Kind of error carried by an outcome; the spellings of "no error" share one value.</summary>

@@ -1,3 +1,4 @@
+using DalriVex;
 using System.Drawing;
 using System.Windows.Forms;
 using Telerik.WinControls.UI;

@@ -103,7 +103,7 @@ public partial class frmIDCallRichiesta : frmBase
 
             if (risultatoVerificaDb.Success)
             {
-                if (risultatoVerificaDb.Data.statoVerifica == CConfigurazioneGestionale.EStatoVerificaDB.Ok)
+                if (risultatoVerificaDb.Data.statoVerifica == StatoVerificaDBEnum.Ok)
                 {
                     
                     var risultatoLogin = await _gestionale.Software.Login(_gestionale, _credenziali);

@@ -219,7 +219,7 @@ namespace TLauncher
 				}
 				// The button is the cell's first child element; 20 is passed as the size for the
 				// initials style.
-				CEstensioniTelerik.ImpostaStileUtenteGoogle((RadButtonElement)(object)((RadElement)e.CellElement).Children[0], cUtente, 20);
+				CEstensioniTelerik.ImpostaStileUtenteGoogle((RadButtonElement)(object)((RadElement)e.CellElement).Children[0], cUtente, "", 20);
 			}
 			else if (e.CellElement.ColumnInfo is GridViewTextBoxColumn && !(e.CellElement.RowElement is GridTableHeaderRowElement) && ((GridViewColumn)(GridViewTextBoxColumn)e.CellElement.ColumnInfo).FieldName == "Nome")
 			{

@@ -235,7 +235,7 @@ namespace TLauncher
             try
             {                
                 CResult<string> resRagioneSociale = await apiCrm.GetRagioneSocialeClienteDaCrm(this._cliente.codiceLicenzaGeco,
-                    this._cliente.passwordLicenzaGeco);
+                    this._cliente.passwordLicenzaGeco, CancellationToken.None);
                 ragioneSociale = resRagioneSociale.Failure ? ragioneSociale : resRagioneSociale.Data;
                 _cliente.nome = ragioneSociale;
             }
@@ -249,7 +249,7 @@ namespace TLauncher
                                     {
                                         codice_cliente = _cliente.codiceLicenzaGeco,
                                         codice_password = _cliente.passwordLicenzaGeco
-                                    });
+                                    }, CancellationToken.None);
 
 
             if (esitoSalvataggioLicenza.Esito.IsOk == false)
@@ -290,7 +290,7 @@ namespace TLauncher
                 cliente = this._cliente
             };
 
-            var servLicenza = await apiCrm.GetServiziLicenza(utenteCliente);            
+            var servLicenza = await apiCrm.GetServiziLicenza(utenteCliente, true, true, CUtility.GetVersioneLauncherString(), CancellationToken.None);            
 
             if (servLicenza.Success)
             {

@@ -10,8 +10,8 @@ using Telerik.WinControls.UI;
 
 namespace TLauncher {
 /// <summary>
-/// Read-only in intent: shows one log entry's full text in a docked, word-wrapped, fixed-width box
-/// so long messages stay readable.
+/// Shows one log entry's full text, read-only, in a docked, word-wrapped, fixed-width box so long
+/// messages stay readable.
 /// </summary>
 public class frmLogDetail : System.Windows.Forms.Form
 {
@@ -42,11 +42,14 @@ public class frmLogDetail : System.Windows.Forms.Form
         this.richTextBoxDettaglio.Text = "";
         this.richTextBoxDettaglio.Font = new DrawingFont("Courier New", 9F);
         this.richTextBoxDettaglio.WordWrap = true;
+        this.richTextBoxDettaglio.ReadOnly = true;
+        this.richTextBoxDettaglio.BackColor = DrawingColor.White;
 
         // Configurazione di frmLogDetail
         this.ClientSize = new DrawingSize(800, 450);
         this.Controls.Add(this.richTextBoxDettaglio);
         this.Name = "frmLogDetail";
+        this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
         this.Text = "Dettaglio Log";
         this.ResumeLayout(false);
     }

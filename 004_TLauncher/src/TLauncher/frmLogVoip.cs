@@ -1,11 +1,37 @@
+using Npgsql;
 using Telerik.WinControls.UI;
+using TLauncher.Comunicazioni;
+using TLauncher.Configurazione;
+using TLauncher.Database;
 using TLauncher.forms;
 using TLauncher.varie;
 
 namespace TLauncher
 {
+    /// <summary>
+    /// The call log of the VoIP lines: the rows of log_chiamate_voip in the call-log databases of the configured
+    /// lines, between two dates and filtered by number, extension and name ("Estrai dati"); a double click shows
+    /// a row in full (frmLogDetail).
+    /// </summary>
     public class frmLogVoip : frmBase
     {
+        /// <summary>Most rows read from each database at a time.</summary>
+        private const int MassimoRighe = 5000;
+
+        private const string SQL_ESISTE_TABELLA = "SELECT to_regclass('log_chiamate_voip') IS NOT NULL";
+
+        private const string SQL_LEGGI_LOG =
+            "SELECT id, tipo, data_ora, numero_chiamante, id_anagrafica, nome, cognome, ragione_sociale, id_client, " +
+            "os_user, pc_name, ip_receiver, interno FROM log_chiamate_voip " +
+            "WHERE data_ora >= @dal AND data_ora <= @al " +
+            "AND (@numero = '' OR numero_chiamante LIKE '%' || @numero || '%') " +
+            "AND (@interno = '' OR interno = @interno) " +
+            "AND (@nome = '' OR concat_ws(' ', nome, cognome, ragione_sociale) ILIKE '%' || @nome || '%') " +
+            "ORDER BY data_ora DESC, id DESC LIMIT @limite";
+
+        /// <summary>The rows shown in the grid after the last extraction.</summary>
+        public List<CLogChiamateVoip> RigheEstratte { get; private set; } = new List<CLogChiamateVoip>();
+
         #region Components and designer
 
         private System.ComponentModel.IContainer components;
@@ -42,6 +68,8 @@ namespace TLauncher
             // Bottoni
             this.cmdOK.Click += new System.EventHandler(cmdOK_Click);
             this.cmdAnnulla.Click += new System.EventHandler(cmdAnnulla_Click);
+            this.grdLogVoip.CellDoubleClick += grdLogVoip_CellDoubleClick;
+            ConfiguraGrigliaLog();
             // Runs after InitializeComponent so the styling applies to controls that already
             // exist.
             ApplicaStile();
@@ -74,7 +102,6 @@ namespace TLauncher
         private void InitializeComponent()
         {
             Telerik.WinControls.UI.TableViewDefinition tableViewDefinition1 = new Telerik.WinControls.UI.TableViewDefinition();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmLogVoip));
             this.pnlSotto = new Telerik.WinControls.UI.RadPanel();
             this.cmdAnnulla = new Telerik.WinControls.UI.RadButton();
             this.cmdOK = new Telerik.WinControls.UI.RadButton();
@@ -198,6 +225,7 @@ namespace TLauncher
             // 
             this.dtpAllaDataOra.CalendarSize = new System.Drawing.Size(290, 320);
             this.dtpAllaDataOra.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
+            this.dtpAllaDataOra.CustomFormat = "dd/MM/yyyy HH:mm";
             this.dtpAllaDataOra.Location = new System.Drawing.Point(159, 39);
             this.dtpAllaDataOra.Name = "dtpAllaDataOra";
             this.dtpAllaDataOra.Size = new System.Drawing.Size(123, 20);
@@ -218,6 +246,7 @@ namespace TLauncher
             // 
             this.dtpDallaDataOra.CalendarSize = new System.Drawing.Size(290, 320);
             this.dtpDallaDataOra.Format = System.Windows.Forms.DateTimePickerFormat.Custom;
+            this.dtpDallaDataOra.CustomFormat = "dd/MM/yyyy HH:mm";
             this.dtpDallaDataOra.Location = new System.Drawing.Point(14, 39);
             this.dtpDallaDataOra.Name = "dtpDallaDataOra";
             this.dtpDallaDataOra.Size = new System.Drawing.Size(123, 20);
@@ -279,7 +308,8 @@ namespace TLauncher
             this.Controls.Add(this.radLabel10);
             this.Controls.Add(this.pnlSotto);
             this.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            // No resource file goes with this form: the application's icon.
+            this.Icon = System.Drawing.SystemIcons.Application;
             this.Margin = new System.Windows.Forms.Padding(4, 3, 4, 3);
             this.Name = "frmLogVoip";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
@@ -374,8 +404,194 @@ namespace TLauncher
         {
         }
 
-        private void cmdEstraiDatiVoip_Click(object sender, EventArgs e)
+        private async void cmdEstraiDatiVoip_Click(object sender, EventArgs e)
         {
+            // async void (event handler): every error is shown here.
+            try
+            {
+                cmdEstraiDatiVoip.Enabled = false;
+                var esito = await EstraiDati();
+                if (esito.Failure)
+                {
+                    MessageBox.Show(this, esito.GetMessage(), "Log centralino VoIP", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show($"Si è verificato un errore imprevisto in '{CUtility.GetFunzioneChiamante()}' - '{ex}'", "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            finally
+            {
+                if (!IsDisposed) cmdEstraiDatiVoip.Enabled = true;
+            }
+        }
+
+        /// <summary>Filters of the window: date range, number, extension and name.</summary>
+        public void ImpostaFiltri(DateTime pDalla, DateTime pAlla, string pNumero = "", string pInterno = "", string pNome = "")
+        {
+            dtpDallaDataOra.Value = pDalla;
+            dtpAllaDataOra.Value = pAlla;
+            txtNumeroTelefono.Text = pNumero ?? "";
+            txtInterno.Text = pInterno ?? "";
+            txtNome.Text = pNome ?? "";
+        }
+
+        /// <summary>
+        /// "Estrai dati": the calls of the window's filters from the call-log database of every configured line
+        /// (each database read once), newest first, shown in the grid. A database that cannot be read is reported
+        /// in the result; the rows of the others are shown all the same.
+        /// </summary>
+        public async Task<CResult<List<CLogChiamateVoip>>> EstraiDati()
+        {
+            DateTime dalla = dtpDallaDataOra.Value;
+            DateTime alla = dtpAllaDataOra.Value;
+            if (dalla > alla)
+            {
+                return new CErrorResult<List<CLogChiamateVoip>>("La data/ora iniziale è successiva a quella finale");
+            }
+            string numero = (txtNumeroTelefono.Text ?? "").Trim();
+            string interno = (txtInterno.Text ?? "").Trim();
+            string nome = (txtNome.Text ?? "").Trim();
+
+            var databaseLog = (App?.Configurazione?.ListaVoipConfig ?? new System.Collections.ObjectModel.ObservableCollection<CConfigurazioneClientVoip>())
+                .Where(CGestoreComunicazioni.IsLogVoipConfigurato)
+                .Select(c => c.ConfigurazioneDatabaseLog)
+                .GroupBy(d => $"{d.Host}|{d.Port}|{d.Database}".ToLowerInvariant())
+                .Select(g => g.First())
+                .ToList();
+            if (databaseLog.Count == 0)
+            {
+                MostraRighe(new List<CLogChiamateVoip>());
+                return new CErrorResult<List<CLogChiamateVoip>>("Nessun client VoIP ha un database di log delle chiamate configurato");
+            }
+
+            var righe = new List<CLogChiamateVoip>();
+            var errori = new List<string>();
+            foreach (var database in databaseLog)
+            {
+                var letti = await LeggiLogChiamateVoip(database, dalla, alla, numero, interno, nome);
+                if (letti.Failure) errori.Add(letti.GetMessage());
+                else righe.AddRange(letti.Data);
+            }
+            righe = righe.OrderByDescending(r => r.data_ora).ToList();
+            MostraRighe(righe);
+
+            return errori.Count > 0 && righe.Count == 0
+                ? new CErrorResult<List<CLogChiamateVoip>>(string.Join(Environment.NewLine, errori))
+                : new CSuccessResult<List<CLogChiamateVoip>>(righe);
+        }
+
+        /// <summary>
+        /// The rows of log_chiamate_voip in one call-log database between two times, filtered by part of the
+        /// number, the extension and part of the name (first name, surname or company), newest first. A database
+        /// where no call was logged yet (no table) gives no rows.
+        /// </summary>
+        public static async Task<CResult<List<CLogChiamateVoip>>> LeggiLogChiamateVoip(CConfigurazioneDatabaseLog pDatabase, DateTime pDalla, DateTime pAlla,
+                                                                                       string pNumero = "", string pInterno = "", string pNome = "")
+        {
+            var db = new CDatabase(pDatabase.ConnectionString);
+            try
+            {
+                var apertura = await db.getConnectionWithTimeout(CContestoApplicazione.TimeoutConnessioneDB).ConfigureAwait(false);
+                if (apertura.Failure)
+                {
+                    return new CErrorResult<List<CLogChiamateVoip>>($"Log chiamate VoIP {db}: {apertura.GetMessage()}");
+                }
+                using var connessione = apertura.Data;
+                var righe = new List<CLogChiamateVoip>();
+                using (var esiste = new NpgsqlCommand(SQL_ESISTE_TABELLA, connessione))
+                {
+                    if (!(bool)await esiste.ExecuteScalarAsync().ConfigureAwait(false))
+                    {
+                        return new CSuccessResult<List<CLogChiamateVoip>>(righe);
+                    }
+                }
+
+                using var comando = new NpgsqlCommand(SQL_LEGGI_LOG, connessione);
+                comando.Parameters.AddWithValue("dal", DateTime.SpecifyKind(pDalla, DateTimeKind.Unspecified));
+                comando.Parameters.AddWithValue("al", DateTime.SpecifyKind(pAlla, DateTimeKind.Unspecified));
+                comando.Parameters.AddWithValue("numero", pNumero ?? "");
+                comando.Parameters.AddWithValue("interno", pInterno ?? "");
+                comando.Parameters.AddWithValue("nome", pNome ?? "");
+                comando.Parameters.AddWithValue("limite", MassimoRighe);
+                using var reader = await comando.ExecuteReaderAsync().ConfigureAwait(false);
+                while (await reader.ReadAsync().ConfigureAwait(false))
+                {
+                    righe.Add(new CLogChiamateVoip
+                    {
+                        id = reader.GetInt32(0),
+                        tipo = (EnumTipoChiamataVoip)reader.GetInt32(1),
+                        data_ora = reader.GetDateTime(2),
+                        numero_chiamante = LeggiTesto(reader, 3),
+                        id_anagrafica = reader.IsDBNull(4) ? (int?)null : reader.GetInt32(4),
+                        nome = LeggiTesto(reader, 5),
+                        cognome = LeggiTesto(reader, 6),
+                        ragione_sociale = LeggiTesto(reader, 7),
+                        id_client = LeggiTesto(reader, 8),
+                        os_user = LeggiTesto(reader, 9),
+                        pc_name = LeggiTesto(reader, 10),
+                        ip_receiver = LeggiTesto(reader, 11),
+                        interno = LeggiTesto(reader, 12),
+                    });
+                }
+                return new CSuccessResult<List<CLogChiamateVoip>>(righe);
+            }
+            catch (Exception ex)
+            {
+                return new CErrorResult<List<CLogChiamateVoip>>($"Errore durante la lettura del log chiamate VoIP su {db}: {ex.Message}");
+            }
+        }
+
+        private static string LeggiTesto(NpgsqlDataReader pReader, int pColonna) => pReader.IsDBNull(pColonna) ? null : pReader.GetString(pColonna);
+
+        /// <summary>The columns of the grid (bound to CLogChiamateVoip).</summary>
+        private void ConfiguraGrigliaLog()
+        {
+            grdLogVoip.AutoGenerateColumns = false;
+            grdLogVoip.AllowAddNewRow = false;
+            grdLogVoip.AllowDeleteRow = false;
+            grdLogVoip.AllowEditRow = false;
+            grdLogVoip.AutoSizeColumnsMode = GridViewAutoSizeColumnsMode.Fill;
+            grdLogVoip.Columns.Add(new GridViewDateTimeColumn(nameof(CLogChiamateVoip.data_ora)) { HeaderText = "Data/ora", FormatString = "{0:dd/MM/yyyy HH:mm:ss}" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.tipo)) { HeaderText = "Tipo" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.numero_chiamante)) { HeaderText = "Numero" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.interno)) { HeaderText = "Interno" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.nome)) { HeaderText = "Nome" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.cognome)) { HeaderText = "Cognome" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.ragione_sociale)) { HeaderText = "Ragione sociale" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.pc_name)) { HeaderText = "PC" });
+            grdLogVoip.Columns.Add(new GridViewTextBoxColumn(nameof(CLogChiamateVoip.os_user)) { HeaderText = "Utente" });
+        }
+
+        private void MostraRighe(List<CLogChiamateVoip> pRighe)
+        {
+            RigheEstratte = pRighe;
+            grdLogVoip.UpdateThreadSafe(() => grdLogVoip.DataSource = pRighe);
+        }
+
+        /// <summary>Every field of one logged call, one a line (the text frmLogDetail shows).</summary>
+        public static string GetTestoDettaglio(CLogChiamateVoip pRiga)
+        {
+            if (pRiga == null) return "";
+            return $"Data/ora:         {pRiga.data_ora:dd/MM/yyyy HH:mm:ss}{Environment.NewLine}" +
+                   $"Tipo:             {pRiga.tipo}{Environment.NewLine}" +
+                   $"Numero chiamante: {pRiga.numero_chiamante}{Environment.NewLine}" +
+                   $"Interno:          {pRiga.interno}{Environment.NewLine}" +
+                   $"Id anagrafica:    {pRiga.id_anagrafica}{Environment.NewLine}" +
+                   $"Nome:             {pRiga.nome}{Environment.NewLine}" +
+                   $"Cognome:          {pRiga.cognome}{Environment.NewLine}" +
+                   $"Ragione sociale:  {pRiga.ragione_sociale}{Environment.NewLine}" +
+                   $"Id client:        {pRiga.id_client}{Environment.NewLine}" +
+                   $"Utente:           {pRiga.os_user}{Environment.NewLine}" +
+                   $"PC:               {pRiga.pc_name}{Environment.NewLine}" +
+                   $"Indirizzo IP:     {pRiga.ip_receiver}";
+        }
+
+        private void grdLogVoip_CellDoubleClick(object sender, GridViewCellEventArgs e)
+        {
+            if (e.Row?.DataBoundItem is not CLogChiamateVoip riga) return;
+            var dettaglio = new frmLogDetail(GetTestoDettaglio(riga)) { Text = $"Chiamata del {riga.data_ora:dd/MM/yyyy HH:mm:ss}" };
+            dettaglio.Show(this);
         }
     }
 }

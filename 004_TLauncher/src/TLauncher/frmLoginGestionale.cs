@@ -133,7 +133,7 @@ namespace TLauncher
                 CResult<CRisultatoVerificaDB> verificaDb = await _gestionale.VerificaDB();
                 if (verificaDb.Success) {
                     // Verifica se non è da aggiornare
-                    if (verificaDb.Data.statoVerifica == ENStatoVerificaDB.aggiornato) {
+                    if (verificaDb.Data.statoVerifica == StatoVerificaDBEnum.aggiornato) {
                         CResult<bool> eseguitoLogin = await _gestionale.Software.Login(_gestionale, _credenziali);
                         if (eseguitoLogin.Failure) {
 

@@ -219,7 +219,7 @@ namespace TLauncher.Varie
             // GetPngImage hands back null for a key whose file is absent, so
             // CaricaERidimensionaImmagine reaches this check and returns an error result instead
             // of a success.
-            ArgumentNullException.ThrowIfNull(image);
+            if (image == null) throw new ArgumentNullException(nameof(image));
 
             var res = new Rectangle(0, 0, width, height);
             // 32bpp ARGB keeps the alpha channel so transparent PNG areas stay transparent after

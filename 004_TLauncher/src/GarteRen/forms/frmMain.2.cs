@@ -68,7 +68,7 @@ public partial class frmMain : frmBase
             return;
         // Only the DalriNix Lab brand has the CRM endpoints used below; other brands get a warning
         // and no change.
-        if (App.Configurazione.TemaDistributore.Brand != tipiSoftware.EnumBrandSoftware.DalriNixLab)
+        if (App.Configurazione.TemaDistributore.Brand != varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)
         {
             MessageBox.Show("La funzionalità di aggiornamento gestionale\nper 'Modalità sviluppatori' è disponibile\nper ora solo per il brand DalriNix Lab.", "Attenzione", MessageBoxButtons.OK, MessageBoxIcon.Warning);
             return;
@@ -101,7 +101,7 @@ public partial class frmMain : frmBase
             {
                 codice_cliente = codiceLicenza,
                 codice_password = passwordLicenza
-            });
+            }, CancellationToken.None);
             // A 409 Conflict from the CRM is not reported as an error, so a licence the OAuth
             // store already holds lets the flow continue as if the save succeeded; any other
             // failure is shown but does not stop the method.
@@ -135,7 +135,7 @@ public partial class frmMain : frmBase
                 string ragioneSociale = "N.D.";
 
                 CResult<string> xResult2 = await api.GetRagioneSocialeClienteDaCrm(codiceLicenza,
-                    passwordLicenza);
+                    passwordLicenza, CancellationToken.None);
                 // On a failed lookup the name stays "N.D." and login continues; the CRM returns
                 // the company name with an Ok result even for licences it does not yet hold.
                 ragioneSociale = xResult2.Failure ? ragioneSociale : xResult2.Data;
@@ -486,7 +486,7 @@ public partial class frmMain : frmBase
     /// </summary>
     private async Task CambiaLicenza(CConfigurazioneGestionale gestionale)
     {
-        if (App.Configurazione.TemaDistributore.Brand != tipiSoftware.EnumBrandSoftware.DalriNixLab)
+        if (App.Configurazione.TemaDistributore.Brand != varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)
             return;
 
         // The database handle is taken before any prompt so that a connection problem stops the
@@ -540,7 +540,7 @@ public partial class frmMain : frmBase
         CCliente cliente = res.ElementoSelezionato;
 
         frmInserimentoClienteDalriNixLab.CInserimentoClienteResult eIns = frmInserimentoClienteDalriNixLab.MostraForm(App.Configurazione.GestioneUtenti.AccountAttivo,
-            cliente.codiceLicenzaGeco, titoloSchermata: "Inserimento password licenza");
+            cliente.codiceLicenzaGeco, pTitolo: "Inserimento password licenza");
 
         // Nothing changes unless the insertion form returns OK together with a customer.
         if (eIns.DialogResult == DialogResult.OK && eIns.ClienteAggiunto != null)

@@ -287,9 +287,11 @@ namespace TLauncher.Comunicazioni
 
                 var resultAll = await elaboraLogicaSpecifica(msgRichiesta, msgRisposta, pClientData, account, gestionale);
 
+                // Every handler has already sent its error reply: a second one would reach the client as a
+                // message that answers nothing.
                 if (resultAll.Failure)
                 {
-                    InviaMessaggioRispostaErrore<TRisposta>(msgRisposta, pClientData, resultAll.GetMessage());
+                    _logger.LogWarning($"Richiesta {pMessaggio} di {pClientData} non riuscita: {resultAll.GetMessage()}");
                 }
             }
             catch (Exception ex)

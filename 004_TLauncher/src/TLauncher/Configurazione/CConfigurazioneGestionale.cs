@@ -755,6 +755,10 @@ public class CConfigurazioneGestionale
                         risultato.statoVerifica = StatoVerificaDBEnum.Vuoto;
                         risultato.Messaggio = "L'archivio '" + (ParametriDB.Database + "' è vuoto.");
                     }
+                    else
+                    {
+                        risultato.statoVerifica = StatoVerificaDBEnum.Ok;
+                    }
                 }
             }
 

@@ -5,6 +5,7 @@ namespace TLauncher.Configurazione
     {
         public string CodiceCliente { get; set; }
         public string CodiceControlloOnline { get; set; }
+        public string DescrizioneLicenza { get; set; }
     }
 
     /// <summary>Versions and dates of a gestionale's installation and database.</summary>

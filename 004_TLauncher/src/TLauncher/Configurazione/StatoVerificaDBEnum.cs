@@ -9,6 +9,9 @@ namespace TLauncher.Configurazione
 		/// NonDefinito is 0, so an unset status means not yet checked.
 		/// </summary>
 		NonDefinito						= 0,
+		/// <summary>The archive answers and holds data.</summary>
+		Ok								= 1,
+		aggiornato						= Ok,
 		NonConfigurato					= 10,
 		NonRaggiungibile				= 20,
 		Inesistente						= 30,

@@ -339,7 +339,7 @@ namespace TLauncher.forms
         // Metodo di supporto per avviare una task asincrona
         public void StartAsyncOperation(Func<Task> operazione)
         {
-            ArgumentNullException.ThrowIfNull(operazione, nameof(operazione));
+            if (operazione == null) throw new ArgumentNullException(nameof(operazione));
             this.Shown += (sender, e) =>
             {
                 // Usa la versione sicura con TaskScheduler

@@ -51,6 +51,9 @@ namespace TLauncher.forms
 
 		public CValidatoreForm ValidatoreForm { get; }
 
+		/// <summary>Whether the window inserts a new record or edits an existing one.</summary>
+		public TLauncher.Forms.Varie.EnumStatoForm StatoForm { get; set; }
+
 		public frmBase()
 		{
 			ValidatoreForm = new CValidatoreForm(this);
@@ -122,6 +125,39 @@ namespace TLauncher.forms
 			foreach (var griglia in GetControlliDiTipo<RadGridView>(this))
 				griglia.BackColor = TemaDistributore.ColorePannelli;
 		}
+
+		/// <summary>The "eye" button of a password field: held down, it shows the password.</summary>
+		protected static RadButtonElement ApplicaOcchioPassword(RadButtonTextBox txtPassword)
+		{
+			var cmdMostraPassword = new RadButtonElement();
+			cmdMostraPassword.DisplayStyle = Telerik.WinControls.DisplayStyle.Image;
+			// Imposta immagine occhio nel radbuttonelement
+			cmdMostraPassword.Image = CImageManager.ResizeImage_Old(CImageManager.GetPngImage(ChiaveImmagineEnum.Occhio), 16, 16);
+
+			cmdMostraPassword.MouseDown += (s, e) =>
+			{
+				// imposta immagine occhio barrato
+				cmdMostraPassword.Image = CImageManager.ResizeImage_Old(CImageManager.GetPngImage(ChiaveImmagineEnum.OcchioBarrato), 16, 16);
+				txtPassword.UseSystemPasswordChar = false;
+				txtPassword.PasswordChar = '\0';
+			};
+			cmdMostraPassword.MouseUp += (s, e) =>
+			{
+				// imposta immagine occhio
+				cmdMostraPassword.Image = CImageManager.ResizeImage_Old(CImageManager.GetPngImage(ChiaveImmagineEnum.Occhio), 16, 16);
+				txtPassword.UseSystemPasswordChar = true;
+			};
+			// aggiungere il radbutton a lista dei radbutton destri della text
+
+			txtPassword.RightButtonItems.Add(cmdMostraPassword);
+			return cmdMostraPassword;
+		}
+
+		/// <summary>The labels of the window's fields.</summary>
+		public static IEnumerable<RadLabel> GetEtichetteCampi(Control pContenitore) => GetControlliDiTipo<RadLabel>(pContenitore);
+
+		/// <summary>The input controls of the window's fields.</summary>
+		public static IEnumerable<RadControl> GetControlliCampi(Control pContenitore) => GetControlliDiTipo<RadControl>(pContenitore);
 
 		/// <summary>Every control of type T inside pContenitore, at any depth.</summary>
 		public static IEnumerable<T> GetControlliDiTipo<T>(Control pContenitore) where T : Control

@@ -58,27 +58,7 @@ namespace TLauncher.forms
 #pragma warning restore CA1416
             cmdRegistrati.CausesValidation = false;
             lblBenvenuto.Click += LblBenvenuto_Click;
-            cmdMostraPassword = new RadButtonElement();
-            cmdMostraPassword.DisplayStyle = Telerik.WinControls.DisplayStyle.Image;
-            // Imposta immagine occhio nel radbuttonelement
-            cmdMostraPassword.Image = CImageManager.ResizeImage_Old(CImageManager.GetPngImage(ChiaveImmagineEnum.Occhio), 16, 16);
-
-            cmdMostraPassword.MouseDown += (s, e) =>
-            {
-                // imposta immagine occhio barrato
-                cmdMostraPassword.Image = CImageManager.ResizeImage_Old(CImageManager.GetPngImage(ChiaveImmagineEnum.OcchioBarrato), 16, 16);
-                txtPassword.UseSystemPasswordChar = false;
-                txtPassword.PasswordChar = '\0';
-            };
-            cmdMostraPassword.MouseUp += (s, e) =>
-            {
-                // imposta immagine occhio
-                cmdMostraPassword.Image = CImageManager.ResizeImage_Old(CImageManager.GetPngImage(ChiaveImmagineEnum.Occhio), 16, 16);
-                txtPassword.UseSystemPasswordChar = true;
-            };
-            // aggiungere il radbutton a lista dei radbutton destri della text
-
-            txtPassword.RightButtonItems.Add(cmdMostraPassword);
+            cmdMostraPassword = ApplicaOcchioPassword(txtPassword);
         }
 
         private void LblBenvenuto_Click(object sender, EventArgs e)
@@ -112,7 +92,7 @@ namespace TLauncher.forms
                     mail = this.txtLogin.Text,
 
                 };
-                var risposta = await CApiServerFactory.getCrmApiHelper().RecuperoPassword(richiesta); ;
+                var risposta = await CApiServerFactory.getCrmApiHelper().RecuperoPassword(richiesta, CancellationToken.None); ;
                 if (risposta.Success)
                 {
                     MessageBox.Show("Ti è stata inviata una mail con le istruzioni per il recupero della password", "Recupero password", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -315,7 +295,7 @@ namespace TLauncher.forms
         {
             return async () =>
             {
-                var esito = await apiHelper.Login(pLoginRequest);
+                var esito = await apiHelper.Login(pLoginRequest, CancellationToken.None);
                 if (esito.Failure)
                 {
                     if (esito.ErroreDiRete)
@@ -377,7 +357,7 @@ namespace TLauncher.forms
                 string testoProgress = this._soloControllo ? "Verifica credenziali" : "Login...";
 
 
-                var result = await FrmProgress.MostraForm("", testoProgress, this, doLoginAsync(apiHelper, loginRequest), aggiungiCembo: false);
+                var result = await FrmProgress.MostraForm("", testoProgress, this, doLoginAsync(apiHelper, loginRequest), pModale: false);
              
 
                 if (result.IsErrore)

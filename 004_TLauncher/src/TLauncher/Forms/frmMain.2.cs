@@ -12,6 +12,7 @@ using TLauncher.Varie;
 using Timer = System.Timers.Timer;
 using TLauncher.varie.viewModels;
 using TLauncher.varie;
+using TLauncher.varie.GestioneAggiornamenti;
 using System.Linq.Expressions;
 using TLauncher.varie.tipiSoftware;
 using TLauncher.varie.tools;
@@ -363,10 +364,10 @@ namespace TLauncher.forms
 "Avviso", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 await FrmProgress.MostraFormCancellable(
-                caption: "Configurazione VPN/WireGuard per VBOX",
-                gestioneProvider: "Configurazione VPN/WireGuard per VBOX",
-                genitore: App.FormPrincipale,
-                servizio: async (ct, progress) =>
+                pTitolo: "Configurazione VPN/WireGuard per VBOX",
+                pTestoProgress: "Configurazione VPN/WireGuard per VBOX",
+                pPadre: App.FormPrincipale,
+                pElaborazioneAsincrona: async (ct, progress) =>
                 {
                     var wgMngr = CWireGuardManager.Instance;
                     var esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Installa VPN/Wireguard");
@@ -502,10 +503,10 @@ namespace TLauncher.forms
                 moduliSw = moduliSw.Where(m => m is CSMPostgreSQL).ToList();
                 var esito = await FrmProgress.MostraFormCancellable(
 
-                    caption: "Installazione moduli software",
-                    gestioneProvider: "Installazione moduli software",
-                    genitore: App.FormPrincipale,
-                    servizio: async (ct, progress) =>
+                    pTitolo: "Installazione moduli software",
+                    pTestoProgress: "Installazione moduli software",
+                    pPadre: App.FormPrincipale,
+                    pElaborazioneAsincrona: async (ct, progress) =>
                     {
                         return await CModuloSoftware.InstallaModuliMancanti(moduliSw, ct);
                     }

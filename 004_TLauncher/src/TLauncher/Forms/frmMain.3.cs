@@ -123,7 +123,7 @@ namespace TLauncher.forms
                 Tipo = TipoFileFiscaleEnum.ZIP_BACKUP
             };
 
-            CMessaggioRispostaInvioFileFiscale risposta = await api.InvioFile(accountCliente, messaggio, configurazione.Software.TipoSoftware);
+            CMessaggioRispostaInvioFileFiscale risposta = await api.InvioFile(accountCliente, messaggio, configurazione.Software.TipoSoftware, CancellationToken.None);
 
             // A successful send shows nothing to the user.
             if (!risposta.Esito.IsOk)
@@ -252,7 +252,7 @@ namespace TLauncher.forms
 
                     // ConfigureAwait(false) means the code after this await may run off the UI
                     // thread. The progress bar and tooltip calls below then run from that thread.
-                    CEsitoOperazione esitoCopia = await backgroundCopyFiles.EsecuzioneAsync(progress: progress).ConfigureAwait(false);
+                    CEsitoOperazione esitoCopia = await backgroundCopyFiles.EsecuzioneAsync(CancellationToken.None, progress: progress).ConfigureAwait(false);
 
 
                     if (!esitoCopia.IsOk)
@@ -326,7 +326,7 @@ namespace TLauncher.forms
             catch (Exception ex)
             {
 
-                App.LogService.LogError("Errore in CalcolaDimensioneSmart", exception: ex);
+                App.LogService.LogError("Errore in CalcolaDimensioneSmart", ex: ex);
 
             }
         }

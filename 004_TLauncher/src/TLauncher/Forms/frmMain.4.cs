@@ -516,7 +516,7 @@ namespace TLauncher.forms
         {
             this.FireAndForgetSafeAsync(async () =>
             {
-                _ = await RicaricaDatiLicenzeModale();
+                await RicaricaDatiLicenzeModale();
             }, App.LogService);
         }
 
@@ -619,7 +619,7 @@ namespace TLauncher.forms
             {
                 // The launcher check runs before the installations are checked. The list source is
                 // then set again so it shows the updated rows.
-                VerificaEdEseguiAggiornamentiLauncher();
+                VerificaEdEseguiAggiornamentiLauncher(false);
                 await VerificaAggiornamentiGestionali();
                 ucElencoAggiornamenti.SetDataSource(_viewGestionali.ListaGestionali);
             }, App.LogService);

@@ -137,7 +137,7 @@ namespace TLauncher.forms
 		/// and creates its desktop shortcut; exceptions become an error result instead of
 		/// propagating.
 		/// </summary>
-		private async Task<CResult<CConfigurazioneGestionale>> CreaGestionaleDaInstallazione(varie.tipiSoftware.CSoftware sw, string pPathToInstall, Varie.CInstallParams installParams)
+		internal static async Task<CResult<CConfigurazioneGestionale>> CreaGestionaleDaInstallazione(varie.tipiSoftware.CSoftware sw, string pPathToInstall, Varie.CInstallParams installParams)
 		{
 			try
 			{

@@ -80,14 +80,30 @@ namespace TLauncher.forms
 					CostruisciMenuContestualeGestionali(gestionale).Show(ucElencoAggiornamenti, e.X, e.Y);
 					break;
 				case EnumAzioniSuRigaListView.NoteRilascioPdf:
-					this.FireAndForgetSafeAsync(async () =>
-					{
-						var esito = await _gestioneAggiornamenti.ScaricaNoteRilascio(e.Riga, e.Versione);
-						if (esito.Failure) MessageBox.Show(esito.GetMessage(), "Note di rilascio", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-						else await CUtility.ApriFileConApplicazionePredefinitaAsync(esito.Data);
-					}, App.LogService);
+					this.FireAndForgetSafeAsync(() => ApriNoteRilascio(gestionale, e.Versione), App.LogService);
 					break;
 			}
+		}
+
+		/// <summary>Downloads from the updates server the release notes (PDF) of a version of the gestionale and opens them.</summary>
+		private async Task ApriNoteRilascio(CConfigurazioneGestionale pGestionale, Version pVersione)
+		{
+			var licenza = App.Configurazione.GetLicenzaPerAggiornamentoSw(pGestionale);
+			if (licenza.Failure)
+			{
+				MessageBox.Show(this, licenza.GetMessage(), "Note di rilascio", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
+			string file = Path.Combine(Path.GetTempPath(), $"NoteRilascio_{pGestionale.Software.TipoSoftware}_{pVersione}.pdf");
+			var richiesta = new API.moduli.aggiornamenti.richieste.CDownloadPdfReq
+			{
+				licenza = licenza.Data,
+				software_id = pGestionale.Software.getCodSoftwareForApi(),
+				versione_richiesta = pVersione?.ToString(),
+			};
+			var esito = await Applicazione.API.CApiServerFactory.GetApiAggiornamenti().DownloadPdf(richiesta, file, CancellationToken.None);
+			if (esito.Failure) MessageBox.Show(this, esito.GetMessage(), "Note di rilascio", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			else await CUtility.ApriFileConApplicazionePredefinitaAsync(file);
 		}
 
 		/// <summary>Progress of an update: the rows being updated show it, the progress bar the overall state.</summary>
@@ -100,7 +116,7 @@ namespace TLauncher.forms
 				riga.Avanzamento = progress;
 				NotificaAggiornamentoARigaList(riga, dettagli);
 			}
-			bool inCorso = stato == EnumTipoAggiornamento.AggiornamentoInCorso;
+			bool inCorso = stato == EnumTipoAggiornamento.InCorso;
 			AggiornaProgressGlobale(inCorso ? ElementVisibility.Visible : ElementVisibility.Hidden, true, dettagli, progress);
 			if (listaErrori?.Count > 0) App.LogService.LogWarning(string.Join(Environment.NewLine, listaErrori));
 			CambioStatoAggiornamento?.Invoke();
@@ -201,8 +217,9 @@ namespace TLauncher.forms
 		private async Task InstallaSoftware(CSoftware pSoftware)
 		{
 			var contesto = frmWizInstallazioneGeCo.MostraForm(pSoftware, new Varie.CInstallParams(), true);
-			if (contesto?.GestionaleCreato == null) return;
-			await AggiornaConfigurazioneGestionale(contesto.GestionaleCreato);
+			var gestionale = contesto?.EsitoFinale?.IsOk == true ? contesto.EsitoFinale.GetdatoAggiuntivoTipizzato() : null;
+			if (gestionale == null) return;
+			await AggiornaConfigurazioneGestionale(gestionale);
 			AggiornaDatiListaGestionaliCompleta();
 		}
 
@@ -277,7 +294,7 @@ namespace TLauncher.forms
 			this.FireAndForgetSafeAsync(async () =>
 			{
 				var righe = new List<string>();
-				using (var connessione = new NpgsqlConnection(gestionale.ParametriDB.GetConnectionString()))
+				using (var connessione = new NpgsqlConnection(gestionale.ParametriDB.getConnectionString()))
 				{
 					await connessione.OpenAsync();
 					using var comando = new NpgsqlCommand("SELECT pid, usename, client_addr, application_name, state, backend_start FROM pg_stat_activity WHERE datname = @db", connessione);
@@ -301,7 +318,7 @@ namespace TLauncher.forms
 			{
 				var esito = await FrmProgress.MostraForm("", "Manutenzione archivio in corso...", this, async () =>
 				{
-					using var connessione = new NpgsqlConnection(gestionale.ParametriDB.GetConnectionString());
+					using var connessione = new NpgsqlConnection(gestionale.ParametriDB.getConnectionString());
 					await connessione.OpenAsync();
 					using var comando = new NpgsqlCommand("VACUUM ANALYZE", connessione) { CommandTimeout = 0 };
 					await comando.ExecuteNonQueryAsync();

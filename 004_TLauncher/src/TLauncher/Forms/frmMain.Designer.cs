@@ -108,9 +108,9 @@ namespace TLauncher.forms
 
 			multitab.Name = "multitab";
 			multitab.Dock = DockStyle.Fill;
-			multitab.Pages.Add(pagGestionali);
-			multitab.Pages.Add(pagIstanzeInExec);
-			multitab.Pages.Add(pagCentralino);
+			multitab.Controls.Add(pagGestionali);
+			multitab.Controls.Add(pagIstanzeInExec);
+			multitab.Controls.Add(pagCentralino);
 
 			progressGlobale.Name = "progressGlobale";
 			progressGlobale.Dock = DockStyle.Fill;

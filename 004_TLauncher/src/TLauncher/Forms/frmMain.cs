@@ -137,7 +137,7 @@ namespace TLauncher.forms
                 if (CContestoApplicazione.ModalitaSky)
                     return false;
 
-                var opz = TLauncher.varie.CContestoApplicazione.OpzioniDiAvvio;
+                var opz = CContestoApplicazione.OpzioniDiAvvio;
                 // Only the check made at launcher startup is skipped when a backup was requested
                 // in the startup options. Checks made later still go ahead.
                 if (pInAvvioLauncher && opz != null && !string.IsNullOrEmpty(opz.DoBackup))

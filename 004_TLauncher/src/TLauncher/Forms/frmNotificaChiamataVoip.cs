@@ -45,6 +45,9 @@ namespace TLauncher.forms
 
 		public bool ChiamataTerminata { get; private set; }
 
+		private DateTime _oraChiamata = DateTime.Now;
+		private DateTime _oraFineChiamata;
+
 		/// <summary>The gestionali offered a button to open the call in (empty unless the line's action is ApriGestionale).</summary>
 		public IReadOnlyList<CDatiTrovatiPerGestionale> GestionaliApribili => _gestionaliApribili;
 		private readonly List<CDatiTrovatiPerGestionale> _gestionaliApribili = new List<CDatiTrovatiPerGestionale>();
@@ -174,6 +177,7 @@ namespace TLauncher.forms
 		{
 			DatiChiamata = pDatiChiamata ?? new CDatiGestioneChiamataVoip();
 			ConfigurazioneVoip = pConfigVoip;
+			_oraChiamata = DateTime.Now;
 
 			var chiamante = DatiChiamata.Chiamante;
 			string numero = chiamante?.Numero ?? "";
@@ -294,13 +298,14 @@ namespace TLauncher.forms
 			this.UpdateThreadSafe(() =>
 			{
 				ChiamataTerminata = true;
+				_oraFineChiamata = DateTime.Now;
 				lblTitolo.Text = "Chiamata terminata";
 				lblStato.Text = TestoStato();
 			});
 		}
 
 		private string TestoStato() =>
-			(ChiamataTerminata ? "Chiamata terminata" : "In arrivo") + $" alle {DateTime.Now:HH:mm}";
+			ChiamataTerminata ? $"Chiamata terminata alle {_oraFineChiamata:HH:mm}" : $"In arrivo alle {_oraChiamata:HH:mm}";
 
 		private void AdattaAltezza()
 		{

@@ -143,6 +143,7 @@ namespace TLauncher.GestioneUtenti
                 Nome = utente.nome,
                 Cognome = utente.cognome,
                 Email = utente.email ?? utente.mail,
+                RagioneSociale = utente.ragione_sociale,
                 Ruolo = utente.ruolo,
                 access_token = utente.access_token,
                 refresh_token = utente.refresh_token,

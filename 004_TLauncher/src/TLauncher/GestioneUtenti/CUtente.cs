@@ -3,7 +3,11 @@ using TLauncher.API.moduli.crm.risposte;
 using TLauncher.Applicazione.API;
 using TLauncher.Configurazione;
 using TLauncher.GestioneAccount;
+using DalriNixCommon;
+using DalriVex.risposte;
+using TLauncher.Applicazione.Varie;
 using TLauncher.varie;
+using TLauncher.varie.viewModels;
 using TLauncher.Varie;
 
 namespace TLauncher.GestioneUtenti
@@ -21,6 +25,7 @@ namespace TLauncher.GestioneUtenti
         public string Nome { get; set; }
         public string Cognome { get; set; }
         public string Email { get; set; }
+        public string RagioneSociale { get; set; }
         public EnumRuoloUtente Ruolo { get; set; }
         public string access_token { get; set; }
         public string refresh_token { get; set; }
@@ -31,6 +36,9 @@ namespace TLauncher.GestioneUtenti
         [JsonIgnore] public string NomeUtente => string.IsNullOrWhiteSpace(Nome) ? Login : $"{Nome} {Cognome}".Trim();
         [JsonIgnore] public string NomeDaStampare => NomeUtente == Login ? Login : $"{NomeUtente} ({Login})";
         [JsonIgnore] public string NomePerLogin => Login;
+
+        /// <summary>The account's user on the V-Box servers (database and shares).</summary>
+        [JsonIgnore] public string LoginVBox => Login;
 
         public CResult<CCliente> GetCliente(string pIdCliente)
         {
@@ -83,6 +91,71 @@ namespace TLauncher.GestioneUtenti
             access_token = token.AccessToken;
             refresh_token = token.RefreshToken;
             return true;
+        }
+
+        /// <summary>
+        /// The licence check of a gestionale for this account: the licence of the gestionale's customer must hold its
+        /// service, active, neither blocked nor suspended, and not expired beyond its days of tolerance. The errors
+        /// found are the additional datum, and each one is also a sub-outcome.
+        /// </summary>
+        public CEsitoOperazione<List<ErroreGestionale>> PuoUsareGestionale(CConfigurazioneGestionale pGestionale)
+        {
+            var esito = new CEsitoOperazione<List<ErroreGestionale>>(EsitoOperazioneEnum.Ok, TipoErroreEnum.Nessuno, "Verifica licenza gestionale")
+            { datoAggiuntivo = new List<ErroreGestionale>() };
+            var servizio = pGestionale.GetServizioLicenzaSoftware(this);
+            string errore = null;
+            if (servizio.Failure)
+                errore = servizio.GetMessage();
+            else if (!servizio.Data.attivo || servizio.Data.bloccato || servizio.Data.sospeso)
+                errore = $"La licenza del gestionale '{pGestionale.Descrizione}' non è attiva";
+            else
+            {
+                var scadenza = servizio.Data.VerificaScadenza();
+                if (scadenza.esito == EsitoOperazioneEnum.info || scadenza.IsErrore) errore = scadenza.descrizione;
+            }
+            if (errore != null)
+            {
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Errore, errore), true);
+                esito.GetdatoAggiuntivoTipizzato().Add(new ErroreAccessoNonAutorizzato(errore));
+            }
+            return esito;
+        }
+
+        /// <summary>The V-Box service that the licence of the gestionale's customer holds, as the additional datum.</summary>
+        public CEsitoOperazione<CServizioVBOX> GetServizioVBox(CConfigurazioneGestionale pGestionale)
+        {
+            var cliente = listaClienti?.FirstOrDefault(c => c.id == pGestionale?.ClienteId);
+            var servizio = cliente?.licenzeServizi?.licenze_gestionali.SelectMany(l => l.servizi).OfType<CServizioVBOX>().FirstOrDefault();
+            return servizio != null
+                ? new CEsitoOperazione<CServizioVBOX>(EsitoOperazioneEnum.Ok, TipoErroreEnum.Nessuno, "Servizio V-Box") { datoAggiuntivo = servizio }
+                : new CEsitoOperazione<CServizioVBOX>(EsitoOperazioneEnum.nessunRisultato, TipoErroreEnum.Nessuno, $"Nessun servizio V-Box per il gestionale '{pGestionale?.Descrizione}'");
+        }
+
+        /// <summary>Saves in Windows' credentials this account's access to the V-Box share; with pSostituisci false an existing one stays.</summary>
+        public CEsitoOperazione SalvaCredenzialiWindowsVBox(CServizioVBOX pServizio, bool pSostituisci = true)
+        {
+            if (string.IsNullOrEmpty(pServizio?.ip_samba))
+                return new CEsitoOperazione(EsitoOperazioneEnum.Errore, "Cartella condivisa della V-Box non indicata");
+            if (!pSostituisci && CWinCredentialsManager.ReadCredential(pServizio.ip_samba, out _, out _).IsOk)
+                return new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Credenziali già presenti");
+            return CWinCredentialsManager.WriteCredential(pServizio.ip_samba, LoginVBox, Password);
+        }
+
+        /// <summary>Whether the V-Box share can be reached; its path is the additional datum.</summary>
+        public static async Task<CEsitoOperazione<string>> VerificaAccessibilitaCartellaSamba(CServizioVBOX pServizio, CConfigurazioneGestionale pGestionale)
+        {
+            string percorso = pServizio?.PercorsoSamba;
+            bool raggiungibile = !string.IsNullOrEmpty(percorso) && await Task.Run(() => Directory.Exists(percorso));
+            return raggiungibile
+                ? new CEsitoOperazione<string>(EsitoOperazioneEnum.Ok, TipoErroreEnum.Nessuno, "Cartella raggiungibile") { datoAggiuntivo = percorso }
+                : new CEsitoOperazione<string>(EsitoOperazioneEnum.Errore, TipoErroreEnum.Nessuno, $"La cartella condivisa '{percorso}' del gestionale '{pGestionale?.Descrizione}' non è raggiungibile");
+        }
+
+        /// <summary>Drops the options of gestionali that are no longer configured.</summary>
+        public void PulisciOpzioniGestionali()
+        {
+            var configurati = CContestoApplicazione.GetInstance().Configurazione.ListaConfigurazioniGestionali.Select(g => g.Id.ToString()).ToList();
+            OpzioniGestionali.RemoveAll(o => !configurati.Contains(o.GestionaleId));
         }
 
         public override string ToString() => NomeDaStampare;

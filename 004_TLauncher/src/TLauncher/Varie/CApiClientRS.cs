@@ -427,13 +427,9 @@ namespace TLauncher.varie
       // A new client is built for every call and the previous one is disposed first, so only one
       // client is alive at a time.
       _restClient?.Dispose();
-      // A connection attempt is abandoned after 10 seconds. Pooled connections are recycled after
-      // 15 minutes, so DNS changes are picked up on long sessions.
-      var socketsHandler = new System.Net.Http.SocketsHttpHandler
-      {
-        ConnectTimeout = TimeSpan.FromSeconds(10),
-        PooledConnectionLifetime = TimeSpan.FromMinutes(15)
-      };
+      // .NET Framework has no SocketsHttpHandler (connect timeout, pooled connection lifetime): the
+      // plain handler is used.
+      var socketsHandler = new System.Net.Http.HttpClientHandler();
       var restClientOptions = new RestClientOptions(_baseUrl)
       {
         Timeout = TimeSpan.FromMinutes(30),

@@ -5,8 +5,9 @@ namespace TLauncher.varie
     {
         public string Code { get; }
         public string Message { get; }
+        public string Details { get; }
 
-        public CError(string message, string code = "") { Message = message; Code = code; }
+        public CError(string message, string code = "", string details = "") { Message = message; Code = code; Details = details; }
 
         public override string ToString() => string.IsNullOrEmpty(Code) ? Message : $"{Code}: {Message}";
     }
@@ -19,7 +20,13 @@ namespace TLauncher.varie
         public bool Failure => !Success;
         public string Messaggio { get; protected set; } = "";
 
+        /// <summary>What a failure adds to its message for the caller (e.g. that a database does not exist).</summary>
+        public object AdditionalData { get; set; }
+
         public virtual string GetMessage() => Messaggio;
+
+        /// <summary>The errors of a failed result; none for a success.</summary>
+        public IEnumerable<CError> GetErrors() => (this as IErrorResult)?.Errors ?? Enumerable.Empty<CError>();
 
         public override string ToString() => Success ? "OK" : GetMessage();
     }
@@ -43,7 +50,7 @@ namespace TLauncher.varie
     public class CErrorResult : CResult, IErrorResult
     {
         public IReadOnlyCollection<CError> Errors { get; }
-        public string Message => Messaggio;
+        public string Message { get => Messaggio; set => Messaggio = value; }
 
         public CErrorResult(string messaggio, IReadOnlyCollection<CError> errori = null)
         {
@@ -55,7 +62,7 @@ namespace TLauncher.varie
     public class CErrorResult<T> : CResult<T>, IErrorResult
     {
         public IReadOnlyCollection<CError> Errors { get; }
-        public string Message => Messaggio;
+        public string Message { get => Messaggio; set => Messaggio = value; }
 
         public CErrorResult(string messaggio, IReadOnlyCollection<CError> errori = null)
         {

@@ -1,3 +1,4 @@
+using System.Net.Http;
 using System.Diagnostics;
 using System.IO.Compression;
 using System.Net;
@@ -7,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Security.AccessControl;
 using System.Text;
 using System.Text.RegularExpressions;
+using TLauncher.Varie;
 using TLauncher.Varie.Logging;
 using TLauncher.varie.tipiSoftware;
 
@@ -120,7 +122,7 @@ namespace TLauncher.varie
 
         public static string GetLastPartOfPath(string pPercorso) => new DirectoryInfo(pPercorso.TrimEnd('\\', '/')).Name;
 
-        public static string GetUpdateTemporaryFolderName(CSoftware pSoftware, Version pDa, Version pA) =>
+        public static string GetUpdateTemporaryFolderName(CSoftware pSoftware, string pDa, string pA) =>
             Path.Combine(Path.GetTempPath(), $"{pSoftware.TipoSoftware}_{pDa}_{pA}");
 
         /// <summary>Folders under pPercorsoBase (searched to any depth) named pCartella that hold pEseguibile.</summary>
@@ -196,7 +198,7 @@ namespace TLauncher.varie
             IProgress<CProgressDataFileCopy> pProgresso, CancellationToken pCancellationToken) =>
             Task.Run(() => DecomprimiFilesInCartella(pFileZip, pCartella, pSovrascrivi), pCancellationToken);
 
-        public static async Task<CResult<bool>> DownloadFileHttpAsync(string pUrl, string pPercorsoFile, IProgress<CProgressDataFileCopy> progress = null,
+        public static async Task<CResult<bool>> DownloadFileHttpAsync(string pUrl, string pPercorsoFile, IProgress<int> progress = null,
             CancellationToken cancellationToken = default)
         {
             try
@@ -215,7 +217,7 @@ namespace TLauncher.varie
                 {
                     await file.WriteAsync(buffer, 0, n, cancellationToken);
                     letti += n;
-                    if (totale > 0) progress?.Report(new CProgressDataFileCopy { Percentuale = (int)(letti * 100 / totale) });
+                    if (totale > 0) progress?.Report((int)(letti * 100 / totale));
                 }
                 return new CSuccessResult<bool>(true);
             }
@@ -251,11 +253,11 @@ namespace TLauncher.varie
             !string.IsNullOrWhiteSpace(pIp) && pIp.Split('.').Length == 4 && IPAddress.TryParse(pIp, out _);
 
         /// <summary>Removes line breaks, tabs and other control characters.</summary>
-        public static string TogliCaratteriSpeciali(string pTesto) =>
+        public static string TogliCaratteriSpeciali(this string pTesto) =>
             pTesto == null ? "" : Regex.Replace(pTesto, @"[\r\n\t\p{Cc}]+", " ").Trim();
 
         /// <summary>Splits a text into lines of at most pLunghezza characters, at spaces where possible.</summary>
-        public static List<string> DividiStringa(string pTesto, int pLunghezza)
+        public static string[] DividiStringa(this string pTesto, int pLunghezza)
         {
             var righe = new List<string>();
             var riga = new StringBuilder();
@@ -266,7 +268,20 @@ namespace TLauncher.varie
                 riga.Append(parola);
             }
             if (riga.Length > 0) righe.Add(riga.ToString());
-            return righe;
+            return righe.ToArray();
+        }
+
+        /// <summary>A value that the settings file keeps encrypted (JsonEncrypt), decrypted with pChiave.</summary>
+        public static string DecryptString(string pTestoCifrato, string pChiave)
+        {
+            var impostazioni = new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new CComportamentoCustomJsonSerializzatore(pChiave) };
+            string json = Newtonsoft.Json.JsonConvert.SerializeObject(new { Valore = pTestoCifrato });
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<CValoreCifrato>(json, impostazioni).Valore;
+        }
+
+        private class CValoreCifrato
+        {
+            [JsonEncrypt] public string Valore { get; set; }
         }
 
         /// <summary>Initials of a name: the first letters of its first two words.</summary>

@@ -11,6 +11,7 @@ namespace TLauncher.Varie
         /// without gaps.
         /// </summary>
         NonDefinita                 = 0,
+        NessunValore                = NonDefinita,
 
         ImmagineVuotaPng            = 1,
         ImmagineVuotaSvg            = 2,

@@ -12,6 +12,19 @@ namespace TLauncher.varie
             else pAzione();
         }
 
+        /// <summary>Runs the asynchronous pAzione on the control's UI thread; the task ends when pAzione ends.</summary>
+        public static Task UpdateThreadSafeAsync(this Control pControllo, Func<Task> pAzione)
+        {
+            if (!pControllo.InvokeRequired) return pAzione();
+            var fine = new TaskCompletionSource<bool>();
+            pControllo.BeginInvoke(new Action(async () =>
+            {
+                try { await pAzione(); fine.SetResult(true); }
+                catch (Exception ex) { fine.SetException(ex); }
+            }));
+            return fine.Task;
+        }
+
         /// <summary>Runs pLavoro from the UI thread without waiting for it; an exception is logged and shown, never thrown.</summary>
         public static async Task FireAndForgetSafeAsync(this Control pControllo, Func<Task> pLavoro, CLogService pLog)
         {

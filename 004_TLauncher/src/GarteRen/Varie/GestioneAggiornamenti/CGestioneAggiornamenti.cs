@@ -323,7 +323,7 @@ namespace TLauncher.varie.GestioneAggiornamenti
             try
             {
                 App.AggiornamentoInCorso = true;
-                _logger.LogTesting();
+                _logger.LogTesting(nameof(EffettuaAggiornamento));
                 _listaGestionali = _listaGestionali.Where(a => VerificaSeStatoDatiConsenteAggiornamento(a)).ToList();
 
                 // Before any download, the user must confirm once when at least one program needs

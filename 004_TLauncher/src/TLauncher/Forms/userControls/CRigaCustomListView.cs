@@ -46,6 +46,7 @@ namespace TLauncher.forms.userControls
         private string _dettagliStato = "";
         private TBoxSeverity? _statoTBox;
         private bool _selezionataDisegnata;
+        private CDataRowGestionali? _rigaIcona;
 
         /// <summary>The list that holds the row (UcElencoGestionali, or the older UcElencoAggiornamenti): it receives the row's actions.</summary>
         public UserControl? UserControlpadre { get; set; }
@@ -74,9 +75,23 @@ namespace TLauncher.forms.userControls
 
         private CDataRowGestionali? Riga => Data?.DataBoundItem as CDataRowGestionali;
 
+        /// <summary>The list that shows the row (the row sits in its scrolling panel).</summary>
+        private Telerik.WinControls.UI.RadListView? ListaContenitore
+        {
+            get
+            {
+                Control? controllo = Parent;
+                while (controllo != null && controllo is not Telerik.WinControls.UI.RadListView)
+                {
+                    controllo = controllo.Parent;
+                }
+                return controllo as Telerik.WinControls.UI.RadListView;
+            }
+        }
+
         #region Colonne
 
-        private int LarghezzaColonnaAvanzamento => Math.Max(180, Owner?.Columns["Avanzamento"]?.Width ?? 250);
+        private int LarghezzaColonnaAvanzamento => Math.Max(180, ListaContenitore?.Columns["Avanzamento"]?.Width ?? 250);
 
         /// <summary>Right edges of the first two columns, in the row's coordinates.</summary>
         private (int Descrizione, int Stato) GetBordiColonne()
@@ -92,7 +107,8 @@ namespace TLauncher.forms.userControls
         /// </summary>
         public int GetColumnIndexFromPoint(Point pPunto)
         {
-            Point punto = Owner != null ? PointToClient(Owner.PointToScreen(pPunto)) : pPunto;
+            var lista = ListaContenitore;
+            Point punto = lista != null ? PointToClient(lista.PointToScreen(pPunto)) : pPunto;
             if (!ClientRectangle.Contains(punto))
             {
                 return -1;
@@ -173,7 +189,11 @@ namespace TLauncher.forms.userControls
             var tema = App?.Configurazione?.TemaDistributore;
             var datiAggiornamento = pRiga.DatiAggiornamento;
 
-            picIcona.Image = Data?.SvgImage?.Image ?? Data?.Image ?? pRiga.Immagine;
+            if (!ReferenceEquals(_rigaIcona, pRiga))
+            {
+                _rigaIcona = pRiga;
+                picIcona.Image = pRiga.Immagine ?? GetIconaSoftware(pRiga);
+            }
 
             bool haErrori = pRiga.ErroriGestionali.Count > 0;
             bool aggiornamentoDisponibile = datiAggiornamento?.StatoAggiornamento == EnumTipoAggiornamento.AggiornamentoDisponibile;
@@ -291,7 +311,7 @@ namespace TLauncher.forms.userControls
         protected override void OnPaint(PaintEventArgs e)
         {
             // The selection is shown by the row's background, which the child controls let through.
-            bool selezionata = IsSelected;
+            bool selezionata = Data != null && (ListaContenitore?.SelectedItems.Contains(Data) ?? false);
             var tema = App?.Configurazione?.TemaDistributore;
             if (tema != null && (selezionata != _selezionataDisegnata || BackColor == SystemColors.Control))
             {
@@ -321,6 +341,21 @@ namespace TLauncher.forms.userControls
                     _immagini[pChiave] = immagine;
                 }
                 return immagine;
+            }
+        }
+
+        /// <summary>The gestionale's icon (its .ico, which every software type has), or null when it cannot be read.</summary>
+        private static Image? GetIconaSoftware(CDataRowGestionali pRiga)
+        {
+            try
+            {
+                var software = TLauncher.varie.tipiSoftware.CGestoreTipiSoftware.GetSoftware(pRiga);
+                Icon? icona = software.Success ? CImageManager.GetIcoImage(software.Data.NomeFileIco) : null;
+                return icona == null ? null : new Icon(icona, DimensioneIcona, DimensioneIcona).ToBitmap();
+            }
+            catch (Exception ex) when (ex is ArgumentException || ex is IOException || ex is InvalidOperationException)
+            {
+                return null;
             }
         }
 

@@ -128,7 +128,7 @@ namespace TLauncher.forms.userControls
                 // Errors take priority over an available update: a row with errors is shown in red
                 // even if an update exists.
                 if (data.ErroriGestionali.Count > 0) { coloreTesto = "#fc1303"; } //Rosso
-                else if (data.DatiAggiornamento.StatoAggiornamento == GestioneAggiornamenti.EnumTipoAggiornamento.AggiornamentoDisponibile)
+                else if (data.DatiAggiornamento.StatoAggiornamento == varie.GestioneAggiornamenti.EnumTipoAggiornamento.AggiornamentoDisponibile)
                 {
                     coloreTesto = "#148c20"; //Verde
                 }
@@ -234,7 +234,7 @@ namespace TLauncher.forms.userControls
                 // Operazione_In_Corso_Installazione counts as idle. The row is still selected on
                 // right click, but the context menu is suppressed while an install or update is
                 // running.
-                if (dataRow.Stato.esito < EnumRigaAggiornamento.Operazione_In_Corso_Installazione) //Ma solo se non è in corso un aggiornamento/installazione
+                if (dataRow.Stato.esito < EsitoOperazioneEnum.Operazione_In_Corso_Installazione) //Ma solo se non è in corso un aggiornamento/installazione
                 {
                     CAzioneSuGestionaleEventArgs notifica = new CAzioneSuGestionaleEventArgs
                     {

@@ -1,5 +1,5 @@
+using System.Net.Http;
 using DalriNixCommon;
-using TLauncher.varie;
 
 namespace TLauncher.varie.download
 {
@@ -149,33 +149,68 @@ namespace TLauncher.varie.download
             }
         }
 
+        /// <summary>HTTP GET of the resource into LocalPath (through a ".part" file, so LocalPath is either whole or absent).</summary>
         private async Task<CEsitoOperazione> ScaricaAsync(CRisorsaDownload pRisorsa, CancellationToken pToken)
         {
             string temporaneo = pRisorsa.LocalPath + ".part";
             try
             {
-                var avanzamento = new Progress<CProgressDataFileCopy>(p => AvanzamentoDownload?.Invoke(this, new CAvanzamentoDownloadEventArgs(pRisorsa, p.Percentuale)));
-                var risultato = await CUtility.DownloadFileHttpAsync(pRisorsa.Url, temporaneo, avanzamento, pToken).ConfigureAwait(false);
-                if (pToken.IsCancellationRequested)
+                using (var client = new HttpClient())
+                using (var risposta = await client.GetAsync(pRisorsa.Url, HttpCompletionOption.ResponseHeadersRead, pToken).ConfigureAwait(false))
                 {
-                    CUtility.EliminaFile(temporaneo, false);
-                    return new CEsitoOperazione(EsitoOperazioneEnum.Cancellata, $"Download di '{pRisorsa.Nome}' annullato");
-                }
-                if (risultato.Failure)
-                {
-                    CUtility.EliminaFile(temporaneo, false);
-                    App?.LogService?.LogWarning($"Download fallito: {pRisorsa} - {risultato.GetMessage()}");
-                    return new CEsitoOperazione(EsitoOperazioneEnum.Errore, risultato.GetMessage());
+                    if (!risposta.IsSuccessStatusCode)
+                    {
+                        string testo = $"Download di '{pRisorsa.Url}' fallito: {(int)risposta.StatusCode} {risposta.ReasonPhrase}";
+                        App?.LogService?.LogWarning(testo);
+                        return new CEsitoOperazione(EsitoOperazioneEnum.Errore, testo);
+                    }
+                    long totale = risposta.Content.Headers.ContentLength ?? -1;
+                    Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(temporaneo)));
+                    using (var origine = await risposta.Content.ReadAsStreamAsync().ConfigureAwait(false))
+                    using (var file = File.Create(temporaneo))
+                    {
+                        var buffer = new byte[81920];
+                        long letti = 0;
+                        int n, ultimaPercentuale = -1;
+                        while ((n = await origine.ReadAsync(buffer, 0, buffer.Length, pToken).ConfigureAwait(false)) > 0)
+                        {
+                            await file.WriteAsync(buffer, 0, n, pToken).ConfigureAwait(false);
+                            letti += n;
+                            int percentuale = totale > 0 ? (int)(letti * 100 / totale) : -1;
+                            if (percentuale >= 0 && percentuale != ultimaPercentuale)
+                            {
+                                ultimaPercentuale = percentuale;
+                                AvanzamentoDownload?.Invoke(this, new CAvanzamentoDownloadEventArgs(pRisorsa, percentuale));
+                            }
+                        }
+                    }
                 }
                 if (File.Exists(pRisorsa.LocalPath)) File.Delete(pRisorsa.LocalPath);
                 File.Move(temporaneo, pRisorsa.LocalPath);
                 App?.LogService?.LogMessage($"Download completato: {pRisorsa}", Varie.Logging.EnumGravita.OK);
                 return new CEsitoOperazione(EsitoOperazioneEnum.Ok, pRisorsa.LocalPath);
             }
+            catch (OperationCanceledException) when (pToken.IsCancellationRequested)
+            {
+                EliminaSeEsiste(temporaneo);
+                return new CEsitoOperazione(EsitoOperazioneEnum.Cancellata, $"Download di '{pRisorsa.Nome}' annullato");
+            }
             catch (Exception ex)
             {
-                return new CEsitoOperazione(EsitoOperazioneEnum.Errore, $"Download di '{pRisorsa.Nome}': {ex.Message}");
+                EliminaSeEsiste(temporaneo);
+                App?.LogService?.LogWarning($"Download fallito: {pRisorsa} - {ex.Message}");
+                return new CEsitoOperazione(EsitoOperazioneEnum.Errore, $"Download di '{pRisorsa.Url}' fallito: {ex.Message}");
             }
+        }
+
+        private static void EliminaSeEsiste(string pPercorso)
+        {
+            try
+            {
+                if (File.Exists(pPercorso)) File.Delete(pPercorso);
+            }
+            catch (IOException) { }
+            catch (UnauthorizedAccessException) { }
         }
     }
 

@@ -63,7 +63,7 @@ namespace TLauncher.Varie.Logging
         /// <param name="memberName">Non metterlo - Lasciare il valore di default: mi dice il nome del chiamante (Metodo)</param>
         /// <param name="sourceFilePath">Non metterlo - Lasciare il valore di default: mi dice il percorso file in cui viene eseguita la funzione</param>
         /// <param name="sourceLineNumber">>Non metterlo - Lasciare il valore di default: mi dice la linea del file</param>
-        public void LogMessage(string message, EnumGravita gravita, string messaggioBreve = "", string categoria = "", [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
+        public void LogMessage(string message, EnumGravita gravita = EnumGravita.OK, string messaggioBreve = "", string categoria = "", [CallerMemberName] string memberName = "", [CallerFilePath] string sourceFilePath = "", [CallerLineNumber] int sourceLineNumber = 0)
         {
             LogMessageInternal(message, gravita, messaggioBreve, null, categoria, GetCallerInfo(memberName, sourceFilePath, sourceLineNumber));
         }

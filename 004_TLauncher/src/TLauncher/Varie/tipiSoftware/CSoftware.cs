@@ -258,7 +258,7 @@ public abstract class CSoftware
             cfg.BrandSoftware = BrandSoftware;
             cfg.Descrizione = Descrizione;
             // Read but not used below.
-            CCliente? clienteAttivo = App.Configurazione.GestioneUtenti.AccountAttivo;
+            CUtente? clienteAttivo = App.Configurazione.GestioneUtenti.AccountAttivo;
 
             // installParams.cliente and installParams.servizio must be set; a null throws and
             // comes back as an error result.

@@ -570,7 +570,7 @@ public class CSoftwareGeco : CSoftware
     {
         try
         {
-            string cartella = CUtility.GetUpdateTemporaryFolderName(this, CVersionsHelper.StringToVersion(requestedUpdate.versioneAttuale), CVersionsHelper.StringToVersion(requestedUpdate.versioneRichiesta));
+            string cartella = CUtility.GetUpdateTemporaryFolderName(this, requestedUpdate.versioneAttuale, requestedUpdate.versioneRichiesta);
             Directory.CreateDirectory(cartella);
             string zip = Path.Combine(cartella, "aggiornamento.zip");
             string cartellaFiles = Path.Combine(cartella, "files");

@@ -382,7 +382,7 @@ namespace TLauncher.varie.viewModels
         }
         public bool DbInesistente() => ErroriGestionali.Where(x => x is ErroreArchivioNonCreato).Any();
 
-        public void ImpostaStato(EnumStatoDatiGestionale statoDati, EsitoOperazioneEnum esito, string messaggio = "")
+        public void ImpostaStato(EnumStatoDatiGestionale statoDati, EsitoOperazioneEnum esito = EsitoOperazioneEnum.Ok, string messaggio = "")
         {
             this.StatoDati = statoDati;
             // Replaces the Stato object instead of changing it, so anyone holding the old instance

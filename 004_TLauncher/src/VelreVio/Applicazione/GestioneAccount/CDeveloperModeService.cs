@@ -64,6 +64,9 @@ namespace TLauncher.Applicazione.GestioneAccount
                 // file containing "null" gives a null Config, and the comparison with true then
                 // fails.
                 IsDeveloperMode = authorized && devFileExists && Config?.AttivaModalitaSviluppatore == true;
+                // The rest of the launcher (DB dialog presets, setup checks, title) reads the
+                // application's flag, so it follows this outcome.
+                CContestoApplicazione.IsDeveloperMode = IsDeveloperMode;
 
                 if (IsDeveloperMode)
                 {

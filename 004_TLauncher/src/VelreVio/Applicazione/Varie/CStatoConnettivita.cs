@@ -1,3 +1,4 @@
+using DalriVex;
 using System;
 using TLauncher;
 using TLauncher.varie;

@@ -1,3 +1,4 @@
+using DalriVex;
 using MessaggiTrayGeco;
 using Newtonsoft.Json;
 using TLauncher.API.moduli.crm.richieste;
@@ -6,6 +7,7 @@ using TLauncher.API.responses;
 using TLauncher.GestioneAccount;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;
+using DalriVex;
 using DalriVex.richieste;
 using DalriVex.risposte;
 using TLauncher.Applicazione.Varie;

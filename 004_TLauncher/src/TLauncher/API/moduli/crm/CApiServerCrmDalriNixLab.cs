@@ -21,6 +21,7 @@ using TLauncher.GestioneAccount;
 using TLauncher.GestioneUtenti;
 using TLauncher.Varie;
 using TLauncher.varie;
+using DalriVex;
 using DalriNixCommon;
 using DalriVex.richieste;
 using DalriVex.risposte;

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using TLauncher.API.moduli.fatturazione.richieste;
 using TLauncher.API.responses;
 using TLauncher.varie;
+using DalriVex;
 using TLauncher.GestioneAccount;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -61,8 +62,8 @@ namespace TLauncher.API.moduli.fatturazione
             }
 
             var lRisultatoApi = await _ApiClient.EseguiApiConParametri(
-                nomeAzione: "download_dati_fatture.php",
-                pMetodo: Method.Get,
+                pEndPoint: "download_dati_fatture.php",
+                pHttpMethod: Method.Get,
                 pCancellationToken: pCancellationToken);
 
             if (lRisultatoApi.Failure) { return new CErrorResult<string>(lRisultatoApi.GetMessage()); }

@@ -12,6 +12,7 @@ using TLauncher.API.moduli.fatturazione.richieste;
 using TLauncher.API.responses;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;
+using DalriVex;
 using TLauncher.GestioneAccount;
 using TLauncher.API.moduli.fatturazione.risposte;
 
@@ -52,9 +53,9 @@ namespace TLauncher.API.moduli.fatturazione
 				if (lRichiesta.data_fine == DateTime.MinValue) { lRichiesta.data_fine = DateTime.MaxValue; }
 
 				var lRisultatoApi = await _ApiClient.EseguiApi<CElencoDatiFattureRequest, CResElencoDatiFatture>(
-					AzioneApiServer: "ricerca_documenti_ricevuti",
-					pMetodologia: Method.Post,
-					pRichiesta: lRichiesta,
+					pEndPoint: "ricerca_documenti_ricevuti",
+					pHttpMethod: Method.Post,
+					pDatiRequest: lRichiesta,
 					pCancellationToken: pCancellationToken);
 				if (lRisultatoApi.Failure) { return new CErrorResult<string>("Errore durante " + CUtility.GetFunzioneChiamante() + " : " + lRisultatoApi.GetMessage()); }
 
@@ -87,10 +88,10 @@ namespace TLauncher.API.moduli.fatturazione
 				_ApiClient.AddParameter("unzip", pRequest.DecodificaP7m ? 0 : 1, ParameterType.QueryString);
 
 				CRisultatoApi<CResponseApiBase> lRisultatoApi = await _ApiClient.EseguiApiDownloadFile<string>(
-					pAzioneApiServer: "download_documenti_ricevuti",
-					pMetodoApiServer: Method.Get,
-					pRichiesta: null,
-					pNomeFile: pRequest.NomeFileZip,
+					pEndPoint: "download_documenti_ricevuti",
+					pHttpMethod: Method.Get,
+					pDatiRequest: null,
+					pPercorsoFileDestinazione: pRequest.NomeFileZip,
 					pCancellationToken: pCancellationToken);
 				// Success only means the call finished and the file was written. The returned
 				// value is the zip path the caller supplied, not anything read from the server.

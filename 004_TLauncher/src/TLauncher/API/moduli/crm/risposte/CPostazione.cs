@@ -1,6 +1,8 @@
+using DalriVex;
 using System;
 using System.Globalization;
 using TLauncher.varie;
+using DalriVex;
 
 namespace TLauncher.API.moduli.crm.risposte;
 

@@ -112,7 +112,7 @@ namespace TLauncher.Applicazione.API.moduli.privacy
                             case System.Net.HttpStatusCode.Conflict:
                                 messaggioErrore += ": Conflitto nei dati, ad esempio codice fiscale già presente.";
                                 break;
-                            case System.Net.HttpStatusCode.UnprocessableEntity:
+                            case (System.Net.HttpStatusCode)422: // UnprocessableEntity, not named in .NET Framework
                             messaggioErrore += ": Errore durante la generazione del PDF.";
                             break;
                         case System.Net.HttpStatusCode.InternalServerError:

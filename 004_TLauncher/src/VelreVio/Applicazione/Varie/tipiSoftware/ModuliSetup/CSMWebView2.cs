@@ -1,5 +1,6 @@
 namespace TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup
 {
+    using Microsoft.Web.WebView2.Core;
     using TLauncher.Applicazione.Varie.tipiSoftware;
     using DalriNixCommon;
     using TLauncher.varie;

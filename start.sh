@@ -11,13 +11,17 @@ export MONO_IOMAP=all
 
 dotnet build "$DIR/004_TLauncher/TLauncher.csproj" -nologo -v q >/dev/null
 dotnet build "$DIR/stubs/SipCentralino/SipCentralino.csproj" -nologo -v q >/dev/null
+dotnet build "$DIR/stubs/TBox/TBox.csproj" -nologo -v q >/dev/null
 OUT="$DIR/004_TLauncher/bin/Debug/net48"
 
-# Stand-ins.
+# Stand-ins (SIP switchboard on stdin/TCP 127.0.0.1:5069, TBox on TCP 127.0.0.1:8081).
 bash "$DIR/stubs/servers/run.sh" >/dev/null
 (service postgresql start || pg_ctlcluster --skip-systemctl-redirect "$(ls /etc/postgresql | head -1)" main start) >/dev/null 2>&1 || true
 if ! pgrep -f SipCentralino.dll >/dev/null; then
   nohup tail -f /dev/null | dotnet "$DIR/stubs/SipCentralino/bin/Debug/net10.0/SipCentralino.dll" >"$DIR/stubs/SipCentralino/centralino.log" 2>&1 &
+fi
+if ! pgrep -f 'TBox.dll' >/dev/null; then
+  nohup tail -f /dev/null | dotnet "$DIR/stubs/TBox/bin/Debug/net10.0/TBox.dll" >"$DIR/stubs/TBox/tbox.log" 2>&1 &
 fi
 
 # The brand of this run, and the server addresses of the settings (kept when already there).

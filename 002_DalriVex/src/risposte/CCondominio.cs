@@ -355,10 +355,13 @@ namespace DalriVex.risposte
                 else return StatoVboxEnum.non_definito;
             }
         }
+        /// <summary>Shared folder that replaces \\ip_samba\samba when set (a setting of the launcher).</summary>
+        [Newtonsoft.Json.JsonIgnore] public string PercorsoSambaImpostato { get; set; }
         public string PercorsoSamba
         {
             get
             {
+                if (!string.IsNullOrEmpty(PercorsoSambaImpostato)) return PercorsoSambaImpostato;
                 if (string.IsNullOrEmpty(ip_samba) || string.IsNullOrEmpty(samba)) return null;
                 return @"\\" +ip_samba + @"\" + samba;
             }

@@ -38,6 +38,10 @@ namespace TLauncher
         private void Inizializzazione()
         {
             ImpostaStileFontTesti();
+            _wizardEngine = new CWizardVbox(wizMigrazione, pagIniziale, pagFinale, lblTestoIniziale, lblPassoFinale, _utente, _gestionale);
+            _wizardEngine.AddStep(new CWizStepVerificaVPN(pagVerificaVpn, lblVerificaVpn));
+            _wizardEngine.WizardFinish += _wizardEngine_WizardFinish;
+            _wizardEngine.WizardCancel += (s, e) => { DialogResult = DialogResult.Cancel; Close(); };
         }
         private void ImpostaStileFontTesti()
         {
@@ -58,6 +62,8 @@ namespace TLauncher
         private void _wizardEngine_WizardFinish(object sender, EventArgs e)
         {
             MessageBox.Show("Wizard completato");
+            DialogResult = DialogResult.OK;
+            Close();
         }
 
         public frmWizVbox()

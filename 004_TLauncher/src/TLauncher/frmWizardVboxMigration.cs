@@ -11,6 +11,7 @@ using TLauncher.varie;
 using TLauncher.Varie.GestioneBackup;
 using TLauncher.varie.tipiSoftware;
 using DalriNixCommon;
+using DalriVex;
 using DalriVex.risposte;
 
 namespace TLauncher;
@@ -268,7 +269,7 @@ public partial class frmWizardVboxMigration : frmBase
 
     private async Task<CEsitoOperazione> VerificaUtentiConnessi()
     {
-        var esito = new CEsitoOperazione(EsitoOperazioneEnum.attenzione, "Verifica eventuali utenti connessi al db");
+        var esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Verifica eventuali utenti connessi al db");
 
         try
         {
@@ -293,9 +294,9 @@ public partial class frmWizardVboxMigration : frmBase
                 }
 
                 // Se l'utente acconsente termina le connessioni
-                await dbCliente.TerminaConnessioni();
+                var eTermina = await dbCliente.TerminaConnessioni();
 
-                if( eDbInUso.Failure)
+                if( eTermina.Failure)
                 {
                     esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.errore, "Fallita terminazione delle connessioni al db " + _parametriConnessioneDB.Database + "."), true);
                     return esito;

@@ -62,19 +62,20 @@ public partial class CGestoreComunicazioni : IDisposable
         }
     }
 
-    public CResult<bool> StartMessaging()
+    /// <summary>Opens the two pipes (by default the brand's names; tests give their own), then starts VoIP.</summary>
+    public CResult<bool> StartMessaging(string pNomePipe = null, string pNomePipeLinks = null)
     {
         try
         {
             // Avvia Named Pipes
-            _namedPipeServer = StartNamedPipesServer(GetLauncherNPName(App.Configurazione.TemaDistributore.Brand),
+            _namedPipeServer = StartNamedPipesServer(pNomePipe ?? GetLauncherNPName(App.Configurazione.TemaDistributore.Brand),
                 _serverNP_OnMessaggioRicevuto);
             if (_namedPipeServer is null)
             {
                 return new CErrorResult<bool>("Errore durante l'avvio del canale di comunicazione");
             }
 
-            _serverNPLinks = StartNamedPipesServer(GetLauncherLinksNPName(App.Configurazione.TemaDistributore.Brand),
+            _serverNPLinks = StartNamedPipesServer(pNomePipeLinks ?? GetLauncherLinksNPName(App.Configurazione.TemaDistributore.Brand),
                 _serverNPLinks_OnMessaggioRicevuto);
             if (_serverNPLinks is null)
             {

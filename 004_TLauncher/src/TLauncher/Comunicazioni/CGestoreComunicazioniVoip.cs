@@ -48,9 +48,24 @@ namespace TLauncher.Comunicazioni {
 
 
 		/// <summary>
-		/// The client is stored by configuration id only when registration succeeds, and
-		/// Dictionary.Add throws on an id already present. That exception is caught below and
-		/// returned as a failed result.
+		/// The switchboard's address as CZenveRo takes it: host[:port]. CZenveRo registers on the
+		/// host it is given (port 5060 unless written there) and does not use its port argument,
+		/// so a port other than 5060 in the line's settings is joined to the host here.
+		/// </summary>
+		private static string GetIndirizzoServerVoip(CConfigurazioneClientVoip pConfigVoip)
+		{
+			string server = (pConfigVoip.Server ?? "").Trim();
+			string porta = (pConfigVoip.Port ?? "").Trim();
+			if (server.Length == 0 || porta.Length == 0 || porta == "5060" || server.Contains(":")) {
+				return server;
+			}
+			return $"{server}:{porta}";
+		} // GetIndirizzoServerVoip
+
+		/// <summary>
+		/// Registers the line and keeps its client by configuration id, whatever the outcome (a
+		/// client already kept under that id is closed). Any exception is returned as a failed
+		/// result.
 		/// </summary>
 		private async Task<LorbeLor.CEsitoRegistrazioneVoip> StartVoip(CConfigurazioneClientVoip pConfigVoip)
 		{
@@ -59,7 +74,7 @@ namespace TLauncher.Comunicazioni {
 				// line that raised it.
 				LorbeLor.CZenveRo? _voipClient = new(
 														   pConfigVoip.NumeroInterno
-														   , pConfigVoip.Server
+														   , GetIndirizzoServerVoip(pConfigVoip)
 														   , pConfigVoip.Port
 														   , pConfigVoip.Login
 														   , pConfigVoip.Password
@@ -124,7 +139,7 @@ namespace TLauncher.Comunicazioni {
 			try {
 				LorbeLor.CZenveRo? voipClient = new(
 														 pConfigVoip.NumeroInterno
-														 , pConfigVoip.Server
+														 , GetIndirizzoServerVoip(pConfigVoip)
 														 , pConfigVoip.Port
 														 , pConfigVoip.Login
 														 , pConfigVoip.Password

@@ -10,7 +10,7 @@ namespace TLauncher.Configurazione
     /// Service addresses for one brand and environment. Inizializza must be called after creation
     /// or loading, because the brand and TipoAmbiente are not serialized.
     /// </summary>
-    public class CAmbiente
+    public partial class CAmbiente
     {
        /// <summary>
        /// Not saved to JSON, so the environment always comes from the Inizializza call, never from

@@ -168,10 +168,7 @@ namespace TLauncher.forms
                 AutoUpdaterDotNET.AutoUpdater.CheckForUpdateEvent -= AutoUpdaterOnCheckForUpdateEvent;
                 AutoUpdaterDotNET.AutoUpdater.CheckForUpdateEvent += AutoUpdaterOnCheckForUpdateEvent;
 
-                string urlAggiornamenti = CUtility.ComponiUrl(
-                    App.Configurazione.Ambiente.UrlDownloadInstallazioni,
-                    App.NomeProdotto,
-                    "autoupdater.xml");
+                string urlAggiornamenti = App.GetUrlAggiornamentiLauncher();
 
                 // An empty composed URL means no update location is configured. The user is told,
                 // and false is returned before Start is called.

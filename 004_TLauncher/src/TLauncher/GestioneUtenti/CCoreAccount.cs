@@ -13,6 +13,12 @@ namespace TLauncher.GestioneUtenti
 		public string ragione_sociale { get; set; }
 		public string telefono { get; set; }
 		public bool attivo { get; set; }
+
+		public static CCoreAccount Da(API.moduli.crm.risposte.CResUser pUtente) => pUtente == null ? new CCoreAccount() : new CCoreAccount
+		{
+			id = pUtente.id, username = pUtente.username ?? pUtente.mail, email = pUtente.email ?? pUtente.mail, nome = pUtente.nome,
+			cognome = pUtente.cognome, ragione_sociale = pUtente.ragione_sociale, telefono = pUtente.telefono, attivo = pUtente.attivo,
+		};
 	}
 
 	/// <summary>Text forms of the CRM's records for the launcher's windows.</summary>

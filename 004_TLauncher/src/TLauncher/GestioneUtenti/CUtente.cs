@@ -127,7 +127,7 @@ namespace TLauncher.GestioneUtenti
             var cliente = listaClienti?.FirstOrDefault(c => c.id == pGestionale?.ClienteId);
             var servizio = cliente?.licenzeServizi?.licenze_gestionali.SelectMany(l => l.servizi).OfType<CServizioVBOX>().FirstOrDefault();
             return servizio != null
-                ? new CEsitoOperazione<CServizioVBOX>(EsitoOperazioneEnum.Ok, TipoErroreEnum.Nessuno, "Servizio V-Box") { datoAggiuntivo = servizio }
+                ? new CEsitoOperazione<CServizioVBOX>(EsitoOperazioneEnum.Ok, TipoErroreEnum.Nessuno, "Servizio V-Box") { datoAggiuntivo = CUtility.GetServizioVBoxDaImpostazioni(servizio) }
                 : new CEsitoOperazione<CServizioVBOX>(EsitoOperazioneEnum.nessunRisultato, TipoErroreEnum.Nessuno, $"Nessun servizio V-Box per il gestionale '{pGestionale?.Descrizione}'");
         }
 

@@ -15,7 +15,7 @@ using TLauncher.varie.tipiSoftware;
 namespace TLauncher.varie
 {
     /// <summary>File, path, version, text and error helpers shared by the whole launcher.</summary>
-    public static class CUtility
+    public static partial class CUtility
     {
         /// <summary>Colours given to the users' initials badges.</summary>
         public static readonly List<Color> ColoriUtenti = new List<Color>

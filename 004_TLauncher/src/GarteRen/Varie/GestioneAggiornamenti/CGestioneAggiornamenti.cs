@@ -88,6 +88,7 @@ namespace TLauncher.varie.GestioneAggiornamenti
             try
             {
                 CConfigurazioneGestionale gestionale = dataRow.GetGestionaleFromRiga();
+                dataRow.DatiAggiornamento.StatoAggiornamentoErroList.Clear();
 
                 // In base a cosa è stato rilevato riguardo alla versione dei files e del database non è possibile procedere nell'aggiornamento
                 if (!VerificaSeStatoDatiConsenteAggiornamento(dataRow))
@@ -135,6 +136,7 @@ namespace TLauncher.varie.GestioneAggiornamenti
                 if (resp.Failure)
                 {
                     dataRow.DatiAggiornamento.ImpostaStatoErrore(EnumTipoAggiornamento.NessunAggiornamento);
+                    dataRow.DatiAggiornamento.StatoAggiornamentoErroList.AddRange(resp.GetErrors());
                     _logger.LogError(resp.GetMessage());
 
                     return new CErrorResult<CDataRowGestionali>($"Impossibile verificare aggiornamenti su gestionale" +
@@ -424,6 +426,10 @@ namespace TLauncher.varie.GestioneAggiornamenti
                 await EseguiFisicamenteAggiornamento(updateFilesDict);
                 App.LogService.LogMessage("Dopo di chiamata elimina e copia files");
 
+                var falliti = updateFilesDict.Values.Where(v => v.esito.Failure).ToList();
+                if (falliti.Count > 0)
+                    return new CErrorResult<bool>(string.Join("\n", falliti.Select(v => v.esito.GetMessage())));
+
                 OnAggiornamentoProgresso(_listaGestionali, 100, EnumTipoAggiornamento.Completato, null, "completato");
                 App.LogService.LogMessage("Fine aggiornamento");
 
@@ -488,13 +494,13 @@ namespace TLauncher.varie.GestioneAggiornamenti
 
             foreach (var ruv in requestedUpdates)
             {
-                // Rows are matched back to a request by available version and current executable
-                // version only, not by software, so two programs with identical version pairs end
-                // up under the same request.
+                // Rows are matched back to a request by available version, current executable
+                // version and software, the same three values the request is made of.
                 var gestionali = _listaGestionali
                         .Where(a => a.SelezionatoPerAggiornamento &&
                         a.DatiAggiornamento.VersioneDisponibile == CVersionsHelper.StringToVersion(ruv!.versioneRichiesta) &&
-                        a.VersioneEseguibile == ruv.versioneAttuale
+                        a.VersioneEseguibile == ruv.versioneAttuale &&
+                        Equals(GetSoftware(a), ruv.software)
                         )
                         .Select(a => a.GetGestionaleFromRiga()).ToList();
 
@@ -593,17 +599,21 @@ namespace TLauncher.varie.GestioneAggiornamenti
                         // parallel, because each Task.Run is awaited before the next starts.
                         await Task.Run(async () =>
                         {
-                            // The failure flag of this lookup is not checked; a failed lookup
-                            // reaches the copy call through Data! and the exception propagates out
-                            // of EffettuaAggiornamento.
-                            var software = TLauncher.varie.tipiSoftware.CGestoreTipiSoftware.GetSoftware(gestionale.TipoSoftware);
-
-                            var result = await software.Data!.CancellaECopiaFilesAggiornamentoGestionale(gestionale, kvp.Value.filesFolder,
+                            // The request's software (brand and white label included) copies the files.
+                            var result = await kvp.Key.software!.CancellaECopiaFilesAggiornamentoGestionale(gestionale, kvp.Value.filesFolder,
                                     kvp.Value.SetupExe,
                                     kvp.Value.filesToDelete, kvp.Key.versioneRichiesta, this._cancellationToken,
                                     new Progress<CProgressDataFileCopy>(((progressData) =>
                                     OnAggiornamentoProgresso(new List<CConfigurazioneGestionale> { gestionale }, progressData.Percentuale,
                             EnumTipoAggiornamento.InCorso, null))));
+
+                            if (result.Failure)
+                            {
+                                kvp.Value.esito = result;
+                                OnAggiornamentoProgresso(new List<CConfigurazioneGestionale> { gestionale }, 0,
+                                    EnumTipoAggiornamento.ErroreDuranteEsecuzioneAggiornamento, result.GetErrors().ToList());
+                                App.LogService.LogError($"Errore in '{CUtility.GetFunzioneChiamante()}' {result.GetMessage()}");
+                            }
                         });
                     }
                 }

@@ -103,7 +103,7 @@ public class UcElencoAggiornamenti : UserControl
             if (dataRow == null)
                 return;
             string tcolor = "#112164";
-            if (dataRow.StatoDatiErroList.Count > 0)
+            if (dataRow.ErroriGestionali.Count > 0)
             {
                 tcolor = "#fc1303";
             }
@@ -186,10 +186,9 @@ public class UcElencoAggiornamenti : UserControl
             // A right click does not select by itself. The clicked row is selected so that
             // GetGestionaleSelezionato matches the menu target.
             listView.Select(new ListViewDataItem[] { e.Item }); // Seleziona l'elemento cliccato
-            // The context menu opens only when the result is ordered before
-            // AzioneAggiornaConErrori in the enum. Rows at or after that value get the selection
-            // but no menu.
-            if (dataRow.Stato.esito <EnumFinalizzazioneAzione.AzioneAggiornaConErrori)
+            // The context menu opens only when no installation or update runs on the row
+            // (Operazione_In_Corso_Installazione). Such rows get the selection but no menu.
+            if (dataRow.Stato.esito < DalriNixCommon.EsitoOperazioneEnum.Operazione_In_Corso_Installazione)
             {
                 _menuContestualeGestionale.Show((Control)listView, e.OriginalEventArgs.X, e.OriginalEventArgs.Y);
             }
@@ -214,7 +213,7 @@ public class UcElencoAggiornamenti : UserControl
             sVersioneDisponibile = $"{horizontalSpace}Aggiornamento disponibile alla versione: <strong><size=12><color=Green> {dataRow.DatiAggiornamento.VersioneDisponibile}<color=Black><size=9></strong>";
 
         }
-        if (dataRow.StatoDatiErroList.Count > 0)
+        if (dataRow.ErroriGestionali.Count > 0)
         {
             sErrori = getHtmlTooltipErrori(dataRow);
         }
@@ -322,7 +321,7 @@ public class UcElencoAggiornamenti : UserControl
         radCallout.Show(System.Windows.Forms.Cursor.Position);
     }
 
-    private string FormattaErrori(List<CError> errori, string TagsNuovaRiga)
+    private string FormattaErrori(IEnumerable<string> errori, string TagsNuovaRiga)
     {
         string sErrori = "";
         foreach (var item in errori)
@@ -330,7 +329,7 @@ public class UcElencoAggiornamenti : UserControl
             // Each error detail is split into chunks of up to 60 characters, as the argument says,
             // and each chunk goes on its own line. Errors from the update state come before errors
             // from the data state.
-            var lista =CUtility.DividiStringa(item.Details, 60);
+            var lista =CUtility.DividiStringa(item, 60);
             foreach (string s in lista)
             {
                 string str_tmp = CUtility.TogliCaratteriSpeciali(s);
@@ -344,8 +343,8 @@ public class UcElencoAggiornamenti : UserControl
     {
         string TagsNuovaRiga = "\n";
         string htmlPart = "";
-        htmlPart += FormattaErrori(dataRow.DatiAggiornamento.StatoAggiornamentoErroList, TagsNuovaRiga);
-        htmlPart += FormattaErrori(dataRow.StatoDatiErroList, TagsNuovaRiga);
+        htmlPart += FormattaErrori(dataRow.DatiAggiornamento.StatoAggiornamentoErroList.Select(e => e.ToString()), TagsNuovaRiga);
+        htmlPart += FormattaErrori(dataRow.ErroriGestionali.Select(e => e.GetMessaggioCompleto()), TagsNuovaRiga);
         
         return htmlPart;
     }
@@ -367,7 +366,7 @@ public class UcElencoAggiornamenti : UserControl
                         CDataRowGestionali dataRow = toolTipLabel.Tag as CDataRowGestionali;
                         if (dataRow != null)
                         {
-                            System.Windows.Forms.Clipboard.SetText(dataRow.GetClipBoardText());
+                            System.Windows.Forms.Clipboard.SetText(UcElencoGestionali.GetClipBoardText(dataRow));
                         }
                     }
                     else if (formattedText.Link.ToLower().Contains("close"))
@@ -402,7 +401,7 @@ public class UcElencoAggiornamenti : UserControl
         if (dataRow == null)
             return;
 
-        CConfigurazioneGestionale gestionaleCorrisponente = CViewGestionali.getGestionaleFromRiga(dataRow);
+        CConfigurazioneGestionale gestionaleCorrisponente = dataRow.GetGestionaleFromRiga();
         if (gestionaleCorrisponente != null)
         {
             if (VisualizzazioneCompatta)

@@ -534,7 +534,7 @@ namespace TLauncher.forms.userControls
 
         }
 
-        private static string GetClipBoardText(CDataRowGestionali pRiga)
+        internal static string GetClipBoardText(CDataRowGestionali pRiga)
         {
             string errori = pRiga.GetTestoErrori();
             string testo = $"Id:{pRiga.Id}\n" +

@@ -16,6 +16,9 @@ namespace TLauncher.varie.GestioneAggiornamenti
         public bool RichiedeAggiornamentoDB { get; set; }
         public Version? VersioneScelta { get; set; }
 
+        /// <summary>Errors of the last update check of this row (shown in its tooltip).</summary>
+        public List<CError> StatoAggiornamentoErroList { get; } = new List<CError>();
+
         /// <summary>
         /// Matches "test" ignoring case; the null-forgiving operator means a null TipoVersione set
         /// through the property would throw here.

@@ -557,7 +557,7 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
     {
         // If loading fails, the answer falls back to the licences already in the cache and still
         // reports success, so the caller gets the last known data.
-        CResult<string> rGetServiziLic = await GetServiziLicenza(pUtenteCliente, pServizi, pCondomini, pGestionale.VersioneEseguibile.ToString(), pCancellationToken);
+        CResult<string> rGetServiziLic = await GetServiziLicenza(pUtenteCliente, pServizi, pCondomini, pGestionale.VersioneEseguibile?.ToString() ?? "", pCancellationToken);
         //copia utente con licenzeServizi parziali ( solo del gestionale scelto )
         CDatiLicenzeServizi licWithModifiche = pUtenteCliente.cliente.licenzeServizi;
         if (rGetServiziLic.Failure)
@@ -841,6 +841,12 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
 
         return rCaricaDati;
 
+    }
+
+    public async Task<CResult<CCoreAccount>> getAccount(string pLogin, string pAccessToken)
+    {
+        var risposta = await GetUser(new CResCliente { access_token = pAccessToken }, CancellationToken.None);
+        return risposta.IsSuccess ? new CSuccessResult<CCoreAccount>(CCoreAccount.Da(risposta.GetRispostaAPISingola())) : new CErrorResult<CCoreAccount>(risposta.GetMessage());
     }
 
     public async Task<CResult<bool>> RecuperoPassword(CReqRecuperoPassword pRequest, CancellationToken pCancellationToken)

@@ -179,6 +179,15 @@ namespace TLauncher.API.moduli.crm
 			List<int> errori = new List<int>() { 401, 402, 403, 404, 419 };
 			return errori.Contains(code);
 		}
+		public async Task<CResult<CCoreAccount>> getAccount(string pLogin, string pAccessToken)
+		{
+			var api = CreaIstanzaApi();
+			api.SetBearerTokenERefreshToken(pAccessToken, "");
+			ImpostaUrlOAuthDalriNixLab(api);
+			var risposta = await api.EseguiApiConParametri<CResUser>("account", Method.Get, CancellationToken.None);
+			return risposta.IsSuccess ? new CSuccessResult<CCoreAccount>(CCoreAccount.Da(risposta.GetRispostaAPISingola())) : new CErrorResult<CCoreAccount>(risposta.GetMessage());
+		}
+
 		public async Task<CResult<bool>> RecuperoPassword(CReqRecuperoPassword pRequest, CancellationToken pCancellationToken)
 		{
 			var api = CreaIstanzaApi();
@@ -244,7 +253,7 @@ namespace TLauncher.API.moduli.crm
 		{
 			// The executable version is sent so the CRM can answer for that release of the
 			// management program.
-			var risposta = await GetServiziLicenza(pUtenteCliente, pServizi, pCondomini, pGestionale.VersioneEseguibile.ToString(), pCancellationToken);
+			var risposta = await GetServiziLicenza(pUtenteCliente, pServizi, pCondomini, pGestionale.VersioneEseguibile?.ToString() ?? "", pCancellationToken);
 			var cliente = pUtenteCliente.cliente;
 			// cliente and servizi are read here but not used; the cache is refreshed inside
 			// GetServiziLicenza.

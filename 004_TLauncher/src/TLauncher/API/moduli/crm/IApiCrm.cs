@@ -122,6 +122,9 @@ namespace TLauncher.API.moduli.crm
         /// </summary>
         public Task<CResult<bool>> RecuperoPassword(TLauncher.API.moduli.crm.richieste.CReqRecuperoPassword pRequest, CancellationToken pCancellationToken);
 
+        /// <summary>The personal data of the account signed in with pAccessToken.</summary>
+        public Task<CResult<CCoreAccount>> getAccount(string pLogin, string pAccessToken);
+
         #endregion
 
         #region TrayGeco

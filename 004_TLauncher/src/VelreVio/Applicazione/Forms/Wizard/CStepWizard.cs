@@ -10,6 +10,8 @@ namespace TLauncher.Applicazione.Forms.wizard
         public CWizardEngine? _engine;
         protected readonly RadLabel _etichettaTesto;
         protected readonly WizardPage _pagina;
+        /// <summary>The wizard page this step runs on.</summary>
+        public WizardPage Pagina => _pagina;
 
         public DalriNixCommon.CEsitoOperazione EsitoElaborazione { get; set; } = new CEsitoOperazione(EsitoOperazioneEnum.nessunRisultato, "");
 

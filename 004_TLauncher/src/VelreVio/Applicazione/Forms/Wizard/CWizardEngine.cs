@@ -53,7 +53,7 @@ namespace TLauncher.Applicazione.Forms.wizard
         public string TestoWelComePage { get => _labelWelcomePage.Text; set => _labelWelcomePage.Text = value; }
         public string TestoCompletionPage { get => _labelCompletionPage.Text; set => _labelCompletionPage.Text = value; }
 
-        private Wizard.CWizardState Stato { get; set; }  // Stato del wizard
+        internal Wizard.CWizardState Stato { get; set; }  // Stato del wizard
 
 
         // Aggiunge uno step al wizard
@@ -126,6 +126,9 @@ namespace TLauncher.Applicazione.Forms.wizard
         {
             App.LogService.LogTesting("WizMigrazione_Next: Pagina attuale " + GetPaginaCorrente().Name);
 
+            // Pages without a step (welcome, completion ...) are left freely.
+            if (!_steps.Any(s => s.Pagina == GetPaginaCorrente())) return;
+
             // Esegui la validazione sul retro dello step corrente prima di passare al prossimo
             var Esito = CurrentStep.CanProceed();
             // This is the only place where the engine can still stop navigation: e.Cancel is read
@@ -133,31 +136,33 @@ namespace TLauncher.Applicazione.Forms.wizard
             if (!Esito.IsOk)
             {
                 // Se la validazione non è passata, mostra un messaggio d'errore
-                System.Windows.MessageBox.Show("Impossibile procedere: " + Esito.descrizione);
+                MessageBox.Show("Impossibile procedere: " + Esito.descrizione);
                 e.Cancel = true; // Annulla il passaggio al prossimo step
                 return;
             }
 
-            // Se la validazione è passata, chiama Next()
-            await Next();
+            // Se la validazione è passata esce dallo step: il wizard passa alla pagina successiva,
+            // il cui step viene eseguito da SelectedPageChanged.
+            await CurrentStep.OnLeaveStep();
         }
 
         private async void WizMigrazione_Previous(object sender, WizardCancelEventArgs e)
         {
             App.LogService.LogTesting("WizMigrazione_Previous: Pagina attuale " + GetPaginaCorrente().Name);
             // Esegui la validazione sullo step corrente prima di tornare indietro
+            if (!_steps.Any(s => s.Pagina == GetPaginaCorrente())) return;
 
             var Esito = CurrentStep.CanGoBack();
             if (!Esito.IsOk)
             {
                 // Se la validazione non è passata, mostra un messaggio d'errore
-                System.Windows.MessageBox.Show("Impossibile procedere: " + Esito.descrizione);
+                MessageBox.Show("Impossibile procedere: " + Esito.descrizione);
                 e.Cancel = true; // Annulla il ritorno allo step precedente
                 return;
             }
 
-            // Se la validazione è passata, chiama Previous()
-            await Previous();
+            // Se la validazione è passata esce dallo step; la pagina precedente la sceglie il wizard.
+            await CurrentStep.OnLeaveStep();
         }
 
         private void WizMigrazione_Finish(object? sender, EventArgs e)
@@ -200,7 +205,11 @@ namespace TLauncher.Applicazione.Forms.wizard
         private async void WizMigrazione_SelectedPageChanged(object sender, SelectedPageChangedEventArgs e)
         {
             App.LogService.LogTesting("WizMigrazione_SelectedPageChanged: Pagina attuale " + GetPaginaCorrente().Name);
-            await Task.CompletedTask;
+            // The step of the page entered becomes the current one and runs its processing.
+            int indice = _steps.FindIndex(s => s.Pagina == GetPaginaCorrente());
+            if (indice < 0) return;
+            _currentIndex = indice;
+            await CurrentStep.OnEnterStep();
         }
         #endregion
     }

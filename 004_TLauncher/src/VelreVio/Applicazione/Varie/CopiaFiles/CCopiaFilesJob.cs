@@ -81,8 +81,8 @@ namespace TLauncher.Applicazione.Varie.CopiaFiles
         private async static Task<string> CalcolaChecksumAsync(string filePath)
         {
             using var sha256 = SHA256.Create();
-            await using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, 81920, true);
-            byte[] hash = await sha256.ComputeHashAsync(stream).ConfigureAwait(false);
+            using var stream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read, 81920, true);
+            byte[] hash = await Task.Run(() => sha256.ComputeHash(stream)).ConfigureAwait(false);
             // Produces 64 lowercase hex characters. Both sides of every comparison use this
             // method, so case always matches.
             return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();

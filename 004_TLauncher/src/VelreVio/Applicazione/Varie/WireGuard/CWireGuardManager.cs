@@ -29,7 +29,8 @@ namespace TLauncher.Applicazione.Varie.WireGuard
     {
         #region " PUBLIC METHODS "
 
-        public static string IPVBOX = "172.19.0.11";
+        /// <summary>The V-Box address: the IpServerVBox setting, else the built-in one.</summary>
+        public static string IPVBOX => CUtility.GetIndirizzoVBox(CContestoApplicazione.GetInstance(), "172.19.0.11");
         public static string TUNNEL_NAME_VBOX = "VBOX";
 
         private static readonly Lazy<CWireGuardManager> _instance = new Lazy<CWireGuardManager>(() => new CWireGuardManager());
@@ -62,31 +63,31 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(configPath))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "configPath non valorizzato"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "configPath non valorizzato"), true);
                     return esito;
                 }
                 if (!File.Exists(configPath))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"File .conf non trovato: '{configPath}'"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"File .conf non trovato: '{configPath}'"), true);
                     return esito;
                 }
                 if (string.IsNullOrWhiteSpace(FolderWireGuardLauncher))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Non esiste la cartella: '{FolderWireGuardLauncher}'"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Non esiste la cartella: '{FolderWireGuardLauncher}'"), true);
                     return esito;
                 }
 
                 CEsitoOperazione esitoScaricaTools = await ScaricaToolsNecessari();
                 if(!esitoScaricaTools.IsOk)
                 {
-                    esito.AggiungiSottoEsito(esitoScaricaTools);
+                    esito.AggiungiSottoEsito(esitoScaricaTools, true);
                     return esito;
                 }
 
                 string wireguardExePath = Path.Combine(FolderWireGuardLauncher, "wireguard.exe");
                 if (!File.Exists(wireguardExePath))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"wireguard.exe non trovato: '{wireguardExePath}'"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"wireguard.exe non trovato: '{wireguardExePath}'"), true);
                     return esito;
                 }
                 scriptPath = Path.Combine(FolderWireGuardLauncher, $"dalrinix_wireguard_install_{Guid.NewGuid():N}.ps1");
@@ -107,19 +108,19 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
                         return esito;
                     }
                     await process.WaitForExitAsync();
                     if (process.ExitCode != 0)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Installazione tunnel WireGuard fallita. ExitCode={process.ExitCode}"));
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Installazione tunnel WireGuard fallita. ExitCode={process.ExitCode}"), true);
                     }
                 }
             }
             catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
             {
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."), true);
             }
             catch (Exception ex)
             {
@@ -156,7 +157,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
                     return esito;
                 }
                 string serviceName = $"WireGuardTunnel${pNomeTunnel.Trim()}";
@@ -184,7 +185,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
                         return esito;
                     }
                     process.WaitForExit();
@@ -193,20 +194,20 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                         case 0:
                             break;
                         case 2:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta in esecuzione dopo il comando di avvio"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta in esecuzione dopo il comando di avvio"), true);
                             break;
                         case 3:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"), true);
                             break;
                         default:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Avvio tunnel WireGuard fallito. ExitCode={process.ExitCode}"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Avvio tunnel WireGuard fallito. ExitCode={process.ExitCode}"), true);
                             break;
                     }
                 }
             }
             catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
             {
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."), true);
             }
             catch (Exception ex)
             {
@@ -238,7 +239,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
                     return esito;
                 }
                 string serviceName = $"WireGuardTunnel${pNomeTunnel.Trim()}";
@@ -266,7 +267,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
                         return esito;
                     }
                     process.WaitForExit();
@@ -275,20 +276,20 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                         case 0:
                             break;
                         case 2:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta arrestato dopo il comando di stop"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta arrestato dopo il comando di stop"), true);
                             break;
                         case 3:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"), true);
                             break;
                         default:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Arresto tunnel WireGuard fallito. ExitCode={process.ExitCode}"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Arresto tunnel WireGuard fallito. ExitCode={process.ExitCode}"), true);
                             break;
                     }
                 }
             }
             catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
             {
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."), true);
             }
             catch (Exception ex)
             {
@@ -319,13 +320,13 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (pConfig == null)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Configurazione WireGuard nulla"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Configurazione WireGuard nulla"), true);
                     return esito;
                 }
                 CEsitoOperazione esitoValidazione = pConfig.Valida();
                 if (!esitoValidazione.IsOk)
                 {
-                    esito.AggiungiSottoEsito(esitoValidazione);
+                    esito.AggiungiSottoEsito(esitoValidazione, true);
                     return esito;
                 }
                 StringBuilder sb = new StringBuilder();
@@ -358,15 +359,23 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
                     esito.datoAggiuntivo = false;
                     return esito;
                 }
                 string serviceName = $"WireGuardTunnel${pNomeTunnel.Trim()}";
-                bool serviziovbox = ServiceController.GetServices().Any(s => string.Equals(s.ServiceName, serviceName, StringComparison.OrdinalIgnoreCase));
+                // "sc.exe query" exits with 0 for an installed service (1060 when it does not exist); the service
+                // list of ServiceController is not available under Mono.
+                bool serviziovbox;
+                using (Process process = Process.Start(new ProcessStartInfo("sc.exe", $"query \"{serviceName}\"") { UseShellExecute = false, RedirectStandardOutput = true, CreateNoWindow = true }))
+                {
+                    process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    serviziovbox = process.ExitCode == 0;
+                }
                 if (!serviziovbox)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"), true);
                 }
                 return esito;
             }
@@ -385,7 +394,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
                     esito.datoAggiuntivo = false;
                     return esito;
                 }
@@ -403,7 +412,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
                         esito.datoAggiuntivo = false;
                         return esito;
                     }
@@ -415,15 +424,15 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                             break;
                         case 2:
                             esito.datoAggiuntivo = false;
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Il servizio '{serviceName}' è presente ma non in esecuzione"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Il servizio '{serviceName}' è presente ma non in esecuzione"), true);
                             break;
                         case 3:
                             esito.datoAggiuntivo = false;
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"), true);
                             break;
                         default:
                             esito.datoAggiuntivo = false;
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Verifica stato servizio fallita. ExitCode={process.ExitCode}"));
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Verifica stato servizio fallita. ExitCode={process.ExitCode}"), true);
                             break;
                     }
                 }
@@ -445,17 +454,17 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pIp))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "IP non valorizzato"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "IP non valorizzato"), true);
                     return esito;
                 }
                 if (pTimeoutMs <= 0)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Timeout non valido"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Timeout non valido"), true);
                     return esito;
                 }
                 if (pTentativi <= 0)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Numero tentativi non valido"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Numero tentativi non valido"), true);
                     return esito;
                 }
 
@@ -475,7 +484,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 }
 
                 esito.datoAggiuntivo = false;
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Host '{pIp}' non raggiungibile via ping. Stato={ultimoStato?.ToString() ?? "N/A"}"));
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Host '{pIp}' non raggiungibile via ping. Stato={ultimoStato?.ToString() ?? "N/A"}"), true);
             }
             catch (Exception ex)
             {
@@ -496,7 +505,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Tools scaricati correttamente.");
             try
             {                
-                string url = "https://download.vendor.example/T-Launcher/WireGuard/WireGuardTools.zip";
+                string url = App.Configurazione.Ambiente.UrlStrumentiWireGuard;
                 bool esitoOk = await ScaricaEDecomprimiZipAsync(url, FolderWireGuardLauncher);
                 if (!esitoOk)
                 {
@@ -627,11 +636,11 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 if (wgMngr.ServizioEsiste(CWireGuardManager.TUNNEL_NAME_VBOX).IsOk)
                 {
                     CEsitoOperazione esitoInEseguzione = wgMngr.ServizioInEsecuzione(CWireGuardManager.TUNNEL_NAME_VBOX);
-                    esito.AggiungiSottoEsito(esitoInEseguzione);
+                    esito.AggiungiSottoEsito(esitoInEseguzione, true);
                     if (!esito.IsOk)
                     {
                         CEsitoOperazione esitoStart = wgMngr.StartService(CWireGuardManager.TUNNEL_NAME_VBOX);
-                        esito.AggiungiSottoEsito(esitoStart);
+                        esito.AggiungiSottoEsito(esitoStart, true);
                         if (esitoStart.IsOk) esito.GetdatoAggiuntivoTipizzato().MustRecheckDbAccess = true;
                     }
                 }
@@ -640,7 +649,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     DialogResult dr = pMostraAvvisoUtente();
                     if (dr != DialogResult.Yes)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Installazione servizio WireGuard annullata dall'utente"));
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Installazione servizio WireGuard annullata dall'utente"), true);
                         return esito;
                     }
                     CWireGuardManager.CWireGuardConfig esitoLettura = new CWireGuardManager.CWireGuardConfig();
@@ -649,7 +658,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     esitoLettura.PersistentKeepalive = 25;
                     esitoLettura.Address = "10.100.0.4/32";
                     esitoLettura.AllowedIPs= "172.19.0.0/24";
-                    esitoLettura.Endpoint = "vpn.vendor.example:51822";
+                    esitoLettura.Endpoint = App.Configurazione.Ambiente.EndpointWireGuardVBox;
 
                     var privKeyVbox = frmChiediValore.MostraForm(
                         pTitolo   : "Private key",
@@ -676,13 +685,13 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     esitoLettura.PrivateKey = privKeyVbox != null ? privKeyVbox as string : esitoLettura.PrivateKey;
                     esitoLettura.PeerPublicKey = publicKeyVbox != null ? publicKeyVbox as string : esitoLettura.PeerPublicKey;
                     CEsitoOperazione<string> esitoTestoFileConf = wgMngr.CreaTestoFileConf(esitoLettura);
-                    esito.AggiungiSottoEsito(esitoTestoFileConf);
+                    esito.AggiungiSottoEsito(esitoTestoFileConf, true);
                     if (esito.IsOk)
                     {
                         string pathConfigFile = Path.Combine(wgMngr.FolderWireGuardLauncher, $"{CWireGuardManager.TUNNEL_NAME_VBOX}.conf");
                         await File.WriteAllTextAsync(pathConfigFile, esitoTestoFileConf.GetdatoAggiuntivoTipizzato());
                         CEsitoOperazione esitoInstallazione = await wgMngr.InstallService(pathConfigFile);
-                        esito.AggiungiSottoEsito(esitoInstallazione);
+                        esito.AggiungiSottoEsito(esitoInstallazione, true);
                         if(esito.IsOk) esito.GetdatoAggiuntivoTipizzato().MustRecheckDbAccess= true;
                     }
                 }
@@ -711,27 +720,27 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Validazione configurazione WireGuard");
                 if (string.IsNullOrWhiteSpace(PrivateKey))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PrivateKey mancante"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PrivateKey mancante"), true);
                 }
                 if (string.IsNullOrWhiteSpace(Address))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Address mancante"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Address mancante"), true);
                 }
                 if (string.IsNullOrWhiteSpace(PeerPublicKey))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PublicKey del peer mancante"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PublicKey del peer mancante"), true);
                 }
                 if (string.IsNullOrWhiteSpace(AllowedIPs))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "AllowedIPs mancante"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "AllowedIPs mancante"), true);
                 }
                 if (string.IsNullOrWhiteSpace(Endpoint))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Endpoint mancante"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Endpoint mancante"), true);
                 }
                 if (PersistentKeepalive.HasValue && PersistentKeepalive.Value <= 0)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PersistentKeepalive deve essere > 0"));
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PersistentKeepalive deve essere > 0"), true);
                 }
                 return esito;
             }

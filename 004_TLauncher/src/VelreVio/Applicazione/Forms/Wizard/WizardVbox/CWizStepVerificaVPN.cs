@@ -2,11 +2,13 @@ using System.Threading.Tasks;
 using Telerik.WinControls.UI;
 using DalriNixCommon;
 using TLauncher.Applicazione.Forms.wizard;
+using TLauncher.varie;
 
 namespace TLauncher.Applicazione.Forms.Wizard.WizardVbox
 {
     /// <summary>
-    /// Step that writes a progress line in orange, then returns the base result of nessunRisultato.
+    /// Step that reads the V-Box service of the wizard's user and gestionale and waits for the V-Box to answer
+    /// (60 s): its result lets the user go on.
     /// </summary>
     class CWizStepVerificaVPN : CStepWizard
     {
@@ -17,7 +19,19 @@ namespace TLauncher.Applicazione.Forms.Wizard.WizardVbox
         {
             // The line is appended to the label, so re-entering the step adds it again.
             AggiornaLabelConEsito("Ottieni dati servizio VBOX...", ColoriMessaggiEnum.orange);
-            return  await base.Elaborazione();
+            var stato = _engine?.Stato as CWizardVboxState;
+            var eServizio = stato?._utente?.GetServizioVBox(stato._gestionale);
+            if (eServizio == null || !eServizio.IsOk)
+            {
+                AggiornaLabelConEsito("Impossibile ottenere i dati del servizio V-Box", ColoriMessaggiEnum.red);
+                return new CEsitoOperazione(EsitoOperazioneEnum.Errore, "Impossibile ottenere i dati del servizio V-Box");
+            }
+
+            AggiornaLabelConEsito("Verifica connessione V-BOX...", ColoriMessaggiEnum.orange);
+            var esito = await CUtility.WaitForVpnAsync(CContestoApplicazione.GetInstance(), eServizio.GetdatoAggiuntivoTipizzato(), 60);
+            AggiornaLabelConEsito(esito.IsOk ? "Connessione V-BOX verificata con successo." : esito.GetEsitiErrore(),
+                esito.IsOk ? ColoriMessaggiEnum.green : ColoriMessaggiEnum.red);
+            return esito;
         }
     }
 }

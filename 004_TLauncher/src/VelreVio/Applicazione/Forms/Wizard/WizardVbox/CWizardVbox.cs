@@ -10,8 +10,7 @@ namespace TLauncher.Applicazione.Forms.Wizard.WizardVbox
 
 
     /// <summary>
-    /// Wizard built on the engine; the user and gestionale passed in are not stored by this
-    /// constructor.
+    /// Wizard built on the engine; the user and gestionale passed in are its state, read by the steps.
     /// </summary>
     class CWizardVbox : TLauncher.Applicazione.Forms.wizard.CWizardEngine
     {
@@ -24,6 +23,7 @@ namespace TLauncher.Applicazione.Forms.Wizard.WizardVbox
             // Clears the welcome label, which is safe here because the base constructor has
             // already assigned it.
             TestoWelComePage = "";
+            Stato = new CWizardVboxState { _utente = pUtente, _gestionale = pGestionale };
         }
 
         private string GetNomeArchivio()

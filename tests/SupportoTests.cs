@@ -1,0 +1,422 @@
+using System.Diagnostics;
+using System.Net;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using TLauncher.Applicazione.API.moduli.ticket;
+using TLauncher.Applicazione.Varie;
+using TLauncher.Configurazione;
+using TLauncher.forms;
+using TLauncher.forms.Notifiche;
+using TLauncher.GestioneUtenti;
+using TLauncher.varie;
+using TLauncher.varie.tipiSoftware;
+using TLauncher.Varie;
+using Xunit;
+
+namespace TLauncher.Tests
+{
+    /// <summary>
+    /// Jobs L (support: ticket, exception dialog and crash report, remote assistance) and O (settings and tools:
+    /// configuration, input dialog, toasts), driven through the windows under Xvfb: a "robot" on the windows' thread
+    /// looks at the open windows every 100 ms and clicks, types and answers the message boxes as a person would.
+    /// </summary>
+    [Collection("Finestre del launcher")]
+    public class SupportoTests
+    {
+        // Customer of the stand-in server's seed data (stubs/servers/data/utenti.json).
+        private static CCliente ClienteDiProva => new CCliente { id = "100231", nome = "Studio Amministrazioni Rossi S.r.l.", codiceLicenzaGeco = "100231", passwordLicenzaGeco = "K7F2Q9M4" };
+        private static CUtente UtenteDiProva => new CUtente { id = "1", Login = "mario.rossi@studiorossi.example", Nome = "Mario", Cognome = "Rossi", listaClienti = { ClienteDiProva } };
+
+        [Fact]
+        public void Ticket_SenzaOggetto_DaIlMessaggioDelCodice()
+        {
+            CAppDiProva.Prepara();
+            string messaggio = null;
+            bool cliccato = false;
+            DialogResult esito = DialogResult.None;
+
+            CRobotUi.Esegui(
+                () => esito = frmInvioTicket.MostraForm(new frmInvioTicket.CTicketFormConfig
+                {
+                    Cliente = ClienteDiProva, Utente = UtenteDiProva, Oggetto = "", Messaggio = "Il gestionale non parte",
+                    Gruppo = GruppiTicketEnum.AssistenzaTecnica, Priorita = PrioritaTicketEnum.Base,
+                }),
+                () =>
+                {
+                    if (CRobotUi.MessageBoxAperta() is Form box) { messaggio = CRobotUi.TestoMessageBox(box); box.DialogResult = DialogResult.OK; return false; }
+                    var form = CRobotUi.Trova<frmInvioTicket>();
+                    if (form == null) return messaggio != null;
+                    if (messaggio != null) form.Close();
+                    else if (!cliccato) { cliccato = true; CRobotUi.Clicca(form, "cmdConferma"); }
+                    return false;
+                });
+
+            Assert.Equal("Il campo Oggetto non è valido:\nCampo obbligatorio", messaggio);
+            Assert.Equal(DialogResult.Cancel, esito);
+        }
+
+        [Fact]
+        public void Ticket_ConAllegato_ArrivaAlServerCheLoConserva()
+        {
+            CAppDiProva.Prepara();
+            CServerStandIn.AssicuraAvviato();
+            string oggetto = "Prova invio ticket " + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string allegato = Path.Combine(Path.GetTempPath(), "allegato_ticket_prova.txt");
+            File.WriteAllText(allegato, "Contenuto dell'allegato di prova");
+            var risposte = new List<string>();
+            bool cliccato = false;
+            DialogResult esito = DialogResult.None;
+
+            CRobotUi.Esegui(
+                () => esito = frmInvioTicket.MostraForm(new frmInvioTicket.CTicketFormConfig
+                {
+                    Cliente = ClienteDiProva, Utente = UtenteDiProva, Oggetto = oggetto, Messaggio = "Testo del ticket di prova",
+                    Gruppo = GruppiTicketEnum.AssistenzaTecnica, Priorita = PrioritaTicketEnum.Media,
+                    Allegati = new[] { new frmInvioTicket.CAllegatoConfig { Label = "Allegato", PercorsoFileSelezionato = allegato } },
+                }),
+                () =>
+                {
+                    if (CRobotUi.MessageBoxAperta() is Form box)
+                    {
+                        string testo = CRobotUi.TestoMessageBox(box);
+                        risposte.Add(testo);
+                        box.DialogResult = testo.StartsWith("Confermi l'invio") ? DialogResult.Yes : DialogResult.OK;
+                        return false;
+                    }
+                    var form = CRobotUi.Trova<frmInvioTicket>();
+                    if (form == null) return true;
+                    if (!cliccato) { cliccato = true; CRobotUi.Clicca(form, "cmdConferma"); }
+                    else if (risposte.Count >= 2 && !risposte.Last().StartsWith("Ticket inviato")) form.Close();
+                    return false;
+                }, 90_000);
+
+            Assert.Equal(DialogResult.OK, esito);
+            Assert.Contains(risposte, r => r.StartsWith("Ticket inviato con successo"));
+            var ticket = CServerStandIn.TicketDelCliente("100231", "K7F2Q9M4").Single(t => (string)t["oggetto"] == oggetto);
+            var allegatiSalvati = ticket["messaggi"][0]["allegati"].Select(a => (string)a).ToList();
+            Assert.Single(allegatiSalvati);
+            Assert.EndsWith("allegato_ticket_prova.txt", allegatiSalvati[0]);
+        }
+
+        [Fact]
+        public void CrashDellUltimaEsecuzione_SegnalatoAlProssimoAvvio()
+        {
+            CAppDiProva.Prepara();
+            var crash = new InvalidOperationException("Guasto di prova " + Guid.NewGuid().ToString("N").Substring(0, 6));
+            var domande = new List<string>();
+            string descrizioneMostrata = null;
+
+            // The run that crashes: the handler of unhandled exceptions saves the crash and shows it.
+            CRobotUi.Esegui(
+                () => typeof(CGestioneEccezioni).GetMethod("Handle", BindingFlags.NonPublic | BindingFlags.Static)
+                    .Invoke(null, new object[] { crash, CGestioneEccezioni.ETipoEccezioneGlobale.AppDomainUnhandled, true }),
+                () =>
+                {
+                    if (CRobotUi.MessageBoxAperta() is Form box) { box.DialogResult = DialogResult.OK; return true; }
+                    return false;
+                });
+
+            // The next start: asked whether to report it, yes, the error window shows it.
+            CRobotUi.Esegui(
+                () => CGestioneEccezioni.NotificaCrashPrecedenteSePresente(),
+                () =>
+                {
+                    if (CRobotUi.MessageBoxAperta() is Form box) { domande.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.Yes; return false; }
+                    if (CRobotUi.Trova<frmEccezioni>() is frmEccezioni finestra)
+                    {
+                        descrizioneMostrata = CRobotUi.Controllo<Control>(finestra, "txtEccezione").Text;
+                        finestra.Close();
+                    }
+                    return descrizioneMostrata != null;
+                });
+
+            Assert.Single(domande);
+            Assert.StartsWith("L'ultima volta il launcher si è chiuso in modo anomalo.", domande[0]);
+            Assert.Equal(crash.Message, descrizioneMostrata);
+            Assert.False(File.Exists(Path.Combine(CUtility.GetPercorsoCartellaUtenteLauncher(), "last_unhandled_exception.json")));
+        }
+
+        [Fact]
+        public async Task AssistenzaRemota_AvviaIlProgrammaUnaVolta()
+        {
+            CAppDiProva.Prepara();
+            Assert.True(File.Exists(CGestoreAssistenzaRemota.GetPercorsoProgramma()), "manca " + CGestoreAssistenzaRemota.GetPercorsoProgramma());
+
+            var primo = await CGestoreAssistenzaRemota.AvviaAssistenzaRemotaAsync();
+            Assert.True(primo.IsOk, primo.descrizione);
+            using var processo = Process.GetProcessById((int)primo.datoAggiuntivo);
+            try
+            {
+                Assert.False(processo.HasExited);
+                var secondo = await CGestoreAssistenzaRemota.AvviaAssistenzaRemotaAsync();
+                Assert.True(secondo.IsOk);
+                Assert.Equal(primo.datoAggiuntivo, secondo.datoAggiuntivo);
+                Assert.Equal("Il programma di assistenza remota è già in esecuzione.", secondo.descrizione);
+            }
+            finally
+            {
+                processo.Kill();
+                processo.WaitForExit(5000);
+            }
+        }
+
+        [Fact]
+        public void Configurazione_ProfiloVoipSenzaServerRifiutato_OkScriveLeImpostazioni()
+        {
+            var app = CAppDiProva.Prepara();
+            bool compattaPrima = app.Configurazione.VisualizzazioneCompatta;
+            int profiliPrima = app.Configurazione.ListaVoipConfig.Count;
+            var messaggi = new List<string>();
+            int passo = 0;
+            DialogResult esito = DialogResult.None;
+
+            CRobotUi.Esegui(
+                () => { using var f = new frmConfigurazione(); esito = f.ShowDialog(); },
+                () =>
+                {
+                    if (CRobotUi.MessageBoxAperta() is Form box) { messaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.Yes; return false; }
+                    var form = CRobotUi.Trova<frmConfigurazione>();
+                    if (form == null) return passo > 0;
+                    switch (passo++)
+                    {
+                        case 0: CRobotUi.Clicca(form, "cmdAggiungiVoip"); CRobotUi.Clicca(form, "cmdOK"); break;
+                        case 1: CRobotUi.Clicca(form, "cmdEliminaVoip"); break;
+                        case 2:
+                            var compatta = CRobotUi.Controllo<CheckBox>(form, "chkVisualizzazioneCompatta");
+                            compatta.Checked = !compatta.Checked;
+                            CRobotUi.Clicca(form, "cmdOK");
+                            break;
+                    }
+                    return false;
+                });
+
+            Assert.Equal(DialogResult.OK, esito);
+            Assert.StartsWith("Profilo VoIP 'Nuovo profilo VoIP': indicare il server del centralino.", messaggi[0]);
+            Assert.Equal(!compattaPrima, app.Configurazione.VisualizzazioneCompatta);
+            Assert.Equal(profiliPrima, app.Configurazione.ListaVoipConfig.Count);
+        }
+
+        [Fact]
+        public void InputBox_ControlloTieneApertaLaFinestraFinoAUnValoreValido()
+        {
+            CAppDiProva.Prepara();
+            string erroreMostrato = null;
+            int passo = 0;
+            frmInputBox.CInputBoxResult risultato = null;
+
+            CRobotUi.Esegui(
+                () => risultato = frmInputBox.MostraForm("Monitor TBox", "Inserisci Ip servizio monitoraggio", "", null, false,
+                    ip => IPAddress.TryParse(ip, out _) ? new CSuccessResult<bool>(true) : new CErrorResult<bool>("L'indirizzo IP inserito non è valido.")),
+                () =>
+                {
+                    var form = CRobotUi.Trova<frmInputBox>();
+                    if (form == null) return passo > 0;
+                    var testo = CRobotUi.Controllo<TextBox>(form, "txtValore");
+                    switch (passo++)
+                    {
+                        case 0: testo.Text = "non è un indirizzo"; CRobotUi.Clicca(form, "cmdOK"); break;
+                        case 1: erroreMostrato = CRobotUi.Controllo<Label>(form, "lblErrore").Text; testo.Text = "127.0.0.1"; CRobotUi.Clicca(form, "cmdOK"); break;
+                    }
+                    return false;
+                });
+
+            Assert.Equal("L'indirizzo IP inserito non è valido.", erroreMostrato);
+            Assert.False(risultato.NoScelta);
+            Assert.Equal("127.0.0.1", risultato.input);
+        }
+
+        [Fact]
+        public void Notifiche_InBassoADestra_SenzaDoppioni_ESiChiudonoDaSole()
+        {
+            CAppDiProva.Prepara();
+            int avvisiVisti = 0;
+            bool scomparsaVista = false, scomparsaInAngolo = false;
+            int passo = 0;
+
+            CRobotUi.Esegui(
+                () =>
+                {
+                    frmNotificaScomparsa.MostraNotifica("TBOX (127.0.0.1)", "Disco al 91%", 800, ChiaveImmagineEnum.Avviso);
+                    frmNotificaAzioneUtente.Mostra("Stato Monitor T-Box", "Connessione persa", ChiaveImmagineEnum.Errore, "tbox-127.0.0.1");
+                    frmNotificaAzioneUtente.Mostra("Stato Monitor T-Box", "Connessione persa", ChiaveImmagineEnum.Errore, "tbox-127.0.0.1");
+                },
+                () =>
+                {
+                    var area = Screen.PrimaryScreen.WorkingArea;
+                    if (CRobotUi.Trova<frmNotificaScomparsa>() is Form scomparsa)
+                    {
+                        scomparsaVista = true;
+                        scomparsaInAngolo |= scomparsa.Right == area.Right - 10 && scomparsa.Bottom <= area.Bottom - 10;
+                    }
+                    var avvisi = Application.OpenForms.OfType<frmNotificaAzioneUtente>().ToList();
+                    avvisiVisti = Math.Max(avvisiVisti, avvisi.Count);
+                    // The timed notice closes by itself; the other one only with its button.
+                    if (passo++ > 10 && scomparsaVista && CRobotUi.Trova<frmNotificaScomparsa>() == null)
+                    {
+                        if (avvisi.Count == 0) return true;
+                        avvisi[0].Controls.OfType<Control>().SelectMany(CRobotUi.Tutti).OfType<Button>().First(b => b.Text == "Ho capito").PerformClick();
+                    }
+                    return false;
+                });
+
+            Assert.True(scomparsaInAngolo);
+            Assert.Equal(1, avvisiVisti);
+        }
+    }
+
+    /// <summary>The application context the windows read (settings, theme, log), built as Program.Main does, without the login.</summary>
+    internal static class CAppDiProva
+    {
+        private static readonly object _lock = new object();
+
+        public static CContestoApplicazione Prepara()
+        {
+            lock (_lock)
+            {
+                var app = CContestoApplicazione.GetInstance() ?? CContestoApplicazione.Crea(new COpzioniDiAvvio());
+                if (app.Configurazione?.TemaDistributore != null) return app;
+
+                var configurazione = new CConfigurazione { GestioneUtenti = new CGestioneUtenti() };
+                configurazione.TemaDistributore = JsonConvert.DeserializeObject<CTemaDistributore>(
+                    File.ReadAllText(Path.Combine(CServerStandIn.CartellaRepository, "004_TLauncher", "Tema", "tema.json")));
+                configurazione.Ambiente.Inizializza(EnumBrandSoftware.DalriNixLab, AmbienteEnum.Produzione);
+                configurazione.Ambiente.UrlServerApiCrm = CServerStandIn.Url;
+                configurazione.Ambiente.UrlOAuth = CServerStandIn.Url;
+                typeof(CContestoApplicazione).GetProperty(nameof(CContestoApplicazione.Configurazione)).SetValue(app, configurazione);
+                return app;
+            }
+        }
+    }
+
+    /// <summary>The stand-in REST server of stubs/servers (started with its run.sh when it does not answer).</summary>
+    internal static class CServerStandIn
+    {
+        public const string Url = "http://127.0.0.1:5080/";
+
+        public static string CartellaRepository
+        {
+            get
+            {
+                var cartella = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+                while (cartella != null && !Directory.Exists(Path.Combine(cartella.FullName, "004_TLauncher"))) cartella = cartella.Parent;
+                return cartella?.FullName ?? throw new DirectoryNotFoundException("cartella del repository non trovata");
+            }
+        }
+
+        public static void AssicuraAvviato()
+        {
+            if (Risponde()) return;
+            var avvio = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(CartellaRepository, "stubs", "servers", "run.sh")}\"") { UseShellExecute = false });
+            avvio.WaitForExit(300_000);
+            Assert.True(Risponde(), "il server stand-in non risponde su " + Url);
+        }
+
+        private static bool Risponde()
+        {
+            try
+            {
+                using var client = new WebClient();
+                client.DownloadString(Url);
+                return true;
+            }
+            catch (WebException ex) when (ex.Response != null) { return true; }
+            catch (WebException) { return false; }
+        }
+
+        /// <summary>The tickets the server stored for a customer (its stand-in-only listing).</summary>
+        public static List<JToken> TicketDelCliente(string pCodice, string pPassword)
+        {
+            using var client = new WebClient { Encoding = System.Text.Encoding.UTF8 };
+            string json = client.DownloadString($"{Url}api/elenco_ticket.php?cod_cliente={pCodice}&pwd={pPassword}");
+            return JObject.Parse(json)["ticket"].ToList();
+        }
+    }
+
+    /// <summary>Runs a window's work on an STA thread with a message loop, with a step that acts on the open windows.</summary>
+    internal static class CRobotUi
+    {
+        /// <summary>
+        /// Runs pAzione (which may show modal windows) while pPasso is called every 100 ms on the same thread; ends
+        /// when pAzione has returned and pPasso has returned true. An exception of either is rethrown here.
+        /// </summary>
+        public static void Esegui(Action pAzione, Func<bool> pPasso, int pTimeoutMs = 60_000)
+        {
+            Exception errore = null;
+            var thread = new Thread(() =>
+            {
+                var contesto = new ApplicationContext();
+                bool azioneFinita = false, robotFinito = false;
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                void Verifica()
+                {
+                    if (!azioneFinita || !robotFinito) return;
+                    timer.Stop();
+                    contesto.ExitThread();
+                }
+                timer.Tick += (s, e) =>
+                {
+                    if (!robotFinito)
+                    {
+                        try { robotFinito = pPasso(); }
+                        catch (Exception ex) { errore ??= ex; robotFinito = true; ChiudiTutto(); }
+                    }
+                    Verifica();
+                };
+                EventHandler avvio = null;
+                avvio = (s, e) =>
+                {
+                    Application.Idle -= avvio;
+                    timer.Start();
+                    try { pAzione(); }
+                    catch (Exception ex) { errore ??= ex is TargetInvocationException tie ? tie.InnerException : ex; }
+                    azioneFinita = true;
+                    Verifica();
+                };
+                Application.Idle += avvio;
+                Application.Run(contesto);
+                timer.Dispose();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            if (!thread.Join(pTimeoutMs)) throw new TimeoutException("le finestre non si sono chiuse in tempo");
+            if (errore != null) ExceptionDispatchInfo.Capture(errore).Throw();
+        }
+
+        public static T Trova<T>() where T : Form => Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+
+        /// <summary>A message box on screen (Mono draws it as a form of its own, MessageBoxForm).</summary>
+        public static Form MessageBoxAperta() =>
+            Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.GetType().Name == "MessageBoxForm");
+
+        /// <summary>The text of a message box (Mono keeps it in the field msgbox_text).</summary>
+        public static string TestoMessageBox(Form pBox) =>
+            pBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(pBox) as string ?? pBox.Text;
+
+        public static T Controllo<T>(Control pForm, string pNome) where T : Control =>
+            pForm.Controls.Find(pNome, true).OfType<T>().FirstOrDefault() ?? throw new InvalidOperationException($"controllo '{pNome}' non trovato in {pForm.Name}");
+
+        /// <summary>
+        /// Clicks a button from the message loop rather than from the step: a timer does not tick again while its own
+        /// handler is running, so a modal window opened by the click inside the step could never be answered.
+        /// </summary>
+        public static void Clicca(Control pForm, string pNome)
+        {
+            var bottone = Controllo<Button>(pForm, pNome);
+            pForm.BeginInvoke(new Action(bottone.PerformClick));
+        }
+
+        public static IEnumerable<Control> Tutti(Control pControllo) =>
+            new[] { pControllo }.Concat(pControllo.Controls.OfType<Control>().SelectMany(Tutti));
+
+        private static void ChiudiTutto()
+        {
+            foreach (var form in Application.OpenForms.Cast<Form>().Reverse().ToList())
+            {
+                if (form.Modal) form.DialogResult = DialogResult.Cancel;
+                else form.Close();
+            }
+        }
+    }
+}

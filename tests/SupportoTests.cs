@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Windows.Forms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TLauncher.Applicazione.API.moduli.ticket;
@@ -181,9 +182,10 @@ namespace TLauncher.Tests
                     if (form == null) return passo > 0;
                     switch (passo++)
                     {
-                        case 0: CRobotUi.Clicca(form, "cmdAggiungiVoip"); CRobotUi.Clicca(form, "cmdOK"); break;
-                        case 1: CRobotUi.Clicca(form, "cmdEliminaVoip"); break;
-                        case 2:
+                        case 0: CRobotUi.Controllo<TabControl>(form, "tabSchede").SelectedIndex = 1; break;
+                        case 1: CRobotUi.Clicca(form, "cmdAggiungiVoip"); CRobotUi.Clicca(form, "cmdOK"); break;
+                        case 2: CRobotUi.Clicca(form, "cmdEliminaVoip"); break;
+                        case 3:
                             var compatta = CRobotUi.Controllo<CheckBox>(form, "chkVisualizzazioneCompatta");
                             compatta.Checked = !compatta.Checked;
                             CRobotUi.Clicca(form, "cmdOK");
@@ -334,29 +336,57 @@ namespace TLauncher.Tests
         }
     }
 
-    /// <summary>Runs a window's work on an STA thread with a message loop, with a step that acts on the open windows.</summary>
+    /// <summary>
+    /// Runs a window's work on the tests' one UI thread (an STA thread with a message loop, as the launcher has one),
+    /// with a step that acts on the open windows. One thread for all: WinForms under Mono posts every await's
+    /// continuation to the thread that first made its synchronization context.
+    /// </summary>
     internal static class CRobotUi
     {
+        private static readonly Lazy<Control> _threadUi = new Lazy<Control>(AvviaThreadUi);
+
+        private static Control AvviaThreadUi()
+        {
+            Control marcatore = null;
+            var pronto = new ManualResetEventSlim();
+            var thread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                marcatore = new Control();
+                marcatore.CreateControl();
+                pronto.Set();
+                Application.Run();
+            }) { IsBackground = true, Name = "UI dei test" };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            pronto.Wait();
+            return marcatore;
+        }
+
         /// <summary>
-        /// Runs pAzione (which may show modal windows) while pPasso is called every 100 ms on the same thread; ends
-        /// when pAzione has returned and pPasso has returned true. An exception of either is rethrown here.
+        /// Runs pAzione (which may show modal windows) on the UI thread while pPasso is called there every 100 ms;
+        /// ends when pAzione has returned and pPasso has returned true. An exception of either is rethrown here.
         /// </summary>
         public static void Esegui(Action pAzione, Func<bool> pPasso, int pTimeoutMs = 60_000)
         {
             Exception errore = null;
-            var thread = new Thread(() =>
+            string finestreAperte = "";
+            var fine = new ManualResetEventSlim();
+            var ui = _threadUi.Value;
+            ui.BeginInvoke(new Action(() =>
             {
-                var contesto = new ApplicationContext();
                 bool azioneFinita = false, robotFinito = false;
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
                 void Verifica()
                 {
                     if (!azioneFinita || !robotFinito) return;
                     timer.Stop();
-                    contesto.ExitThread();
+                    timer.Dispose();
+                    fine.Set();
                 }
                 timer.Tick += (s, e) =>
                 {
+                    finestreAperte = string.Join(", ", Application.OpenForms.Cast<Form>().Select(f => $"{f.GetType().Name} '{f.Text}'{(f.Visible ? "" : " (nascosta)")}"));
                     if (!robotFinito)
                     {
                         try { robotFinito = pPasso(); }
@@ -364,23 +394,17 @@ namespace TLauncher.Tests
                     }
                     Verifica();
                 };
-                EventHandler avvio = null;
-                avvio = (s, e) =>
-                {
-                    Application.Idle -= avvio;
-                    timer.Start();
-                    try { pAzione(); }
-                    catch (Exception ex) { errore ??= ex is TargetInvocationException tie ? tie.InnerException : ex; }
-                    azioneFinita = true;
-                    Verifica();
-                };
-                Application.Idle += avvio;
-                Application.Run(contesto);
-                timer.Dispose();
-            }) { IsBackground = true };
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            if (!thread.Join(pTimeoutMs)) throw new TimeoutException("le finestre non si sono chiuse in tempo");
+                timer.Start();
+                try { pAzione(); }
+                catch (Exception ex) { errore ??= ex is TargetInvocationException tie ? tie.InnerException : ex; }
+                azioneFinita = true;
+                Verifica();
+            }));
+            if (!fine.Wait(pTimeoutMs))
+            {
+                ui.BeginInvoke(new Action(ChiudiTutto));
+                throw new TimeoutException("le finestre non si sono chiuse in tempo; aperte: " + finestreAperte);
+            }
             if (errore != null) ExceptionDispatchInfo.Capture(errore).Throw();
         }
 

@@ -78,6 +78,7 @@ namespace TLauncher.Tests
             ambiente.UrlStrumentiWireGuard = Url + "T-Launcher/WireGuard/WireGuardTools.zip";
             ambiente.OpenVpnConnectPath = Path.Combine(CartellaProgrammi, "OpenVPNConnect.exe");
             typeof(CContestoApplicazione).GetProperty(nameof(CContestoApplicazione.Configurazione)).SetValue(app, configurazione);
+            CGestoreTipiSoftware.Inizializza();
             return app;
         }
 
@@ -184,8 +185,9 @@ namespace TLauncher.Tests
                 Descrizione = "Geco di prova", CartellaGestionale = cartella, ClienteId = cliente.id,
                 TipoSoftware = EnumTipoSoftware.Geco, BrandSoftware = EnumBrandSoftware.DalriNixLab,
             };
-            Assert.True(gestionale.SalvaFileConfigurazioneDB(origine, PostgresDiProva.Utente, PostgresDiProva.Password,
-                PostgresDiProva.Server, PostgresDiProva.Porta, CSoftwareGeco.XMLCONFIG_MODIFICACONNESSIONE_ESISTENTE).Success);
+            var configurazioneIniziale = gestionale.SalvaFileConfigurazioneDB(origine, PostgresDiProva.Utente, PostgresDiProva.Password,
+                PostgresDiProva.Server, PostgresDiProva.Porta, CSoftwareGeco.XMLCONFIG_MODIFICACONNESSIONE_ESISTENTE);
+            Assert.True(configurazioneIniziale.Success, configurazioneIniziale.GetMessage());
             string fileBackup = Path.Combine(_vbox.Cartella, origine + ".backup_pgbak");
 
             var messaggi = new List<string>();

@@ -15,7 +15,6 @@ namespace TLauncher
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmWizVbox));
             this.wizMigrazione = new Telerik.WinControls.UI.RadWizard();
             this.pagFinale = new Telerik.WinControls.UI.WizardCompletionPage();
             this.pnlFinale = new System.Windows.Forms.Panel();
@@ -65,7 +64,6 @@ namespace TLauncher
             this.wizMigrazione.Dock = System.Windows.Forms.DockStyle.Fill;
             this.wizMigrazione.Location = new System.Drawing.Point(0, 0);
             this.wizMigrazione.Name = "wizMigrazione";
-            this.wizMigrazione.PageHeaderIcon = ((System.Drawing.Image)(resources.GetObject("wizMigrazione.PageHeaderIcon")));
             this.wizMigrazione.Pages.Add(this.pagIniziale);
             this.wizMigrazione.Pages.Add(this.pagVerificaVpn);
             this.wizMigrazione.Pages.Add(this.pagPasso2);
@@ -253,7 +251,6 @@ namespace TLauncher
             this.ClientSize = new System.Drawing.Size(1243, 412);
             this.Controls.Add(this.wizMigrazione);
             this.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(4, 3, 4, 3);
             this.Name = "frmWizVbox";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;

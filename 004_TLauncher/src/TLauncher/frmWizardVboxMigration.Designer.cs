@@ -42,7 +42,6 @@ namespace TLauncher
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmWizardVboxMigration));
             this.wizMigrazione = new Telerik.WinControls.UI.RadWizard();
             this.pagFinale = new Telerik.WinControls.UI.WizardCompletionPage();
             this.pnlFinale = new System.Windows.Forms.Panel();
@@ -92,7 +91,6 @@ namespace TLauncher
             this.wizMigrazione.Dock = System.Windows.Forms.DockStyle.Fill;
             this.wizMigrazione.Location = new System.Drawing.Point(0, 0);
             this.wizMigrazione.Name = "wizMigrazione";
-            this.wizMigrazione.PageHeaderIcon = ((System.Drawing.Image)(resources.GetObject("wizMigrazione.PageHeaderIcon")));
             this.wizMigrazione.Pages.Add(this.pagIniziale);
             this.wizMigrazione.Pages.Add(this.pagPasso1);
             this.wizMigrazione.Pages.Add(this.pagPasso2);
@@ -280,7 +278,6 @@ namespace TLauncher
             this.ClientSize = new System.Drawing.Size(670, 426);
             this.Controls.Add(this.wizMigrazione);
             this.Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(4, 3, 4, 3);
             this.Name = "frmWizardVboxMigration";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;

@@ -245,8 +245,9 @@ public partial class frmWizardVboxMigration : frmBase
     {
         // Appends the suffix and lowercases the whole name, so 'Studio' becomes
         // 'studio_migratovbox'. Rename, backup and rollback all rely on getting the same name from
-        // here.
-        return (_gestionale.ParametriDB.Database + "_migratovbox").ToLowerInvariant();
+        // here: once step 1 has read the connection, from that name, since step 4 points the
+        // configuration at the V-Box archive.
+        return ((_parametriConnessioneDB ?? _gestionale.ParametriDB).Database + "_migratovbox").ToLowerInvariant();
     }
 
     /// <summary>
@@ -323,7 +324,7 @@ public partial class frmWizardVboxMigration : frmBase
         // Cliente
         var eCliente = _gestionale.GetClienteAssociato(_utente);
 
-        if (!eCliente.IsOk)
+        if (eCliente.GetdatoAggiuntivoTipizzato() == null)
         {
             AggiornaLabelConEsito(lblTestoStep1, eCliente.GetEsitiErrore(), ColoriMessaggiEnum.red);
             return false;

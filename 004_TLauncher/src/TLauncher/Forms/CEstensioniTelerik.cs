@@ -226,7 +226,7 @@ namespace TLauncher.forms
                     return;
 
                 // Calcola la larghezza minima scalata per il DPI corrente
-                float dpiScale = tlp.DeviceDpi / 96f;
+                float dpiScale = CUtility.GetDpi(tlp) / 96f;
                 // Scaled to the monitor DPI: 120 px at 96 DPI becomes 180 px at 144 DPI (150%).
                 int minWidthScaled = (int)(minWidthAt96Dpi * dpiScale);
 
@@ -278,7 +278,7 @@ namespace TLauncher.forms
                     return;
 
                 // Calcola l'altezza minima scalata per il DPI corrente
-                float dpiScale = tlp.DeviceDpi / 96f;
+                float dpiScale = CUtility.GetDpi(tlp) / 96f;
                 // Example: 60 px at 96 DPI becomes 75 px at 120 DPI (125%).
                 int minHeightScaled = (int)(minHeightAt96Dpi * dpiScale);
 

@@ -47,6 +47,9 @@ namespace TLauncher.forms
 
 		public static CContestoApplicazione App => CContestoApplicazione.GetInstance();
 
+		/// <summary>The DPI of the window's screen.</summary>
+		public new int DeviceDpi => CUtility.GetDpi(this);
+
 		public static CTemaDistributore TemaDistributore => App.Configurazione?.TemaDistributore;
 
 		public CValidatoreForm ValidatoreForm { get; }

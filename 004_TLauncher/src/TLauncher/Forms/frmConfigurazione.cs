@@ -135,11 +135,11 @@ namespace TLauncher.forms
             BackColor = Color.White;
         }
 
-        private static CheckBox NuovaCasella(string pTesto) =>
-            new CheckBox { Text = pTesto, AutoSize = true, Margin = new Padding(3, 4, 3, 4) };
+        private static CheckBox NuovaCasella(string pNome, string pTesto) =>
+            new CheckBox { Name = pNome, Text = pTesto, AutoSize = true, Margin = new Padding(3, 4, 3, 4) };
 
-        private static NumericUpDown NuovoNumero(int pMinimo, int pMassimo, int pPasso) =>
-            new NumericUpDown { Minimum = pMinimo, Maximum = pMassimo, Increment = pPasso, Width = 100, TextAlign = HorizontalAlignment.Right };
+        private static NumericUpDown NuovoNumero(string pNome, int pMinimo, int pMassimo, int pPasso) =>
+            new NumericUpDown { Name = pNome, Minimum = pMinimo, Maximum = pMassimo, Increment = pPasso, Width = 100, TextAlign = HorizontalAlignment.Right };
 
         private void InitializeComponent()
         {
@@ -147,16 +147,16 @@ namespace TLauncher.forms
             this.tabGenerale = new TabPage();
             this.tabVoip = new TabPage();
             this.pnlGenerale = new TableLayoutPanel();
-            this.chkVisualizzazioneCompatta = NuovaCasella("Visualizzazione compatta dell'elenco dei gestionali");
-            this.chkMostraNomeArchivio = NuovaCasella("Mostra il nome dell'archivio nell'elenco");
-            this.chkChiediLogin = NuovaCasella("Chiedi la password quando si cambia account");
-            this.chkAutoInstallWireGuard = NuovaCasella("Installa automaticamente il tunnel WireGuard della V-Box");
-            this.chkAbilitaLog = NuovaCasella("Registra nel log anche avvisi e informazioni (non solo gli errori)");
-            this.chkStackTrace = NuovaCasella("Includi lo stack delle chiamate nel log");
-            this.chkWhiteLabel = NuovaCasella("Versione senza marchio (white label, dal prossimo avvio)");
-            this.numTimeoutDb = NuovoNumero(500, 120000, 500);
-            this.numSecondiNotificaVoip = NuovoNumero(0, 3600, 5);
-            this.numCaratteriChiamante = NuovoNumero(1, 30, 1);
+            this.chkVisualizzazioneCompatta = NuovaCasella("chkVisualizzazioneCompatta", "Visualizzazione compatta dell'elenco dei gestionali");
+            this.chkMostraNomeArchivio = NuovaCasella("chkMostraNomeArchivio", "Mostra il nome dell'archivio nell'elenco");
+            this.chkChiediLogin = NuovaCasella("chkChiediLogin", "Chiedi la password quando si cambia account");
+            this.chkAutoInstallWireGuard = NuovaCasella("chkAutoInstallWireGuard", "Installa automaticamente il tunnel WireGuard della V-Box");
+            this.chkAbilitaLog = NuovaCasella("chkAbilitaLog", "Registra nel log anche avvisi e informazioni (non solo gli errori)");
+            this.chkStackTrace = NuovaCasella("chkStackTrace", "Includi lo stack delle chiamate nel log");
+            this.chkWhiteLabel = NuovaCasella("chkWhiteLabel", "Versione senza marchio (white label, dal prossimo avvio)");
+            this.numTimeoutDb = NuovoNumero("numTimeoutDb", 500, 120000, 500);
+            this.numSecondiNotificaVoip = NuovoNumero("numSecondiNotificaVoip", 0, 3600, 5);
+            this.numCaratteriChiamante = NuovoNumero("numCaratteriChiamante", 1, 30, 1);
             this.tlpVoip = new TableLayoutPanel();
             this.lstVoip = new ListBox();
             this.grdProfiloVoip = new PropertyGrid();

@@ -301,11 +301,18 @@ namespace TLauncher.varie
 
         public static Size GetDpiScaledSize(Control pControllo, int pLarghezza, int pAltezza)
         {
-            float scala = pControllo.DeviceDpi / 96f;
+            float scala = GetDpi(pControllo) / 96f;
             return new Size((int)(pLarghezza * scala), (int)(pAltezza * scala));
         }
 
-        public static float GetDpiScaledFontSize(Control pControllo, float pDimensione) => pDimensione * 96f / pControllo.DeviceDpi;
+        public static float GetDpiScaledFontSize(Control pControllo, float pDimensione) => pDimensione * 96f / GetDpi(pControllo);
+
+        /// <summary>The DPI of the screen the control is drawn on (Control.DeviceDpi, which not every WinForms runtime has).</summary>
+        public static int GetDpi(Control pControllo)
+        {
+            using var grafica = pControllo.CreateGraphics();
+            return grafica.DpiX > 0 ? (int)grafica.DpiX : 96;
+        }
 
         /// <summary>A message box whose text is shown without wrapping long lines.</summary>
         public static void MostraMessaggioSenzaAndareACapo(string pTitolo, string pMessaggio) =>

@@ -9,11 +9,11 @@ namespace TLauncher.Applicazione.Varie
     {
         /// <summary>
         /// Adds or overwrites the saved credential for the target. The returned report stays
-        /// NESSUNO unless a sub-outcome marks an error.
+        /// Ok unless a sub-outcome marks an error.
         /// </summary>
         public static CEsitoOperazione WriteCredential(string target, string username, string password)
         {
-            CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.NESSUNO, "Scrittura credenziali");
+            CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Scrittura credenziali");
             try
             {
                 using (Process process = Process.Start(new ProcessStartInfo
@@ -51,7 +51,7 @@ namespace TLauncher.Applicazione.Varie
         /// </summary>
         public static CEsitoOperazione ReadCredential(string target, out string username, out string password)
         {
-            CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.NESSUNO, "Lettura credenziali");
+            CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Lettura credenziali");
             username = null;
             // The password is never filled in; cmdkey /list prints only user names, so callers
             // always get null here.
@@ -119,7 +119,7 @@ namespace TLauncher.Applicazione.Varie
         /// </summary>
         public static CEsitoOperazione DeleteCredential(string target)
         {
-            CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.NESSUNO, "Eliminazione credenziali");
+            CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Eliminazione credenziali");
             try
             {
                 using (Process process = Process.Start(new ProcessStartInfo

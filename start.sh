@@ -12,7 +12,10 @@ export MONO_IOMAP=all
 dotnet build "$DIR/004_TLauncher/TLauncher.csproj" -nologo -v q >/dev/null
 dotnet build "$DIR/stubs/SipCentralino/SipCentralino.csproj" -nologo -v q >/dev/null
 dotnet build "$DIR/stubs/TBox/TBox.csproj" -nologo -v q >/dev/null
+dotnet build "$DIR/stubs/AssistenzaRemota/AssistenzaRemota.csproj" -nologo -v q >/dev/null
 OUT="$DIR/004_TLauncher/bin/Debug/net48"
+# The remote-assistance program is looked for beside TLauncher.exe.
+cp "$DIR/stubs/AssistenzaRemota/bin/Debug/net48/AssistenzaRemota.exe" "$OUT/"
 
 # Stand-ins (SIP switchboard on stdin/TCP 127.0.0.1:5069, TBox on TCP 127.0.0.1:8081).
 bash "$DIR/stubs/servers/run.sh" >/dev/null

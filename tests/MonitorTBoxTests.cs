@@ -49,12 +49,12 @@ namespace TLauncher.Tests
             try
             {
                 _ = connessione.StartAsync();
-                using var client = await server.AcceptTcpClientAsync().WaitAsync(TimeSpan.FromSeconds(20));
+                using var client = await server.AcceptTcpClientAsync().EntroSecondi(20);
                 using var writer = new StreamWriter(client.GetStream(), new UTF8Encoding(false));
 
                 await writer.WriteAsync(Riga(0) + "\n");
                 await writer.FlushAsync();
-                var allarme = await guasto.Task.WaitAsync(TimeSpan.FromSeconds(20));
+                var allarme = await guasto.Task.EntroSecondi(20);
                 Assert.Equal(TBoxSeverity.Critical, allarme.Severity);
                 Assert.Contains("Stato dischi", allarme.Message);
                 Assert.Equal(TBoxSeverity.Critical, connessione.StatoSalute);
@@ -62,7 +62,7 @@ namespace TLauncher.Tests
 
                 await writer.WriteAsync(Riga(2) + "\n");
                 await writer.FlushAsync();
-                var risoluzione = await risolto.Task.WaitAsync(TimeSpan.FromSeconds(20));
+                var risoluzione = await risolto.Task.EntroSecondi(20);
                 Assert.Contains("risolto", risoluzione.Message);
                 Assert.Equal(TBoxSeverity.Ok, connessione.StatoSalute);
             }
@@ -71,6 +71,17 @@ namespace TLauncher.Tests
                 await connessione.StopAsync();
                 server.Stop();
             }
+        }
+    }
+
+    internal static class AttesaConLimite
+    {
+        /// <summary>The task's result, or a failure when it does not end within pSecondi.</summary>
+        public static async Task<T> EntroSecondi<T>(this Task<T> pCompito, int pSecondi)
+        {
+            if (await Task.WhenAny(pCompito, Task.Delay(TimeSpan.FromSeconds(pSecondi))) != pCompito)
+                throw new TimeoutException($"Nessun risultato entro {pSecondi} secondi");
+            return await pCompito;
         }
     }
 }

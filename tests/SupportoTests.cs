@@ -23,7 +23,7 @@ namespace TLauncher.Tests
     /// configuration, input dialog, toasts), driven through the windows under Xvfb: a "robot" on the windows' thread
     /// looks at the open windows every 100 ms and clicks, types and answers the message boxes as a person would.
     /// </summary>
-    [Collection("Finestre del launcher")]
+    [Collection(ContestoApplicazioneCollection.Nome)]
     public class SupportoTests
     {
         // Customer of the stand-in server's seed data (stubs/servers/data/utenti.json).
@@ -236,10 +236,13 @@ namespace TLauncher.Tests
             int avvisiVisti = 0;
             bool scomparsaVista = false, scomparsaInAngolo = false;
             int passo = 0;
+            // The notices appear over the launcher's window, which is open whenever they are shown.
+            var principale = new Form { Text = "Finestra principale di prova", ShowInTaskbar = false };
 
             CRobotUi.Esegui(
                 () =>
                 {
+                    principale.Show();
                     frmNotificaScomparsa.MostraNotifica("TBOX (127.0.0.1)", "Disco al 91%", 800, ChiaveImmagineEnum.Avviso);
                     frmNotificaAzioneUtente.Mostra("Stato Monitor T-Box", "Connessione persa", ChiaveImmagineEnum.Errore, "tbox-127.0.0.1");
                     frmNotificaAzioneUtente.Mostra("Stato Monitor T-Box", "Connessione persa", ChiaveImmagineEnum.Errore, "tbox-127.0.0.1");
@@ -257,7 +260,7 @@ namespace TLauncher.Tests
                     // The timed notice closes by itself; the other one only with its button.
                     if (passo++ > 10 && scomparsaVista && CRobotUi.Trova<frmNotificaScomparsa>() == null)
                     {
-                        if (avvisi.Count == 0) return true;
+                        if (avvisi.Count == 0) { principale.Close(); return true; }
                         avvisi[0].Controls.OfType<Control>().SelectMany(CRobotUi.Tutti).OfType<Button>().First(b => b.Text == "Ho capito").PerformClick();
                     }
                     return false;
@@ -268,27 +271,27 @@ namespace TLauncher.Tests
         }
     }
 
-    /// <summary>The application context the windows read (settings, theme, log), built as Program.Main does, without the login.</summary>
+    /// <summary>
+    /// A new application context as Program.Main makes it, without the login: the DalriNixLab theme of the repository
+    /// and the CRM and OAuth addresses of the stand-in server.
+    /// </summary>
     internal static class CAppDiProva
     {
-        private static readonly object _lock = new object();
-
         public static CContestoApplicazione Prepara()
         {
-            lock (_lock)
+            var app = CContestoApplicazione.Crea(new COpzioniDiAvvio());
+            string tema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tema", "tema.json");
+            if (!File.Exists(tema)) tema = Path.Combine(RadiceRepository.Trova(), "004_TLauncher", "Tema", "tema.json");
+            var configurazione = new CConfigurazione
             {
-                var app = CContestoApplicazione.GetInstance() ?? CContestoApplicazione.Crea(new COpzioniDiAvvio());
-                if (app.Configurazione?.TemaDistributore != null) return app;
-
-                var configurazione = new CConfigurazione { GestioneUtenti = new CGestioneUtenti() };
-                configurazione.TemaDistributore = JsonConvert.DeserializeObject<CTemaDistributore>(
-                    File.ReadAllText(Path.Combine(CServerStandIn.CartellaRepository, "004_TLauncher", "Tema", "tema.json")));
-                configurazione.Ambiente.Inizializza(EnumBrandSoftware.DalriNixLab, AmbienteEnum.Produzione);
-                configurazione.Ambiente.UrlServerApiCrm = CServerStandIn.Url;
-                configurazione.Ambiente.UrlOAuth = CServerStandIn.Url;
-                typeof(CContestoApplicazione).GetProperty(nameof(CContestoApplicazione.Configurazione)).SetValue(app, configurazione);
-                return app;
-            }
+                GestioneUtenti = new CGestioneUtenti(),
+                TemaDistributore = JsonConvert.DeserializeObject<CTemaDistributore>(File.ReadAllText(tema)),
+            };
+            configurazione.Ambiente.Inizializza(EnumBrandSoftware.DalriNixLab, AmbienteEnum.Produzione);
+            configurazione.Ambiente.UrlServerApiCrm = CServerStandIn.Url;
+            configurazione.Ambiente.UrlOAuth = CServerStandIn.Url;
+            typeof(CContestoApplicazione).GetProperty(nameof(CContestoApplicazione.Configurazione)).SetValue(app, configurazione);
+            return app;
         }
     }
 
@@ -297,20 +300,10 @@ namespace TLauncher.Tests
     {
         public const string Url = "http://127.0.0.1:5080/";
 
-        public static string CartellaRepository
-        {
-            get
-            {
-                var cartella = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                while (cartella != null && !Directory.Exists(Path.Combine(cartella.FullName, "004_TLauncher"))) cartella = cartella.Parent;
-                return cartella?.FullName ?? throw new DirectoryNotFoundException("cartella del repository non trovata");
-            }
-        }
-
         public static void AssicuraAvviato()
         {
             if (Risponde()) return;
-            var avvio = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(CartellaRepository, "stubs", "servers", "run.sh")}\"") { UseShellExecute = false });
+            var avvio = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(RadiceRepository.Trova(), "stubs", "servers", "run.sh")}\"") { UseShellExecute = false });
             avvio.WaitForExit(300_000);
             Assert.True(Risponde(), "il server stand-in non risponde su " + Url);
         }
@@ -337,30 +330,40 @@ namespace TLauncher.Tests
     }
 
     /// <summary>
-    /// Runs a window's work on the tests' one UI thread (an STA thread with a message loop, as the launcher has one),
-    /// with a step that acts on the open windows. One thread for all: WinForms under Mono posts every await's
-    /// continuation to the thread that first made its synchronization context.
+    /// Runs a window's work on a UI thread of the tests (an STA thread with a message loop, as the launcher has one),
+    /// with a step that acts on the open windows. WinForms under Mono sends every await's continuation to the thread
+    /// that first made its synchronization context, which in a test run may be another test's thread, long ended: so
+    /// while a step runs, this thread has a context of its own and WinForms does not replace it.
     /// </summary>
     internal static class CRobotUi
     {
-        private static readonly Lazy<Control> _threadUi = new Lazy<Control>(AvviaThreadUi);
-
-        private static Control AvviaThreadUi()
+        private sealed class CContestoUi : SynchronizationContext
         {
-            Control marcatore = null;
+            private readonly Control _marcatore;
+            public CContestoUi(Control pMarcatore) { _marcatore = pMarcatore; }
+            public override void Post(SendOrPostCallback d, object state) => _marcatore.BeginInvoke(d, state);
+            public override void Send(SendOrPostCallback d, object state) => _marcatore.Invoke(d, state);
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        private static readonly Lazy<CContestoUi> _threadUi = new Lazy<CContestoUi>(AvviaThreadUi);
+
+        private static CContestoUi AvviaThreadUi()
+        {
+            CContestoUi contesto = null;
             var pronto = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                marcatore = new Control();
+                var marcatore = new Control();
                 marcatore.CreateControl();
+                contesto = new CContestoUi(marcatore);
                 pronto.Set();
                 Application.Run();
             }) { IsBackground = true, Name = "UI dei test" };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             pronto.Wait();
-            return marcatore;
+            return contesto;
         }
 
         /// <summary>
@@ -372,9 +375,12 @@ namespace TLauncher.Tests
             Exception errore = null;
             string finestreAperte = "";
             var fine = new ManualResetEventSlim();
-            var ui = _threadUi.Value;
-            ui.BeginInvoke(new Action(() =>
+            var contesto = _threadUi.Value;
+            contesto.Post(_ =>
             {
+                bool autoInstallPrima = WindowsFormsSynchronizationContext.AutoInstall;
+                WindowsFormsSynchronizationContext.AutoInstall = false;
+                SynchronizationContext.SetSynchronizationContext(contesto);
                 bool azioneFinita = false, robotFinito = false;
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };
                 void Verifica()
@@ -382,6 +388,7 @@ namespace TLauncher.Tests
                     if (!azioneFinita || !robotFinito) return;
                     timer.Stop();
                     timer.Dispose();
+                    WindowsFormsSynchronizationContext.AutoInstall = autoInstallPrima;
                     fine.Set();
                 }
                 timer.Tick += (s, e) =>
@@ -399,10 +406,10 @@ namespace TLauncher.Tests
                 catch (Exception ex) { errore ??= ex is TargetInvocationException tie ? tie.InnerException : ex; }
                 azioneFinita = true;
                 Verifica();
-            }));
+            }, null);
             if (!fine.Wait(pTimeoutMs))
             {
-                ui.BeginInvoke(new Action(ChiudiTutto));
+                contesto.Post(_ => ChiudiTutto(), null);
                 throw new TimeoutException("le finestre non si sono chiuse in tempo; aperte: " + finestreAperte);
             }
             if (errore != null) ExceptionDispatchInfo.Capture(errore).Throw();

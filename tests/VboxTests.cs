@@ -198,6 +198,8 @@ namespace TLauncher.Tests
 
             RobotFinestre.Esegui(() => wizard = frmWizardVboxMigration.MostraForm(utente, gestionale, "Migrazione di prova"), () =>
             {
+                File.AppendAllText("/tmp/vbxexp/trace.txt", $"{DateTime.Now:HH:mm:ss.f} forms={string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + (f.Visible ? "+" : "-")))} " +
+                    (RobotFinestre.Aperta<frmWizardVboxMigration>() is frmWizardVboxMigration ff ? RobotFinestre.Campo<Telerik.WinControls.UI.RadWizard>(ff, "wizMigrazione").Let(w => w.SelectedPage?.Name + " next=" + w.NextButton.Enabled) + " L1=" + RobotFinestre.Campo<Telerik.WinControls.UI.RadLabel>(ff, "lblTestoStep1").Text.Length : "") + "\n");
                 if (RobotFinestre.MessageBox() is Form box) { messaggi.Add(RobotFinestre.TestoMessageBox(box)); box.DialogResult = DialogResult.Yes; return false; }
                 if (RobotFinestre.Aperta<frmInputBox>() is frmInputBox password)
                 {
@@ -424,6 +426,7 @@ namespace TLauncher.Tests
         }
     }
 
+    internal static class Dbg { public static R Let<T, R>(this T v, Func<T, R> f) => f(v); }
     /// <summary>Runs windows on an STA thread with a message loop while a step looks at them every 100 ms and acts.</summary>
     internal static class RobotFinestre
     {

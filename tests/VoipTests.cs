@@ -160,21 +160,23 @@ namespace TLauncher.Tests
             };
             var (contesto, gestionale) = CreaContesto(voip);
 
-            string nomePipe = CGestoreComunicazioni.GetLauncherNPName(EnumBrandSoftware.DalriNixLab);
-            using (var prova = new CNamedPipesServer(nomePipe))
-            {
-                Assert.False(prova.IsNamedPipeOpen(), $"la pipe '{nomePipe}' è già aperta: un launcher è in esecuzione su questa macchina");
-            }
-
+            // The launcher's pipe server under a name of this test (the brand's name is the one of a launcher that
+            // may be running on this machine), given to the module as StartMessaging does.
+            string nomePipe = "TLauncherVoipTest_" + Guid.NewGuid().ToString("N");
+            var serverPipe = new CNamedPipesServer(nomePipe);
             var modulo = new CGestoreComunicazioni();
+            var campoServer = typeof(CGestoreComunicazioni).GetField("_namedPipeServer", BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.NotNull(campoServer);
+            campoServer.SetValue(modulo, serverPipe);
             var stati = new ConcurrentQueue<EnumStatoVoip>();
             modulo.VoipConnectionStateChanged += (s, stato) => stati.Enqueue(stato);
             Imposta(contesto, nameof(CContestoApplicazione.ModuloComunicazioni), modulo);
             CNamedPipesClient gestionaleInEsecuzione = null;
             try
             {
-                // Start: the pipe servers and, without waiting, the account's VoIP lines.
-                Assert.True(modulo.StartMessaging().Success);
+                // Start: the pipe server and the account's VoIP lines.
+                Assert.True(serverPipe.AvviaServer().IsOk);
+                await Entro(modulo.StartVoip());
                 Assert.True(await Attendi(() => modulo.GetStatoVoipGlobale() == EnumStatoVoip.Online), "linea non registrata");
                 Assert.Contains(EnumStatoVoip.VoipConnesso, stati);
 
@@ -246,8 +248,7 @@ namespace TLauncher.Tests
             {
                 if (gestionaleInEsecuzione != null) await gestionaleInEsecuzione.Disconnetti();
                 modulo.ChiudiTutteLeConnessioniVoip();
-                modulo.NamedPipesServer?.Dispose();
-                modulo.NamedPipesServerLinks?.Dispose();
+                serverPipe.Dispose();
                 await Task.Delay(1500);
             }
         }

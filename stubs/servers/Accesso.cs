@@ -101,6 +101,7 @@ public static class Accesso
 
         app.MapGet("/utenti/utente", H(UtenteCorrente));
         app.MapGet("/utente/utente_corrente", H(UtenteCorrente));
+        app.MapGet("/account", H(UtenteCorrente));
 
         app.MapGet("/v2/licenze/mie_licenze", H(RifiutaGartevia));
         app.MapPost("/quicondominio/postazione", H(RifiutaGartevia));

@@ -29,6 +29,7 @@ Durc.Mappa(app);
 Fatturazione.Mappa(app);
 Fiscali.Mappa(app);
 PagoPA.Mappa(app);
+Download.Mappa(app);
 
 // Anything else: a JSON 404 that names the path, so a missing endpoint shows up in the log.
 app.MapFallback((HttpContext ctx) => Risposte.Errore(404, $"Endpoint non gestito dal server sostitutivo: {ctx.Request.Method} {ctx.Request.Path}"));

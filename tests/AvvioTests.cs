@@ -23,11 +23,24 @@ namespace TLauncher.Tests
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "tlauncher-test-" + Guid.NewGuid().ToString("N")));
             var app = CContestoApplicazione.GetInstance() ?? CContestoApplicazione.Crea(new COpzioniDiAvvio());
             if (app.Configurazione == null)
-                Assert.True(app.CaricaConfigurazione().Success);
+            {
+                // The start reads the theme beside the program: here the program is the test host.
+                string tema = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "Tema");
+                if (!Directory.Exists(tema)) CopiaCartella(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tema"), tema);
+                var esito = app.CaricaConfigurazione();
+                Assert.True(esito.Success, esito.GetMessage());
+            }
             var ambiente = app.Configurazione.Ambiente;
             ambiente.UrlOAuth = ambiente.UrlServerApiCrm = ambiente.UrlServerApiAggiornamenti = ambiente.UrlDownloadInstallazioni = UrlServer;
             AvviaServerSeServe();
             return app;
+        }
+
+        private static void CopiaCartella(string pOrigine, string pDestinazione)
+        {
+            Directory.CreateDirectory(pDestinazione);
+            foreach (string file in Directory.GetFiles(pOrigine)) File.Copy(file, Path.Combine(pDestinazione, Path.GetFileName(file)), true);
+            foreach (string cartella in Directory.GetDirectories(pOrigine)) CopiaCartella(cartella, Path.Combine(pDestinazione, Path.GetFileName(cartella)));
         }
 
         private static void AvviaServerSeServe()

@@ -169,16 +169,17 @@ namespace TLauncher.Tests
                 "INSERT INTO parametri VALUES ('VERSIONE', 'VersioneAttualeDB', '5.2.0.0', now(), null, null), ('CARTELLE', 'CartellaCondivisa', 'gecoserver_archivio', null, null, '')",
                 "CREATE TABLE amministratori (percorso_firma text)", "INSERT INTO amministratori VALUES ('_firme_rossi.png')",
                 "CREATE TABLE condomini (id integer, nome text, percorso_copertina text)", "INSERT INTO condomini VALUES (1, 'Le Querce', '_copertine_querce.jpg')");
-            // The V-Box archive is made empty by the V-Box's owner; its name is also the role the restore runs as.
-            string nomeDbVBox = PostgresDiProva.Utente;
-            EseguiSql("postgres", $"DROP DATABASE IF EXISTS {nomeDbVBox} WITH (FORCE)", $"CREATE DATABASE {nomeDbVBox}");
+            // The V-Box archive is made empty by the V-Box's owner for the account's login, which is also the role the
+            // restore runs as (the name of the archive): both made here through the postgres OS user, as BackupTests does.
+            string nomeDbVBox = _pg.NuovoNome("tlvbox");
+            Assert.Equal(0, EseguiComePostgres($"CREATE ROLE {nomeDbVBox} LOGIN PASSWORD '{nomeDbVBox}'", $"CREATE DATABASE {nomeDbVBox} OWNER {nomeDbVBox}"));
 
             var cliente = _vbox.AccediCliente("giulia.verdi@verdicondomini.example", "Verdi-2025", "4711");
             cliente.licenzeServizi.licenze_gestionali.Add(new CServizioGestionale
             {
                 servizi = { new CServizioVBOX { id_vbox = ID_VBOX, ip_db = "172.19.0.11", nome_db = nomeDbVBox, ip_samba = "172.19.0.12", samba = "samba", configurata = "da_configurare" } },
             });
-            var utente = new CUtente { Login = PostgresDiProva.Utente, Password = PostgresDiProva.Password, Nome = "Giulia", listaClienti = { cliente } };
+            var utente = new CUtente { Login = nomeDbVBox, Password = nomeDbVBox, Nome = "Giulia", listaClienti = { cliente } };
             string cartella = Directory.CreateDirectory(Path.Combine(_vbox.Cartella, "geco_" + origine)).FullName;
             var gestionale = new CConfigurazioneGestionale
             {
@@ -198,12 +199,10 @@ namespace TLauncher.Tests
 
             RobotFinestre.Esegui(() => wizard = frmWizardVboxMigration.MostraForm(utente, gestionale, "Migrazione di prova"), () =>
             {
-                File.AppendAllText("/tmp/vbxexp/trace.txt", $"{DateTime.Now:HH:mm:ss.f} forms={string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + (f.Visible ? "+" : "-")))} " +
-                    (RobotFinestre.Aperta<frmWizardVboxMigration>() is frmWizardVboxMigration ff ? RobotFinestre.Campo<Telerik.WinControls.UI.RadWizard>(ff, "wizMigrazione").Let(w => w.SelectedPage?.Name + " next=" + w.NextButton.Enabled) + " L1=" + RobotFinestre.Campo<Telerik.WinControls.UI.RadLabel>(ff, "lblTestoStep1").Text.Length : "") + "\n");
                 if (RobotFinestre.MessageBox() is Form box) { messaggi.Add(RobotFinestre.TestoMessageBox(box)); box.DialogResult = DialogResult.Yes; return false; }
                 if (RobotFinestre.Aperta<frmInputBox>() is frmInputBox password)
                 {
-                    RobotFinestre.Campo<TextBox>(password, "txtValore").Text = PostgresDiProva.Password;
+                    RobotFinestre.Campo<TextBox>(password, "txtValore").Text = nomeDbVBox;
                     RobotFinestre.Clicca(RobotFinestre.Campo<Button>(password, "cmdOK"));
                     return false;
                 }
@@ -222,7 +221,7 @@ namespace TLauncher.Tests
                         if (!RobotFinestre.Campo<bool>(form, "_credenzialiSambaSalvate") || !wiz.NextButton.Enabled) return false;
                         statoCrmDopoPasso4 = _vbox.StatoVBox(cliente, ID_VBOX);
                         databaseConfigDopoPasso4 = gestionale.GetParametriConnessioneDB().Data.Database;
-                        righeVBox = _pg.LeggiRighe(nomeDbVBox);
+                        righeVBox = LeggiRighe(nomeDbVBox);
                         RobotFinestre.Clicca(RobotFinestre.Bottone(wiz, wiz.CancelButton));
                     }
                     else if (wiz.NextButton.Enabled && RobotFinestre.Aperta<FrmProgress>() == null)
@@ -242,7 +241,7 @@ namespace TLauncher.Tests
                 Assert.Equal(nomeDbVBox, databaseConfigDopoPasso4);
                 Assert.Equal("configurata", statoCrmDopoPasso4);
                 Assert.True(File.Exists(fileBackup));
-                Assert.Equal(PostgresDiProva.Utente, (string)_vbox.StatoProgrammi("credenziali.json")["127.0.0.1"]["utente"]);
+                Assert.Equal(nomeDbVBox, (string)_vbox.StatoProgrammi("credenziali.json")["127.0.0.1"]["utente"]);
 
                 Assert.Equal(DialogResult.Cancel, risultato.dialogResult);
                 Assert.Contains(messaggi, m => m.Contains("Vuoi ripristinare la situazione precedente"));
@@ -257,7 +256,7 @@ namespace TLauncher.Tests
             }
             finally
             {
-                EseguiSql("postgres", $"DROP DATABASE IF EXISTS {nomeDbVBox} WITH (FORCE)", $"DROP DATABASE IF EXISTS {origine}_migratovbox WITH (FORCE)");
+                EseguiComePostgres($"DROP DATABASE IF EXISTS {nomeDbVBox} WITH (FORCE)", $"DROP DATABASE IF EXISTS {origine}_migratovbox WITH (FORCE)", $"DROP ROLE IF EXISTS {nomeDbVBox}");
             }
         }
 
@@ -418,6 +417,26 @@ namespace TLauncher.Tests
             public void Report(CopiaProgress pValore) => _azione(pValore);
         }
 
+        /// <summary>Runs statements as PostgreSQL's superuser (through the postgres OS user: the tests run as root).</summary>
+        private static int EseguiComePostgres(params string[] pSql)
+        {
+            using var p = Process.Start(new ProcessStartInfo("runuser", "-u postgres -- psql -v ON_ERROR_STOP=1 -d postgres") { UseShellExecute = false, RedirectStandardInput = true });
+            foreach (var sql in pSql) p.StandardInput.WriteLine(sql + ";");
+            p.StandardInput.Close();
+            p.WaitForExit(60_000);
+            return p.ExitCode;
+        }
+
+        private static List<string> LeggiRighe(string pDatabaseERuolo)
+        {
+            using var connessione = new NpgsqlConnection($"Host=127.0.0.1;Port=5432;Database={pDatabaseERuolo};Username={pDatabaseERuolo};Password={pDatabaseERuolo};Pooling=false");
+            connessione.Open();
+            using var reader = new NpgsqlCommand("SELECT id || ':' || nome FROM prova ORDER BY id", connessione).ExecuteReader();
+            var righe = new List<string>();
+            while (reader.Read()) righe.Add(reader.GetString(0));
+            return righe;
+        }
+
         private static void EseguiSql(string pDatabase, params string[] pSql)
         {
             using var connessione = new NpgsqlConnection(PostgresDiProva.ConnectionString(pDatabase));
@@ -426,7 +445,6 @@ namespace TLauncher.Tests
         }
     }
 
-    internal static class Dbg { public static R Let<T, R>(this T v, Func<T, R> f) => f(v); }
     /// <summary>Runs windows on an STA thread with a message loop while a step looks at them every 100 ms and acts.</summary>
     internal static class RobotFinestre
     {
@@ -436,6 +454,12 @@ namespace TLauncher.Tests
             Exception errore = null;
             var thread = new Thread(() =>
             {
+                // Mono posts every WinForms continuation to one control made on the first UI thread of the process:
+                // made again on this thread, the awaits of the windows resume here even after an earlier thread ended.
+                System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(WindowsFormsSynchronizationContext).TypeHandle);
+                var posta = new Control();
+                posta.CreateControl();
+                typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, posta);
                 var contesto = new ApplicationContext();
                 bool azioneFinita = false;
                 var timer = new System.Windows.Forms.Timer { Interval = 100 };

@@ -176,80 +176,138 @@ namespace TLauncher.Tests
             {
                 // Start: the pipe server and the account's VoIP lines.
                 Assert.True(serverPipe.AvviaServer().IsOk);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "1 178\n");
                 await Entro(modulo.StartVoip());
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "2 179\n");
                 Assert.True(await Attendi(() => modulo.GetStatoVoipGlobale() == EnumStatoVoip.Online), "linea non registrata");
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "3 180\n");
                 Assert.Contains(EnumStatoVoip.VoipConnesso, stati);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "4 181\n");
 
                 // Stop and restart of the line.
                 modulo.ChiudiTutteLeConnessioniVoip();
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "5 184\n");
                 Assert.False(modulo.AlmenoUnVoipClient);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "6 185\n");
                 Assert.Equal(EnumStatoVoip.Offline, modulo.GetStatoVoipGlobale());
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "7 186\n");
                 await Task.Delay(1500);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "8 187\n");
                 await modulo.StartVoip();
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "9 188\n");
                 Assert.Equal(EnumStatoVoip.Online, modulo.GetStatoVoipGlobale());
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "10 189\n");
                 Assert.NotNull(_centralino.Comando("list", r => r.StartsWith("201 ")));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "11 190\n");
 
                 // The gestionale linked to the line runs and is connected to the launcher's pipe.
                 gestionaleInEsecuzione = new CNamedPipesClient(nomePipe, Guid.NewGuid());
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "12 193\n");
                 var ricevuto = new TaskCompletionSource<CMessaggioRicezioneChiamataVoip>(TaskCreationOptions.RunContinuationsAsynchronously);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "13 194\n");
                 gestionaleInEsecuzione.OnRicezioneMessaggio += m => { if (m is CMessaggioRicezioneChiamataVoip c) ricevuto.TrySetResult(c); };
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "14 195\n");
                 Assert.True((await gestionaleInEsecuzione.Connetti()).IsOk);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "15 196\n");
                 int pid = Process.GetCurrentProcess().Id;
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "16 197\n");
                 Assert.True(await Attendi(() => modulo.NamedPipesServer.CheckIfClientIsConnected(pid)));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "17 198\n");
                 contesto.AggiungiAGestionaliInEsecuzione(new CIstanzaGestionale { ProcessID = pid, ConfigId = gestionale.Id });
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "18 199\n");
 
                 // A call from Giuseppe Ferri's mobile (anagrafiche.json of the stand-in server).
                 Assert.StartsWith("INVITE", _centralino.Comando("call 3475550101 201", r => r.StartsWith("INVITE") || r.Contains("not registered")));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "19 202\n");
                 Assert.True(await Attendi(() => CContestoApplicazione.FormNotificaVoip?.DatiChiamata != null), "nessuna notifica della chiamata");
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "20 203\n");
                 var notifica = CContestoApplicazione.FormNotificaVoip;
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "21 204\n");
                 Assert.Equal("3475550101", notifica.DatiChiamata.Chiamante.Numero);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "22 205\n");
                 var anagrafica = Assert.Single(notifica.DatiChiamata.GetAllAnagrafiche());
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "23 206\n");
                 Assert.Equal(501, anagrafica.id);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "24 207\n");
                 Assert.Contains("Giuseppe Ferri", notifica.TestoAnagrafiche);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "25 208\n");
                 Assert.StartsWith("3475550101", notifica.TestoChiamante);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "26 209\n");
                 Assert.Contains(modulo.LogChiamateVoip, r => r.NumeroChiamante == "3475550101" && r.NomeChiamante.Contains("Giuseppe Ferri"));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "27 210\n");
 
                 // The user opens the call in the gestionale: its button on the notice.
                 var datiGestionale = Assert.Single(notifica.GestionaliApribili);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "28 213\n");
                 Assert.Equal(gestionale.GestionaleGuid, datiGestionale.GestionaleID);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "29 214\n");
                 var aperto = new TaskCompletionSource<CResult<bool>>(TaskCreationOptions.RunContinuationsAsynchronously);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "30 215\n");
                 notifica.GestionaleAperto += (d, esito) => aperto.TrySetResult(esito);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "31 216\n");
                 notifica.Invoke(new Action(() => TrovaBottone(notifica, datiGestionale).PerformClick()));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "32 217\n");
                 var esitoApertura = await Entro(aperto.Task);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "33 218\n");
                 Assert.True(esitoApertura.Success, esitoApertura.GetMessage());
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "34 219\n");
 
                 var messaggio = await Entro(ricevuto.Task);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "35 221\n");
                 Assert.Equal(TipoMessaggioEnum.RicezioneChiamataVoip, messaggio.Action);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "36 222\n");
                 Assert.Equal("3475550101", messaggio.Dettagli.NumeroChiamante);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "37 223\n");
                 var perGestionale = Assert.Single(messaggio.Dettagli.Anagrafiche);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "38 224\n");
                 Assert.Equal(501, perGestionale.IdAnagrafica);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "39 225\n");
                 Assert.Equal("Giuseppe", perGestionale.Nome);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "40 226\n");
                 Assert.Equal("Ferri", perGestionale.Cognome);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "41 227\n");
 
                 // End of the call.
                 Assert.NotNull(_centralino.Comando("bye", r => r.Contains("BYE") || r.Contains("CANCEL") || r.Contains("ended")));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "42 230\n");
                 Assert.True(await Attendi(() => notifica.ChiamataTerminata), "fine chiamata non notificata");
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "43 231\n");
 
                 // The call log: the ring and the hand-over, read back by frmLogVoip ("Estrai dati").
                 using var formLog = new TLauncher.frmLogVoip();
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "44 234\n");
                 formLog.ImpostaFiltri(DateTime.Now.AddHours(-1), DateTime.Now.AddMinutes(1), "555");
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "45 235\n");
                 CResult<List<CLogChiamateVoip>> righe = null;
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "46 236\n");
                 Assert.True(await Attendi(async () => (righe = await formLog.EstraiDati()).Success && righe.Data.Count >= 2), righe?.GetMessage());
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "47 237\n");
                 Assert.Contains(righe.Data, r => r.tipo == EnumTipoChiamataVoip.Squillo && r.numero_chiamante == "3475550101" && r.id_anagrafica == 501 && r.interno == "201");
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "48 238\n");
                 Assert.Contains(righe.Data, r => r.tipo == EnumTipoChiamataVoip.Risposta && r.id_client == pid.ToString() && r.cognome == "Ferri");
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "49 239\n");
                 Assert.Contains("Ferri", frmLogVoip.GetTestoDettaglio(righe.Data[0]));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "50 240\n");
                 formLog.ImpostaFiltri(DateTime.Now.AddHours(-1), DateTime.Now.AddMinutes(1), "", "", "Nessuno");
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "51 241\n");
                 Assert.Empty((await formLog.EstraiDati()).Data);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "52 242\n");
 
                 notifica.Invoke(new Action(notifica.Close));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "53 244\n");
                 Assert.True(await Attendi(() => CContestoApplicazione.FormNotificaVoip == null));
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "54 245\n");
             }
             finally
             {
                 if (gestionaleInEsecuzione != null) await gestionaleInEsecuzione.Disconnetti();
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "55 249\n");
                 modulo.ChiudiTutteLeConnessioniVoip();
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "56 250\n");
                 serverPipe.Dispose();
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "57 251\n");
                 await Task.Delay(1500);
+                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "58 252\n");
             }
         }
 

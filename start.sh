@@ -37,17 +37,28 @@ json.dump(t, open(p, "w"), indent=2)
 PY
 CONF_DIR="${XDG_CONFIG_HOME:-$HOME/.config}/TLauncher"
 mkdir -p "$CONF_DIR"
-python3 - "$CONF_DIR/configurazione.json" <<'PY'
+python3 - "$CONF_DIR/configurazione.json" "$DIR" <<'PY'
 import json, os, sys
-p = sys.argv[1]
+p, radice = sys.argv[1], sys.argv[2]
 conf = json.load(open(p, encoding="utf-8-sig")) if os.path.exists(p) else {}
 url = "http://127.0.0.1:5080/"
 amb = conf.setdefault("Ambiente", {})
 for k in ["UrlServerApiCrm", "UrlServerApiPagoPA", "UrlServerApiFatturazione", "UrlServerApiDurc",
           "UrlServerApiAggiornamenti", "UrlDownloadInstallazioni", "UrlServerApiFiscali", "UrlOAuth"]:
     amb[k] = url
+# V-Box and VPN: the V-Box is this machine's PostgreSQL, its share a local folder, the WireGuard tools come from the
+# stand-in server, OpenVPN Connect is the stand-in of stubs/ProgrammiVpn.
+amb["IpServerVBox"] = "127.0.0.1"
+amb["CartellaSambaVBox"] = os.path.join(os.path.dirname(p), "VBoxSamba")
+os.makedirs(amb["CartellaSambaVBox"], exist_ok=True)
+amb["EndpointWireGuardVBox"] = "127.0.0.1:51822"
+amb["UrlStrumentiWireGuard"] = url + "T-Launcher/WireGuard/WireGuardTools.zip"
+amb["OpenVpnConnectPath"] = os.path.join(radice, "stubs", "ProgrammiVpn", "OpenVPNConnect.exe")
 json.dump(conf, open(p, "w", encoding="utf-8"), indent=2)
 PY
+
+# Stand-ins of the Windows programs the V-Box and VPN code runs (powershell.exe, sc.exe, cmdkey.exe ...).
+export PATH="$DIR/stubs/ProgrammiVpn:$PATH"
 
 cd "$OUT"
 if [[ -z "${DISPLAY:-}" ]]; then

@@ -30,6 +30,7 @@ namespace TLauncher.Tests
         public string Cartella { get; } = Path.Combine(Path.GetTempPath(), "tlauncher_vbox_" + Guid.NewGuid().ToString("N"));
         public string CartellaProgrammi { get; }
         private readonly Process _server;
+        private readonly string _pathPrecedente = Environment.GetEnvironmentVariable("PATH");
 
         public VboxDiProva()
         {
@@ -37,7 +38,7 @@ namespace TLauncher.Tests
             CartellaProgrammi = Path.Combine(radice, "stubs", "ProgrammiVpn");
             Directory.CreateDirectory(Cartella);
             Environment.SetEnvironmentVariable("TLAUNCHER_STANDIN_DIR", Path.Combine(Cartella, "stato_programmi"));
-            Environment.SetEnvironmentVariable("PATH", CartellaProgrammi + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", CartellaProgrammi + Path.PathSeparator + _pathPrecedente);
 
             string progetto = Path.Combine(radice, "stubs", "servers");
             string uscita = Path.Combine(Cartella, "server");
@@ -132,6 +133,8 @@ namespace TLauncher.Tests
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("PATH", _pathPrecedente);
+            Environment.SetEnvironmentVariable("TLAUNCHER_STANDIN_DIR", null);
             try { if (!_server.HasExited) _server.Kill(); } catch (Exception) { }
             try { Directory.Delete(Cartella, true); } catch (Exception) { }
         }
@@ -420,9 +423,11 @@ namespace TLauncher.Tests
         /// <summary>Runs statements as PostgreSQL's superuser (through the postgres OS user: the tests run as root).</summary>
         private static int EseguiComePostgres(params string[] pSql)
         {
-            using var p = Process.Start(new ProcessStartInfo("runuser", "-u postgres -- psql -v ON_ERROR_STOP=1 -d postgres") { UseShellExecute = false, RedirectStandardInput = true });
-            foreach (var sql in pSql) p.StandardInput.WriteLine(sql + ";");
+            using var p = Process.Start(new ProcessStartInfo("runuser", "-u postgres -- psql -q -v ON_ERROR_STOP=1 -d postgres")
+            { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
+            foreach (var sql in new[] { "SET client_min_messages = warning" }.Concat(pSql)) p.StandardInput.WriteLine(sql + ";");
             p.StandardInput.Close();
+            p.StandardOutput.ReadToEnd();
             p.WaitForExit(60_000);
             return p.ExitCode;
         }
@@ -452,6 +457,7 @@ namespace TLauncher.Tests
         public static void Esegui(Action pAzione, Func<bool> pPasso, int pTimeoutMs = 60_000)
         {
             Exception errore = null;
+            using var fatto = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
                 // Mono posts every WinForms continuation to one control made on the first UI thread of the process:
@@ -468,7 +474,7 @@ namespace TLauncher.Tests
                     bool fine;
                     try { fine = pPasso(); }
                     catch (Exception ex) { errore ??= ex; fine = true; }
-                    if ((fine && azioneFinita) || errore != null) { timer.Stop(); contesto.ExitThread(); }
+                    if ((fine && azioneFinita) || errore != null) { timer.Stop(); fatto.Set(); contesto.ExitThread(); }
                     else if (fine) foreach (var f in Application.OpenForms.Cast<Form>().Reverse().ToList()) f.Close();
                 };
                 EventHandler avvio = null;
@@ -485,7 +491,9 @@ namespace TLauncher.Tests
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
-            if (!thread.Join(pTimeoutMs)) throw new TimeoutException("le finestre non si sono chiuse in tempo");
+            // Under Mono a later UI thread's loop does not always end on ExitThread: the end of the work is what counts.
+            if (!fatto.Wait(pTimeoutMs)) throw new TimeoutException("le finestre non si sono chiuse in tempo");
+            thread.Join(5000);
             if (errore != null) ExceptionDispatchInfo.Capture(errore).Throw();
         }
 

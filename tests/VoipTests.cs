@@ -11,6 +11,7 @@ using TLauncher.Comunicazioni;
 using TLauncher.Configurazione;
 using TLauncher.Database;
 using TLauncher.forms;
+using TLauncher.forms.toast;
 using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.varie.tipiSoftware;
@@ -132,17 +133,32 @@ namespace TLauncher.Tests
     /// gives the failed state.
     /// </summary>
     [Collection(ContestoApplicazioneCollection.Nome)]
-    public class VoipTests : IClassFixture<CentralinoDiProva>, IClassFixture<PostgresDiProva>
+    public class VoipTests : IClassFixture<CentralinoDiProva>, IClassFixture<PostgresDiProva>, IDisposable
     {
         private const string UrlRicercaAnagrafiche = "http://127.0.0.1:5080/anagrafiche/telefono";
 
         private readonly CentralinoDiProva _centralino;
         private readonly PostgresDiProva _pg;
 
+        /// <summary>The context's settings and pipe module before the test, put back after it (other tests share the context).</summary>
+        private readonly CContestoApplicazione _contestoPrecedente = CContestoApplicazione.GetInstance();
+        private readonly CConfigurazione _configurazionePrecedente = CContestoApplicazione.GetInstance()?.Configurazione;
+        private readonly CGestoreComunicazioni _moduloPrecedente = CContestoApplicazione.GetInstance()?.ModuloComunicazioni;
+        private readonly frmMain _formPrincipalePrecedente = CContestoApplicazione.GetInstance()?.FormPrincipale;
+
         public VoipTests(CentralinoDiProva pCentralino, PostgresDiProva pPg)
         {
             _centralino = pCentralino;
             _pg = pPg;
+        }
+
+        public void Dispose()
+        {
+            CContestoApplicazione.FormNotificaVoip = null;
+            if (_contestoPrecedente == null) return;
+            Imposta(_contestoPrecedente, nameof(CContestoApplicazione.Configurazione), _configurazionePrecedente);
+            Imposta(_contestoPrecedente, nameof(CContestoApplicazione.ModuloComunicazioni), _moduloPrecedente);
+            Imposta(_contestoPrecedente, nameof(CContestoApplicazione.FormPrincipale), _formPrincipalePrecedente);
         }
 
         [Fact]
@@ -176,139 +192,167 @@ namespace TLauncher.Tests
             {
                 // Start: the pipe server and the account's VoIP lines.
                 Assert.True(serverPipe.AvviaServer().IsOk);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "1 178\n");
                 await Entro(modulo.StartVoip());
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "2 179\n");
                 Assert.True(await Attendi(() => modulo.GetStatoVoipGlobale() == EnumStatoVoip.Online), "linea non registrata");
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "3 180\n");
                 Assert.Contains(EnumStatoVoip.VoipConnesso, stati);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "4 181\n");
 
                 // Stop and restart of the line.
                 modulo.ChiudiTutteLeConnessioniVoip();
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "5 184\n");
                 Assert.False(modulo.AlmenoUnVoipClient);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "6 185\n");
                 Assert.Equal(EnumStatoVoip.Offline, modulo.GetStatoVoipGlobale());
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "7 186\n");
                 await Task.Delay(1500);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "8 187\n");
                 await modulo.StartVoip();
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "9 188\n");
                 Assert.Equal(EnumStatoVoip.Online, modulo.GetStatoVoipGlobale());
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "10 189\n");
                 Assert.NotNull(_centralino.Comando("list", r => r.StartsWith("201 ")));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "11 190\n");
 
                 // The gestionale linked to the line runs and is connected to the launcher's pipe.
                 gestionaleInEsecuzione = new CNamedPipesClient(nomePipe, Guid.NewGuid());
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "12 193\n");
-                var ricevuto = new TaskCompletionSource<CMessaggioRicezioneChiamataVoip>(TaskCreationOptions.RunContinuationsAsynchronously);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "13 194\n");
-                gestionaleInEsecuzione.OnRicezioneMessaggio += m => { if (m is CMessaggioRicezioneChiamataVoip c) ricevuto.TrySetResult(c); };
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "14 195\n");
+                var ricevuti = new BlockingCollection<CMessaggioRicezioneChiamataVoip>();
+                gestionaleInEsecuzione.OnRicezioneMessaggio += m => { if (m is CMessaggioRicezioneChiamataVoip c) ricevuti.Add(c); };
                 Assert.True((await gestionaleInEsecuzione.Connetti()).IsOk);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "15 196\n");
                 int pid = Process.GetCurrentProcess().Id;
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "16 197\n");
                 Assert.True(await Attendi(() => modulo.NamedPipesServer.CheckIfClientIsConnected(pid)));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "17 198\n");
                 contesto.AggiungiAGestionaliInEsecuzione(new CIstanzaGestionale { ProcessID = pid, ConfigId = gestionale.Id });
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "18 199\n");
 
                 // A call from Giuseppe Ferri's mobile (anagrafiche.json of the stand-in server).
                 Assert.StartsWith("INVITE", _centralino.Comando("call 3475550101 201", r => r.StartsWith("INVITE") || r.Contains("not registered")));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "19 202\n");
                 Assert.True(await Attendi(() => CContestoApplicazione.FormNotificaVoip?.DatiChiamata != null), "nessuna notifica della chiamata");
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "20 203\n");
                 var notifica = CContestoApplicazione.FormNotificaVoip;
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "21 204\n");
                 Assert.Equal("3475550101", notifica.DatiChiamata.Chiamante.Numero);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "22 205\n");
                 var anagrafica = Assert.Single(notifica.DatiChiamata.GetAllAnagrafiche());
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "23 206\n");
                 Assert.Equal(501, anagrafica.id);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "24 207\n");
                 Assert.Contains("Giuseppe Ferri", notifica.TestoAnagrafiche);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "25 208\n");
                 Assert.StartsWith("3475550101", notifica.TestoChiamante);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "26 209\n");
                 Assert.Contains(modulo.LogChiamateVoip, r => r.NumeroChiamante == "3475550101" && r.NomeChiamante.Contains("Giuseppe Ferri"));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "27 210\n");
 
                 // The user opens the call in the gestionale: its button on the notice.
                 var datiGestionale = Assert.Single(notifica.GestionaliApribili);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "28 213\n");
                 Assert.Equal(gestionale.GestionaleGuid, datiGestionale.GestionaleID);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "29 214\n");
                 var aperto = new TaskCompletionSource<CResult<bool>>(TaskCreationOptions.RunContinuationsAsynchronously);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "30 215\n");
                 notifica.GestionaleAperto += (d, esito) => aperto.TrySetResult(esito);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "31 216\n");
                 notifica.Invoke(new Action(() => TrovaBottone(notifica, datiGestionale).PerformClick()));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "32 217\n");
                 var esitoApertura = await Entro(aperto.Task);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "33 218\n");
                 Assert.True(esitoApertura.Success, esitoApertura.GetMessage());
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "34 219\n");
 
-                var messaggio = await Entro(ricevuto.Task);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "35 221\n");
+                Assert.True(ricevuti.TryTake(out var messaggio, TimeSpan.FromSeconds(20)), "messaggio della chiamata non arrivato al gestionale");
                 Assert.Equal(TipoMessaggioEnum.RicezioneChiamataVoip, messaggio.Action);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "36 222\n");
                 Assert.Equal("3475550101", messaggio.Dettagli.NumeroChiamante);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "37 223\n");
                 var perGestionale = Assert.Single(messaggio.Dettagli.Anagrafiche);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "38 224\n");
                 Assert.Equal(501, perGestionale.IdAnagrafica);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "39 225\n");
                 Assert.Equal("Giuseppe", perGestionale.Nome);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "40 226\n");
                 Assert.Equal("Ferri", perGestionale.Cognome);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "41 227\n");
+
+                // The same hand-over from the Windows toast of the call (its JSON payload).
+                var comandoToast = Assert.IsType<CApriGestionaleSuChiamataVoip>(CToastCommands.GetCommand(EnumToastActions.ChiamataVoip.ToString()));
+                var esitoToast = await Entro(comandoToast.EseguiAsync(Newtonsoft.Json.JsonConvert.SerializeObject(datiGestionale)));
+                Assert.True(esitoToast.Success, esitoToast.GetMessage());
+                Assert.True(ricevuti.TryTake(out var daToast, TimeSpan.FromSeconds(20)), "messaggio del toast non arrivato al gestionale");
+                Assert.Equal(501, Assert.Single(daToast.Dettagli.Anagrafiche).IdAnagrafica);
 
                 // End of the call.
                 Assert.NotNull(_centralino.Comando("bye", r => r.Contains("BYE") || r.Contains("CANCEL") || r.Contains("ended")));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "42 230\n");
                 Assert.True(await Attendi(() => notifica.ChiamataTerminata), "fine chiamata non notificata");
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "43 231\n");
 
                 // The call log: the ring and the hand-over, read back by frmLogVoip ("Estrai dati").
-                using var formLog = new TLauncher.frmLogVoip();
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "44 234\n");
-                formLog.ImpostaFiltri(DateTime.Now.AddHours(-1), DateTime.Now.AddMinutes(1), "555");
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "45 235\n");
-                CResult<List<CLogChiamateVoip>> righe = null;
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "46 236\n");
-                Assert.True(await Attendi(async () => (righe = await formLog.EstraiDati()).Success && righe.Data.Count >= 2), righe?.GetMessage());
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "47 237\n");
-                Assert.Contains(righe.Data, r => r.tipo == EnumTipoChiamataVoip.Squillo && r.numero_chiamante == "3475550101" && r.id_anagrafica == 501 && r.interno == "201");
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "48 238\n");
-                Assert.Contains(righe.Data, r => r.tipo == EnumTipoChiamataVoip.Risposta && r.id_client == pid.ToString() && r.cognome == "Ferri");
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "49 239\n");
-                Assert.Contains("Ferri", frmLogVoip.GetTestoDettaglio(righe.Data[0]));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "50 240\n");
-                formLog.ImpostaFiltri(DateTime.Now.AddHours(-1), DateTime.Now.AddMinutes(1), "", "", "Nessuno");
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "51 241\n");
-                Assert.Empty((await formLog.EstraiDati()).Data);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "52 242\n");
+                var formLog = SenzaContestoWinForms(() => new TLauncher.frmLogVoip());
+                try
+                {
+                    formLog.ImpostaFiltri(DateTime.Now.AddHours(-1), DateTime.Now.AddMinutes(1), "555");
+                    CResult<List<CLogChiamateVoip>> righe = null;
+                    Assert.True(await Attendi(async () => (righe = await formLog.EstraiDati()).Success && righe.Data.Count >= 2), righe?.GetMessage());
+                    Assert.Contains(righe.Data, r => r.tipo == EnumTipoChiamataVoip.Squillo && r.numero_chiamante == "3475550101" && r.id_anagrafica == 501 && r.interno == "201");
+                    Assert.Contains(righe.Data, r => r.tipo == EnumTipoChiamataVoip.Risposta && r.id_client == pid.ToString() && r.cognome == "Ferri");
+                    Assert.Contains("Ferri", frmLogVoip.GetTestoDettaglio(righe.Data[0]));
+                    formLog.ImpostaFiltri(DateTime.Now.AddHours(-1), DateTime.Now.AddMinutes(1), "", "", "Nessuno");
+                    Assert.Empty((await formLog.EstraiDati()).Data);
+                }
+                finally
+                {
+                    SenzaContestoWinForms(() => { formLog.Dispose(); return true; });
+                }
 
                 notifica.Invoke(new Action(notifica.Close));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "53 244\n");
                 Assert.True(await Attendi(() => CContestoApplicazione.FormNotificaVoip == null));
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "54 245\n");
             }
             finally
             {
                 if (gestionaleInEsecuzione != null) await gestionaleInEsecuzione.Disconnetti();
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "55 249\n");
                 modulo.ChiudiTutteLeConnessioniVoip();
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "56 250\n");
                 serverPipe.Dispose();
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "57 251\n");
                 await Task.Delay(1500);
-                System.IO.File.AppendAllText("/tmp/voiptrace.txt", "58 252\n");
             }
+        }
+
+        [Fact]
+        public async Task Chiamata_cercata_nel_database_del_gestionale()
+        {
+            // The gestionale's archive: two contacts, one of them reached on its mobile, linked to two condominiums.
+            string archivio = _pg.NuovoNome("tlvoip_geco");
+            EseguiSql("postgres", $"CREATE DATABASE {archivio}");
+            EseguiSql(archivio, "CREATE TABLE anagrafiche (id integer PRIMARY KEY, nome text, cognome text, ragione_sociale text, telefono text, cellulare text)");
+            EseguiSql(archivio, "CREATE TABLE condomini (id integer PRIMARY KEY, nome text, percorso_copertina text)");
+            EseguiSql(archivio, "CREATE TABLE condomini_anagrafiche (id_condominio integer, id_anagrafica integer)");
+            EseguiSql(archivio, "INSERT INTO anagrafiche VALUES (7, 'Anna', 'Costa', '', '06 5550202', '+39 348 555 0202'), (8, 'Marco', 'Neri', '', '06 5550808', '')");
+            EseguiSql(archivio, "INSERT INTO condomini VALUES (1, 'Parco dei Pini', ''), (2, 'Via Nomentana 318', '')");
+            EseguiSql(archivio, "INSERT INTO condomini_anagrafiche VALUES (1, 7), (2, 7), (2, 8)");
+
+            var voip = NuovaLinea("centralino201");
+            voip.UrlAPIGetDatiAnagraficiDaNumero = "";
+            voip.AzioneChiamataInArrivo = EnumAzioneChiamataVoip.MostraSoloNotifica;
+            var (contesto, gestionale) = CreaContesto(voip);
+            CGestoreTipiSoftware.Inizializza();
+            gestionale.CartellaGestionale = Path.Combine(Path.GetTempPath(), "tlvoip_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(gestionale.CartellaGestionale);
+            File.WriteAllText(Path.Combine(gestionale.CartellaGestionale, "MSInfoXMLIni.xml"),
+                "<MSInfo><ConnessioneDB>" +
+                $"<Server>{PostgresDiProva.Server}</Server><Porta>{PostgresDiProva.Porta}</Porta><Database>{archivio}</Database>" +
+                $"<Utente>{PostgresDiProva.Utente}</Utente><Password>{CParametriConnessioneDB.CodificaCodice(PostgresDiProva.Password, false)}</Password>" +
+                "</ConnessioneDB></MSInfo>");
+            Assert.Equal(archivio, gestionale.ParametriDB?.Database);
+
+            var modulo = new CGestoreComunicazioni();
+            Imposta(contesto, nameof(CContestoApplicazione.ModuloComunicazioni), modulo);
+            try
+            {
+                await Entro(modulo.StartVoip());
+                Assert.Equal(EnumStatoVoip.Online, modulo.GetStatoVoipGlobale());
+
+                Assert.StartsWith("INVITE", _centralino.Comando("call 0039348-5550202 201", r => r.StartsWith("INVITE") || r.Contains("not registered")));
+                Assert.True(await Attendi(() => CContestoApplicazione.FormNotificaVoip?.DatiChiamata != null), "nessuna notifica della chiamata");
+                var notifica = CContestoApplicazione.FormNotificaVoip;
+                var anagrafica = Assert.Single(notifica.DatiChiamata.GetAllAnagrafiche());
+                Assert.Equal(7, anagrafica.id);
+                Assert.Equal(2, anagrafica.condomini.Count);
+                Assert.Contains("Anna Costa (Parco dei Pini ,Via Nomentana 318)", notifica.TestoAnagrafiche);
+                // MostraSoloNotifica: no gestionale to open.
+                Assert.Empty(notifica.GestionaliApribili);
+
+                _centralino.Comando("bye", r => r.Contains("BYE") || r.Contains("CANCEL") || r.Contains("ended"));
+                Assert.True(await Attendi(() => notifica.ChiamataTerminata), "fine chiamata non notificata");
+                notifica.Invoke(new Action(notifica.Close));
+            }
+            finally
+            {
+                modulo.ChiudiTutteLeConnessioniVoip();
+                await Task.Delay(1500);
+                try { Directory.Delete(gestionale.CartellaGestionale, true); } catch (Exception) { }
+            }
+        }
+
+        [Fact]
+        public void Scelta_voip_mostra_solo_descrizione_interno_e_server()
+        {
+            var voip = NuovaLinea("centralino201");
+            CreaContesto(voip);
+            SenzaContestoWinForms(() =>
+            {
+                using var form = new frmSceltaVoip();
+                form.ImpostaDataSource(new List<CConfigurazioneClientVoip> { voip });
+                // The line's password is not among the columns.
+                Assert.Equal(new[] { "Descrizione", "NumeroInterno", "Server" }, form.Grid.Columns.Cast<Telerik.WinControls.UI.GridViewColumn>().Select(c => c.FieldName).ToArray());
+                Assert.Same(voip, form.GetElementoSelezionato());
+                return true;
+            });
         }
 
         [Fact]
@@ -359,7 +403,7 @@ namespace TLauncher.Tests
         /// </summary>
         private static (CContestoApplicazione, CConfigurazioneGestionale) CreaContesto(CConfigurazioneClientVoip pVoip)
         {
-            var contesto = CContestoApplicazione.Crea(new COpzioniDiAvvio());
+            var contesto = CContestoApplicazione.GetInstance() ?? CContestoApplicazione.Crea(new COpzioniDiAvvio());
             CContestoApplicazione.FormNotificaVoip = null;
             var configurazione = new CConfigurazione
             {
@@ -367,6 +411,8 @@ namespace TLauncher.Tests
                 GestioneUtenti = new CGestioneUtenti(),
             };
             Imposta(contesto, nameof(CContestoApplicazione.Configurazione), configurazione);
+            // No main window in these tests: the call notice gets a thread of its own (as before the main window exists).
+            Imposta(contesto, nameof(CContestoApplicazione.FormPrincipale), null);
 
             var gestionale = new CConfigurazioneGestionale { Descrizione = "Geco di prova", TipoSoftware = EnumTipoSoftware.Geco, BrandSoftware = EnumBrandSoftware.DalriNixLab };
             configurazione.ListaConfigurazioniGestionali.Add(gestionale);
@@ -380,9 +426,35 @@ namespace TLauncher.Tests
             return (contesto, gestionale);
         }
 
+        /// <summary>
+        /// Runs pAzione (making or disposing a window on the test's thread) and puts back the thread's
+        /// synchronization context, which WinForms replaces with one that needs a message loop: without it the
+        /// test's next awaits would never resume.
+        /// </summary>
+        private static T SenzaContestoWinForms<T>(Func<T> pAzione)
+        {
+            var contesto = SynchronizationContext.Current;
+            try
+            {
+                return pAzione();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(contesto);
+            }
+        }
+
         /// <summary>The context's settings and pipe module are set by its start-up; here they are given directly.</summary>
         private static void Imposta(CContestoApplicazione pContesto, string pProprieta, object pValore) =>
             typeof(CContestoApplicazione).GetProperty(pProprieta, BindingFlags.Instance | BindingFlags.Public).SetValue(pContesto, pValore);
+
+        private static void EseguiSql(string pDatabase, string pSql)
+        {
+            using var connessione = new Npgsql.NpgsqlConnection(PostgresDiProva.ConnectionString(pDatabase));
+            connessione.Open();
+            using var comando = new Npgsql.NpgsqlCommand(pSql, connessione);
+            comando.ExecuteNonQuery();
+        }
 
         private static Button TrovaBottone(Control pContenitore, CDatiTrovatiPerGestionale pDati)
         {

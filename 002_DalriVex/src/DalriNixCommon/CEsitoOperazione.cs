@@ -48,11 +48,14 @@ namespace DalriNixCommon
         /// <summary>Takes level, kind of error and text of another outcome.</summary>
         public void AssegnaEsitoDaAltraOperazione(CEsitoOperazione altro) => AssegnaEsito(altro.esito, altro.codiceErrore, altro.descrizione);
 
-        /// <summary>Adds a sub-outcome; with pAssumiEsito the sub-outcome's level and text become this one's.</summary>
+        /// <summary>
+        /// Adds a sub-outcome. An operation is as bad as its worst part: an error sub-outcome makes this one an error
+        /// with its text; with pAssumiEsito the sub-outcome's level and text become this one's whatever they are.
+        /// </summary>
         public void AggiungiSottoEsito(CEsitoOperazione sottoEsito, bool pAssumiEsito = false)
         {
             listaSottoEsiti.Add(sottoEsito);
-            if (pAssumiEsito)
+            if (pAssumiEsito || (sottoEsito.IsErrore && !IsErrore))
                 AssegnaEsitoDaAltraOperazione(sottoEsito);
         }
 

@@ -229,8 +229,8 @@ namespace TLauncher.forms
 				bottone.Click += async (sender, e) =>
 				{
 					bottone.Enabled = false;
-					await ApriGestionale(dati);
-					if (!bottone.IsDisposed) bottone.Enabled = true;
+					await ApriGestionale(dati).ConfigureAwait(false);
+					if (!bottone.IsDisposed) bottone.UpdateThreadSafe(() => bottone.Enabled = true);
 				};
 				pnlGestionali.Controls.Add(bottone);
 			}
@@ -244,7 +244,9 @@ namespace TLauncher.forms
 
 		/// <summary>
 		/// Hands the call to one gestionale: started if it is not running, then the call message on its pipe and its
-		/// window brought to the front. An error is shown in the window's status line.
+		/// window brought to the front. The work runs off the window's thread (waiting for a gestionale to start
+		/// takes up to two minutes); an error is shown in the window's status line. GestionaleAperto is raised on a
+		/// pool thread.
 		/// </summary>
 		public async Task<CResult<bool>> ApriGestionale(CDatiTrovatiPerGestionale pDatiGestionale)
 		{
@@ -254,7 +256,7 @@ namespace TLauncher.forms
 				var modulo = App?.ModuloComunicazioni;
 				esito = modulo == null
 					? new CErrorResult<bool>("Modulo comunicazioni non avviato")
-					: await modulo.InviaMessaggioRicezioneChiamataVoip(pDatiGestionale);
+					: await Task.Run(() => modulo.InviaMessaggioRicezioneChiamataVoip(pDatiGestionale)).ConfigureAwait(false);
 			}
 			catch (Exception ex)
 			{

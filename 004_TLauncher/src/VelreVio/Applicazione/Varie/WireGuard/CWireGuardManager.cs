@@ -63,31 +63,31 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(configPath))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "configPath non valorizzato"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "configPath non valorizzato"));
                     return esito;
                 }
                 if (!File.Exists(configPath))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"File .conf non trovato: '{configPath}'"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"File .conf non trovato: '{configPath}'"));
                     return esito;
                 }
                 if (string.IsNullOrWhiteSpace(FolderWireGuardLauncher))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Non esiste la cartella: '{FolderWireGuardLauncher}'"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Non esiste la cartella: '{FolderWireGuardLauncher}'"));
                     return esito;
                 }
 
                 CEsitoOperazione esitoScaricaTools = await ScaricaToolsNecessari();
                 if(!esitoScaricaTools.IsOk)
                 {
-                    esito.AggiungiSottoEsito(esitoScaricaTools, true);
+                    esito.AggiungiSottoEsito(esitoScaricaTools);
                     return esito;
                 }
 
                 string wireguardExePath = Path.Combine(FolderWireGuardLauncher, "wireguard.exe");
                 if (!File.Exists(wireguardExePath))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"wireguard.exe non trovato: '{wireguardExePath}'"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"wireguard.exe non trovato: '{wireguardExePath}'"));
                     return esito;
                 }
                 scriptPath = Path.Combine(FolderWireGuardLauncher, $"dalrinix_wireguard_install_{Guid.NewGuid():N}.ps1");
@@ -108,19 +108,19 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
                         return esito;
                     }
                     await process.WaitForExitAsync();
                     if (process.ExitCode != 0)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Installazione tunnel WireGuard fallita. ExitCode={process.ExitCode}"), true);
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Installazione tunnel WireGuard fallita. ExitCode={process.ExitCode}"));
                     }
                 }
             }
             catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
             {
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."), true);
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
             }
             catch (Exception ex)
             {
@@ -157,7 +157,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
                     return esito;
                 }
                 string serviceName = $"WireGuardTunnel${pNomeTunnel.Trim()}";
@@ -185,7 +185,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
                         return esito;
                     }
                     process.WaitForExit();
@@ -194,20 +194,20 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                         case 0:
                             break;
                         case 2:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta in esecuzione dopo il comando di avvio"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta in esecuzione dopo il comando di avvio"));
                             break;
                         case 3:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"));
                             break;
                         default:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Avvio tunnel WireGuard fallito. ExitCode={process.ExitCode}"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Avvio tunnel WireGuard fallito. ExitCode={process.ExitCode}"));
                             break;
                     }
                 }
             }
             catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
             {
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."), true);
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
             }
             catch (Exception ex)
             {
@@ -239,7 +239,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
                     return esito;
                 }
                 string serviceName = $"WireGuardTunnel${pNomeTunnel.Trim()}";
@@ -267,7 +267,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
                         return esito;
                     }
                     process.WaitForExit();
@@ -276,20 +276,20 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                         case 0:
                             break;
                         case 2:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta arrestato dopo il comando di stop"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Il servizio '{serviceName}' non risulta arrestato dopo il comando di stop"));
                             break;
                         case 3:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Servizio '{serviceName}' non trovato"));
                             break;
                         default:
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Arresto tunnel WireGuard fallito. ExitCode={process.ExitCode}"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Arresto tunnel WireGuard fallito. ExitCode={process.ExitCode}"));
                             break;
                     }
                 }
             }
             catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
             {
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."), true);
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
             }
             catch (Exception ex)
             {
@@ -320,13 +320,13 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (pConfig == null)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Configurazione WireGuard nulla"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Configurazione WireGuard nulla"));
                     return esito;
                 }
                 CEsitoOperazione esitoValidazione = pConfig.Valida();
                 if (!esitoValidazione.IsOk)
                 {
-                    esito.AggiungiSottoEsito(esitoValidazione, true);
+                    esito.AggiungiSottoEsito(esitoValidazione);
                     return esito;
                 }
                 StringBuilder sb = new StringBuilder();
@@ -359,7 +359,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
                     esito.datoAggiuntivo = false;
                     return esito;
                 }
@@ -375,7 +375,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 }
                 if (!serviziovbox)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"));
                 }
                 return esito;
             }
@@ -394,7 +394,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pNomeTunnel))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Nome tunnel non valorizzato"));
                     esito.datoAggiuntivo = false;
                     return esito;
                 }
@@ -412,7 +412,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 {
                     if (process == null)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"), true);
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Impossibile avviare powershell.exe"));
                         esito.datoAggiuntivo = false;
                         return esito;
                     }
@@ -424,15 +424,15 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                             break;
                         case 2:
                             esito.datoAggiuntivo = false;
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Il servizio '{serviceName}' è presente ma non in esecuzione"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Il servizio '{serviceName}' è presente ma non in esecuzione"));
                             break;
                         case 3:
                             esito.datoAggiuntivo = false;
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Servizio '{serviceName}' non trovato"));
                             break;
                         default:
                             esito.datoAggiuntivo = false;
-                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Verifica stato servizio fallita. ExitCode={process.ExitCode}"), true);
+                            esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, $"Verifica stato servizio fallita. ExitCode={process.ExitCode}"));
                             break;
                     }
                 }
@@ -454,17 +454,17 @@ namespace TLauncher.Applicazione.Varie.WireGuard
             {
                 if (string.IsNullOrWhiteSpace(pIp))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "IP non valorizzato"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "IP non valorizzato"));
                     return esito;
                 }
                 if (pTimeoutMs <= 0)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Timeout non valido"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Timeout non valido"));
                     return esito;
                 }
                 if (pTentativi <= 0)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Numero tentativi non valido"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Numero tentativi non valido"));
                     return esito;
                 }
 
@@ -484,7 +484,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 }
 
                 esito.datoAggiuntivo = false;
-                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Host '{pIp}' non raggiungibile via ping. Stato={ultimoStato?.ToString() ?? "N/A"}"), true);
+                esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, $"Host '{pIp}' non raggiungibile via ping. Stato={ultimoStato?.ToString() ?? "N/A"}"));
             }
             catch (Exception ex)
             {
@@ -636,11 +636,11 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 if (wgMngr.ServizioEsiste(CWireGuardManager.TUNNEL_NAME_VBOX).IsOk)
                 {
                     CEsitoOperazione esitoInEseguzione = wgMngr.ServizioInEsecuzione(CWireGuardManager.TUNNEL_NAME_VBOX);
-                    esito.AggiungiSottoEsito(esitoInEseguzione, true);
+                    esito.AggiungiSottoEsito(esitoInEseguzione);
                     if (!esito.IsOk)
                     {
                         CEsitoOperazione esitoStart = wgMngr.StartService(CWireGuardManager.TUNNEL_NAME_VBOX);
-                        esito.AggiungiSottoEsito(esitoStart, true);
+                        esito.AggiungiSottoEsito(esitoStart);
                         if (esitoStart.IsOk) esito.GetdatoAggiuntivoTipizzato().MustRecheckDbAccess = true;
                     }
                 }
@@ -649,7 +649,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     DialogResult dr = pMostraAvvisoUtente();
                     if (dr != DialogResult.Yes)
                     {
-                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Installazione servizio WireGuard annullata dall'utente"), true);
+                        esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Installazione servizio WireGuard annullata dall'utente"));
                         return esito;
                     }
                     CWireGuardManager.CWireGuardConfig esitoLettura = new CWireGuardManager.CWireGuardConfig();
@@ -685,13 +685,13 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     esitoLettura.PrivateKey = privKeyVbox != null ? privKeyVbox as string : esitoLettura.PrivateKey;
                     esitoLettura.PeerPublicKey = publicKeyVbox != null ? publicKeyVbox as string : esitoLettura.PeerPublicKey;
                     CEsitoOperazione<string> esitoTestoFileConf = wgMngr.CreaTestoFileConf(esitoLettura);
-                    esito.AggiungiSottoEsito(esitoTestoFileConf, true);
+                    esito.AggiungiSottoEsito(esitoTestoFileConf);
                     if (esito.IsOk)
                     {
                         string pathConfigFile = Path.Combine(wgMngr.FolderWireGuardLauncher, $"{CWireGuardManager.TUNNEL_NAME_VBOX}.conf");
                         await File.WriteAllTextAsync(pathConfigFile, esitoTestoFileConf.GetdatoAggiuntivoTipizzato());
                         CEsitoOperazione esitoInstallazione = await wgMngr.InstallService(pathConfigFile);
-                        esito.AggiungiSottoEsito(esitoInstallazione, true);
+                        esito.AggiungiSottoEsito(esitoInstallazione);
                         if(esito.IsOk) esito.GetdatoAggiuntivoTipizzato().MustRecheckDbAccess= true;
                     }
                 }
@@ -720,27 +720,27 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.Ok, "Validazione configurazione WireGuard");
                 if (string.IsNullOrWhiteSpace(PrivateKey))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PrivateKey mancante"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PrivateKey mancante"));
                 }
                 if (string.IsNullOrWhiteSpace(Address))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Address mancante"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Address mancante"));
                 }
                 if (string.IsNullOrWhiteSpace(PeerPublicKey))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PublicKey del peer mancante"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PublicKey del peer mancante"));
                 }
                 if (string.IsNullOrWhiteSpace(AllowedIPs))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "AllowedIPs mancante"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "AllowedIPs mancante"));
                 }
                 if (string.IsNullOrWhiteSpace(Endpoint))
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Endpoint mancante"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "Endpoint mancante"));
                 }
                 if (PersistentKeepalive.HasValue && PersistentKeepalive.Value <= 0)
                 {
-                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PersistentKeepalive deve essere > 0"), true);
+                    esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.KO, "PersistentKeepalive deve essere > 0"));
                 }
                 return esito;
             }

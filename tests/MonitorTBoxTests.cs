@@ -22,8 +22,7 @@ namespace TLauncher.Tests
         [Fact]
         public async Task UnDiscoGuastoSegnalatoDallaTBoxFaScattareLAllarme()
         {
-            if (CContestoApplicazione.GetInstance() == null)
-                CContestoApplicazione.Crea(new COpzioniDiAvvio());
+            ContestoDiProva.Assicura();
 
             // The alert engine restores the saved alert states of the address: start from none.
             string cartella = CTBoxConnectionManager.GetLogPath(Ip);

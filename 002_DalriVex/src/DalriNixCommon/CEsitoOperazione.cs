@@ -49,13 +49,13 @@ namespace DalriNixCommon
         public void AssegnaEsitoDaAltraOperazione(CEsitoOperazione altro) => AssegnaEsito(altro.esito, altro.codiceErrore, altro.descrizione);
 
         /// <summary>
-        /// Adds a sub-outcome. An operation is as bad as its worst part: an error sub-outcome makes this one an error
-        /// with its text; with pAssumiEsito the sub-outcome's level and text become this one's whatever they are.
+        /// Adds a sub-outcome. An operation is as bad as its worst part: a sub-outcome of a worse level gives this one
+        /// its level and text; with pAssumiEsito the sub-outcome's level and text become this one's whatever they are.
         /// </summary>
         public void AggiungiSottoEsito(CEsitoOperazione sottoEsito, bool pAssumiEsito = false)
         {
             listaSottoEsiti.Add(sottoEsito);
-            if (pAssumiEsito || (sottoEsito.IsErrore && !IsErrore))
+            if (pAssumiEsito || sottoEsito.esito > esito)
                 AssegnaEsitoDaAltraOperazione(sottoEsito);
         }
 

@@ -73,7 +73,14 @@ namespace TLauncher.Comunicazioni
             CContestoApplicazione.FormNotificaVoip = null;
             if (notificaPrecedente != null && !notificaPrecedente.IsDisposed)
             {
-                notificaPrecedente.UpdateThreadSafe(() => notificaPrecedente.Close());
+                try
+                {
+                    notificaPrecedente.UpdateThreadSafe(() => notificaPrecedente.Close());
+                }
+                catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+                {
+                    // Already closed meanwhile.
+                }
             }
 
             int secondiChiusura = App.Configurazione.SecondiChiusuraNotificaVoip;

@@ -297,13 +297,20 @@ namespace TLauncher.forms
 		public void NotificaFineChiamata()
 		{
 			if (IsDisposed) return;
-			this.UpdateThreadSafe(() =>
+			try
 			{
-				ChiamataTerminata = true;
-				_oraFineChiamata = DateTime.Now;
-				lblTitolo.Text = "Chiamata terminata";
-				lblStato.Text = TestoStato();
-			});
+				this.UpdateThreadSafe(() =>
+				{
+					ChiamataTerminata = true;
+					_oraFineChiamata = DateTime.Now;
+					lblTitolo.Text = "Chiamata terminata";
+					lblStato.Text = TestoStato();
+				});
+			}
+			catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+			{
+				// Closed meanwhile (this comes from the phone's thread): nothing left to tell.
+			}
 		}
 
 		private string TestoStato() =>

@@ -230,7 +230,14 @@ namespace TLauncher.forms
 				{
 					bottone.Enabled = false;
 					await ApriGestionale(dati).ConfigureAwait(false);
-					if (!bottone.IsDisposed) bottone.UpdateThreadSafe(() => bottone.Enabled = true);
+					try
+					{
+						if (!bottone.IsDisposed) bottone.UpdateThreadSafe(() => bottone.Enabled = true);
+					}
+					catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+					{
+						// The notice was closed meanwhile.
+					}
 				};
 				pnlGestionali.Controls.Add(bottone);
 			}

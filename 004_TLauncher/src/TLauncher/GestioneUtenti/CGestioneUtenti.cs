@@ -80,15 +80,8 @@ namespace TLauncher.GestioneUtenti
                 if (scaricate.Failure) return new CErrorResult<CUtente>($"Licenze del cliente {cliente.Data} non disponibili: {scaricate.GetMessage()}");
             }
 
-            var servizio = pGestionale.ServizioGestionale;
-            if (servizio == null)
-                return new CErrorResult<CUtente>($"Il cliente {cliente.Data} non ha una licenza per il gestionale '{pGestionale.Descrizione}'");
-            if (!servizio.attivo || servizio.bloccato || servizio.sospeso)
-                return new CErrorResult<CUtente>($"La licenza del gestionale '{pGestionale.Descrizione}' non è attiva");
-            var scadenza = servizio.VerificaScadenza();
-            if (scadenza.esito == EsitoOperazioneEnum.info || scadenza.IsErrore)
-                return new CErrorResult<CUtente>($"Licenza del gestionale '{pGestionale.Descrizione}': {scadenza.descrizione}");
-            return new CSuccessResult<CUtente>(account);
+            var verifica = account.PuoUsareGestionale(pGestionale);
+            return verifica.IsOk ? new CSuccessResult<CUtente>(account) : new CErrorResult<CUtente>(verifica.descrizione);
         }
 
         public static string GetAccessToken(CUtente pUtente) => pUtente?.access_token;

@@ -206,7 +206,7 @@ namespace AutoUpdaterDotNET
         {
             var msi = string.Equals(Path.GetExtension(file), ".msi", StringComparison.OrdinalIgnoreCase);
             var psi = msi
-                ? new ProcessStartInfo("msiexec", $"/i \"{file}\" {argomenti}".TrimEnd())
+                ? new ProcessStartInfo("msiexec.exe", $"/i \"{file}\" {argomenti}".TrimEnd())
                 : new ProcessStartInfo(file, argomenti ?? "");
             // The shell is needed on Windows for installers that ask for elevation; elsewhere the file is run directly.
             psi.UseShellExecute = Environment.OSVersion.Platform == PlatformID.Win32NT;

@@ -127,7 +127,7 @@ namespace AutoUpdaterDotNET
             {
                 _barra.Visible = false;
                 _testo.Text = "Impossibile avviare l'installazione: " + ex.Message;
-                _aggiorna.Enabled = true;
+                _aggiorna.Enabled = _piuTardi.Enabled = _salta.Enabled = true;
             }
         }
 

@@ -213,10 +213,28 @@ namespace TLauncher.forms
 			AggiornaDatiListaGestionaliCompleta();
 		}
 
-		/// <summary>Installs a new instance of a software with its wizard, then adds it to the list.</summary>
+		/// <summary>Installs a new instance of a software with its wizard for a licence of one of the account's
+		/// customers (chosen when there are more), then adds it to the list.</summary>
 		private async Task InstallaSoftware(CSoftware pSoftware)
 		{
-			var contesto = frmWizInstallazioneGeCo.MostraForm(pSoftware, new Varie.CInstallParams(), true);
+			var clienti = App.Configurazione.GestioneUtenti.AccountAttivo?.listaClienti ?? new List<TLauncher.GestioneUtenti.CCliente>();
+			var cliente = clienti.Count == 1 ? clienti[0] : null;
+			if (clienti.Count > 1)
+			{
+				var scelta = frmSelezionaElementoBase.MostraForm<frmSceltaCliente, TLauncher.GestioneUtenti.CCliente>(clienti, "Scelta cliente", "Scegli per quale cliente installare '" + pSoftware.Descrizione + "'", FormStartPosition.CenterParent);
+				if (scelta.DialogResult != DialogResult.OK) return;
+				cliente = scelta.ElementoSelezionato;
+			}
+			var servizio = cliente == null
+				? new CErrorResult<DalriVex.risposte.CServizioGestionale>($"L'account non ha clienti con una licenza per il software '{pSoftware.Descrizione}'.")
+				: pSoftware.GetServizioLicenza(cliente);
+			if (servizio.Failure)
+			{
+				MessageBox.Show(this, servizio.GetMessage(), "Installazione " + pSoftware.Descrizione, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				return;
+			}
+			var parametri = new Varie.CInstallParams { codiceCrmSw = pSoftware.GetCodiceProdottoCrm(), servizio = servizio.Data, cliente = cliente };
+			var contesto = frmWizInstallazioneGeCo.MostraForm(pSoftware, parametri, true);
 			var gestionale = contesto?.EsitoFinale?.IsOk == true ? contesto.EsitoFinale.GetdatoAggiuntivoTipizzato() : null;
 			if (gestionale == null) return;
 			await AggiornaConfigurazioneGestionale(gestionale);

@@ -59,7 +59,7 @@ namespace TLauncher
 
             FormPrincipale = new frmMain(new CGestioneAggiornamenti(CancellationToken.None));
             pContesto.MainForm = FormPrincipale;
-            FormPrincipale.Show();
+            FormPrincipale.MostraForm();
             await OttieniServiziClienti(login.Data);
         }
 

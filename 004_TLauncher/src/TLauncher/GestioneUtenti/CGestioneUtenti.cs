@@ -38,7 +38,7 @@ namespace TLauncher.GestioneUtenti
                 if (gestionale == null)
                 {
                     string cartella;
-                    try { cartella = Path.GetDirectoryName(Process.GetProcessById(pClientData.Pid).MainModule.FileName); }
+                    try { cartella = Path.GetDirectoryName(GetProgrammaDelProcesso(pClientData.Pid)); }
                     catch (Exception) { cartella = null; }
                     var installati = gestionali.Where(g => cartella != null && !string.IsNullOrEmpty(g.CartellaGestionale)
                         && string.Equals(Path.GetFullPath(g.CartellaGestionale).TrimEnd('\\', '/'), cartella.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase)).ToList();
@@ -54,6 +54,19 @@ namespace TLauncher.GestioneUtenti
             {
                 return CUtility.CreaErroreDaEccezione<CConfigurazioneGestionale>(ex, "", nameof(CGestioneUtenti));
             }
+        }
+
+        /// <summary>
+        /// The program file of a process. Under Mono a .NET program runs inside the mono host, so its program is the
+        /// first .exe of the host's command line.
+        /// </summary>
+        private static string GetProgrammaDelProcesso(int pPid)
+        {
+            string programma = Process.GetProcessById(pPid).MainModule.FileName;
+            string rigaDiComando = $"/proc/{pPid}/cmdline";
+            if (Path.GetFileName(programma).StartsWith("mono", StringComparison.OrdinalIgnoreCase) && File.Exists(rigaDiComando))
+                programma = File.ReadAllText(rigaDiComando).Split('\0').FirstOrDefault(a => a.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)) ?? programma;
+            return programma;
         }
 
         /// <summary>

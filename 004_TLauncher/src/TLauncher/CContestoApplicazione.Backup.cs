@@ -42,6 +42,17 @@ namespace TLauncher
         }
 
         /// <summary>
+        /// A start with --DoBackup, which opens no window: the launcher already running makes the backup, else this one.
+        /// </summary>
+        public async Task<bool> EseguiBackupDaRigaDiComando()
+        {
+            if (await InoltraAlLauncherGiaAvviato()) return true;
+            var backup = await EseguiBackupSchedulatoDaOpzioniDiAvvio();
+            LogService.LogMessage(backup.descrizione, backup.IsOk ? Varie.Logging.EnumGravita.OK : Varie.Logging.EnumGravita.Error);
+            return backup.IsOk;
+        }
+
+        /// <summary>
         /// The backup asked on the command line (--DoBackup, --BackupFolder, --BackupMaxFilesRetain,
         /// --BackupType), run by the launcher's start when DoBackup is set; notices go to pCallBacks.
         /// </summary>

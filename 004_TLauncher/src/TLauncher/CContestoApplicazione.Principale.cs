@@ -36,6 +36,12 @@ namespace TLauncher
         /// </summary>
         public async Task Avvia(ApplicationContext pContesto)
         {
+            // A launcher already running (its links pipe answers) does what this start asks, and this one ends.
+            if (await InoltraAlLauncherGiaAvviato())
+            {
+                pContesto.ExitThread();
+                return;
+            }
             var login = await SceltaUtente();
             if (login.Failure)
             {
@@ -61,6 +67,26 @@ namespace TLauncher
             pContesto.MainForm = FormPrincipale;
             FormPrincipale.MostraForm();
             await OttieniServiziClienti(login.Data);
+        }
+
+        /// <summary>
+        /// Sends to the launcher already running on this PC, over its links pipe, what this start was asked: the backup
+        /// of --DoBackup, the gestionale to launch, else to show its main window. False when no launcher answers.
+        /// </summary>
+        internal async Task<bool> InoltraAlLauncherGiaAvviato()
+        {
+            var client = new NorriNo.CNamedPipesClient(CGestoreComunicazioni.GetLauncherLinksNPName(Configurazione.TemaDistributore.Brand), Guid.NewGuid());
+            if (!(await client.Connetti()).IsOk) return false;
+            MessaggiTrayGeco.CMessaggioNamedPipesBase messaggio = !string.IsNullOrEmpty(OpzioniDiAvvio.DoBackup)
+                ? new MessaggiTrayGeco.GestioneBackup.CMessaggioRichiestaEseguiBackup { DoBackup = OpzioniDiAvvio.DoBackup, BackupFolder = OpzioniDiAvvio.BackupFolder, BackupMaxFilesRetain = OpzioniDiAvvio.BackupMaxFilesRetain, BackupType = OpzioniDiAvvio.BackupType }
+                : !string.IsNullOrEmpty(OpzioniDiAvvio.SoftwarePathToLaunch)
+                    ? new MessaggiTrayGeco.CMessaggioAvviaGestionale { PercorsoGestionale = OpzioniDiAvvio.SoftwarePathToLaunch }
+                    : new MessaggiTrayGeco.CMessaggioNamedPipesBase { Action = MessaggiTrayGeco.TipoMessaggioEnum.MostraLauncherDaLink };
+            // The links pipe does not answer its commands: the wait only lets the message go out.
+            await client.InviaMessaggioEAttendiRisposta<MessaggiTrayGeco.CMessaggioNamedPipesBase>(messaggio, 1);
+            await client.Disconnetti();
+            LogService.LogMessage($"Richiesta {messaggio.Action} inoltrata al launcher già avviato", EnumGravita.OK);
+            return true;
         }
 
         /// <summary>The main window is shown: the settings hold a window size and position since now.</summary>

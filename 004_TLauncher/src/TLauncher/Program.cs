@@ -35,8 +35,17 @@ namespace TLauncher
             }
             new CGestoreMigrations().EseguiMigrationsSeNecessario();
             CGestioneEccezioni.NotificaCrashPrecedenteSePresente();
+            if (!opzioni.AprireFormPrincipaleInAvvio)
+            {
+                bool riuscito = app.EseguiBackupDaRigaDiComando().GetAwaiter().GetResult();
+                Log.CloseAndFlush();
+                // The exit code tells the scheduler how the backup went.
+                Environment.Exit(riuscito ? 0 : 1);
+            }
 
-            // The start runs inside the message loop, so that its awaits come back to this (UI) thread.
+            // The start runs inside the message loop, so that its awaits come back to this (UI) thread: Mono installs the
+            // WinForms synchronization context only with the first control, so it is installed here.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             var contesto = new ApplicationContext();
             void AlPrimoIdle(object s, EventArgs e)
             {

@@ -16,7 +16,12 @@ namespace TLauncher.Tests
     {
         private const BindingFlags Tutti = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 
-        public static T Campo<T>(object pOggetto, string pNome) => (T)pOggetto.GetType().GetField(pNome, Tutti).GetValue(pOggetto);
+        public static T Campo<T>(object pOggetto, string pNome)
+        {
+            for (var tipo = pOggetto.GetType(); tipo != null; tipo = tipo.BaseType)
+                if (tipo.GetField(pNome, Tutti) is FieldInfo campo) return (T)campo.GetValue(pOggetto);
+            throw new InvalidOperationException($"campo '{pNome}' assente in {pOggetto.GetType().Name}");
+        }
 
         public static object Chiama(object pOggetto, string pNome, params object[] pArgomenti) =>
             pOggetto.GetType().GetMethod(pNome, Tutti).Invoke(pOggetto, pArgomenti);
@@ -223,6 +228,200 @@ namespace TLauncher.Tests
             Assert.Equal(Login, app.Configurazione.GestioneUtenti.AccountAttivo.Login);
             Assert.Contains("Dettagli utente", dettagli);
             Assert.Contains("Studio Amministrazioni Rossi S.r.l.", dettagli);
+        }
+    }
+}
+
+namespace TLauncher.Tests
+{
+    using Npgsql;
+    using DalriVex.risposte;
+    using TLauncher.Configurazione;
+    using TLauncher.varie.tipiSoftware;
+    using TLauncher.API.moduli.crm.risposte;
+    using TLauncher.Database;
+    using TLauncher.varie;
+
+    /// <summary>
+    /// Job C: the licences. The stand-in server refuses every licence: these run up to its refusal and check that it
+    /// is shown, or begin behind the check with a licence put in memory.
+    /// </summary>
+    [Collection(ContestoApplicazioneCollection.Nome)]
+    public class LicenzeTests : IClassFixture<PostgresDiProva>
+    {
+        private readonly PostgresDiProva _pg;
+
+        public LicenzeTests(PostgresDiProva pPg) { _pg = pPg; }
+
+        // Customer of the stand-in server's seed data (stubs/servers/data/utenti.json).
+        private static CCliente NuovoCliente() => new CCliente { id = "100231", nome = "Studio Amministrazioni Rossi S.r.l.", codiceLicenzaGeco = "100231", passwordLicenzaGeco = "K7F2Q9M4" };
+
+        private const string Rifiuto = "Licenza rifiutata: questo server sostitutivo non rilascia, non verifica e non registra licenze.";
+
+        private static async Task<(CContestoApplicazione, CUtente)> AccountConCliente()
+        {
+            var app = ContestoDiProva.Assicura();
+            var account = await AccountTests.AccountAutenticato(app);
+            account.listaClienti.Add(NuovoCliente());
+            app.Configurazione.ListaAccountLicenza.Clear();
+            app.Configurazione.ListaAccountLicenza.Add(account);
+            app.Configurazione.GestioneUtenti.SetLoginAccountAttivo(account.Login);
+            return (app, account);
+        }
+
+        [Fact]
+        public async Task RicaricaDatiLicenze_DalMenuAccount_MostraIlRifiutoDelServer()
+        {
+            var (app, account) = await AccountConCliente();
+            var messaggi = new List<string>();
+            frmMain main = null;
+            int passo = 0;
+
+            CRobotUi.Esegui(() => { main = new frmMain(new CGestioneAggiornamenti(CancellationToken.None)); _ = main.Handle; }, () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) { messaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.OK; return false; }
+                if (main == null) return false;
+                if (passo++ == 0) Membri.Clicca(main, Membri.Voce(main.CreaMenuContestualeAccounts(), "Ricarica dati licenza"));
+                return messaggi.Count > 0 && !Application.OpenForms.OfType<FrmProgress>().Any();
+            });
+
+            var messaggio = Assert.Single(messaggi);
+            Assert.StartsWith("100231", messaggio);
+            Assert.Contains(Rifiuto, messaggio);
+            Assert.Empty(account.listaClienti[0].licenzeServizi.licenze_gestionali);
+        }
+
+        [Fact]
+        public void SceltaLicenza_FraPiuLicenzeInMemoria_ScegliAnnullaONessuna()
+        {
+            var app = ContestoDiProva.Assicura();
+            CGestoreTipiSoftware.Inizializza();
+            var software = new CConfigurazioneGestionale { TipoSoftware = EnumTipoSoftware.Geco, BrandSoftware = EnumBrandSoftware.DalriNixLab }.Software;
+            var cliente = NuovoCliente();
+            var vecchia = new CServizioGestionale { nome = "Vecchia", codice_crm = "G1", codice_servizio = software.GetCodiceProdottoCrm(), data_attivazione = DateTime.Today.AddYears(-3) };
+            var nuova = new CServizioGestionale { nome = "Nuova", codice_crm = "G2", codice_servizio = software.GetCodiceProdottoCrm(), data_attivazione = DateTime.Today.AddYears(-1) };
+            cliente.licenzeServizi.licenze_gestionali.AddRange(new[] { vecchia, nuova });
+            var righe = new List<string>();
+            CResult<CServizioGestionale> scelta = null, annullata = null;
+            int passo = 0;
+
+            CRobotUi.Esegui(() => { scelta = software.GetServizioLicenza(cliente); annullata = software.GetServizioLicenza(cliente); }, () =>
+            {
+                var form = CRobotUi.Trova<frmSceltaLicenza>();
+                if (form == null) return passo == 2;
+                var griglia = Membri.Campo<RadGridView>(form, "grdSelezione");
+                if (passo++ == 0)
+                {
+                    righe.AddRange(griglia.Rows.Select(r => ((CServizioGestionale)r.DataBoundItem).nome));
+                    griglia.Rows[0].IsSelected = false;
+                    griglia.Rows[1].IsSelected = true;
+                    Membri.Clicca(form, Membri.Campo<Button>(form, "cmdOk"));
+                }
+                else Membri.Clicca(form, Membri.Campo<Button>(form, "cmdAnnulla"));
+                return false;
+            });
+
+            Assert.Equal(new[] { "Nuova", "Vecchia" }, righe);
+            Assert.Same(vecchia, scelta.Data);
+            Assert.Equal("Non è stata selezionata una licenza.", annullata.GetMessage());
+            cliente.licenzeServizi.licenze_gestionali.Clear();
+            Assert.StartsWith($"Il cliente '{cliente.nome}' non ha una licenza valida per il software", software.GetServizioLicenza(cliente).GetMessage());
+        }
+
+        [Fact]
+        public void ModuliLicenza_SenzaLicenzaLocale_DiceCheNonCeNe()
+        {
+            var app = ContestoDiProva.Assicura();
+            Assert.Null(app.LicenzaLocale.GetInfoLicenzaUtilizzo());
+            var messaggi = new List<string>();
+            CRobotUi.Esegui(() =>
+            {
+                using var main = new frmMain(new CGestioneAggiornamenti(CancellationToken.None));
+                Membri.Chiama(main, "cmdMostraInfoModuloLicenze_Click", main, EventArgs.Empty);
+            }, () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) { messaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.OK; }
+                Assert.Null(CRobotUi.Trova<frmModuliLicenza>());
+                return messaggi.Count > 0;
+            });
+            Assert.Equal(new[] { "Nessuna licenza attiva trovata" }, messaggi);
+        }
+
+        [Fact]
+        public async Task CambiaLicenza_DelArchivio_LaLicenzaRifiutataNonCambiaNulla()
+        {
+            var (app, account) = await AccountConCliente();
+            CContestoApplicazione.AbilitaOperazioniAvanzate = true;
+            CGestoreTipiSoftware.Inizializza();
+            string archivio = _pg.NuovoNome("tllic_geco");
+            Sql("postgres", $"CREATE DATABASE {archivio}");
+            Sql(archivio, "CREATE TABLE anagrafica_licenze (id integer PRIMARY KEY, codice_cliente text, codice_controllo_online text)");
+            Sql(archivio, "INSERT INTO anagrafica_licenze VALUES (1, @codice, @controllo)", ("codice", "099999"), ("controllo", "VECCHIA1"));
+            var gestionale = new CConfigurazioneGestionale
+            {
+                Descrizione = "GecoMax di prova", TipoSoftware = EnumTipoSoftware.Geco, BrandSoftware = EnumBrandSoftware.DalriNixLab,
+                CartellaGestionale = Path.Combine(Path.GetTempPath(), "tllic_" + Guid.NewGuid().ToString("N")), ClienteId = "099999", LicenzaId = "099999",
+            };
+            Directory.CreateDirectory(gestionale.CartellaGestionale);
+            File.WriteAllText(Path.Combine(gestionale.CartellaGestionale, "MSInfoXMLIni.xml"),
+                "<MSInfo><ConnessioneDB>" +
+                $"<Server>{PostgresDiProva.Server}</Server><Porta>{PostgresDiProva.Porta}</Porta><Database>{archivio}</Database>" +
+                $"<Utente>{PostgresDiProva.Utente}</Utente><Password>{CParametriConnessioneDB.CodificaCodice(PostgresDiProva.Password, false)}</Password>" +
+                "</ConnessioneDB></MSInfo>");
+            var messaggi = new List<string>();
+            frmMain main = null;
+            int passo = 0;
+
+            CRobotUi.Esegui(() => { main = new frmMain(new CGestioneAggiornamenti(CancellationToken.None)); _ = main.Handle; }, () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) { messaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.OK; return false; }
+                if (CRobotUi.Trova<frmSceltaCliente>() is frmSceltaCliente sceltaCliente)
+                {
+                    Membri.Clicca(sceltaCliente, Membri.Campo<Button>(sceltaCliente, "cmdOk"));
+                    return false;
+                }
+                if (CRobotUi.Trova<frmInserimentoClienteDalriNixLab>() is frmInserimentoClienteDalriNixLab inserimento)
+                {
+                    if (passo == 1)
+                    {
+                        passo++;
+                        Membri.Campo<Control>(inserimento, "txtPasswordLicenza").Text = "K7F2Q9M4";
+                        Membri.Clicca(inserimento, Membri.Campo<Button>(inserimento, "cmdSalva"));
+                    }
+                    else if (passo == 2 && messaggi.Count == 1) { passo++; inserimento.Close(); }
+                    return false;
+                }
+                if (main == null) return false;
+                if (passo == 0)
+                {
+                    passo++;
+                    var menu = (RadContextMenu)Membri.Chiama(main, "CostruisciMenuContestualeGestionali", gestionale);
+                    Membri.Clicca(main, Membri.Voce(menu, "Cambia licenza..."));
+                }
+                return passo == 3;
+            });
+
+            // The server's refusal is shown, and nothing changes: the account, the gestionale, the archive.
+            Assert.Equal(new[] { "Licenza non valida." }, messaggi);
+            Assert.Single(account.listaClienti);
+            Assert.Equal("099999", gestionale.LicenzaId);
+            Assert.Equal("099999", (await gestionale.GetDatiLicenzaGestionale()).Data.CodiceCliente);
+
+            // Behind the check, registering the licence on the account is refused too, and the refusal is returned.
+            var registrazione = await new TLauncher.API.moduli.crm.CApiServerCrmDalriNixLab().SalvaLicenzaOAuthDalriNixLab(account,
+                new CReqClienteDalriNixLab { codice_cliente = "100231", codice_password = "K7F2Q9M4" }, CancellationToken.None);
+            Assert.False(registrazione.Esito.IsOk);
+            Assert.Equal(422, (int)registrazione.HttpStatusCode);
+            Assert.StartsWith("Chiamata api /licenza fallita", registrazione.Esito.descrizione);
+        }
+
+        private static void Sql(string pDatabase, string pSql, params (string, object)[] pParametri)
+        {
+            using var connessione = new NpgsqlConnection(PostgresDiProva.ConnectionString(pDatabase));
+            connessione.Open();
+            using var comando = new NpgsqlCommand(pSql, connessione);
+            foreach (var (nome, valore) in pParametri) comando.Parameters.AddWithValue(nome, valore);
+            comando.ExecuteNonQuery();
         }
     }
 }

@@ -292,6 +292,41 @@ namespace TLauncher.Tests
         }
 
         [Fact]
+        public async Task RicaricaDatiLicenze_SessioneScaduta_DopoIlNuovoLoginRicaricaLAccountEntrato()
+        {
+            var (app, account) = await AccountConCliente();
+            account.refresh_token = "revocato";
+            var messaggi = new List<string>();
+            frmMain main = null;
+            int passo = 0;
+
+            CRobotUi.Esegui(() => { main = new frmMain(new CGestioneAggiornamenti(CancellationToken.None)); _ = main.Handle; }, () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) { messaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.OK; return false; }
+                if (CRobotUi.Trova<frmLogin>() is frmLogin login)
+                {
+                    if (passo == 1)
+                    {
+                        passo++;
+                        Membri.Campo<Control>(login, "txtPassword").Text = AccountTests.Password;
+                        Membri.Clicca(login, Membri.Campo<Button>(login, "cmdLogin"));
+                    }
+                    return false;
+                }
+                if (main == null) return false;
+                if (passo == 0) { passo++; Membri.Clicca(main, Membri.Voce(main.CreaMenuContestualeAccounts(), "Ricarica dati licenza")); }
+                return passo == 2 && !Application.OpenForms.OfType<FrmProgress>().Any();
+            });
+
+            // The account signed in again replaces the expired one: the reload is of its customers (none on this
+            // server), not of the customers of the account it replaced.
+            Assert.StartsWith("La sessione dell'utente", Assert.Single(messaggi));
+            var entrato = app.Configurazione.GestioneUtenti.AccountAttivo;
+            Assert.NotSame(account, entrato);
+            Assert.Empty(entrato.listaClienti);
+        }
+
+        [Fact]
         public void SceltaLicenza_FraPiuLicenzeInMemoria_ScegliAnnullaONessuna()
         {
             var app = ContestoDiProva.Assicura();

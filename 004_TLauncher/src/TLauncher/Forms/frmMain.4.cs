@@ -479,13 +479,14 @@ namespace TLauncher.forms
                 _ = MessageBox.Show(msg, "Sessione scaduta", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 // After a successful new login, execution falls through to the licence download
-                // and uses the same account object.
+                // for the account signed in now, which replaced this one in the account list.
                 var resLogin = App.EffettuaLogin(utente, true);
                 if (resLogin.Failure)
                 {
                     _ = MessageBox.Show(resLogin.GetMessage(), "Errore login", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
                 }
+                utente = resLogin.Data;
             }
 
             var esito = await FrmProgress.MostraForm<CResult<bool>>("", "Prelievo dati licenze...", this, async () =>

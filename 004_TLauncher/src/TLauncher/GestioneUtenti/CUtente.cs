@@ -51,10 +51,10 @@ namespace TLauncher.GestioneUtenti
         /// <summary>The account's options for a gestionale, created on first use.</summary>
         public COpzioniGestionale GetOpzioniGestionale(CConfigurazioneGestionale pGestionale)
         {
-            var opzioni = OpzioniGestionali.FirstOrDefault(o => o.GestionaleId == pGestionale.Id.ToString());
+            var opzioni = OpzioniGestionali.FirstOrDefault(o => o.GestionaleId == pGestionale.GestionaleGuid.ToString());
             if (opzioni == null)
             {
-                opzioni = new COpzioniGestionale { GestionaleId = pGestionale.Id.ToString() };
+                opzioni = new COpzioniGestionale { GestionaleId = pGestionale.GestionaleGuid.ToString() };
                 OpzioniGestionali.Add(opzioni);
             }
             return opzioni;
@@ -72,8 +72,8 @@ namespace TLauncher.GestioneUtenti
                 OpzioniGestionali.Where(o => string.Equals(o.IdConfigurazioneVoipAssociata, idVoip, StringComparison.OrdinalIgnoreCase))
                                  .Select(o => o.GestionaleId));
             var gestionali = CContestoApplicazione.GetInstance()?.Configurazione?.ListaConfigurazioniGestionali ?? new List<CConfigurazioneGestionale>();
-            // GetOpzioniGestionale keys the options by the gestionale's Id; its GestionaleGuid (the key that outlives
-            // the run) is accepted too.
+            // GetOpzioniGestionale keys the options by the gestionale's GestionaleGuid (the key that outlives the run);
+            // its Id is accepted too.
             return gestionali.Where(g => idGestionali.Contains(g.Id.ToString()) || idGestionali.Contains(g.GestionaleGuid.ToString())).ToList();
         }
 
@@ -154,7 +154,7 @@ namespace TLauncher.GestioneUtenti
         /// <summary>Drops the options of gestionali that are no longer configured.</summary>
         public void PulisciOpzioniGestionali()
         {
-            var configurati = CContestoApplicazione.GetInstance().Configurazione.ListaConfigurazioniGestionali.Select(g => g.Id.ToString()).ToList();
+            var configurati = CContestoApplicazione.GetInstance().Configurazione.ListaConfigurazioniGestionali.Select(g => g.GestionaleGuid.ToString()).ToList();
             OpzioniGestionali.RemoveAll(o => !configurati.Contains(o.GestionaleId));
         }
 

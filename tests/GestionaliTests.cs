@@ -1,0 +1,139 @@
+using System.Reflection;
+using System.Windows.Forms;
+using DalriVex.risposte;
+using Telerik.WinControls.UI;
+using TLauncher.Comunicazioni;
+using TLauncher.Configurazione;
+using TLauncher.forms;
+using TLauncher.GestioneUtenti;
+using TLauncher.varie.GestioneAggiornamenti;
+using TLauncher.varie.tipiSoftware;
+using Xunit;
+
+namespace TLauncher.Tests
+{
+    /// <summary>
+    /// Jobs D (the rows of the main window's list of gestionali), E (add an installation found on this PC, install a
+    /// new one) and G (the gestionale's database settings, frmConfiguraDb), through frmMain's own handlers and the
+    /// dialogs they open, answered by the robot of SupportoTests. The desktop and the local data folder of the user
+    /// (where the discovery looks and the wizard installs) are temporary folders of the test.
+    /// </summary>
+    [Collection(ContestoApplicazioneCollection.Nome)]
+    public class GestionaliTests : IClassFixture<PostgresDiProva>, IDisposable
+    {
+        private readonly PostgresDiProva _pg;
+        private readonly string _radice = Path.Combine(Path.GetTempPath(), "tlauncher_gest_" + Guid.NewGuid().ToString("N"));
+        private string Desktop => Path.Combine(_radice, "Desktop");
+        private string DatiLocali => Path.Combine(_radice, "DatiLocali");
+
+        public GestionaliTests(PostgresDiProva pPg)
+        {
+            _pg = pPg;
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Desktop);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", DatiLocali);
+            Directory.CreateDirectory(Desktop);
+            Directory.CreateDirectory(DatiLocali);
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(_radice, true); } catch (Exception) { }
+        }
+
+        /// <summary>The launcher's context with an active account of one customer, no gestionale, and its main window (not shown).</summary>
+        private static (CContestoApplicazione, frmMain, CCliente) Prepara()
+        {
+            var app = ContestoDiProva.Assicura();
+            if (CGestoreTipiSoftware.SoftwareGestiti.Count == 0) CGestoreTipiSoftware.Inizializza();
+            var cliente = new CCliente { id = "100231", nome = "Studio Amministrazioni Rossi S.r.l.", codiceLicenzaGeco = "100231", passwordLicenzaGeco = "K7F2Q9M4" };
+            var utente = new CUtente { id = "1", Login = "mario.rossi@studiorossi.example", Nome = "Mario", Cognome = "Rossi", listaClienti = { cliente } };
+            app.Configurazione.ListaConfigurazioniGestionali.Clear();
+            app.Configurazione.ListaAccountLicenza.Clear();
+            app.Configurazione.ListaAccountLicenza.Add(utente);
+            app.Configurazione.GestioneUtenti.SetLoginAccountAttivo(utente.Login);
+            Imposta(app, nameof(CContestoApplicazione.ModuloComunicazioni), app.ModuloComunicazioni ?? new CGestoreComunicazioni());
+            frmMain form = null;
+            CRobotUi.Esegui(() => form = new frmMain(new CGestioneAggiornamenti(CancellationToken.None)), () => true);
+            Imposta(app, nameof(CContestoApplicazione.FormPrincipale), form);
+            return (app, form, cliente);
+        }
+
+        private static void Imposta(CContestoApplicazione pContesto, string pProprieta, object pValore) =>
+            typeof(CContestoApplicazione).GetProperty(pProprieta, BindingFlags.Instance | BindingFlags.Public).SetValue(pContesto, pValore);
+
+        private static object Chiama(object pOggetto, string pMetodo, params object[] pArgomenti) =>
+            pOggetto.GetType().GetMethod(pMetodo, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pOggetto, pArgomenti);
+
+        private static T Campo<T>(object pOggetto, string pNome) =>
+            (T)pOggetto.GetType().GetField(pNome, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(pOggetto);
+
+        /// <summary>A Geco installation: its folder GeCoMax with the program in it.</summary>
+        private static string CreaInstallazione(string pCartellaBase)
+        {
+            string cartella = Path.Combine(pCartellaBase, "GeCoMax");
+            Directory.CreateDirectory(cartella);
+            File.WriteAllText(Path.Combine(cartella, "Geco2010.exe"), "programma di prova");
+            return cartella;
+        }
+
+        /// <summary>Answers the input box of frmMain (rename, shortcut name) with pTesto; a message box gets pRisposta.</summary>
+        private static Func<bool> Rispondi(string pTesto, List<string> pMessaggi, DialogResult pRisposta = DialogResult.OK)
+        {
+            bool visto = false;
+            return () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) { pMessaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = pRisposta; visto = true; return false; }
+                var input = CRobotUi.Trova<frmInputBox>();
+                if (input == null) return visto;
+                if (!visto) { CRobotUi.Controllo<TextBox>(input, "txtValore").Text = pTesto; visto = true; CRobotUi.Clicca(input, "cmdOK"); }
+                return false;
+            };
+        }
+
+        [Fact]
+        public void RigheDellElenco_CollegamentoRinominaRiordinoEliminazione_SalvatiERiletti()
+        {
+            var (app, form, _) = Prepara();
+            var gestionali = new[] { "Primo", "Secondo", "Terzo" }.Select((nome, i) => new CConfigurazioneGestionale
+            {
+                Id = 7100 + i, Ordine = i, Descrizione = nome, TipoSoftware = EnumTipoSoftware.Geco, BrandSoftware = EnumBrandSoftware.DalriNixLab,
+                CartellaGestionale = CreaInstallazione(Path.Combine(_radice, nome)),
+            }).ToList();
+            app.Configurazione.ListaConfigurazioniGestionali.AddRange(gestionali);
+            var messaggi = new List<string>();
+            var elenco = Campo<TLauncher.forms.userControls.UcElencoGestionali>(form, "ucElencoAggiornamenti");
+            void Seleziona(CConfigurazioneGestionale g) => elenco.GetListView().Select(new[] {
+                elenco.GetListView().Items.First(i => ((TLauncher.varie.viewModels.CDataRowGestionali)i.DataBoundItem).Id == g.Id) });
+            void Tasto(Keys pTasto) => Chiama(form, "frmMain_KeyDown", form, new KeyEventArgs(pTasto));
+
+            // F5 loads the rows; the row menu's "Crea collegamento sul desktop" asks the shortcut's name.
+            CRobotUi.Esegui(() => Tasto(Keys.F5), () => true);
+            Assert.Equal(new[] { "Primo", "Secondo", "Terzo" }, elenco.GetListView().Items.Select(i => ((TLauncher.varie.viewModels.CDataRowGestionali)i.DataBoundItem).Descrizione));
+            CRobotUi.Esegui(() => Chiama(form, "CreaCollegamentoDesktop_Click", new RadMenuItem { Tag = gestionali[0] }, EventArgs.Empty),
+                Rispondi("Collegamento al primo", messaggi));
+            Assert.True(File.Exists(Path.Combine(Desktop, "Collegamento al primo.lnk")), string.Join("\n", messaggi));
+
+            // F2 on the selected row renames it, and its shortcut with it.
+            CRobotUi.Esegui(() => { Seleziona(gestionali[0]); Tasto(Keys.F2); }, Rispondi("Rinominato", messaggi));
+            Assert.Equal(new[] { "Rinominato.lnk" }, Directory.GetFiles(Desktop).Select(Path.GetFileName));
+
+            // Dragging the first row onto the third: the list's drop moves the row, then the window's handler saves the order.
+            CRobotUi.Esegui(() =>
+            {
+                var righe = (System.ComponentModel.BindingList<TLauncher.varie.viewModels.CDataRowGestionali>)elenco.GetListView().DataSource;
+                var trascinata = righe[0];
+                righe.RemoveAt(0);
+                righe.Insert(2, trascinata);
+                Chiama(form, "UcElencoAggiornamenti_AfterRiordinamentoDragAndDrop", elenco, EventArgs.Empty);
+            }, () => true);
+
+            // Del on the selected row, confirmed: it leaves the list; the saved order is the dragged one.
+            CRobotUi.Esegui(() => { Seleziona(gestionali[1]); Tasto(Keys.Delete); }, Rispondi(null, messaggi, DialogResult.Yes));
+            Assert.Contains(messaggi, m => m.StartsWith("Eliminare da ") && m.Contains("'Secondo'"));
+            var riletta = CConfigurazione.Load().ListaConfigurazioniGestionali.OrderBy(g => g.Ordine).ToList();
+            Assert.Equal(new[] { "Terzo", "Rinominato" }, riletta.Select(g => g.Descrizione));
+            Assert.Equal(new[] { 0, 1 }, riletta.Select(g => g.Ordine));
+            Assert.Equal(new[] { "Rinominato.lnk" }, Directory.GetFiles(Desktop).Select(Path.GetFileName));
+        }
+    }
+}

@@ -1,6 +1,5 @@
 using System.Reflection;
 using System.Windows.Forms;
-using DalriVex.risposte;
 using Telerik.WinControls.UI;
 using TLauncher.Comunicazioni;
 using TLauncher.Configurazione;
@@ -13,22 +12,20 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Jobs D (the rows of the main window's list of gestionali), E (add an installation found on this PC, install a
-    /// new one) and G (the gestionale's database settings, frmConfiguraDb), through frmMain's own handlers and the
+    /// Jobs D (the rows of the main window's list of gestionali) and E (add an installation found on this PC), through
+    /// frmMain's own handlers and the
     /// dialogs they open, answered by the robot of SupportoTests. The desktop and the local data folder of the user
-    /// (where the discovery looks and the wizard installs) are temporary folders of the test.
+    /// (where the discovery looks) are temporary folders of the test.
     /// </summary>
     [Collection(ContestoApplicazioneCollection.Nome)]
-    public class GestionaliTests : IClassFixture<PostgresDiProva>, IDisposable
+    public class GestionaliTests : IDisposable
     {
-        private readonly PostgresDiProva _pg;
         private readonly string _radice = Path.Combine(Path.GetTempPath(), "tlauncher_gest_" + Guid.NewGuid().ToString("N"));
         private string Desktop => Path.Combine(_radice, "Desktop");
         private string DatiLocali => Path.Combine(_radice, "DatiLocali");
 
-        public GestionaliTests(PostgresDiProva pPg)
+        public GestionaliTests()
         {
-            _pg = pPg;
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Desktop);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", DatiLocali);
             Directory.CreateDirectory(Desktop);
@@ -134,6 +131,33 @@ namespace TLauncher.Tests
             Assert.Equal(new[] { "Terzo", "Rinominato" }, riletta.Select(g => g.Descrizione));
             Assert.Equal(new[] { 0, 1 }, riletta.Select(g => g.Ordine));
             Assert.Equal(new[] { "Rinominato.lnk" }, Directory.GetFiles(Desktop).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void AggiungiEsistente_TrovaLInstallazioneNeiDatiLocaliELAggiunge()
+        {
+            var (app, form, _) = Prepara();
+            string cartella = CreaInstallazione(Path.Combine(DatiLocali, "Studio Rossi"));
+            File.WriteAllText(Path.Combine(cartella, "MSInfoXMLIni.xml"), CSoftwareGeco.XMLCONFIG_MODIFICACONNESSIONE_ESISTENTE);
+            bool scelto = false;
+
+            // The menu's "Aggiungi gestionale": the installations found are offered, the user picks this one.
+            CRobotUi.Esegui(() => Chiama(form, "AggiungiGestionaleEsistente"), () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) throw new InvalidOperationException(CRobotUi.TestoMessageBox(box));
+                if (!scelto && CRobotUi.Trova<frmSceltaEnum>() is frmSceltaEnum scelta)
+                {
+                    CRobotUi.Tutti(scelta).OfType<RadioButton>().Single(r => r.Text.EndsWith(cartella)).Checked = true;
+                    scelto = true;
+                    CRobotUi.Clicca(scelta, "cmdOK");
+                }
+                return scelto && app.Configurazione.ListaConfigurazioniGestionali.Count > 0;
+            });
+
+            var aggiunto = Assert.Single(CConfigurazione.Load().ListaConfigurazioniGestionali);
+            Assert.Equal(cartella, aggiunto.CartellaGestionale);
+            Assert.Equal(EnumTipoSoftware.Geco, aggiunto.TipoSoftware);
+            Assert.Equal("GeCoMax", aggiunto.Descrizione);
         }
     }
 }

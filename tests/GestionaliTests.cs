@@ -159,5 +159,53 @@ namespace TLauncher.Tests
             Assert.Equal(EnumTipoSoftware.Geco, aggiunto.TipoSoftware);
             Assert.Equal("GeCoMax", aggiunto.Descrizione);
         }
+
+        [Fact]
+        public void InstallaNuovo_SenzaLicenzaRifiuta_ConLicenzaIlWizardScaricaDecomprimeEConfigura()
+        {
+            var (app, form, cliente) = Prepara();
+            var geco = CGestoreTipiSoftware.SoftwareGestiti.First(s => s.TipoSoftware == EnumTipoSoftware.Geco && s.BrandSoftware == EnumBrandSoftware.DalriNixLab);
+            var messaggi = new List<string>();
+            Task installazione = null;
+            void Installa(Func<bool> pRobot) => CRobotUi.Esegui(() => installazione = (Task)Chiama(form, "InstallaSoftware", geco),
+                () => pRobot() && installazione.IsCompleted);
+
+            // The customer has no licence for the software: the refusal is shown and nothing is installed.
+            Installa(Rispondi(null, messaggi));
+            Assert.Equal(new[] { $"Il cliente '{cliente.nome}' non ha una licenza valida per il software '{geco.Descrizione}'." }, messaggi);
+
+            // Behind the check: the wizard (advanced type, so no modules) downloads, unzips and configures.
+            cliente.licenzeServizi.licenze_gestionali.Add(new DalriVex.risposte.CServizioGestionale { codice_servizio = geco.GetCodiceProdottoCrm(), codice_crm = "GECO-100231", attivo = true });
+            CContestoApplicazione.AbilitaOperazioniAvanzate = true;
+            try
+            {
+                Installa(() =>
+                {
+                    // The stand-in's package has no program in it, so the desktop shortcut is refused (and acknowledged).
+                    if (CRobotUi.MessageBoxAperta() is Form box) { messaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.OK; return false; }
+                    if (CRobotUi.Trova<frmWizInstallazioneGeCo>() is not frmWizInstallazioneGeCo wizard) return true;
+                    var wiz = Campo<RadWizard>(wizard, "wizMigrazione");
+                    if (wiz.SelectedPage == Campo<WizardPage>(wizard, "pagContratto") && !Campo<RadCheckBox>(wizard, "chkContrattoAccetta").Checked)
+                    {
+                        var contratto = Campo<RichTextBox>(wizard, "txtContratto");
+                        contratto.SelectionStart = contratto.TextLength;
+                        contratto.ScrollToCaret();
+                        Campo<RadCheckBox>(wizard, "chkContrattoAccetta").CheckState = CheckState.Checked;
+                    }
+                    if (wiz.SelectedPage == Campo<WizardPage>(wizard, "pagTipoInstallazione"))
+                        Campo<RadRadioButton>(wizard, "rdbClientWindowService").Checked = true;
+                    var bottone = CRobotUi.Tutti(wiz).OfType<Button>().FirstOrDefault(b => b.Visible && b.Enabled && (b.Text == "Avanti" || b.Text == "Fine"));
+                    if (bottone != null) wizard.BeginInvoke(new Action(bottone.PerformClick));
+                    return false;
+                });
+            }
+            finally { CContestoApplicazione.AbilitaOperazioniAvanzate = false; }
+
+            string cartella = Path.Combine(DatiLocali, geco.DefaultCartellaEsegubile, "GECO-100231");
+            Assert.All(messaggi.Skip(1), m => Assert.Contains("Geco2010.exe' non esiste", m));
+            Assert.True(File.Exists(Path.Combine(cartella, "versione.txt")));
+            var installato = Assert.Single(app.Configurazione.ListaConfigurazioniGestionali);
+            Assert.Equal((cartella, "GECO-100231", cliente.id), (installato.CartellaGestionale, installato.LicenzaId, installato.ClienteId));
+        }
     }
 }

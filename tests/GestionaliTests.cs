@@ -207,5 +207,67 @@ namespace TLauncher.Tests
             var installato = Assert.Single(app.Configurazione.ListaConfigurazioniGestionali);
             Assert.Equal((cartella, "GECO-100231", cliente.id), (installato.CartellaGestionale, installato.LicenzaId, installato.ClienteId));
         }
+
+        [Fact]
+        public async Task ConfiguraDb_PasswordErrataRifiutata_QuellaGiustaSalvaIlFileEDbOk()
+        {
+            var (app, form, _) = Prepara();
+            using var pg = new PostgresDiProva();
+            string db = pg.CreaDatabaseConRighe();
+            using (var connessione = new Npgsql.NpgsqlConnection(PostgresDiProva.ConnectionString(db)))
+            {
+                connessione.Open();
+                new Npgsql.NpgsqlCommand("CREATE TABLE parametri (gruppo text, nome_proprieta text, valore_stringa text, valore_data timestamp)", connessione).ExecuteNonQuery();
+                var inserisci = new Npgsql.NpgsqlCommand("INSERT INTO parametri VALUES (@gruppo, @nome, @valore, now())", connessione);
+                inserisci.Parameters.AddWithValue("gruppo", "VERSIONE");
+                inserisci.Parameters.AddWithValue("nome", "VersioneAttualeDB");
+                inserisci.Parameters.AddWithValue("valore", "5.1.3.0");
+                inserisci.ExecuteNonQuery();
+            }
+            var gestionale = new CConfigurazioneGestionale
+            {
+                Id = 7200, Descrizione = "Archivio da configurare", TipoSoftware = EnumTipoSoftware.Geco, BrandSoftware = EnumBrandSoftware.DalriNixLab,
+                CartellaGestionale = CreaInstallazione(_radice),
+            };
+            app.Configurazione.ListaConfigurazioniGestionali.Add(gestionale);
+            Assert.Equal(StatoVerificaDBEnum.NonConfigurato, (await gestionale.VerificaDB()).Data.statoVerifica);
+            var messaggi = new List<string>();
+            int passo = 0;
+
+            // The row menu's "Configura archivio": a wrong password is refused by the test, the right one is saved by OK.
+            CRobotUi.Esegui(() => Chiama(form, "ConfiguraParametriDb_Click", new RadMenuItem { Tag = gestionale }, EventArgs.Empty), () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) { messaggi.Add(CRobotUi.TestoMessageBox(box)); box.DialogResult = DialogResult.OK; return false; }
+                var dialogo = CRobotUi.Trova<frmConfiguraDb>();
+                if (dialogo == null || CRobotUi.Trova<FrmProgress>() != null) return passo == 2 && dialogo == null;
+                void Scrivi(string pNome, string pTesto) => CRobotUi.Controllo<RadTextBoxControl>(dialogo, pNome).Text = pTesto;
+                var test = CRobotUi.Controllo<RadButton>(dialogo, "cmdTestConnessione");
+                if (passo == 0)
+                {
+                    CRobotUi.Controllo<RadRadioButton>(dialogo, "rbPosizioneRemota").Checked = true;
+                    Assert.True(CRobotUi.Controllo<RadTextBoxControl>(dialogo, "txtIndirizzoServer").Enabled, "server remoto non modificabile");
+                    Scrivi("txtIndirizzoServer", PostgresDiProva.Server);
+                    Scrivi("txtNomeDatabase", db);
+                    Scrivi("txtUtente", PostgresDiProva.Utente);
+                    Scrivi("txtPassword", "sbagliata");
+                    Assert.False(test.Enabled, "password e verifica diverse accettate");
+                    Scrivi("txtVerificaPassword", "sbagliata");
+                    passo = 1;
+                    CRobotUi.Clicca(dialogo, "cmdTestConnessione");
+                }
+                else if (passo == 1 && messaggi.Count == 1)
+                {
+                    Scrivi("txtPassword", PostgresDiProva.Password);
+                    Scrivi("txtVerificaPassword", PostgresDiProva.Password);
+                    passo = 2;
+                    CRobotUi.Clicca(dialogo, "cmdOk");
+                }
+                return false;
+            });
+
+            Assert.StartsWith("Impossibile connettersi all'archivio (28P01: password authentication failed", Assert.Single(messaggi));
+            Assert.True(File.Exists(Path.Combine(gestionale.CartellaGestionale, gestionale.Software.NomeFileConfigurazione)));
+            Assert.Equal(StatoVerificaDBEnum.Ok, (await gestionale.VerificaDB()).Data.statoVerifica);
+        }
     }
 }

@@ -286,11 +286,17 @@ namespace TLauncher.forms
 			var gestionale = GetGestionaleMenuContestuale(sender);
 			var account = App.Configurazione.GestioneUtenti.AccountAttivo;
 			if (gestionale == null || account == null) return;
-			var opzioni = App.Configurazione.ListaVoipConfig.Select(v => new CSceltaOpzione<string> { Codice = v.Id.ToString(), Descrizione = v.ToString() }).ToList();
-			var scelta = frmSceltaEnum.MostraForm("Associa client VoIP", $"Client VoIP per '{gestionale.Descrizione}'", opzioni, opzioni.FirstOrDefault(), this);
+			var scelta = frmSceltaVoip.Scegli(App.Configurazione.ListaVoipConfig, $"Client VoIP per '{gestionale.Descrizione}'", this);
 			if (scelta == null) return;
-			account.GetOpzioniGestionale(gestionale).IdConfigurazioneVoipAssociata = scelta.Codice;
+			account.GetOpzioniGestionale(gestionale).IdConfigurazioneVoipAssociata = scelta.Id.ToString();
 			App.Configurazione.Save();
+			RiavviaVoip();
+		}
+
+		/// <summary>The account's VoIP lines follow its links, as after the settings are saved.</summary>
+		private void RiavviaVoip()
+		{
+			this.FireAndForgetSafeAsync(() => App.ModuloComunicazioni.StartVoip(), App.LogService);
 			AggiornaDatiListaGestionaliCompleta();
 		}
 
@@ -301,7 +307,7 @@ namespace TLauncher.forms
 			if (gestionale == null || account == null) return;
 			account.GetOpzioniGestionale(gestionale).IdConfigurazioneVoipAssociata = null;
 			App.Configurazione.Save();
-			AggiornaDatiListaGestionaliCompleta();
+			RiavviaVoip();
 		}
 
 		/// <summary>The connections open on the gestionale's archive.</summary>

@@ -131,33 +131,26 @@ public static class Crm
     {
         string V(XElement? x, string n) => x?.Elements().FirstOrDefault(q => q.Name.LocalName == n)?.Value?.Trim() ?? "";
         var ind = e.Elements().FirstOrDefault(q => q.Name.LocalName == "indirizzo");
-        return new Condominio
-        {
-            codice_condominio = V(e, "codice_condominio"), cf = V(e, "codice_fiscale"), nome = V(e, "nome_condominio"),
-            attivo = V(e, "attivo").Equals("false", StringComparison.OrdinalIgnoreCase) ? 0 : 1,
-            archiviato = V(e, "archiviato").Equals("true", StringComparison.OrdinalIgnoreCase) ? 1 : 0,
-            presso = V(ind, "presso"), indirizzo = V(ind, "via"), civico = V(ind, "civico"), cap = V(ind, "cap"),
-            comune = V(ind, "comune"), codice_catastale = V(ind, "codice_catastale_comune"), localita = V(ind, "localita"),
-            provincia = V(ind, "provincia"), nazione = V(ind, "nazione") is { Length: > 0 } naz ? naz : "IT",
-            lat = V(ind, "lat"), lng = V(ind, "lng"),
-        };
+        return DaCampi(n => V(e, n), n => V(ind, n));
     }
 
     private static Condominio DaJson(System.Text.Json.Nodes.JsonNode? n)
     {
-        string S(System.Text.Json.Nodes.JsonNode? x, string k) => Accesso.Str(x, k);
         var ind = n?["indirizzo"];
-        return new Condominio
-        {
-            codice_condominio = S(n, "codice_condominio"), cf = S(n, "codice_fiscale"), nome = S(n, "nome_condominio"),
-            attivo = S(n, "attivo").Equals("false", StringComparison.OrdinalIgnoreCase) ? 0 : 1,
-            archiviato = S(n, "archiviato").Equals("true", StringComparison.OrdinalIgnoreCase) ? 1 : 0,
-            presso = S(ind, "presso"), indirizzo = S(ind, "via"), civico = S(ind, "civico"), cap = S(ind, "cap"),
-            comune = S(ind, "comune"), codice_catastale = S(ind, "codice_catastale_comune"), localita = S(ind, "localita"),
-            provincia = S(ind, "provincia"), nazione = S(ind, "nazione") is { Length: > 0 } naz ? naz : "IT",
-            lat = S(ind, "lat"), lng = S(ind, "lng"),
-        };
+        return DaCampi(k => Accesso.Str(n, k), k => Accesso.Str(ind, k));
     }
+
+    /// <summary>A condominium from its fields and those of its address, whatever format they were read from.</summary>
+    private static Condominio DaCampi(Func<string, string> campo, Func<string, string> campoIndirizzo) => new Condominio
+    {
+        codice_condominio = campo("codice_condominio"), cf = campo("codice_fiscale"), nome = campo("nome_condominio"),
+        attivo = campo("attivo").Equals("false", StringComparison.OrdinalIgnoreCase) ? 0 : 1,
+        archiviato = campo("archiviato").Equals("true", StringComparison.OrdinalIgnoreCase) ? 1 : 0,
+        presso = campoIndirizzo("presso"), indirizzo = campoIndirizzo("via"), civico = campoIndirizzo("civico"), cap = campoIndirizzo("cap"),
+        comune = campoIndirizzo("comune"), codice_catastale = campoIndirizzo("codice_catastale_comune"), localita = campoIndirizzo("localita"),
+        provincia = campoIndirizzo("provincia"), nazione = campoIndirizzo("nazione") is { Length: > 0 } naz ? naz : "IT",
+        lat = campoIndirizzo("lat"), lng = campoIndirizzo("lng"),
+    };
 
     private static object CondominioGartevia(Condominio c) => new
     {

@@ -43,7 +43,8 @@ namespace TLauncher.Tests
             foreach (string cartella in Directory.GetDirectories(pOrigine)) CopiaCartella(cartella, Path.Combine(pDestinazione, Path.GetFileName(cartella)));
         }
 
-        private static void AvviaServerSeServe()
+        /// <summary>Starts the stand-in REST server with its run.sh when nothing answers on 127.0.0.1:5080.</summary>
+        public static void AvviaServerSeServe()
         {
             if (Raggiungibile()) return;
             var processo = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("bash",

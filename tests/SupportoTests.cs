@@ -62,7 +62,7 @@ namespace TLauncher.Tests
         public void Ticket_ConAllegato_ArrivaAlServerCheLoConserva()
         {
             CAppDiProva.Prepara();
-            CServerStandIn.AssicuraAvviato();
+            ContestoDiProva.AvviaServerSeServe();
             string oggetto = "Prova invio ticket " + Guid.NewGuid().ToString("N").Substring(0, 8);
             string allegato = Path.Combine(Path.GetTempPath(), "allegato_ticket_prova.txt");
             File.WriteAllText(allegato, "Contenuto dell'allegato di prova");
@@ -288,43 +288,21 @@ namespace TLauncher.Tests
                 TemaDistributore = JsonConvert.DeserializeObject<CTemaDistributore>(File.ReadAllText(tema)),
             };
             configurazione.Ambiente.Inizializza(EnumBrandSoftware.DalriNixLab, AmbienteEnum.Produzione);
-            configurazione.Ambiente.UrlServerApiCrm = CServerStandIn.Url;
-            configurazione.Ambiente.UrlOAuth = CServerStandIn.Url;
+            configurazione.Ambiente.UrlServerApiCrm = ContestoDiProva.UrlServer;
+            configurazione.Ambiente.UrlOAuth = ContestoDiProva.UrlServer;
             typeof(CContestoApplicazione).GetProperty(nameof(CContestoApplicazione.Configurazione)).SetValue(app, configurazione);
             return app;
         }
     }
 
-    /// <summary>The stand-in REST server of stubs/servers (started with its run.sh when it does not answer).</summary>
+    /// <summary>The stand-in REST server of stubs/servers.</summary>
     internal static class CServerStandIn
     {
-        public const string Url = "http://127.0.0.1:5080/";
-
-        public static void AssicuraAvviato()
-        {
-            if (Risponde()) return;
-            var avvio = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(RadiceRepository.Trova(), "stubs", "servers", "run.sh")}\"") { UseShellExecute = false });
-            avvio.WaitForExit(300_000);
-            Assert.True(Risponde(), "il server stand-in non risponde su " + Url);
-        }
-
-        private static bool Risponde()
-        {
-            try
-            {
-                using var client = new WebClient();
-                client.DownloadString(Url);
-                return true;
-            }
-            catch (WebException ex) when (ex.Response != null) { return true; }
-            catch (WebException) { return false; }
-        }
-
         /// <summary>The tickets the server stored for a customer (its stand-in-only listing).</summary>
         public static List<JToken> TicketDelCliente(string pCodice, string pPassword)
         {
             using var client = new WebClient { Encoding = System.Text.Encoding.UTF8 };
-            string json = client.DownloadString($"{Url}api/elenco_ticket.php?cod_cliente={pCodice}&pwd={pPassword}");
+            string json = client.DownloadString($"{ContestoDiProva.UrlServer}api/elenco_ticket.php?cod_cliente={pCodice}&pwd={pPassword}");
             return JObject.Parse(json)["ticket"].ToList();
         }
     }

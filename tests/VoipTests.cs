@@ -164,7 +164,7 @@ namespace TLauncher.Tests
         [Fact]
         public async Task Chiamata_da_numero_noto_notifica_e_messaggio_al_gestionale()
         {
-            AvviaServerRestSeServe();
+            ContestoDiProva.AvviaServerSeServe();
             string dbLog = _pg.NuovoNome("tlvoip_log");
             Assert.True((await new CDatabase(PostgresDiProva.ConnectionString("postgres")).CreaDbVoipLog(dbLog)).Success);
 
@@ -465,25 +465,6 @@ namespace TLauncher.Tests
                 if (trovato != null) return trovato;
             }
             return null;
-        }
-
-        /// <summary>The stand-in REST server answers on 127.0.0.1:5080, started by its script when it does not.</summary>
-        private static void AvviaServerRestSeServe()
-        {
-            if (ServerRestRaggiungibile()) return;
-            string script = Path.Combine(RadiceRepository.Trova(), "stubs", "servers", "run.sh");
-            Assert.Equal(0, CentralinoDiProva.Esegui("bash", $"\"{script}\""));
-            Assert.True(ServerRestRaggiungibile(), "server REST di prova non raggiungibile su 127.0.0.1:5080");
-        }
-
-        private static bool ServerRestRaggiungibile()
-        {
-            try
-            {
-                using var client = new TcpClient();
-                return client.ConnectAsync("127.0.0.1", 5080).Wait(2000) && client.Connected;
-            }
-            catch (Exception) { return false; }
         }
 
         private static Task<bool> Attendi(Func<bool> pCondizione, int pSecondi = 20) => Attendi(() => Task.FromResult(pCondizione()), pSecondi);

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Runtime.CompilerServices;
 using Npgsql;
 using TLauncher.Configurazione;
 using TLauncher.GestioneUtenti;
@@ -25,8 +24,6 @@ namespace TLauncher.Tests
 
         private static string UrlServer => Environment.GetEnvironmentVariable("STANDIN_URL") ?? "http://127.0.0.1:5080/";
 
-        private static string Radice([CallerFilePath] string pFile = "") => Path.GetDirectoryName(Path.GetDirectoryName(pFile));
-
         /// <summary>The launcher's context with the DalriNixLab theme and its update servers at the stand-in (started when it does not answer).</summary>
         private static CContestoApplicazione Contesto()
         {
@@ -43,7 +40,7 @@ namespace TLauncher.Tests
 
             if (!Risponde())
             {
-                using var avvio = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(Radice(), "stubs", "servers", "run.sh")}\"") { UseShellExecute = false });
+                using var avvio = Process.Start(new ProcessStartInfo("bash", $"\"{Path.Combine(RadiceRepository.Trova(), "stubs", "servers", "run.sh")}\"") { UseShellExecute = false });
                 avvio.WaitForExit(300_000);
                 Assert.True(Risponde(), "server REST di prova non raggiungibile su " + UrlServer);
             }
@@ -95,7 +92,7 @@ namespace TLauncher.Tests
 
                 var esito = await gestione.EffettuaAggiornamento(new List<CDataRowGestionali> { riga });
                 Assert.True(esito.Success, esito.GetMessage());
-                string versioneServer = Path.Combine(Radice(), "stubs", "servers", "data", "aggiornamenti", "dalrinix", "1", "5.2.0.0");
+                string versioneServer = Path.Combine(RadiceRepository.Trova(), "stubs", "servers", "data", "aggiornamenti", "dalrinix", "1", "5.2.0.0");
                 foreach (var file in Directory.GetFiles(versioneServer, "*", SearchOption.AllDirectories))
                     Assert.Equal(File.ReadAllText(file), File.ReadAllText(Path.Combine(cartella, file.Substring(versioneServer.Length + 1))));
                 Assert.Null(riga.DatiAggiornamento.VersioneScelta);

@@ -51,10 +51,9 @@ namespace TLauncher.Tests
         public ContestoPipeDiProva()
         {
             Directory.CreateDirectory(Cartella);
-            _runSh = TrovaRunSh();
+            _runSh = Path.Combine(RadiceRepository.Trova(), "stubs", "servers", "run.sh");
             if (!ServerRisponde())
             {
-                Assert.True(_runSh != null, "stubs/servers/run.sh non trovato e nessun server su " + Url);
                 Assert.True(Esegui("bash", $"\"{_runSh}\"") == 0, "avvio del server sostitutivo non riuscito");
                 _serverAvviatoQui = true;
             }
@@ -129,16 +128,6 @@ namespace TLauncher.Tests
                 return client.ConnectAsync("127.0.0.1", 5080).Wait(2000) && client.Connected;
             }
             catch (Exception) { return false; }
-        }
-
-        private static string TrovaRunSh()
-        {
-            for (var cartella = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); cartella != null; cartella = cartella.Parent)
-            {
-                string percorso = Path.Combine(cartella.FullName, "stubs", "servers", "run.sh");
-                if (File.Exists(percorso)) return percorso;
-            }
-            return File.Exists("/work/main/stubs/servers/run.sh") ? "/work/main/stubs/servers/run.sh" : null;
         }
 
         private static int Esegui(string pProgramma, string pArgomenti)

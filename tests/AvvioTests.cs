@@ -24,9 +24,7 @@ namespace TLauncher.Tests
             var app = CContestoApplicazione.GetInstance() ?? CContestoApplicazione.Crea(new COpzioniDiAvvio());
             if (app.Configurazione == null)
             {
-                // The start reads the theme beside the program: here the program is the test host.
-                string tema = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "Tema");
-                if (!Directory.Exists(tema)) CopiaCartella(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tema"), tema);
+                AssicuraTema();
                 var esito = app.CaricaConfigurazione();
                 Assert.True(esito.Success, esito.GetMessage());
             }
@@ -34,6 +32,13 @@ namespace TLauncher.Tests
             ambiente.UrlOAuth = ambiente.UrlServerApiCrm = ambiente.UrlServerApiAggiornamenti = ambiente.UrlDownloadInstallazioni = UrlServer;
             AvviaServerSeServe();
             return app;
+        }
+
+        /// <summary>The start reads the theme (tema.json, the images) beside the program: here the program is the test host.</summary>
+        public static void AssicuraTema()
+        {
+            string tema = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "Tema");
+            if (!Directory.Exists(tema)) CopiaCartella(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tema"), tema);
         }
 
         private static void CopiaCartella(string pOrigine, string pDestinazione)

@@ -62,6 +62,7 @@ namespace TLauncher.Tests
             if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "tlauncher-test-" + Guid.NewGuid().ToString("N")));
             App = CContestoApplicazione.GetInstance() ?? CContestoApplicazione.Crea(new COpzioniDiAvvio());
+            ContestoDiProva.AssicuraTema();
             if (App.Configurazione == null) App.CaricaConfigurazione();
             if (App.Configurazione == null)
                 typeof(CContestoApplicazione).GetProperty(nameof(CContestoApplicazione.Configurazione)).SetValue(App, new CConfigurazione());

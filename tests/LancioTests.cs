@@ -5,8 +5,10 @@ using DalriVex.risposte;
 using MessaggiTrayGeco;
 using Npgsql;
 using NorriNo;
+using TLauncher.Applicazione.MonitorPrestazioni;
 using TLauncher.Configurazione;
 using TLauncher.forms;
+using TLauncher.GestioneUtenti;
 using TLauncher.varie;
 using TLauncher.varie.GestioneAggiornamenti;
 using Xunit;
@@ -14,13 +16,13 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Job F: a gestionale launched by the links pipe's AvvioGestionale command (as a desktop link asks it) goes
+    /// Jobs F and N: a gestionale launched by the links pipe's AvvioGestionale command (as a desktop link asks it) goes
     /// through CGestionaleLaunchService's checks, the login of frmLoginGestionale, and starts its program, which
     /// connects to the launcher's pipe. The program is the stand-in gestionale of stubs/GestionaleStandIn, started by a
-    /// Geco2010.exe script that hands it this test's pipe name. Also: the copy of the default settings.ini from the
-    /// gestionale's menu, and the login and VoIP link saved for a gestionale read back after a new start. The context is
-    /// the one of ComunicazioniTests (pipes of their own names, the stand-in REST server, customer 100232 without a
-    /// licence).
+    /// Geco2010.exe script that hands it this test's pipe name. The performance of the gestionale so started (job N) is
+    /// read through its row menu. Also: the copy of the default settings.ini from the gestionale's menu, and the login
+    /// and VoIP link saved for a gestionale read back after a new start. The context is the one of ComunicazioniTests
+    /// (pipes of their own names, the stand-in REST server, customer 100232 without a licence).
     /// </summary>
     [Collection("Pipe del launcher")]
     public class LancioTests : IDisposable
@@ -56,23 +58,7 @@ namespace TLauncher.Tests
         {
             var app = _contesto.App;
             var gestionale = _contesto.GestionaleSenzaLicenza;
-            // An empty archive: the launch asks to create it (first installation), then checks the licence.
-            string database = _pg.NuovoNome("tllancio");
-            using (var connessione = new NpgsqlConnection(PostgresDiProva.ConnectionString("postgres")))
-            {
-                connessione.Open();
-                using var comando = new NpgsqlCommand($"CREATE DATABASE {database}", connessione);
-                comando.ExecuteNonQuery();
-            }
-            var salvataggio = gestionale.SalvaFileConfigurazioneDB(database, PostgresDiProva.Utente, PostgresDiProva.Password, PostgresDiProva.Server, PostgresDiProva.Porta, "");
-            Assert.True(salvataggio.Success, salvataggio.GetMessage());
-            string standIn = Path.Combine(RadiceRepository.Trova(), "stubs", "GestionaleStandIn", "bin", "Debug", "net48", "GestionaleStandIn.exe");
-            Assert.True(File.Exists(standIn), "manca " + standIn);
-            string argomenti = Path.Combine(gestionale.CartellaGestionale, "argomenti.txt");
-            File.WriteAllText(gestionale.GetPathGestionale(),
-                $"#!/bin/sh\nprintf '%s\\n' \"$@\" > '{argomenti}'\nexec mono '{standIn}' --pipe '{_contesto.NomePipe}'\n");
-            using (var chmod = Process.Start("chmod", $"+x \"{gestionale.GetPathGestionale()}\"")) chmod.WaitForExit();
-
+            string argomenti = PreparaProgramma(gestionale);
             FormPrincipale();
             var links = new CNamedPipesClient(_contesto.NomePipeLinks, Guid.NewGuid());
             Assert.True((await links.Connetti()).IsOk);
@@ -92,32 +78,9 @@ namespace TLauncher.Tests
                 Assert.Empty(app.GetIstanzeInEsecuzione(gestionale));
 
                 // Behind the check: the login asked by frmLoginGestionale, the program started with it, on the pipe.
-                cliente.licenzeServizi.licenze_gestionali.Add(new CServizioGestionale
-                {
-                    codice_crm = gestionale.LicenzaId, codice_servizio = "GECO", attivo = true,
-                    data_attivazione = DateTime.Today.AddYears(-1), data_scadenza = DateTime.Today.AddYears(1),
-                });
+                cliente.licenzeServizi.licenze_gestionali.Add(Licenza(gestionale));
                 messaggi.Clear();
-                bool loginInserito = false;
-                CIstanzaGestionale istanza = null;
-                await Avvia(links, gestionale);
-                CRobotUi.Esegui(() => { }, () =>
-                {
-                    if (CRobotUi.MessageBoxAperta() is Form box) { Rispondi(box, messaggi); return false; }
-                    if (CRobotUi.Trova<frmLoginGestionale>() is frmLoginGestionale login && !loginInserito)
-                    {
-                        loginInserito = true;
-                        login.BeginInvoke(new Action(() =>
-                        {
-                            CRobotUi.Controllo<Control>(login, "txtNomeUtente").Text = "operatore";
-                            CRobotUi.Controllo<Control>(login, "txtPassword").Text = "Segreta.1";
-                        }));
-                        CRobotUi.Clicca(login, "cmdConferma");
-                        return false;
-                    }
-                    istanza = app.GetIstanzeInEsecuzione(gestionale).FirstOrDefault();
-                    return istanza != null && _contesto.Gestore.NamedPipesServer.CheckIfClientIsConnected(istanza.ProcessID);
-                }, 30_000);
+                var (istanza, loginInserito) = await AvviaFinoAllaPipe(links, gestionale, messaggi);
                 Assert.True(loginInserito, string.Join(" | ", messaggi));
                 Assert.DoesNotContain(messaggi, m => m.StartsWith("Impossibile avviare"));
                 Assert.Equal("operatore", app.Configurazione.GestioneUtenti.AccountAttivo.GetOpzioniGestionale(gestionale).LoginSoftware.login);
@@ -131,10 +94,79 @@ namespace TLauncher.Tests
             }
             finally
             {
-                cliente.licenzeServizi.licenze_gestionali.RemoveAll(l => l.codice_crm == gestionale.LicenzaId);
-                foreach (var resto in app.GetIstanzeInEsecuzione(gestionale))
-                    try { Process.GetProcessById(resto.ProcessID).Kill(); } catch (Exception) { }
-                await links.Disconnetti();
+                await Chiudi(links, cliente, gestionale);
+            }
+        }
+
+        /// <summary>
+        /// Job N: the performance of a gestionale the launcher started (behind the licence check), through its row
+        /// menu: "Prestazioni in tempo reale..." reads its process; "Attiva monitoraggio" records the readings, which
+        /// "Consulta storico prestazioni..." reads back; the same item then stops the monitoring.
+        /// </summary>
+        [Fact]
+        public async Task Prestazioni_del_gestionale_avviato_lette_in_tempo_reale_e_registrate_dal_monitoraggio()
+        {
+            var app = _contesto.App;
+            var gestionale = _contesto.GestionaleSenzaLicenza;
+            PreparaProgramma(gestionale);
+            var form = FormPrincipale();
+            var links = new CNamedPipesClient(_contesto.NomePipeLinks, Guid.NewGuid());
+            Assert.True((await links.Connetti()).IsOk);
+            var cliente = app.Configurazione.GestioneUtenti.AccountAttivo.listaClienti.Single(c => c.id == gestionale.ClienteId);
+            cliente.licenzeServizi.licenze_gestionali.Add(Licenza(gestionale));
+            var voce = new Telerik.WinControls.UI.RadMenuItem { Tag = gestionale };
+            void Menu(string pGestore) =>
+                typeof(frmMain).GetMethod(pGestore, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { voce, EventArgs.Empty });
+            // The first row of frmPrestazioni's list (processes, CPU, memory ...), then the window is closed.
+            string[] PrimaRiga(string pGestore)
+            {
+                string[] riga = null;
+                CRobotUi.Esegui(() => Menu(pGestore), () =>
+                {
+                    if (CRobotUi.Trova<frmPrestazioni>() is not frmPrestazioni finestra) return false;
+                    var lista = CRobotUi.Controllo<ListView>(finestra, "lvCampioni");
+                    if (lista.Items.Count == 0) return false;
+                    riga = lista.Items[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(c => c.Text).ToArray();
+                    finestra.Close();
+                    return true;
+                });
+                return riga;
+            }
+            try
+            {
+                await AvviaFinoAllaPipe(links, gestionale, new List<string>());
+
+                var tempoReale = PrimaRiga("clickApriPrestazioniRealTime");
+                Assert.Equal("1", tempoReale[1]);
+                Assert.True(double.Parse(tempoReale[3]) > 0, "memoria " + tempoReale[3]);
+
+                // "Attiva monitoraggio" asks the interval (at least 20 s); the first reading is written at once.
+                bool intervalloDato = false;
+                CRobotUi.Esegui(() => Menu("clickAttivaFermaMonitoraggio"), () =>
+                {
+                    if (!intervalloDato && CRobotUi.Trova<frmInputBox>() is frmInputBox input)
+                    {
+                        CRobotUi.Controllo<TextBox>(input, "txtValore").Text = "20";
+                        CRobotUi.Clicca(input, "cmdOK");
+                        intervalloDato = true;
+                    }
+                    return intervalloDato;
+                });
+                Assert.True(app._monitorManager.IsMonitorAttivo(gestionale));
+                var limite = DateTime.Now.AddSeconds(15);
+                while (CMonitorPrestazioniManager.GetFileStorico(gestionale).Count == 0 && DateTime.Now < limite) await Task.Delay(200);
+
+                var registrata = PrimaRiga("clickConsultaStoricoPrestazioni");
+                Assert.Equal("1", registrata[1]);
+                Assert.True(double.Parse(registrata[3]) > 0, "memoria " + registrata[3]);
+
+                CRobotUi.Esegui(() => Menu("clickAttivaFermaMonitoraggio"), () => true);
+                Assert.False(app._monitorManager.IsMonitorAttivo(gestionale));
+            }
+            finally
+            {
+                app._monitorManager.FermaMonitoraggio(gestionale, false);
+                await Chiudi(links, cliente, gestionale);
             }
         }
 
@@ -188,6 +220,76 @@ namespace TLauncher.Tests
             File.WriteAllText(predefinito, "[Stampa]\nStampante=predefinita\n");
             Assert.Equal("Copia del file settings.ini di default avvenuta con successo.", Copia());
             Assert.Equal("[Stampa]\nStampante=predefinita\n", File.ReadAllText(ini));
+        }
+
+        /// <summary>
+        /// An empty archive for the gestionale (the launch asks to create it, as at a first installation) and its program:
+        /// a Geco2010.exe script that writes its arguments to argomenti.txt, whose path it returns, and runs the stand-in
+        /// gestionale on this test's pipe.
+        /// </summary>
+        private string PreparaProgramma(CConfigurazioneGestionale pGestionale)
+        {
+            string database = _pg.NuovoNome("tllancio");
+            using (var connessione = new NpgsqlConnection(PostgresDiProva.ConnectionString("postgres")))
+            {
+                connessione.Open();
+                using var comando = new NpgsqlCommand($"CREATE DATABASE {database}", connessione);
+                comando.ExecuteNonQuery();
+            }
+            var salvataggio = pGestionale.SalvaFileConfigurazioneDB(database, PostgresDiProva.Utente, PostgresDiProva.Password, PostgresDiProva.Server, PostgresDiProva.Porta, "");
+            Assert.True(salvataggio.Success, salvataggio.GetMessage());
+            string standIn = Path.Combine(RadiceRepository.Trova(), "stubs", "GestionaleStandIn", "bin", "Debug", "net48", "GestionaleStandIn.exe");
+            Assert.True(File.Exists(standIn), "manca " + standIn);
+            string argomenti = Path.Combine(pGestionale.CartellaGestionale, "argomenti.txt");
+            File.WriteAllText(pGestionale.GetPathGestionale(),
+                $"#!/bin/sh\nprintf '%s\\n' \"$@\" > '{argomenti}'\nexec mono '{standIn}' --pipe '{_contesto.NomePipe}'\n");
+            using (var chmod = Process.Start("chmod", $"+x \"{pGestionale.GetPathGestionale()}\"")) chmod.WaitForExit();
+            return argomenti;
+        }
+
+        private static CServizioGestionale Licenza(CConfigurazioneGestionale pGestionale) => new CServizioGestionale
+        {
+            codice_crm = pGestionale.LicenzaId, codice_servizio = "GECO", attivo = true,
+            data_attivazione = DateTime.Today.AddYears(-1), data_scadenza = DateTime.Today.AddYears(1),
+        };
+
+        /// <summary>
+        /// Launches the gestionale from the links pipe, answering the message boxes and frmLoginGestionale (when it asks
+        /// the login), until its program is running and connected to the pipe: its instance, and whether the login was asked.
+        /// </summary>
+        private async Task<(CIstanzaGestionale, bool)> AvviaFinoAllaPipe(CNamedPipesClient pLinks, CConfigurazioneGestionale pGestionale, List<string> pMessaggi)
+        {
+            bool loginInserito = false;
+            CIstanzaGestionale istanza = null;
+            await Avvia(pLinks, pGestionale);
+            CRobotUi.Esegui(() => { }, () =>
+            {
+                if (CRobotUi.MessageBoxAperta() is Form box) { Rispondi(box, pMessaggi); return false; }
+                if (CRobotUi.Trova<frmLoginGestionale>() is frmLoginGestionale login && !loginInserito)
+                {
+                    loginInserito = true;
+                    login.BeginInvoke(new Action(() =>
+                    {
+                        CRobotUi.Controllo<Control>(login, "txtNomeUtente").Text = "operatore";
+                        CRobotUi.Controllo<Control>(login, "txtPassword").Text = "Segreta.1";
+                    }));
+                    CRobotUi.Clicca(login, "cmdConferma");
+                    return false;
+                }
+                istanza = _contesto.App.GetIstanzeInEsecuzione(pGestionale).FirstOrDefault();
+                return istanza != null && _contesto.Gestore.NamedPipesServer.CheckIfClientIsConnected(istanza.ProcessID);
+            }, 30_000);
+            return (istanza, loginInserito);
+        }
+
+        /// <summary>Takes away the test's licence and the login saved at the launch, ends the gestionale's programs still running and the links pipe.</summary>
+        private async Task Chiudi(CNamedPipesClient pLinks, CCliente pCliente, CConfigurazioneGestionale pGestionale)
+        {
+            pCliente.licenzeServizi.licenze_gestionali.RemoveAll(l => l.codice_crm == pGestionale.LicenzaId);
+            _contesto.App.Configurazione.GestioneUtenti.AccountAttivo.GetOpzioniGestionale(pGestionale).LoginSoftware = new CLoginSoftware();
+            foreach (var resto in _contesto.App.GetIstanzeInEsecuzione(pGestionale))
+                try { Process.GetProcessById(resto.ProcessID).Kill(); } catch (Exception) { }
+            await pLinks.Disconnetti();
         }
 
         /// <summary>Sends the links pipe's AvvioGestionale for the gestionale's program (the links pipe does not answer).</summary>

@@ -398,11 +398,8 @@ namespace TLauncher.Tests
                 CartellaGestionale = Path.Combine(Path.GetTempPath(), "tllic_" + Guid.NewGuid().ToString("N")), ClienteId = "099999", LicenzaId = "099999",
             };
             Directory.CreateDirectory(gestionale.CartellaGestionale);
-            File.WriteAllText(Path.Combine(gestionale.CartellaGestionale, "MSInfoXMLIni.xml"),
-                "<MSInfo><ConnessioneDB>" +
-                $"<Server>{PostgresDiProva.Server}</Server><Porta>{PostgresDiProva.Porta}</Porta><Database>{archivio}</Database>" +
-                $"<Utente>{PostgresDiProva.Utente}</Utente><Password>{CParametriConnessioneDB.CodificaCodice(PostgresDiProva.Password, false)}</Password>" +
-                "</ConnessioneDB></MSInfo>");
+            var salvataggio = gestionale.SalvaFileConfigurazioneDB(archivio, PostgresDiProva.Utente, PostgresDiProva.Password, PostgresDiProva.Server, PostgresDiProva.Porta, "");
+            Assert.True(salvataggio.Success, salvataggio.GetMessage());
             var messaggi = new List<string>();
             frmMain main = null;
             int passo = 0;

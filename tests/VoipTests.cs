@@ -303,11 +303,8 @@ namespace TLauncher.Tests
             CGestoreTipiSoftware.Inizializza();
             gestionale.CartellaGestionale = Path.Combine(Path.GetTempPath(), "tlvoip_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(gestionale.CartellaGestionale);
-            File.WriteAllText(Path.Combine(gestionale.CartellaGestionale, "MSInfoXMLIni.xml"),
-                "<MSInfo><ConnessioneDB>" +
-                $"<Server>{PostgresDiProva.Server}</Server><Porta>{PostgresDiProva.Porta}</Porta><Database>{archivio}</Database>" +
-                $"<Utente>{PostgresDiProva.Utente}</Utente><Password>{CParametriConnessioneDB.CodificaCodice(PostgresDiProva.Password, false)}</Password>" +
-                "</ConnessioneDB></MSInfo>");
+            var salvataggio = gestionale.SalvaFileConfigurazioneDB(archivio, PostgresDiProva.Utente, PostgresDiProva.Password, PostgresDiProva.Server, PostgresDiProva.Porta, "");
+            Assert.True(salvataggio.Success, salvataggio.GetMessage());
             Assert.Equal(archivio, gestionale.ParametriDB?.Database);
 
             var modulo = new CGestoreComunicazioni();

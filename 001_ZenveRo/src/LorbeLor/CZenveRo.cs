@@ -106,6 +106,21 @@ namespace LorbeLor
             CEsitoRegistrazioneVoip esito = new CEsitoRegistrazioneVoip();
             TaskCompletionSource<CEsitoRegistrazioneVoip> tcs = new TaskCompletionSource<CEsitoRegistrazioneVoip>();
 
+            if (_sipTransportManager != null)
+            {
+                _sipRegistrationClient?.Stop(false);
+                if (_sipClient != null)
+                {
+                    _sipClient.CallAnswer -= SIPCallAnswered;
+                    _sipClient.CallEnded -= CallEndedHandler;
+                    _sipClient.RemotePutOnHold -= RemotePutOnHold;
+                    _sipClient.RemoteTookOffHold -= RemoteTookOffHold;
+                }
+                _sipTransportManager.IncomingCall -= SIPCallIncoming;
+                _sipTransportManager.CallEnded -= SIPCallEnded;
+                _sipTransportManager.Shutdown();
+            }
+
             _sipTransportManager = new SIPTransportManager(_logger, this);
 
             // Removing each handler before adding it keeps a handler from being attached twice to
@@ -375,10 +390,12 @@ namespace LorbeLor
                 if (disposing)
                 {
                     // Dispose managed resources.
+                    // Runs only on the Dispose path and completes before Dispose returns.
+                    _sipRegistrationClient?.Stop(true);
+                    Task.Delay(1000).Wait();
+                    _sipTransportManager?.Shutdown();
+                    IsConnected = false;
                 }
-                // Runs on both the Dispose and the finalizer paths. The rest of the close happens
-                // after Dispose has returned.
-                ChiudiRegistrazione();
                 // Note disposing has been done.
                 _disposed = true;
             }

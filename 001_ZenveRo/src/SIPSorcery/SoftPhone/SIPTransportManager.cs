@@ -164,7 +164,7 @@ namespace SIPSorcery.SoftPhone
                         }
 
                         // 487 Request Terminated closes the cancelled INVITE transaction.
-                        SIPResponse okResponse = SIPResponse.GetResponse(sipCancelRequest, SIPResponseStatusCodesEnum.RequestTerminated, null);
+                        SIPResponse okResponse = SIPResponse.GetResponse(sipRequest, SIPResponseStatusCodesEnum.RequestTerminated, null);
                         uasTransaction.SendFinalResponse(okResponse);
                     };
                 }

@@ -651,13 +651,15 @@ namespace DalriVex.risposte
             {
                 risposta += "00" + _terminatore; // Testata tracciato.
                 risposta += String.Format("01{0}{1}{2}{3}{4}{5}{6}{7}{8}", _separatore, codice_risposta, _separatore, ragione_sociale, _separatore, situazione_contabile, _separatore, id_societa, _terminatore);
+                var serviziScritti = new HashSet<CServizioNonCondominiale>();
                 foreach (var licenzaGestionale in licenze_gestionali)
                 {
                     risposta += licenzaGestionale.ConvertiInTracciatoVecchio() + _terminatore;
 
                     foreach (var servizioNonCondominiale in licenzaGestionale.servizi)
                     {
-                        risposta += servizioNonCondominiale.ConvertiInTracciatoVecchio() + _terminatore;
+                        if (serviziScritti.Add(servizioNonCondominiale))
+                            risposta += servizioNonCondominiale.ConvertiInTracciatoVecchio() + _terminatore;
                     }
                 }
 
@@ -666,7 +668,7 @@ namespace DalriVex.risposte
                 {
                     risposta += CostruisciTestataServizio(codiceServizio) + _terminatore;
 
-                    var condoviniPerQuestoServizio = licenze_gestionali.SelectMany(l => l.condomini).SelectMany(c => c.servizi_condomini).Where(s => s.codice_servizio == codiceServizio).ToList();
+                    var condoviniPerQuestoServizio = licenze_gestionali.SelectMany(l => l.condomini).SelectMany(c => c.servizi_condomini).Where(s => s.codice_servizio == codiceServizio).Distinct().ToList();
 
                     foreach (var condominio in condoviniPerQuestoServizio)
                     {
@@ -819,7 +821,7 @@ namespace DalriVex.risposte
                 }
                 if (pDatiAggiuntivi == null)
                 {
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                     servizio.dati_aggiuntivi = "";
                     return;
                 }
@@ -933,7 +935,7 @@ namespace DalriVex.risposte
                             }
                             else
                             {
-                                System.Diagnostics.Debugger.Break();
+                                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                             }
                             risultato.AggiungiDatiAggiuntivi(condominio, servizioCondominio, datiAggiuntivi);
                         }

@@ -70,6 +70,10 @@ namespace TLauncher.API.moduli.crm
 
             // Dalla risposta estraggo l'utente e la lista dei clienti
             CResCliente lFirstClienteRisposta = lCRisposta.clienti.FirstOrDefault();
+            if (lFirstClienteRisposta == null)
+            {
+                return new CErrorResult<CResLogin>("Nessun cliente associato all'utente");
+            }
             // The user is read with that client's tokens. If this fails, the whole login fails
             // even though the clients were returned.
             var lGetUser = await GetUser(lFirstClienteRisposta, pCancellationToken);

@@ -65,6 +65,8 @@ namespace Telerik.WinControls.TextPrimitiveUtils
     public class FormattedText
     {
         public string Link { get; internal set; }
+        /// <summary>Where the run was last drawn, in the drawing control's coordinates.</summary>
+        public RectangleF DrawingRectangle { get; internal set; }
         internal string Text { get; set; } = "";
         internal FontStyle FontStyle { get; set; }
         internal float FontSize { get; set; }
@@ -209,6 +211,7 @@ namespace Telerik.WinControls.TextPrimitiveUtils
                 {
                     var c = runs[i].t.FontColor.IsEmpty ? foreColor : runs[i].t.FontColor;
                     TextRenderer.DrawText(g, runs[i].t.Text, runs[i].f, new Point(x, y + lh - sizes[i].Height), c, TextFormatFlags.NoPadding);
+                    runs[i].t.DrawingRectangle = new RectangleF(x, y + lh - sizes[i].Height, sizes[i].Width, sizes[i].Height);
                     x += sizes[i].Width;
                     runs[i].f.Dispose();
                 }

@@ -352,14 +352,13 @@ public class UcElencoAggiornamenti : UserControl
     {
         // Finds the HTML links in the tooltip label through the label's element tree and a
         // non-public Telerik field named textPrimitiveImpl. If the children at positions 2 and 1
-        // move, or the field is renamed, this handler throws on every mouse down. Every link in
-        // the text is scanned, not only the one under the cursor. So one click anywhere on the
-        // label can copy to the clipboard and close the callout.
+        // move, or the field is renamed, this handler throws on every mouse down. Only the link
+        // under the cursor is acted on.
         foreach (Telerik.WinControls.TextPrimitiveUtils.TextLine item in ((TextPrimitiveHtmlImpl)toolTipLabel.LabelElement.Children[2].Children[1].GetType().GetField("textPrimitiveImpl", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.SetProperty).GetValue(toolTipLabel.LabelElement.Children[2].Children[1])).TextBlock.Lines)
         {
             foreach (Telerik.WinControls.TextPrimitiveUtils.FormattedText formattedText in item.List)
             {
-                if (!string.IsNullOrEmpty(formattedText.Link))
+                if (!string.IsNullOrEmpty(formattedText.Link) && formattedText.DrawingRectangle.Contains(e.Location))
                 {
                     if (formattedText.Link.ToLower().Contains("copyclipboard"))
                     {

@@ -221,7 +221,7 @@ namespace TLauncher
 				// initials style.
 				CEstensioniTelerik.ImpostaStileUtenteGoogle((RadButtonElement)(object)((RadElement)e.CellElement).Children[0], cUtente, "", 20);
 			}
-			else if (e.CellElement.ColumnInfo is GridViewTextBoxColumn && !(e.CellElement.RowElement is GridTableHeaderRowElement) && ((GridViewColumn)(GridViewTextBoxColumn)e.CellElement.ColumnInfo).FieldName == "Nome")
+			else if (e.CellElement.ColumnInfo is GridViewTextBoxColumn && !(e.CellElement.RowElement is GridTableHeaderRowElement) && ((GridViewColumn)(GridViewTextBoxColumn)e.CellElement.ColumnInfo).FieldName == "NomeUtente")
 			{
 				((LightVisualElement)e.CellElement).DisableHTMLRendering = false;
 				if (((GridViewCellEventArgsBase)e).Row.DataBoundItem is CUtente cUtente2)

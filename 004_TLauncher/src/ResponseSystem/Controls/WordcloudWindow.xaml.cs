@@ -56,11 +56,11 @@ namespace ResponseSystem.Controls
         /// </summary>
         public void Update(ObservableCollectionEx<TextResult> updatedTextList)
         {
-            if (wordcloudWebBrowser.IsLoaded)
+            this.results = updatedTextList;
+            if (wordcloudWebBrowser.IsLoaded && _isLoadCompleted)
             {
                 try
                 {
-                    this.results = updatedTextList;
                     string newJSONData = BuildNewData();
                     wordcloudWebBrowser.InvokeScript("wordcloudAddData", newJSONData);
                 }

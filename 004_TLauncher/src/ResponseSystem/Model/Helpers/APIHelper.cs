@@ -147,7 +147,7 @@ namespace ResponseSystem.Model.Helpers
                 case RequestMethod.PUT:
                 case RequestMethod.DELETE:
                     // Signed the same way as API calls, with the path relative to the update host.
-                    return CallExtension.MakeCall(method, BASE_UPDATE_URL + path, parameters, GetSignature(method, path, facilitatorToken), facilitatorToken, Instance);
+                    return CallExtension.MakeCall(method, BASE_UPDATE_URL + "/" + path, parameters, GetSignature(method, path, facilitatorToken), facilitatorToken, Instance);
                 default:
                     return null;
             }

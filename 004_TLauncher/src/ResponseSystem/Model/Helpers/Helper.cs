@@ -35,11 +35,14 @@ namespace ResponseSystem.Model.Helpers
         {
             using (var stream = new MemoryStream(array))
             {
-                // The Bitmap is returned after its stream is disposed; GDI+ may still need that
-                // stream for later reads.
-                var img = (Bitmap) Image.FromStream(stream);
+                // The Bitmap is copied from the decoded image, so it does not need the stream
+                // after the stream is disposed.
+                using (var decoded = Image.FromStream(stream))
+                {
+                    var img = new Bitmap(decoded);
 
-                return img;
+                    return img;
+                }
             }
         }
 
@@ -221,15 +224,14 @@ namespace ResponseSystem.Model.Helpers
             // placeholders. The replacement text must be as long as the placeholder, or the
             // recorded offsets no longer match the final string.
             sb.Append(StartFragment);
-            // Offsets are counted in chars, not bytes, so they match the data only when every char
-            // before the offset is a single byte.
-            var startFragmentCoordinate = sb.Length;
+            // Offsets are counted in UTF-8 bytes, not chars, so they match the encoded data.
+            var startFragmentCoordinate = Encoding.UTF8.GetByteCount(sb.ToString());
             sb.Append(EndFragment);
-            var endFragmentCoordinate = sb.Length;
+            var endFragmentCoordinate = Encoding.UTF8.GetByteCount(sb.ToString());
             sb.Append(htmlFragment);
-            var endFragmentConvertedCoordinate = sb.Length;
+            var endFragmentConvertedCoordinate = Encoding.UTF8.GetByteCount(sb.ToString());
             sb.Append(EndHTML);
-            var endHTMLCoordinate = sb.Length;
+            var endHTMLCoordinate = Encoding.UTF8.GetByteCount(sb.ToString());
 
             sb.Replace(na.nu.Mh(), startFragmentCoordinate.ToString(na.nu.MI()));
             sb.Replace(na.nu.Mi(), endHTMLCoordinate.ToString(na.nu.MI()));

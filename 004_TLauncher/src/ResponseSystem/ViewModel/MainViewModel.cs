@@ -3208,9 +3208,9 @@ namespace ResponseSystem.ViewModel
                     // Leaderboard rule: highest total score first, ties broken by the smaller
                     // total response time, at most five entries.
                     var topScores = activeParticipants.Where(participant => participant.Total_Score.HasValue).OrderByDescending(participant => participant.Total_Score).ThenBy(participant => participant.TotalResponseTime).Take(5).ToList();
-                    // The participant with the largest Fastest_Time value is picked; participants
+                    // The participant with the smallest Fastest_Time value is picked; participants
                     // without a value are left out.
-                    var fastestParticipant = activeParticipants.Where(participant => participant.Fastest_Time.HasValue).OrderByDescending(participant => participant.Fastest_Time).FirstOrDefault();
+                    var fastestParticipant = activeParticipants.Where(participant => participant.Fastest_Time.HasValue).OrderBy(participant => participant.Fastest_Time).FirstOrDefault();
 
                     // The collections are bound to the UI, so they are changed only on the
                     // dispatcher thread.
@@ -3641,9 +3641,9 @@ namespace ResponseSystem.ViewModel
                 {
                     count += question.ParticipantAnswersList.Count();
                     // Progress is an integer percentage, for example 7 answers of 20 participants
-                    // gives 35. It divides by the logged-in count, so at least one participant is
-                    // needed.
-                    question.QuestionProgress = question.ParticipantAnswersList.Count() * 100 / LoggedInParticipants.Count();
+                    // gives 35. It divides by the logged-in count and stays 0 while nobody is
+                    // logged in.
+                    question.QuestionProgress = LoggedInParticipants.Count() > 0 ? question.ParticipantAnswersList.Count() * 100 / LoggedInParticipants.Count() : 0;
                 }
             }
         }
@@ -3999,6 +3999,12 @@ namespace ResponseSystem.ViewModel
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex);
+                logger.Error("Unable to launch activity!", ex);
+                messageWindow = new MessageWindow();
+                messageWindow.Owner = MainWindow;
+                messageWindow.ArrangeButtons(MessageWindow.MessageButtons.Ok);
+                InformationText = Strings.CouldntConnectToServer;
+                messageWindow.ShowDialog();
             }
             return false;
         }
@@ -5959,6 +5965,8 @@ namespace ResponseSystem.ViewModel
             {
                 Console.Out.WriteLine(e1.Message.ToString());
             }
+            SubmitIsEnabled = true;
+            LoggingLoading = Visibility.Hidden;
         }
 
         private bool StopActivity()

@@ -22,10 +22,9 @@ public class CPostazione
 	public string data_attivazione { get; set; }
 
 	/// <summary>
-	/// DateTime.Parse throws on a null or badly formatted value; the fallback text is never reached
-	/// in that case.
+	/// A null or badly formatted value gives the fallback text.
 	/// </summary>
-	public string data_attivazione_for_geco => DateTimeExtensions.Formatta(DateTime.Parse(data_attivazione), _formatoDataPerGeco, false, "Data non disponibile");
+	public string data_attivazione_for_geco => DateTime.TryParse(data_attivazione, out var attivazione) ? DateTimeExtensions.Formatta(attivazione, _formatoDataPerGeco, false, "Data non disponibile") : "Data non disponibile";
 
 	public string data_ultimo_accesso { get; set; }
 

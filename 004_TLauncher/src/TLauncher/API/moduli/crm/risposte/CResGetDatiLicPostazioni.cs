@@ -35,8 +35,6 @@ public class CResGetDatiLicPostazioni : CResponseApiBase
             text += $"01{_separatore}{numero_condomini}{_separatore}{numero_postazioni}{_separatore}{descrizione}{_terminatore}";
             foreach (CPostazione postazione in postazioni)
             {
-                // A workstation with an unparsable data_attivazione throws here, which sends the
-                // whole block to the catch.
                 text = text + postazione.ConvertiFormatoGestionale() + _terminatore;
             }
         }

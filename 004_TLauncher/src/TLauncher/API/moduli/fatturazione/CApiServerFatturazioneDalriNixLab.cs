@@ -123,7 +123,7 @@ namespace TLauncher.API.moduli.fatturazione
             string lPassword = pUtenteCliente.cliente.passwordLicenzaGeco;
 
             string lUrl = $"download_lista_fatture.php" +
-                          $"?cod_cliente={lCodCliente}&password={lPassword}&lista_fatture={lStringaIdFatture}&unzip={(pRequest.DecodificaP7m ? "0" : "1")}";
+                          $"?cod_cliente={Uri.EscapeDataString(lCodCliente ?? "")}&password={Uri.EscapeDataString(lPassword ?? "")}&lista_fatture={Uri.EscapeDataString(lStringaIdFatture)}&unzip={(pRequest.DecodificaP7m ? "0" : "1")}";
 
             CRisultatoApi<CResponseApiBase> lResult = await _ApiClient.EseguiApiConParametri(lUrl, Method.Post, pCancellationToken);
             // A response that is not zip or octet-stream is rejected whatever its status, so an

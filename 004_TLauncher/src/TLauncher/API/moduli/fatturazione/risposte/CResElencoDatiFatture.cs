@@ -56,5 +56,7 @@ namespace TLauncher.API.moduli.fatturazione.risposte
 		public string idtipo { get; set; }
 		public string codice { get; set; }
 		public string descr { get; set; }
+
+		public override string ToString() => codice;
 	}
 }

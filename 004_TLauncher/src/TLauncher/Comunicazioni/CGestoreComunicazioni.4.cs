@@ -353,9 +353,9 @@ namespace TLauncher.Comunicazioni
                     else
                     {
                         // An id missing from the service answer ends the whole request early. The
-                        // reply carries the flows found so far, and Esito still holds the earlier
-                        // OK outcome.
-                        lRisposta.Esito = res.Esito;
+                        // reply carries the flows found so far, and Esito holds an error naming the
+                        // missing flow.
+                        lRisposta.Esito = new CEsitoOperazione(EsitoOperazioneEnum.ERRORE, default(TipoErroreEnum), $"Flusso {idFlussoDaTrovare} non trovato nella risposta API");
                         InviaMessaggioRispostaOK(lData.msgRisposta, pClientData, lRisposta);
                         return;
                     }

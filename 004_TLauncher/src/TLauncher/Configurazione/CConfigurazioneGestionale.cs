@@ -398,7 +398,7 @@ public class CConfigurazioneGestionale
             codice_macchina = CUtilityOsHwInfo.GetChiaveUnivocaMacchina(),
             dataora_attivazione = DateTime.Now,
             sistema_operativo = CUtilityOsHwInfo.GetOsInfoPerRegistraPostazione(),
-            versione_programma = VersioneEseguibile.ToString(),
+            versione_programma = VersioneEseguibile?.ToString() ?? "",
             versione_db = datiVers.VersioneAttualeDB.ToString(),
             dataora_ultimo_accesso = DateTime.Now,
             path_db = GetPathPerRegistraPostazione(),
@@ -589,11 +589,15 @@ public class CConfigurazioneGestionale
             }
 
             // When the software ships no uninstaller, the whole folder is deleted recursively and
-            // the call counts as a success; no process is run and no confirmation is asked.
+            // the call succeeds when the deletion does; no process is run and no confirmation is asked.
             var pathUninstall = Path.Combine(CartellaGestionale, Software.NomeUninstallExe);
             if (!File.Exists(pathUninstall))
             {
-                CUtility.EliminaCartella(CartellaGestionale, true);
+                var eliminaResult = CUtility.EliminaCartella(CartellaGestionale, true);
+                if (eliminaResult.Failure)
+                {
+                    return new CErrorResult<bool>("Errore durante l'eliminazione della cartella:\n" + eliminaResult.GetMessage());
+                }
                 return new CSuccessResult<bool>(true);
             }
 

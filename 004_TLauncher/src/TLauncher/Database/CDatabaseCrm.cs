@@ -55,9 +55,9 @@ namespace TLauncher.Database
                             var lClienteCrm = new CClienteCrm
                             {
                                 id = reader.GetInt32(0), 
-                                nome = reader.GetString(1),
-                                cognome = reader.GetString(2),
-                                ragione_sociale = reader.GetString(3)
+                                nome = reader.IsDBNull(1) ? null : reader.GetString(1),
+                                cognome = reader.IsDBNull(2) ? null : reader.GetString(2),
+                                ragione_sociale = reader.IsDBNull(3) ? null : reader.GetString(3)
                             };
                             lClientiCrm.Add(lClienteCrm);
                         }

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using TLauncher.varie;
 using TLauncher.Database;
@@ -19,6 +20,8 @@ namespace TLauncher.forms
         private CancellationTokenSource _cancellationTokenSource;
         // Riferimento statico all'istanza attiva del form
         private static FrmProgress _activeInstance;
+        // Eccezione sollevata dall'operazione avviata con StartAsyncOperation
+        private Exception _eccezioneOperazione;
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.Label lblProgress;
@@ -182,6 +185,7 @@ namespace TLauncher.forms
 
                         // Mostra il form come modale
                         frm.ShowDialog();
+                        if (frm._eccezioneOperazione != null) ExceptionDispatchInfo.Capture(frm._eccezioneOperazione).Throw();
                     }
                     else
                     {
@@ -280,6 +284,7 @@ namespace TLauncher.forms
 
                         // Mostra il form come modale
                         frm.ShowDialog();
+                        if (frm._eccezioneOperazione != null) ExceptionDispatchInfo.Capture(frm._eccezioneOperazione).Throw();
                     }
                     else
                     {
@@ -330,9 +335,12 @@ namespace TLauncher.forms
             }
             finally
             {
-                // Also runs on the nested path, clearing the outer call's active instance while
-                // that form is still open.
-                _activeInstance = null;
+                // Also runs on the nested path, where the outer call's form is still open and
+                // stays active; only a disposed instance is cleared.
+                if (_activeInstance != null && _activeInstance.IsDisposed)
+                {
+                    _activeInstance = null;
+                }
             }
         }
 
@@ -353,6 +361,7 @@ namespace TLauncher.forms
                     {
                         // Logga l'errore ma previene l'arresto dell'applicazione
                         App.LogService.LogError($"Errore imprevisto in {nameof(StartAsyncOperation)}: {ex}");
+                        _eccezioneOperazione = ex;
 
                         // Assicurati di chiudere il form e ripristinare lo stato
                         if (this.Visible)

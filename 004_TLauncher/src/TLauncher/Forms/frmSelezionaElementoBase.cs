@@ -258,10 +258,11 @@ namespace TLauncher.forms
             // dialog open.
             if (e.Row is GridViewDataRowInfo)
             {
-                // Setting DialogResult on a modal form already closes it; this path skips
-                // Validazione, so a double-click confirms even where OK would be refused.
-                DialogResult = DialogResult.OK;
-                Close();
+                // Setting DialogResult on a modal form already closes it; this path runs the same
+                // Validazione as OK, so a refused selection leaves the dialog open.
+                cmdOK_click(sender, e);
+                if (DialogResult == DialogResult.OK)
+                    Close();
             }
         }
 

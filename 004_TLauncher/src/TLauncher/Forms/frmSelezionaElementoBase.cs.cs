@@ -334,8 +334,9 @@ namespace TLauncher.forms {
             // Restricted to data rows so double-clicking headers or other non-data rows does not
             // confirm.
             if (e.Row is GridViewDataRowInfo) {
-                DialogResult = DialogResult.OK;
-                Close();
+                cmdOK_click(sender, e);
+                if (DialogResult == DialogResult.OK)
+                    Close();
             }
         }
 

@@ -292,7 +292,7 @@ namespace TLauncher.forms.userControls
             }
             if (dataRow.ErroriGestionali.Count > 0)
             {
-                erroriInfo = GetHtmlTooltipErrori(dataRow);
+                erroriInfo = FormattaErrori(dataRow.ErroriGestionali, newline);
             }
 
             string server = "";

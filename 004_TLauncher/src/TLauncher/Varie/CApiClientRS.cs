@@ -27,6 +27,7 @@ namespace TLauncher.varie
     private string _endPoint;
     private Method _httpMethod;
     private long _durationMs;
+    private bool _requestInviata = false;
     #endregion
 
     #region Protected Properties
@@ -89,7 +90,7 @@ namespace TLauncher.varie
     }
     public void AddParameter(string nome, object valore, ParameterType tipo = ParameterType.GetOrPost)
     {
-      if (_restRequest == null) CreateRequest();
+      if (_restRequest == null || _requestInviata) Inizializza();
       // Values are URL-encoded. Without an explicit type they go to the query string or the form,
       // depending on the HTTP method.
       _restRequest!.AddParameter(nome, valore, tipo, encode: true);
@@ -97,7 +98,7 @@ namespace TLauncher.varie
 
     public void AddFileParameter(string pPercorsoFile, string pNomeParametro = "allegato[]", ParameterType tipo = ParameterType.GetOrPost)
     {
-      if (_restRequest == null) CreateRequest();
+      if (_restRequest == null || _requestInviata) Inizializza();
       // The file is checked when it is added, not when the call is sent, so a missing file fails
       // here.
       if (!File.Exists(pPercorsoFile))
@@ -109,7 +110,7 @@ namespace TLauncher.varie
 
     public void AddHeader(string nome, string valore)
     {
-      if (_restRequest == null) CreateRequest();
+      if (_restRequest == null || _requestInviata) Inizializza();
       _restRequest!.AddHeader(nome, valore);
     }
 
@@ -120,6 +121,7 @@ namespace TLauncher.varie
     public void Inizializza()
     {
       _restRequest = new RestRequest();
+      _requestInviata = false;
     }
 
     protected static CContestoApplicazione App => CContestoApplicazione.GetInstance();
@@ -144,7 +146,7 @@ namespace TLauncher.varie
         Parameters = _restRequest!.Parameters.Select(parameter => new
         {
           Name = parameter.Name,
-          Value = parameter.Value,
+          Value = parameter.Type == ParameterType.HttpHeader && (string.Equals(parameter.Name, "Authorization", StringComparison.OrdinalIgnoreCase) || string.Equals(parameter.Name, _apiKeyHeaderName, StringComparison.OrdinalIgnoreCase)) ? "***" : parameter.Value,
           Type = parameter.Type.ToString()
         }),
         Method = _restRequest.Method.ToString(),
@@ -210,6 +212,7 @@ namespace TLauncher.varie
     {
       var stopwatch = new Stopwatch();
       stopwatch.Start();
+      _requestInviata = true;
       _restResponse = await this._restClient!.ExecuteAsync(this._restRequest!, pCancellationToken);
       // The elapsed time covers only the HTTP exchange, not the log formatting that follows,
       // because the log message reads this value.
@@ -457,10 +460,10 @@ namespace TLauncher.varie
 
     protected void CreateRequest()
     {
-      // The request created in the constructor is reused rather than replaced. Parameters, headers
-      // and files added earlier through AddParameter, AddHeader or AddFileParameter are therefore
-      // sent with the next call. Each call also appends the API key header again.
-      if (_restRequest == null) _restRequest = new RestRequest();
+      // A request not yet sent is reused, so parameters, headers and files added earlier through
+      // AddParameter, AddHeader or AddFileParameter are sent with the next call. After a call a
+      // new request is started.
+      if (_restRequest == null || _requestInviata) Inizializza();
       if (!string.IsNullOrEmpty(_apiVersion))
       {
         // With version "v1" and endpoint "utenti" the resource becomes "/v1/utenti". With an empty

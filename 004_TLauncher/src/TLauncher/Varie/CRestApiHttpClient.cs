@@ -21,8 +21,8 @@ namespace TLauncher.varie
 
     /// <summary>
     /// Client for the back-office web services. One instance holds a single request message and the
-    /// last response, so calls on the same instance must not overlap. Each call replaces the URI,
-    /// method and content, while headers set on the message by earlier calls stay on it.
+    /// last response, so calls on the same instance must not overlap. Each call builds a new request
+    /// message, which keeps the headers of the previous one except the key and Accept headers.
     /// </summary>
     public class CRestApiHttpClient
     {
@@ -263,14 +263,23 @@ namespace TLauncher.varie
         }
 
         /// <summary>
-        /// The message is reused when it already exists. Only the URI, the method and the key
-        /// header are set here.
+        /// A new message is created on each call, keeping the earlier headers except the key and
+        /// Accept headers. Only the URI, the method and the key header are set here.
         /// </summary>
         protected void CreateRequest()
         {
-            if (_httpRequestMessage == null)
+            HttpRequestMessage richiestaPrecedente = _httpRequestMessage;
+            _httpRequestMessage = new HttpRequestMessage();
+            if (richiestaPrecedente != null)
             {
-                _httpRequestMessage = new HttpRequestMessage();
+                foreach (var header in richiestaPrecedente.Headers)
+                {
+                    if (!String.Equals(header.Key, _apiKeyHeaderName, StringComparison.OrdinalIgnoreCase)
+                        && !String.Equals(header.Key, "Accept", StringComparison.OrdinalIgnoreCase))
+                    {
+                        _httpRequestMessage.Headers.TryAddWithoutValidation(header.Key, header.Value);
+                    }
+                }
             }
 
             UriBuilder uriBuilder = new UriBuilder(_baseUrl);
@@ -309,6 +318,7 @@ namespace TLauncher.varie
         {
             try
             {
+                _httpResponseMessage = null;
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
 
@@ -706,11 +716,25 @@ namespace TLauncher.varie
 
         /// <summary>
         /// Returns null when processing may continue. Otherwise it returns a KO result for a
-        /// missing delegate or an empty response body.
+        /// missing response, a missing delegate or an empty response body.
         /// </summary>
         private CRisultatoApi<TResponse> VerificaDelegatoEdErrore<TResponse>(CResult<bool> esitoChiamata)
             where TResponse : CResponseApiBase, new()
         {
+            if (_httpResponseMessage == null)
+            {
+                return new CRisultatoApi<TResponse>()
+                {
+                    IsSuccess = false,
+                    Esito = new CEsitoOperazione(EsitoOperazioneEnum.ESITO_KO, TipoErroreEnum.NON_DEFINITO, esitoChiamata.GetMessage()),
+                    RispostaAPI = null,
+                    HttpStatusCode = default,
+                    Content = null,
+                    ContentType = null,
+                    RawBytes = null
+                };
+            }
+
             if (InterpretaErroriRispostaAPI_Delegate == null)
             {
                 string msgErrore = $"Errore in chiamata API " + EndPoint + " - Non è stato definito un delegato per interpretare l'oggetto risposta.";

@@ -40,7 +40,7 @@ namespace TLauncher.varie
                 return false;
             }
 
-            return IsVersioneArispettoAVersioneB(pVersioneAttualeDB, pVersioneNuovaDB, false, true) == GestioneAggiornamenti.EnumStatoVersioneApplicazione.Obsoleta;
+            return IsVersioneArispettoAVersioneB(pVersioneAttualeDB, pVersioneNuovaDB, true, true) == GestioneAggiornamenti.EnumStatoVersioneApplicazione.Obsoleta;
         }
         /// <summary>
         /// Allowed only when the executable version equals or is ahead of the database version,

@@ -33,13 +33,16 @@ namespace TLauncher.Varie.Logging
                 Timestamp = logEvent.Timestamp.LocalDateTime,
                 Level = logEvent.Level.ToString(),
                 Message = logEvent.RenderMessage(_formatProvider),
-                Exception = logEvent.Properties.ContainsKey("Exception") ? logEvent.Properties["Exception"].ToString() : null,
+                Exception = logEvent.Exception != null ? logEvent.Exception.ToString() : (logEvent.Properties.ContainsKey("Exception") ? logEvent.Properties["Exception"].ToString() : null),
                 ShortMessage = logEvent.Properties.ContainsKey("ShortMessage") ? logEvent.Properties["ShortMessage"].ToString() : null,
                 Category = logEvent.Properties.ContainsKey("Category") ? logEvent.Properties["Category"].ToString() : null,
             };
 
             // Aggiungi la voce di log alla lista in memoria
-            _eventiList.Add(logEntry);
+            lock (_eventiList)
+            {
+                _eventiList.Add(logEntry);
+            }
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace TLauncher.Varie.Logging
         {
             // Errors are always logged; other severities are logged only when advanced operations
             // or logging are enabled.
-            return CContestoApplicazione.AbilitaOperazioniAvanzate || App.Configurazione.AbilitaLog || gravita == EnumGravita.Error;
+            return CContestoApplicazione.AbilitaOperazioniAvanzate || (App.Configurazione != null && App.Configurazione.AbilitaLog) || gravita == EnumGravita.Error;
         }
               
         private void LogMessageInternal(string message, EnumGravita gravita, string messaggioBreve = "", Exception ex = null, string categoria = "", string dettagliChiamante = "")

@@ -339,6 +339,7 @@ public partial class frmInvioTicket : frmBase
             };
             // The index is fixed when the slot is drawn. RimuoviAllegato redraws right after
             // RemoveAt, so later slots get renumbered handlers before the user can click again.
+            allegato.Enabled = !_config.CampiDaBloccare.HasFlag(CampiTicket.Allegati);
             allegato.RichiestaRimozioneSlot += (_, __) => RimuoviAllegato(indiceLocale);
             allegato.FileClick += (_, __) =>
             ControlExtensions.FireAndForgetSafeAsync(this,

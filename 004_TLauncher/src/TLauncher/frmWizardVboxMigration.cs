@@ -975,9 +975,9 @@ public partial class frmWizardVboxMigration : frmBase
             }
 
             // Because of the short-circuit, the second question is asked only after a No to the
-            // first. The rollback is skipped only when the user answers No twice.
+            // first. The rollback is skipped only when the user answers No and then confirms with Yes.
             if (MessageBox.Show("Lo wizard di migrazione non è stato completato\n\nVuoi ripristinare la situazione precedente ?", "Annullamento wizard", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes &&
-                MessageBox.Show("Annullando il ripristino della situazione precedente\npotrebbe non essere più possibile l'accesso all'archivio\n\nSei proprio sicuro di annullare il ripristino?", "Annullamento wizard", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+                MessageBox.Show("Annullando il ripristino della situazione precedente\npotrebbe non essere più possibile l'accesso all'archivio\n\nSei proprio sicuro di annullare il ripristino?", "Annullamento wizard", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
             {
                 return;
             }
@@ -987,7 +987,13 @@ public partial class frmWizardVboxMigration : frmBase
                 // _parametriConnessioneDB is set here: the rename happens only after step 1 has
                 // loaded it.
                 var dbCliente = new CDatabase(_parametriConnessioneDB!.getConnectionStringForSystemDB());
-                await dbCliente.RinominaDatabase(GetNomeArchivioRinominato(), _parametriConnessioneDB.Database);
+                var eRinomina = await dbCliente.RinominaDatabase(GetNomeArchivioRinominato(), _parametriConnessioneDB.Database);
+                if (eRinomina.Failure)
+                {
+                    frmBase.App.LogService.LogError("Errore durante il rollback: " + eRinomina.GetMessage());
+                    MessageBox.Show($"Impossibile rinominare il db {GetNomeArchivioRinominato()} in {_parametriConnessioneDB.Database}.\n\nDettaglio: {eRinomina.GetMessage()}", "Annullamento wizard", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
+                }
 
                 _archivioRinominato = false;
             }

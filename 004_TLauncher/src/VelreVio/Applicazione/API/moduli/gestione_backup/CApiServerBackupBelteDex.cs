@@ -155,6 +155,10 @@ namespace TLauncher.Applicazione.API.moduli.gestione_backup
                     msgRisposta.Esito = new DalriNixCommon.CEsitoOperazione(DalriNixCommon.EsitoOperazioneEnum.Errore, "Risposta api non valida.");
                     return msgRisposta;
                 }
+                if (parti[0] != "00")
+                {
+                    msgRisposta.Esito = new DalriNixCommon.CEsitoOperazione(DalriNixCommon.EsitoOperazioneEnum.Errore, parti[2]);
+                }
             }
             return msgRisposta;
         }

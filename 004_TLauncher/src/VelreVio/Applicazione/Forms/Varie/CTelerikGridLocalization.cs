@@ -417,8 +417,8 @@ namespace TLauncher.Applicazione.Forms.Varie
                 case "is between [Value1] and [Value2]":
                     return "è tra [Value1] e [Value2]";
 
-                case "is not between [Value1] and [Value1]":
-                    return "non è tra [Value1] e [Value1]";
+                case "is not between [Value1] and [Value2]":
+                    return "non è tra [Value1] e [Value2]";
 
                 // Property grid names and descriptions for a formatting rule. Each "Description"
                 // entry is the help text for the property of the same name.
@@ -643,10 +643,10 @@ namespace TLauncher.Applicazione.Forms.Varie
                 case RadGridStringId.SearchRowMatchCase:
                     return "Maiuscole e minuscole";
 
-                // Any id not listed here yields an empty string, not the grid's built-in English
-                // text, so the element shows blank until a case is added for it.
+                // Any id not listed here yields the grid's built-in English text until a case is
+                // added for it.
                 default:
-                    return String.Empty;
+                    return base.GetLocalizedString(id);
             }
         }
     }

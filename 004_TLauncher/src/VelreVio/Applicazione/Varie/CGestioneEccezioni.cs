@@ -329,7 +329,8 @@ internal static class CGestioneEccezioni
         {
             // Any failure inside the handler is swallowed so error handling never throws; it only
             // breaks into an attached debugger.
-            Debugger.Break();
+            if (Debugger.IsAttached)
+                Debugger.Break();
         }
     }
     /// <summary>

@@ -83,17 +83,19 @@ namespace TLauncher.Applicazione.Varie
                     string[] lines = output.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
                     bool targetFound = false;
 
-                    foreach (string line in lines)
+                    for (int i = 0; i < lines.Length; i++)
                     {
+                        string line = lines[i];
                         // The first line containing the target as a substring wins, so a target
                         // that is part of a longer one can match that entry instead.
                         if (line.Contains(target))
                         {
                             targetFound = true;
-                            // Takes the text between the first and second colon; a matching line
-                            // without a colon throws here and is reported by the catch block
-                            // below.
-                            username = line.Split(':')[1].Trim();
+                            // The user line follows the target and type lines of the same entry.
+                            // Takes the text between its first and second colon; a missing user
+                            // line or one without a colon throws here and is reported by the
+                            // catch block below.
+                            username = lines[i + 2].Split(':')[1].Trim();
                             break;
                         }
                     }

@@ -145,6 +145,7 @@ namespace TLauncher.Applicazione.Varie.CopiaFiles
                   esito: EsitoOperazioneEnum.Ok,
                   descrizione: $"Copia files operazione '{Titolo}'");
 
+            bool avviato = false;
             try
             {
                 // Evito di eseguire l'operazione se ce ne è una in corso
@@ -153,6 +154,7 @@ namespace TLauncher.Applicazione.Varie.CopiaFiles
                     return CEsitoOperazione.CreaEsitoErrore("Operazione già in corso.");
                 }
                 IsInProgress = true;
+                avviato = true;
                 
                 // Must run before the existence check below, because it may create the recovery
                 // path that the check uses.
@@ -199,6 +201,13 @@ namespace TLauncher.Applicazione.Varie.CopiaFiles
             {
                 App.LogService.LogError($"Errore durante la copia: {ex}");
                 return CEsitoOperazione.CreaEsitoErrore($"Errore durante la copia: {ex.Message}");
+            }
+            finally
+            {
+                if (avviato)
+                {
+                    IsInProgress = false;
+                }
             }
 
             return esito;

@@ -138,7 +138,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 catch
                 {
                     CContestoApplicazione.GetInstance().LogService?.LogError($"Impossibile eliminare script temporaneo: '{scriptPath}'");
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 }
             }
             return esito;
@@ -225,7 +225,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 catch
                 {
                     CContestoApplicazione.GetInstance().LogService?.LogError($"Impossibile eliminare script temporaneo: '{scriptPath}'");
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 }
             }
             return esito;
@@ -307,7 +307,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                 catch
                 {
                     CContestoApplicazione.GetInstance().LogService?.LogError($"Impossibile eliminare script temporaneo: '{scriptPath}'");
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 }
             }
             return esito;

@@ -50,14 +50,14 @@ namespace TLauncher.Applicazione.Varie.tipiSoftware.ModuliSetup
                         {
                             var subKeys = servicesKey.GetSubKeyNames();
 
-                            // Probe explicitly per-version services in descending order to ensure we pick the most recent installed
-                            for (int v = 17; v >= 10; v--)
+                            // Scan all per-version services and keep the highest major version to ensure we pick the most recent installed
+                            foreach (var serviceName in subKeys)
                             {
-                                var serviceName = $"postgresql-x64-{v}";
-                                if (subKeys.Contains(serviceName, StringComparer.OrdinalIgnoreCase))
+                                if (serviceName.StartsWith("postgresql-x64-", StringComparison.OrdinalIgnoreCase)
+                                    && int.TryParse(serviceName.Substring("postgresql-x64-".Length), out var v)
+                                    && v >= 10 && (versione == null || v > int.Parse(versione)))
                                 {
                                     versione = v.ToString();
-                                    break;
                                 }
                             }
                         }
@@ -196,8 +196,8 @@ if (-not ([Security.Principal.WindowsPrincipal][Security.Principal.WindowsIdenti
         '-File',
         ""$($myinvocation.MyCommand.Path)""
     )
-    Start-Process powershell.exe -Verb RunAs -ArgumentList $arguments
-    exit
+    $p = Start-Process powershell.exe -Verb RunAs -ArgumentList $arguments -PassThru -Wait -ErrorAction Stop
+    exit $p.ExitCode
 }}
 
 # 2. Logica effettiva (eseguita solo con privilegi di amministratore)

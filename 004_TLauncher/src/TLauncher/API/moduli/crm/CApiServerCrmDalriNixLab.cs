@@ -377,10 +377,10 @@ namespace TLauncher.API.moduli.crm
 			CApiClientRS api = CreaIstanzaApi();
 
 			// This endpoint takes its parameters embedded in the URL with the name "password", not
-			// "pwd"; the values are concatenated without escaping.
+			// "pwd".
 			var url = "servizi/fiscali_cu/script/cf_errati.php" +
-			  "?cod_cliente=" + pUtenteCliente.cliente.codiceLicenzaGeco +
-			  "&password=" + pUtenteCliente.cliente.passwordLicenzaGeco;
+			  "?cod_cliente=" + Uri.EscapeDataString(pUtenteCliente.cliente.codiceLicenzaGeco ?? "") +
+			  "&password=" + Uri.EscapeDataString(pUtenteCliente.cliente.passwordLicenzaGeco ?? "");
 
 			// 2 - Parametri utilizzo del geco
 			CRisultatoApi<CResponseApiBase> rispostaApi = await api.EseguiApiConParametri(url, Method.Get, pCancellationToken);

@@ -145,10 +145,8 @@ public class CRestApiHelperFatturazioneTMaxLab : CRestApiHelperBase, IApiFattura
 
         string codCliente = pUtenteCliente.cliente.codiceLicenzaGeco;
         string password = pUtenteCliente.cliente.passwordLicenzaGeco;
-        // Credentials and ids are placed directly into the query string without URL encoding, so
-        // values with reserved characters change the request.
         var urlDownload = "download_lista_fatture.php" +
-                          $"?cod_cliente={codCliente}&password={password}&lista_fatture={listaFatture}&unzip={(pRequest.DecodificaP7m ? "0" : "1")}";
+                          $"?cod_cliente={Uri.EscapeDataString(codCliente ?? "")}&password={Uri.EscapeDataString(password ?? "")}&lista_fatture={Uri.EscapeDataString(listaFatture)}&unzip={(pRequest.DecodificaP7m ? "0" : "1")}";
         
         CRisultatoApi<CResponseApiBase> resApi =
             await api.EseguiApiConParametri(urlDownload,

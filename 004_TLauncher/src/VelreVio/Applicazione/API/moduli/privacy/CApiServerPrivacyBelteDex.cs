@@ -46,8 +46,8 @@ namespace TLauncher.Applicazione.API.moduli.privacy
             // pRequest.PercorsoFile is uploaded as it is.
             CApiClientRS api = this.CreaIstanzaApi();
             string Resource = "servizi/privacy/script/parser.php?" +
-                              "cod_cliente=" + pUtenteCliente.cliente.codiceLicenzaGeco + "&" +
-                              "password=" + pUtenteCliente.cliente.passwordLicenzaGeco;
+                              "cod_cliente=" + Uri.EscapeDataString(pUtenteCliente.cliente.codiceLicenzaGeco ?? "") + "&" +
+                              "password=" + Uri.EscapeDataString(pUtenteCliente.cliente.passwordLicenzaGeco ?? "");
 
             // A failed result is returned unchanged so the caller keeps its message.
             var r = await api.EseguiApiUploadFile(Resource, RestSharp.Method.Post, pRequest.PercorsoFile, pCancellationToken);

@@ -479,7 +479,7 @@ namespace DalriVex.risposte
             // result makes the caller skip the block.
             if (record_servizi.Count == 0)
             {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 return string.Empty;
             }
 
@@ -810,13 +810,13 @@ namespace DalriVex.risposte
                 var condominio = licenzaGestionale.condomini.FirstOrDefault(c => c.codice_fiscale == pCondominio.codice_fiscale);
                 if (condominio == null)
                 {
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                     return;
                 }
                 var servizio = condominio.servizi_condomini.FirstOrDefault(s => s.codice_servizio == pServizio.codice_servizio);
                 if (servizio == null)
                 {
-                    System.Diagnostics.Debugger.Break();
+                    if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                     return;
                 }
                 if (pDatiAggiuntivi == null)

@@ -213,7 +213,7 @@ namespace TLauncher
                 }
                 else
                 {
-                    Debugger.Break();                                        
+                    if (Debugger.IsAttached) Debugger.Break();
                 }
 
                 this.DialogResult = DialogResult.OK;

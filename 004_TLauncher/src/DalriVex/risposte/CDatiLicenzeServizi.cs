@@ -100,7 +100,7 @@ namespace DalriVex.risposte
             // result makes the caller skip the block.
             if (record_servizi.Count == 0)
             {
-                Debugger.Break();
+                if (Debugger.IsAttached) Debugger.Break();
                 return string.Empty;
             }
 
@@ -305,7 +305,7 @@ namespace DalriVex.risposte
                 var verificaCondominio = licenzaGestionale.condomini.FirstOrDefault(c => c.codice_fiscale == pCondominio.codice_fiscale);
                 if (verificaCondominio == null)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     return;
                 }
 
@@ -333,20 +333,20 @@ namespace DalriVex.risposte
                 var verificaCondominio = licenzaGestionale.condomini.FirstOrDefault(c => c.codice_fiscale == pCondominio.codice_fiscale);
                 if (verificaCondominio == null)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     return;
                 }
 
                 var verificaServizio = verificaCondominio.servizi_condomini.FirstOrDefault(s => s.codice_servizio == pServizio.codice_servizio);
                 if (verificaServizio == null)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
                     return;
                 }
 
                 if (pDatiAggiuntivi == null)
                 {
-                    Debugger.Break();
+                    if (Debugger.IsAttached) Debugger.Break();
 
                     // With no data the field becomes empty text, not null, so the export still
                     // tries to deserialize it.
@@ -472,7 +472,7 @@ namespace DalriVex.risposte
                         }
                         else
                         {
-                            Debugger.Break();
+                            if (Debugger.IsAttached) Debugger.Break();
                         }
 
                         // A 04 line before any 03 line passes null and throws when the condominium

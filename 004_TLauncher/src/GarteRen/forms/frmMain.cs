@@ -413,7 +413,7 @@ namespace TLauncher.forms {
 			catch (Exception ex) {
 				// Stops in the debugger when one is attached; the error is then only logged and
 				// never reaches the user.
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				App.LogService?.LogError($"Errore imprevisto in {CUtility.GetFunzioneChiamante()} {ex}");
 			}
 		}
@@ -428,13 +428,13 @@ namespace TLauncher.forms {
 			// Recupera la configurazione del gestionale
 			var configGestionale = pRigaGestionale.GetConfigurazioneGestionale();
 			if (configGestionale == null) {
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				return;
 			}
 
 			// Verifica che esista un IP TBOX configurato
 			if (string.IsNullOrEmpty(configGestionale.TBoxIp)) {
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				return;
 			}
 

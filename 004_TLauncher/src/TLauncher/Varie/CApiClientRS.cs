@@ -520,7 +520,7 @@ namespace TLauncher.varie
         // error.
         if (_restResponse == null)
         {
-          Debugger.Break();
+          if (Debugger.IsAttached) Debugger.Break();
           risultato.IsSuccess = false;
           risultato.Esito = new CEsitoOperazione(EsitoOperazioneEnum.Errore, descrizione: $"Errore in chiamata API {this.EndPoint} - La response è nulla");
           risultato.RispostaAPI = null;
@@ -549,7 +549,7 @@ namespace TLauncher.varie
         // succeeded.
         if (_InterpretaErroriRispostaAPI_Delegate == null)
         {
-          Debugger.Break();
+          if (Debugger.IsAttached) Debugger.Break();
           string m = "Errore in chiamata API " + this.EndPoint + " - Non è stato definito un delegato per interpretare l'oggetto risposta.";
           _logger.LogError(m);
           risultato.IsSuccess = esitoChiamata.Success;

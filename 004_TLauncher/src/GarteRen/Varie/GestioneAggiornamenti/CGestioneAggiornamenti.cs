@@ -480,7 +480,7 @@ namespace TLauncher.varie.GestioneAggiornamenti
             {
                 // Debugger.Break stops only when a debugger is attached. Returning null leaves
                 // software null, and the download steps dereference it with software!.
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 return null;
             }
 

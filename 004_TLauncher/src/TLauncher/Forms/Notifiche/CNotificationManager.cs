@@ -57,7 +57,7 @@ namespace TLauncher.forms.Notifiche
             }
 
             // Se non troviamo alcuna form, segnaliamo un problema
-            Debugger.Break();
+            if (Debugger.IsAttached) Debugger.Break();
         }
 
         /// <summary>
@@ -146,7 +146,7 @@ namespace TLauncher.forms.Notifiche
                         }
                         catch (InvalidOperationException)
                         {
-                            Debugger.Break();
+                            if (Debugger.IsAttached) Debugger.Break();
                         }
                     }
                 }).Forget();
@@ -196,7 +196,7 @@ namespace TLauncher.forms.Notifiche
             }
 
             // Se non troviamo alcuna form, segnaliamo un problema
-            Debugger.Break();
+            if (Debugger.IsAttached) Debugger.Break();
         }
 
         // Metodo di supporto per riorganizzare sul thread UI

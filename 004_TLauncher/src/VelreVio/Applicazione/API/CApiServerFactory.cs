@@ -167,7 +167,7 @@ namespace TLauncher.Applicazione.API
             {
                 // With a debugger attached, execution stops here before the exception is thrown.
                 // Without one, only the exception is seen.
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw new NotImplementedException("Non implementato");
             }
             else if (contesto.Configurazione.TemaDistributore.Brand == TLauncher.varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)
@@ -187,7 +187,7 @@ namespace TLauncher.Applicazione.API
             // Gartevia stops the debugger and throws, so only DalriNixLab can open tickets.
             if (contesto.Configurazione.TemaDistributore.Brand == TLauncher.varie.tipiSoftware.EnumBrandSoftware.Gartevia)
             {
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 throw new NotImplementedException("Non implementato");
             }
             else if (contesto.Configurazione.TemaDistributore.Brand == TLauncher.varie.tipiSoftware.EnumBrandSoftware.DalriNixLab)

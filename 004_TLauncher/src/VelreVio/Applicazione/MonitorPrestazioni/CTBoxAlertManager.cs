@@ -71,7 +71,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 			}
 			catch (Exception ex)
 			{
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				CContestoApplicazione.GetInstance()?.LogService?.LogError($"Errore imprevisto in {CUtility.GetFunzioneChiamante()}: {ex.Message}");
 				return "unknown." + type.ToString().ToLowerInvariant() + (elementKey != null ? "." + elementKey : "");
 			}
@@ -211,7 +211,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 			}
 			catch (Exception ex)
 			{
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				CContestoApplicazione.GetInstance()?.LogService?.LogError($"Errore imprevisto in {CUtility.GetFunzioneChiamante()}: {ex.Message}");
 			}
 		}
@@ -305,7 +305,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 			}
 			catch (Exception ex)
 			{
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				CContestoApplicazione.GetInstance()?.LogService?.LogError($"Errore imprevisto in {CUtility.GetFunzioneChiamante()}: {ex.Message}");
 			}
 		}
@@ -372,7 +372,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 			}
 			catch (Exception ex)
 			{
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				App.LogService.LogError($"Errore durante la scrittura del log di transizione per TBox {_ip}: {ex.Message}");
 			}
 		}
@@ -403,7 +403,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 			}
 			catch (Exception ex)
 			{
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				App.LogService.LogError($"Errore durante la scrittura del campione di stato per TBox {_ip}: {ex.Message}");
 			}
 		}
@@ -435,7 +435,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 			}
 			catch (Exception ex)
 			{
-				Debugger.Break();
+				if (Debugger.IsAttached) Debugger.Break();
 				App.LogService.LogError($"Errore durante il caricamento dello stato degli alert per TBox {_ip}: {ex.Message}");
 			}
 		}

@@ -51,7 +51,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
             {
                 // Stops only when a debugger is attached. The failure is logged and treated as "do
                 // not notify".
-                System.Diagnostics.Debugger.Break();
+                if (System.Diagnostics.Debugger.IsAttached) System.Diagnostics.Debugger.Break();
                 TLauncher.CContestoApplicazione.GetInstance()?.LogService?.LogError($"Errore in {nameof(ShouldNotify)}: {ex}");
                 return false;
             }

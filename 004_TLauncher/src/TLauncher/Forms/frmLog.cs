@@ -64,7 +64,8 @@ namespace TLauncher.forms
         private void CaricaEventi(bool pForza)
         {
             List<CEventoLog> log = App?.LogService?.GetLog();
-            CEventoLog[] copia = log == null ? new CEventoLog[0] : log.ToArray();
+            CEventoLog[] copia = new CEventoLog[0];
+            if (log != null) lock (log) copia = log.ToArray();
             if (!pForza && copia.Length == _eventiMostrati) return;
             _eventiMostrati = copia.Length;
 

@@ -318,7 +318,8 @@ namespace TLauncher.Varie
 
                 // The row count is kept between 1 and 200 whatever the caller passes.
                 int n = Math.Clamp(maxRighe, 1, 200);
-                var ultimi = eventi.TakeLast(n);
+                List<CEventoLog> ultimi;
+                lock (eventi) ultimi = eventi.TakeLast(n).ToList();
 
                 var righe = ultimi.Select(l =>
                     $"[{l.Timestamp:yyyy-MM-dd HH:mm:ss}] [{SafeInfo(() => l.Level)}] {SafeInfo(() => l.ShortMessage)} {SafeInfo(() => l.Message)}");

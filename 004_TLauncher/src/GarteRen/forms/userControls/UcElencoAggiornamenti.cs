@@ -215,7 +215,7 @@ public class UcElencoAggiornamenti : UserControl
         }
         if (dataRow.ErroriGestionali.Count > 0)
         {
-            sErrori = getHtmlTooltipErrori(dataRow);
+            sErrori = FormattaErrori(dataRow.DatiAggiornamento.StatoAggiornamentoErroList.Select(e => e.ToString()), horizontalSpace) + FormattaErrori(dataRow.ErroriGestionali.Select(e => e.GetMessaggioCompleto()), horizontalSpace);
         }
         string serverdb = "";
         // Server and port are shown as "server : port". When there is no port, only the server is

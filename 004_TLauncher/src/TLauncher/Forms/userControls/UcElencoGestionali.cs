@@ -479,12 +479,10 @@ namespace TLauncher.forms.userControls
                     Telerik.WinControls.TextPrimitiveUtils.FormattedTextBlock l = primitive.TextBlock;
                     foreach (Telerik.WinControls.TextPrimitiveUtils.TextLine line in l.Lines)
                     {
-                        // Every link in the tooltip text is checked, not only the one under the
-                        // cursor. Because of that, any mouse-down on the label runs the actions
-                        // for each link whose text matches, in the order they appear.
+                        // Only the link under the cursor is acted on.
                         foreach (var item in line.List)
                         {
-                            if (!string.IsNullOrEmpty(item.Link))
+                            if (!string.IsNullOrEmpty(item.Link) && item.DrawingRectangle.Contains(e.Location))
                             {
                                 // The matches use Contains, not an exact compare. The names must
                                 // therefore stay distinct from one another as substrings:

@@ -63,9 +63,11 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
             item.password_licenza = item.id;
         }
 
-        // Only the first customer's tokens are used to load the user profile. If clienti is empty,
-        // cliente is null and GetUser fails when it reads the tokens.
+        // Only the first customer's tokens are used to load the user profile; without customers
+        // the login fails.
         var cliente = risposta.clienti.FirstOrDefault();
+        if (cliente == null)
+            return risultato.ImpostaErrore("Nessun cliente associato all'utente");
         var rUser = await GetUser(cliente, pCancellationToken);
         risultato.CopiaCampiDa(rUser);
         if (!risultato.Esito.IsOk)

@@ -87,9 +87,7 @@ namespace TLauncher.forms
             else if (e.CellElement.ColumnInfo is GridViewTextBoxColumn textColumn &&
              !(e.CellElement.RowElement is GridTableHeaderRowElement))
             {
-                // No column is created with field name "Nome", so this branch applies only if the
-                // base class adds one.
-                if (textColumn.FieldName == "Nome")
+                if (textColumn.FieldName == "NomeUtente")
                 {
                     e.CellElement.DisableHTMLRendering = false;
 

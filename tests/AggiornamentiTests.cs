@@ -105,6 +105,13 @@ namespace TLauncher.Tests
         }
 
         [Fact]
+        public void OnlyANewerMajorOrMinorDatabaseVersionAsksEveryWorkstationToUpdate()
+        {
+            Assert.False(CVersionsHelper.VerificaSeRichiedeAggiornamentoTuttiPC(new Version(5, 1, 0, 0), new Version(5, 1, 3, 0)));
+            Assert.True(CVersionsHelper.VerificaSeRichiedeAggiornamentoTuttiPC(new Version(5, 1, 3, 0), new Version(5, 2, 0, 0)));
+        }
+
+        [Fact]
         public void SelfUpdateCheckFindsANewerLauncherVersion()
         {
             var app = Contesto();

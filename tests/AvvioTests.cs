@@ -136,5 +136,24 @@ namespace TLauncher.Tests
                 app.Configurazione.Ambiente.UrlOAuth = url;
             }
         }
+
+        [Fact]
+        public void ABrokenSettingsFileGivesTheLoadingErrorThatTheStartShows()
+        {
+            ContestoDiProva.Assicura();
+            string file = Path.Combine(TLauncher.varie.CUtility.GetPercorsoCartellaUtenteLauncher(), "configurazione.json");
+            string salvato = File.ReadAllText(file);
+            File.WriteAllText(file, "{ \"TimeoutConnectGecoDB\": ");
+            try
+            {
+                // As Program.Main does: a new context, whose settings are not read yet, loads the file.
+                var esito = CContestoApplicazione.Crea(new COpzioniDiAvvio()).CaricaConfigurazione();
+                Assert.True(esito.Failure);
+            }
+            finally
+            {
+                File.WriteAllText(file, salvato);
+            }
+        }
     }
 }

@@ -245,6 +245,21 @@ namespace TLauncher.Tests
         }
 
         [Fact]
+        public void Righe_per_il_gestionale_con_il_codice_del_tipo_fattura_e_la_postazione_senza_data_di_attivazione()
+        {
+            var fatture = new TLauncher.API.moduli.fatturazione.risposte.CResElencoDatiFatture();
+            fatture.risultati_ricerca.Add(new TLauncher.API.moduli.fatturazione.risposte.CResElencoDatiFattureFattura
+                { idfattura = "70001", tipo = new TLauncher.API.moduli.fatturazione.risposte.CResElencoDatiFattureTipo { idtipo = "1", codice = "TD01", descr = "Fattura" } });
+            Assert.Contains("|TD01|", fatture.ConvertiListaFattureInFormatoGeco());
+
+            var postazioni = new TLauncher.API.moduli.crm.risposte.CResGetDatiLicPostazioni();
+            postazioni.postazioni.Add(new TLauncher.API.moduli.crm.risposte.CPostazione { nome_macchina = "PC-SEGRETERIA", data_attivazione = null });
+            string righe = postazioni.ConvertiFormatoGestionale();
+            Assert.Contains("PC-SEGRETERIA", righe);
+            Assert.Contains("Data non disponibile", righe);
+        }
+
+        [Fact]
         public async Task Fiscali_totali_cu()
         {
             var totali = Ok(await Chiedi<CMessaggioRispostaTotaliCU>(new CMessaggioRichiestaTotaliCU { AnnoFiscale = DateTime.Today.Year, CodiceFiscaleCondominio = "80012345678", NomeCondominio = "Condominio di prova" }));

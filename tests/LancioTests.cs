@@ -54,6 +54,22 @@ namespace TLauncher.Tests
         }
 
         [Fact]
+        public void Verifiche_prima_del_lancio_che_si_interrompono_danno_l_errore_alla_finestra_di_avanzamento_modale()
+        {
+            // CGestionaleLaunchService runs its checks in the modal progress window and reads IsOk of what it returns.
+            Task<DalriNixCommon.CEsitoOperazione> verifiche = null;
+            CRobotUi.Esegui(() => verifiche = FrmProgress.MostraForm<DalriNixCommon.CEsitoOperazione>("", "Verifiche...", null, async () =>
+            {
+                await Task.Yield();
+                throw new InvalidOperationException("Cartella del gestionale non leggibile");
+            }, true), () => verifiche?.IsCompleted == true);
+
+            Assert.NotNull(verifiche.Result);
+            Assert.True(verifiche.Result.IsErrore);
+            Assert.Equal("Cartella del gestionale non leggibile", verifiche.Result.descrizione);
+        }
+
+        [Fact]
         public async Task Avvio_da_collegamento_rifiutato_senza_licenza_poi_parte_e_si_collega_alla_pipe()
         {
             var app = _contesto.App;

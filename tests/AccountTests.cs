@@ -38,7 +38,7 @@ namespace TLauncher.Tests
             pMenu.Items.OfType<RadMenuItem>().FirstOrDefault(v => v.Text == pTesto) ?? throw new InvalidOperationException($"voce '{pTesto}' assente");
     }
 
-    /// <summary>Job B: registration, password reset, token refresh and the accounts menu of the main window.</summary>
+    /// <summary>Registration, password reset, token refresh and the accounts menu of the main window.</summary>
     [Collection(ContestoApplicazioneCollection.Nome)]
     public class AccountTests
     {
@@ -243,7 +243,7 @@ namespace TLauncher.Tests
     using TLauncher.varie;
 
     /// <summary>
-    /// Job C: the licences. The stand-in server refuses every licence: these run up to its refusal and check that it
+    /// The licences. The stand-in server refuses every licence: these run up to its refusal and check that it
     /// is shown, or begin behind the check with a licence put in memory.
     /// </summary>
     [Collection(ContestoApplicazioneCollection.Nome)]

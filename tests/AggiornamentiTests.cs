@@ -12,7 +12,7 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Job I against the stand-in REST server (stubs/servers): a gestionale updated from one version to the next, and
+    /// Updates against the stand-in REST server (stubs/servers): a gestionale updated from one version to the next, and
     /// the launcher's self-update check. STANDIN_URL names another address of the server (as run.sh reads it).
     /// </summary>
     [Collection(ContestoApplicazioneCollection.Nome)]

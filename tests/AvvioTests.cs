@@ -69,7 +69,7 @@ namespace TLauncher.Tests
         }
     }
 
-    /// <summary>Jobs A and B: the settings of the start, and the login of frmLogin against the stand-in sign-in server.</summary>
+    /// <summary>The settings of the start, and the login of frmLogin against the stand-in sign-in server.</summary>
     public class AvvioTests
     {
         private static async Task<DalriNixCommon.CEsitoOperazione> Accedi(string pLogin, string pPassword)

@@ -8,7 +8,7 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Job H on this machine's PostgreSQL (127.0.0.1:5432): a role for the tests is made through the
+    /// Backup and restore on this machine's PostgreSQL (127.0.0.1:5432): a role for the tests is made through the
     /// postgres OS user (the tests run as root), then every connection uses that role over TCP.
     /// </summary>
     public sealed class PostgresDiProva : IDisposable

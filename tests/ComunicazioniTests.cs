@@ -19,7 +19,7 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Job J (and F's links pipe): the launcher's pipe server (CGestoreComunicazioni) on pipes of its own, answering a
+    /// The launcher's pipe server (CGestoreComunicazioni) and its links pipe, on pipes of their own, answering a
     /// CNamedPipesClient of this process through the REST clients and the stand-in server of stubs/servers
     /// (http://127.0.0.1:5080/, started here when nothing answers there). The settings are made in memory: a
     /// DalriNixLab account with the stand-in's customers 100231 and 100232, a GecoMax of customer 100231 whose

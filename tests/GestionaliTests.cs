@@ -12,7 +12,7 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Jobs D (the rows of the main window's list of gestionali) and E (add an installation found on this PC), through
+    /// The rows of the main window's list of gestionali and adding an installation found on this PC, through
     /// frmMain's own handlers and the
     /// dialogs they open, answered by the robot of SupportoTests. The desktop and the local data folder of the user
     /// (where the discovery looks) are temporary folders of the test.

@@ -16,10 +16,10 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Jobs F and N: a gestionale launched by the links pipe's AvvioGestionale command (as a desktop link asks it) goes
+    /// A gestionale launched by the links pipe's AvvioGestionale command (as a desktop link asks it) goes
     /// through CGestionaleLaunchService's checks, the login of frmLoginGestionale, and starts its program, which
     /// connects to the launcher's pipe. The program is the stand-in gestionale of stubs/GestionaleStandIn, started by a
-    /// Geco2010.exe script that hands it this test's pipe name. The performance of the gestionale so started (job N) is
+    /// Geco2010.exe script that hands it this test's pipe name. The performance of the gestionale so started is
     /// read through its row menu. Also: the copy of the default settings.ini from the gestionale's menu, and the login
     /// and VoIP link saved for a gestionale read back after a new start. The context is the one of ComunicazioniTests
     /// (pipes of their own names, the stand-in REST server, customer 100232 without a licence).
@@ -115,7 +115,7 @@ namespace TLauncher.Tests
         }
 
         /// <summary>
-        /// Job N: the performance of a gestionale the launcher started (behind the licence check), through its row
+        /// The performance of a gestionale the launcher started (behind the licence check), through its row
         /// menu: "Prestazioni in tempo reale..." reads its process; "Attiva monitoraggio" records the readings, which
         /// "Consulta storico prestazioni..." reads back; the same item then stops the monitoring.
         /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Job N (T-Box monitoring): a TBox endpoint made in the test on a free port of 127.0.0.1 writes the launcher's
+    /// T-Box monitoring: a TBox endpoint made in the test on a free port of 127.0.0.1 writes the launcher's
     /// report lines; the launcher's T-Box client and alert engine must raise the disk alert and then its resolution.
     /// </summary>
     public class MonitorTBoxTests

@@ -19,8 +19,8 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// Jobs L (support: ticket, exception dialog and crash report, remote assistance) and O (settings and tools:
-    /// configuration, input dialog, toasts), driven through the windows under Xvfb: a "robot" on the windows' thread
+    /// Support (ticket, exception dialog and crash report, remote assistance) and settings and tools
+    /// (configuration, input dialog, toasts), driven through the windows under Xvfb: a "robot" on the windows' thread
     /// looks at the open windows every 100 ms and clicks, types and answers the message boxes as a person would.
     /// </summary>
     [Collection(ContestoApplicazioneCollection.Nome)]

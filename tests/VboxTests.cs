@@ -20,7 +20,7 @@ using Xunit;
 namespace TLauncher.Tests
 {
     /// <summary>
-    /// What job M runs on: the stand-in REST server (stubs/servers) on a free port of 127.0.0.1 with a copy of its seed
+    /// What the V-Box tests run on: the stand-in REST server (stubs/servers) on a free port of 127.0.0.1 with a copy of its seed
     /// data, the stand-ins of the Windows programs (stubs/ProgrammiVpn) first on PATH with their state in a folder of
     /// their own, and an application context whose settings point the V-Box and the VPN at this machine.
     /// </summary>
@@ -141,7 +141,7 @@ namespace TLauncher.Tests
     }
 
     /// <summary>
-    /// Job M: the V-Box migration wizard driven through its windows (a "robot" on the windows' thread clicks Next,
+    /// The V-Box migration wizard driven through its windows (a "robot" on the windows' thread clicks Next,
     /// saves the backup where the test wants, types the V-Box password and answers the questions), the engine-based
     /// wizard, the WireGuard tunnel, the OpenVPN profile migration and the resumable copy of the V-Box files.
     /// </summary>

@@ -127,7 +127,7 @@ namespace TLauncher.Tests
     }
 
     /// <summary>
-    /// Job K: the launcher's VoIP line registers on the switchboard stand-in, an incoming call is looked up on the
+    /// The launcher's VoIP line registers on the switchboard stand-in, an incoming call is looked up on the
     /// stand-in REST server (127.0.0.1:5080), shown in the call notice and handed to the linked gestionale over the
     /// launcher's pipe; the call is written to the VoIP-log database and read back by frmLogVoip; a wrong password
     /// gives the failed state.

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace TLauncher.Tests
 {
-    /// <summary>Job Z: CZenveRo registers on a minimal registrar on 127.0.0.1, reports a call and its end, unregisters.</summary>
+    /// <summary>CZenveRo registers on a minimal registrar on 127.0.0.1, reports a call and its end, unregisters.</summary>
     public class ZenveRoTests
     {
         [Fact]

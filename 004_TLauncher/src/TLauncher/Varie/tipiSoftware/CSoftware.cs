@@ -549,7 +549,7 @@ public abstract class CSoftware
 
 
     /// <summary>
-    /// The numbers leave gaps between values; only the names are used in the code shown here.
+    /// The numbers leave gaps between values; only the names are used.
     /// </summary>
     public enum TipoInstallazioneEnum
     {

@@ -209,7 +209,7 @@ namespace MessaggiTrayGeco
 
     /// <summary>
     /// Condomini is what ElaboraGetCondomini fills (the CRM's own records); condomini is what the newer copy of that
-    /// handler in CGestoreComunicazioni.4.cs fills (CCondominioMsg, without services). One goes with its handler.
+    /// handler in CGestoreComunicazioni.AnnullamentoPagoPA.cs fills (CCondominioMsg, without services). One goes with its handler.
     /// </summary>
     public class CMessaggioRispostaGetCondomini : CMessaggioNamedPipesBase
     {

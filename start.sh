@@ -9,11 +9,11 @@ BRAND=DalriNixLab
 if [[ "${1:-}" == "--brand" ]]; then BRAND="$2"; shift 2; fi
 export MONO_IOMAP=all
 
-dotnet build "$DIR/004_TLauncher/TLauncher.csproj" -nologo -v q >/dev/null
+dotnet build "$DIR/TLauncher/TLauncher.csproj" -nologo -v q >/dev/null
 dotnet build "$DIR/stubs/SipCentralino/SipCentralino.csproj" -nologo -v q >/dev/null
 dotnet build "$DIR/stubs/TBox/TBox.csproj" -nologo -v q >/dev/null
 dotnet build "$DIR/stubs/AssistenzaRemota/AssistenzaRemota.csproj" -nologo -v q >/dev/null
-OUT="$DIR/004_TLauncher/bin/Debug/net48"
+OUT="$DIR/TLauncher/bin/Debug/net48"
 # The remote-assistance program is looked for beside TLauncher.exe.
 cp "$DIR/stubs/AssistenzaRemota/bin/Debug/net48/AssistenzaRemota.exe" "$OUT/"
 

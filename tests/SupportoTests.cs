@@ -281,7 +281,7 @@ namespace TLauncher.Tests
         {
             var app = CContestoApplicazione.Crea(new COpzioniDiAvvio());
             string tema = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Tema", "tema.json");
-            if (!File.Exists(tema)) tema = Path.Combine(RadiceRepository.Trova(), "004_TLauncher", "Tema", "tema.json");
+            if (!File.Exists(tema)) tema = Path.Combine(RadiceRepository.Trova(), "TLauncher", "Tema", "tema.json");
             var configurazione = new CConfigurazione
             {
                 GestioneUtenti = new CGestioneUtenti(),

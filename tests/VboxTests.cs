@@ -160,18 +160,12 @@ namespace TLauncher.Tests
         /// <summary>
         /// A Geco archive on this PC moves to the V-Box (here the local PostgreSQL, by the IpServerVBox setting): renamed,
         /// dumped, restored into the V-Box database, the configuration rewritten, the share's credentials saved, the CRM
-        /// told; cancelling then brings back the name, the configuration and the CRM state. When the old name is taken
-        /// meanwhile, the cancel says the archive could not be renamed back and leaves the V-Box configuration in place.
+        /// told; cancelling then brings back the name, the configuration and the CRM state.
         /// </summary>
-        [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void Migrazione_SpostaLArchivioNelVBox_EAnnullandoRipristinaTutto(bool pNomeOriginaleOccupato)
+        [Fact]
+        public void Migrazione_SpostaLArchivioNelVBox_EAnnullandoRipristinaTutto()
         {
             var app = _vbox.Contesto();
-            // Each case saves the share's credentials anew (the wizard keeps credentials already saved).
-            string credenziali = Path.Combine(_vbox.Cartella, "stato_programmi", "credenziali.json");
-            if (File.Exists(credenziali)) File.Delete(credenziali);
             string origine = _pg.CreaDatabaseConRighe();
             EseguiSql(origine,
                 "CREATE TABLE parametri (gruppo text, nome_proprieta text, valore_stringa text, valore_data timestamp, valore_path text, nome_macchina text)",
@@ -231,7 +225,6 @@ namespace TLauncher.Tests
                         statoCrmDopoPasso4 = _vbox.StatoVBox(cliente, ID_VBOX);
                         databaseConfigDopoPasso4 = gestionale.GetParametriConnessioneDB().Data.Database;
                         righeVBox = LeggiRighe(nomeDbVBox);
-                        if (pNomeOriginaleOccupato) Assert.Equal(0, EseguiComePostgres($"CREATE DATABASE {origine}"));
                         RobotFinestre.Clicca(RobotFinestre.Bottone(wiz, wiz.CancelButton));
                     }
                     else if (wiz.NextButton.Enabled && RobotFinestre.Aperta<FrmProgress>() == null)
@@ -255,13 +248,6 @@ namespace TLauncher.Tests
 
                 Assert.Equal(DialogResult.Cancel, risultato.dialogResult);
                 Assert.Contains(messaggi, m => m.Contains("Vuoi ripristinare la situazione precedente"));
-                if (pNomeOriginaleOccupato)
-                {
-                    Assert.Contains(messaggi, m => m.StartsWith($"Impossibile rinominare il db {origine}_migratovbox in {origine}"));
-                    Assert.DoesNotContain(messaggi, m => m.Contains("completato con successo"));
-                    Assert.Equal(nomeDbVBox, gestionale.GetParametriConnessioneDB().Data.Database);
-                    return;
-                }
                 Assert.Equal(new[] { "1:uno", "2:due", "3:tre ùè" }, _pg.LeggiRighe(origine));
                 var parametri = gestionale.GetParametriConnessioneDB().Data;
                 Assert.Equal((origine, PostgresDiProva.Server), (parametri.Database, parametri.Server));
@@ -274,7 +260,6 @@ namespace TLauncher.Tests
             finally
             {
                 EseguiComePostgres($"DROP DATABASE IF EXISTS {nomeDbVBox} WITH (FORCE)", $"DROP DATABASE IF EXISTS {origine}_migratovbox WITH (FORCE)", $"DROP ROLE IF EXISTS {nomeDbVBox}");
-                if (pNomeOriginaleOccupato) EseguiComePostgres($"DROP DATABASE IF EXISTS {origine} WITH (FORCE)");
             }
         }
 

@@ -41,7 +41,7 @@ namespace TLauncher
 		/// nothing is selected or the row has no bound item, so callers must check it even after
 		/// OK.
 		/// </summary>
-		private CUtente AccountSelezionato => grdUtenti.SelectedRows.Count > 0 ? (CUtente)((ReadOnlyCollection<GridViewRowInfo>)(object)grdUtenti.SelectedRows)[0]?.DataBoundItem : null;
+		private CUtente AccountSelezionato => grdUtenti.SelectedRows.Count > 0 ? (CUtente)grdUtenti.SelectedRows[0]?.DataBoundItem : null;
 
 		public static frmSceltaAccountResult MostraForm(string pTitolo)
 		{
@@ -51,10 +51,10 @@ namespace TLauncher
 			{
 				frmSceltaAccount._titolo = pTitolo;
 			}
-			((Control)frmSceltaAccount.lblBenvenuto).Text = frmSceltaAccount._titolo;
+			frmSceltaAccount.lblBenvenuto.Text = frmSceltaAccount._titolo;
 			// ShowDialog blocks until DialogResult is set or the window closes; the selection is
 			// read afterwards, while the form is still alive inside the using block.
-			DialogResult dialogResult = ((Form)frmSceltaAccount).ShowDialog();
+			DialogResult dialogResult = frmSceltaAccount.ShowDialog();
 			return new frmSceltaAccountResult
 			{
 				DialogResult = dialogResult,
@@ -99,16 +99,16 @@ namespace TLauncher
 		protected override void ApplicaStile()
 		{
 			base.ApplicaStile();
-			((Control)lblBenvenuto).ForeColor = TemaDistributore.ColoreElementi;
+			lblBenvenuto.ForeColor = TemaDistributore.ColoreElementi;
 			foreach (RadLabel etichetteCampo in GetEtichetteCampi(this))
 			{
-				((Control)etichetteCampo).ForeColor = TemaDistributore.ColoreElementi;
+				etichetteCampo.ForeColor = TemaDistributore.ColoreElementi;
 			}
 			foreach (RadControl controlliCampo in GetControlliCampi(this))
 			{
 				if (controlliCampo is RadTextBoxControl radTextBoxControl)
 				{
-					radTextBoxControl.NullText = "Inserisci " + ((Control)radTextBoxControl).Tag;
+					radTextBoxControl.NullText = "Inserisci " + radTextBoxControl.Tag;
 				}
 			}
 		}
@@ -183,53 +183,53 @@ namespace TLauncher
 			grdUtenti.CellFormatting += grdUtenti_CellFormatting;
 			grdUtenti.SelectionChanged += grdUtenti_SelectionChanged;
 			GridViewCommandColumn gridViewCommandColumn = new GridViewCommandColumn("PulsanteIniziali");
-			((GridViewColumn)gridViewCommandColumn).Width = 10;
-			((GridViewColumn)gridViewCommandColumn).HeaderText = "Utente";
-			((Collection<GridViewDataColumn>)grdUtenti.Columns).Add((GridViewDataColumn)gridViewCommandColumn);
+			gridViewCommandColumn.Width = 10;
+			gridViewCommandColumn.HeaderText = "Utente";
+			grdUtenti.Columns.Add(gridViewCommandColumn);
 			GridViewTextBoxColumn item = new GridViewTextBoxColumn("NomeUtente")
 			{
 				HeaderText = "Nome utente"
 			};
-			((Collection<GridViewDataColumn>)grdUtenti.Columns).Add(item);
+			grdUtenti.Columns.Add(item);
 			grdUtenti.DataSource = App.Configurazione.ListaAccountLicenza;
 			grdUtenti.CellFormatting += grdUtenti_CellFormatting;
-			((UIItemBase)grdUtenti.TableElement).DrawBorder = false;
+			grdUtenti.TableElement.DrawBorder = false;
 			grdUtenti.CellDoubleClick += GrdUtenti_CellDoubleClick;
 		}
 
 		private void GrdUtenti_CellDoubleClick(object sender, GridViewCellEventArgs e)
 		{
 			// Only data rows count, so double-clicking the header does not confirm.
-			if (((GridViewCellEventArgsBase)e).Row is GridViewDataRowInfo)
+			if (e.Row is GridViewDataRowInfo)
 			{
 				base.DialogResult = DialogResult.OK;
-				((Form)this).Close();
+				Close();
 			}
 		}
 
 		private void grdUtenti_CellFormatting(object sender, CellFormattingEventArgs e)
 		{
-			((UIItemBase)e.CellElement).DrawBorder = false;
+			e.CellElement.DrawBorder = false;
 			// The header row is skipped because it has no bound account.
-			if (e.CellElement.ColumnInfo is GridViewCommandColumn && !(e.CellElement.RowElement is GridTableHeaderRowElement) && ((GridViewColumn)(GridViewCommandColumn)e.CellElement.ColumnInfo).FieldName == "PulsanteIniziali")
+			if (e.CellElement.ColumnInfo is GridViewCommandColumn colonnaPulsante && !(e.CellElement.RowElement is GridTableHeaderRowElement) && colonnaPulsante.FieldName == "PulsanteIniziali")
 			{
-				if (!(((GridViewCellEventArgsBase)e).Row.DataBoundItem is CUtente cUtente))
+				if (!(e.Row.DataBoundItem is CUtente cUtente))
 				{
 					return;
 				}
 				// The button is the cell's first child element; 20 is passed as the size for the
 				// initials style.
-				CEstensioniTelerik.ImpostaStileUtenteGoogle((RadButtonElement)(object)((RadElement)e.CellElement).Children[0], cUtente, "", 20);
+				CEstensioniTelerik.ImpostaStileUtenteGoogle((RadButtonElement)e.CellElement.Children[0], cUtente, "", 20);
 			}
-			else if (e.CellElement.ColumnInfo is GridViewTextBoxColumn && !(e.CellElement.RowElement is GridTableHeaderRowElement) && ((GridViewColumn)(GridViewTextBoxColumn)e.CellElement.ColumnInfo).FieldName == "NomeUtente")
+			else if (e.CellElement.ColumnInfo is GridViewTextBoxColumn colonnaTesto && !(e.CellElement.RowElement is GridTableHeaderRowElement) && colonnaTesto.FieldName == "NomeUtente")
 			{
-				((LightVisualElement)e.CellElement).DisableHTMLRendering = false;
-				if (((GridViewCellEventArgsBase)e).Row.DataBoundItem is CUtente cUtente2)
+				e.CellElement.DisableHTMLRendering = false;
+				if (e.Row.DataBoundItem is CUtente utente)
 				{
 					// A line break plus a tab span indents each line of the name and email block.
-					string text = "<br><span class=\"tab\"></span>";
-					string text2 = $"<html>{text}<size=10><strong>{cUtente2.Nome}</strong>" + $"<size=9>{text}{cUtente2.Email}</html>";
-					((RadItem)e.CellElement).Text = text2;
+					string rientro = "<br><span class=\"tab\"></span>";
+					string html = $"<html>{rientro}<size=10><strong>{utente.Nome}</strong>" + $"<size=9>{rientro}{utente.Email}</html>";
+					e.CellElement.Text = html;
 				}
 			}
 		}

@@ -153,12 +153,10 @@ namespace TLauncher.Comunicazioni
                     return;
                 }
 
-                int idFlusso = 0;
                 CEsitoOperazione lEsitoOp = new CEsitoOperazione(EsitoOperazioneEnum.OK);
 
                 foreach (var flusso in lData.msgRichiesta.flussi)
                 {
-                    idFlusso++;
                     List<CResEliminaFlusso>? lListaEliminaFlussi = null;
                     var lRisposteFlusso = new CResAnnullaFlussoPagoPA();
                     lRisposteFlusso.codice_fiscale_condominio = flusso.codice_fiscale_condominio;
@@ -329,11 +327,9 @@ namespace TLauncher.Comunicazioni
 
                 var lista = res.RispostaAPI;
 
-                int idFlusso = 0;
                 foreach (var idFlussoDaTrovare in lData.msgRichiesta.ListaIdFlussi)
                 {
-                    idFlusso++;
-                    var res1 = new CInfoFlussoPagoPA
+                    var infoFlusso = new CInfoFlussoPagoPA
                     {
                         Eliminato = false,
                         IdFlusso = idFlussoDaTrovare,
@@ -344,11 +340,11 @@ namespace TLauncher.Comunicazioni
 
                     if (elemento != null)
                     {
-                        res1.SubmissionId = elemento.codiceFlusso;
+                        infoFlusso.SubmissionId = elemento.codiceFlusso;
                         // A flow counts as deleted only when the service flags it with
                         // ERRORE_FLUSSO_NON_TROVATO; any other error leaves Eliminato false while
                         // still copying the submission code.
-                        res1.Eliminato = elemento.errore != null && elemento.errore.codice == "ERRORE_FLUSSO_NON_TROVATO";
+                        infoFlusso.Eliminato = elemento.errore != null && elemento.errore.codice == "ERRORE_FLUSSO_NON_TROVATO";
                     }
                     else
                     {
@@ -360,7 +356,7 @@ namespace TLauncher.Comunicazioni
                         return;
                     }
 
-                    lRisposta.Flussi.Add(res1);
+                    lRisposta.Flussi.Add(infoFlusso);
                 }
 
                 InviaMessaggioRispostaOK(lData.msgRisposta, pClientData, lRisposta);

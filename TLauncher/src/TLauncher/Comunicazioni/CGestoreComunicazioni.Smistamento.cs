@@ -45,7 +45,7 @@ namespace TLauncher.Comunicazioni
                     .getPostalizzazioneApiHelper(pMessaggio.UsaAmbienteTest)
                     .ChiediStato(
                         parametri.utenteCliente,
-                        (CMsgGetFlussi)parametri.msgRichiesta,
+                        parametri.msgRichiesta,
                         parametri.gestionale.Software.TipoSoftware,
                         CancellationToken.None
                     );
@@ -78,7 +78,7 @@ namespace TLauncher.Comunicazioni
                     .getPostalizzazioneApiHelper(pMessaggio.UsaAmbienteTest)
                     .GetDettagliFlusso(
                         parametri.utenteCliente,
-                        (CMsgGetDettagliFlusso)parametri.msgRichiesta,
+                        parametri.msgRichiesta,
                         parametri.gestionale.Software.TipoSoftware,
                         CancellationToken.None
                     );

@@ -431,8 +431,7 @@ public partial class CGestoreComunicazioni : IDisposable
 		    async (api, parametri) => 
 				(TRisposta)(object)await api.InvioFile
 					(parametri.utenteCliente
-					 	, (MessaggiTrayGeco.Fiscali
-						.CMessaggioRichiestaInvioFileFiscale)parametri.msgRichiesta
+					 	, parametri.msgRichiesta
 					 	, parametri.gestionale.Software.TipoSoftware, CancellationToken.None));
     }
     
@@ -446,8 +445,7 @@ public partial class CGestoreComunicazioni : IDisposable
 		    async (api, parametri) => 
 				(TRisposta)(object)await api.ChiediStato
 					(parametri.utenteCliente
-						, (MessaggiTrayGeco.Fiscali
-							.CMessaggioRichiestaStatoFiscali)parametri.msgRichiesta
+						, parametri.msgRichiesta
 						, parametri.gestionale.Software.TipoSoftware, CancellationToken.None));
     }
     private async Task ElaboraRichiestaTotaliCU<TRichiesta, TRisposta>(
@@ -460,8 +458,7 @@ public partial class CGestoreComunicazioni : IDisposable
 		    async (api, parametri) => 
 				(TRisposta)(object)await api.TotaliCU
 					(parametri.utenteCliente
-						, (MessaggiTrayGeco.Fiscali
-							.CMessaggioRichiestaTotaliCU)parametri.msgRichiesta
+						, parametri.msgRichiesta
 						, parametri.gestionale.Software.TipoSoftware, CancellationToken.None));
     }
     #endregion

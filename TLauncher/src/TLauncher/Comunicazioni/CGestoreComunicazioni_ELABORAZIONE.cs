@@ -42,17 +42,15 @@ namespace TLauncher.Comunicazioni
                     InviaMessaggioRispostaErrore(preVerifiche.msgRisposta, pClientData, "Non sono stati passati flussi da controllare");
                     return;
                 }
-                int cont = 0;
 
                 // Failed batches add their outcome here, but the final reply is always sent as OK
                 // with per-batch outcomes in msgRisposta.flussi.
-                var lsEsit = new CEsitoOperazione(EsitoOperazioneEnum.OK);
+                var lEsito = new CEsitoOperazione(EsitoOperazioneEnum.OK);
 
                 // Each batch is queried separately, so one failing call does not stop the others;
                 // the response keeps one entry per requested batch, in request order.
                 foreach (var item in preVerifiche.msgRichiesta.flussi)
                 {
-                    cont++;
 
                     var resInfoFlusso = new CResInfoFlussoPagoPA();
                     resInfoFlusso.codice_fiscale_condominio = item.codice_fiscale_condominio;
@@ -84,7 +82,7 @@ namespace TLauncher.Comunicazioni
                     {
                         resInfoFlusso.Esito = res.Esito;
                         msgRisposta.flussi.Add(resInfoFlusso);
-                        lsEsit.listaSottoEsiti.Add(resInfoFlusso.Esito);
+                        lEsito.listaSottoEsiti.Add(resInfoFlusso.Esito);
                         continue;
                     }
 

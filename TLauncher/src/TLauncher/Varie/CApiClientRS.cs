@@ -241,13 +241,13 @@ namespace TLauncher.varie
             // returned as an error and never triggers another refresh.
             if (ApiServer.NeedRefreshToken(_restResponse))
             {
-              string bt = ApiServer.GetBearerToken();
-              string rft = ApiServer.GetRefreshToken();   
-              CUtente? u = App.Configurazione.GestioneUtenti.AccountAttivo;
-              CRisultatoApi<CAuthTokens> rr = await ApiServer.DoRefreshToken(u, bt, rft);
-              if (rr.IsSuccess)
+              string bearerToken = ApiServer.GetBearerToken();
+              string refreshToken = ApiServer.GetRefreshToken();   
+              CUtente? account = App.Configurazione.GestioneUtenti.AccountAttivo;
+              CRisultatoApi<CAuthTokens> esitoRefresh = await ApiServer.DoRefreshToken(account, bearerToken, refreshToken);
+              if (esitoRefresh.IsSuccess)
               {
-                this.SetBearerTokenERefreshToken(rr.GetRispostaAPISingola());
+                this.SetBearerTokenERefreshToken(esitoRefresh.GetRispostaAPISingola());
                 // The Authorization header must be rebuilt before the retry. Otherwise the retry
                 // would still carry the expired token.
                 AggiungiBearerTokenSeNecessario();
@@ -262,7 +262,7 @@ namespace TLauncher.varie
               else
               {
                 // The refresh failed, so the original request is not retried.
-                return new CErrorResult<bool>("La chiamata necessita di refresh token, ma il refresh del token è fallito: " + rr.GetMessage());
+                return new CErrorResult<bool>("La chiamata necessita di refresh token, ma il refresh del token è fallito: " + esitoRefresh.GetMessage());
               }
             }
             else
@@ -303,8 +303,7 @@ namespace TLauncher.varie
       }
 
       var chiamataAPI = await this.ChiamataAPI(pCancellationToken);
-      var risultato = await this.CreaRisultatoApiGenerico<TResponse>(chiamataAPI).ConfigureAwait(false);
-      return risultato;
+      return await this.CreaRisultatoApiGenerico<TResponse>(chiamataAPI).ConfigureAwait(false);
     }
 
     private async Task<CResult<string>> EseguiApiUploadFileInner(string pEndPoint, Method pHttpMethod, string pPercorsoFile, CancellationToken pCancellationToken)
@@ -336,8 +335,7 @@ namespace TLauncher.varie
       this.AggiungiBearerTokenSeNecessario();
 
       var chiamataAPI = await this.ChiamataAPI(pCancellationToken);
-      var risultato = await this.CreaRisultatoApiGenerico<TResponse>(chiamataAPI).ConfigureAwait(false);
-      return risultato;
+      return await this.CreaRisultatoApiGenerico<TResponse>(chiamataAPI).ConfigureAwait(false);
     }
     #endregion
 
@@ -345,8 +343,7 @@ namespace TLauncher.varie
 
     public async Task<CResult<string>> EseguiApiUploadFile(string pEndPoint, Method pHttpMethod, string pPercorsoFile, CancellationToken pCancellationToken)
     {
-      var risultato = await this.EseguiApiUploadFileInner(pEndPoint, pHttpMethod, pPercorsoFile, pCancellationToken);
-      return risultato;
+      return await this.EseguiApiUploadFileInner(pEndPoint, pHttpMethod, pPercorsoFile, pCancellationToken);
     }
     public async Task<CRisultatoApi<TResponse>> EseguiApiUploadFile<TResponse>(string pEndPoint, Method pHttpMethod, string pPercorsoFile, CancellationToken pCancellationToken)
     where TResponse : CResponseApiBase, new()
@@ -357,8 +354,7 @@ namespace TLauncher.varie
       _restRequest!.AddFile("file", pPercorsoFile);
 
       var chiamataAPI = await this.ChiamataAPI(pCancellationToken);
-      var risultato = await this.CreaRisultatoApiGenerico<TResponse>(chiamataAPI).ConfigureAwait(false);
-      return risultato;
+      return await this.CreaRisultatoApiGenerico<TResponse>(chiamataAPI).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -376,15 +372,13 @@ namespace TLauncher.varie
       }
 
       var chiamataAPI = await this.ChiamataAPI(pCancellationToken);
-      var risultato = await this.CreaRisultatoApiDownloadFile<CResponseApiBase>(chiamataAPI, pPercorsoFileDestinazione, _restClient!, pCancellationToken);
-      return risultato;
+      return await this.CreaRisultatoApiDownloadFile<CResponseApiBase>(chiamataAPI, pPercorsoFileDestinazione, _restClient!, pCancellationToken);
     }
 
     public async Task<CRisultatoApi<TResponse>> EseguiApiConParametri<TResponse>(string pEndPoint, Method pHttpMethod, CancellationToken pCancellationToken)
     where TResponse : CResponseApiBase, new()
     {
-      var risultato = await this.EseguiApiWithParametersInner<TResponse>(pEndPoint, pHttpMethod, pCancellationToken);
-      return risultato;
+      return await this.EseguiApiWithParametersInner<TResponse>(pEndPoint, pHttpMethod, pCancellationToken);
     }
 
     /// <summary>
@@ -396,8 +390,7 @@ namespace TLauncher.varie
       this.AggiungiBearerTokenSeNecessario();
 
       var chiamataAPI = await this.ChiamataAPI(pCancellationToken);
-      var risultato = await this.CreaRisultatoApiNoDeserialize<CResponseApiBase>(chiamataAPI).ConfigureAwait(false);
-      return risultato;
+      return await this.CreaRisultatoApiNoDeserialize<CResponseApiBase>(chiamataAPI).ConfigureAwait(false);
     }
     public async Task<CRisultatoApi<CResponseApiBase>> EseguiApiRichiestaJson<TRequest>(string pEndPoint, Method pHttpMethod, TRequest pDatiRequest, CancellationToken pCancellationToken)
     where TRequest : class
@@ -413,16 +406,14 @@ namespace TLauncher.varie
       }
 
       var chiamataAPI = await this.ChiamataAPI(pCancellationToken);
-      var risultato = await this.CreaRisultatoApiNoDeserialize<CResponseApiBase>(chiamataAPI).ConfigureAwait(false);
-      return risultato;
+      return await this.CreaRisultatoApiNoDeserialize<CResponseApiBase>(chiamataAPI).ConfigureAwait(false);
     }
 
     public async Task<CRisultatoApi<TResponse>> EseguiApi<TRequest, TResponse>(string pEndPoint, Method pHttpMethod, TRequest pDatiRequest, CancellationToken pCancellationToken)
     where TRequest : class
     where TResponse : CResponseApiBase, new()
     {
-      var risultato = await this.EseguiApiInner<TRequest, TResponse>(pEndPoint, pHttpMethod, pDatiRequest, pCancellationToken);
-      return risultato;
+      return await this.EseguiApiInner<TRequest, TResponse>(pEndPoint, pHttpMethod, pDatiRequest, pCancellationToken);
     }
 
     protected void CreateClient()

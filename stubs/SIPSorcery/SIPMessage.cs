@@ -12,7 +12,7 @@ namespace SIPSorcery.SIP
     /// <summary>UNKNOWN stands for any method not listed; SIPRequest keeps its name.</summary>
     public enum SIPMethodsEnum { UNKNOWN, REGISTER, INVITE, ACK, CANCEL, BYE, OPTIONS, INFO, NOTIFY }
 
-    public enum SIPResponseStatusCodesEnum { Trying = 100, Ringing = 180, Ok = 200, MethodNotAllowed = 405, RequestTerminated = 487 }
+    public enum SIPResponseStatusCodesEnum { Trying = 100, Ringing = 180, Ok = 200, MethodNotAllowed = 405, CallLegTransactionDoesNotExist = 481, RequestTerminated = 487 }
 
     public class SIPURI
     {

@@ -208,7 +208,7 @@ namespace SIPSorcery.SIP
                     transaction?.Acknowledged();
                     return true;
                 case SIPMethodsEnum.CANCEL:
-                    var ok = SIPResponse.GetResponse(request, transaction == null ? (SIPResponseStatusCodesEnum)481 : SIPResponseStatusCodesEnum.Ok, null);
+                    var ok = SIPResponse.GetResponse(request, transaction == null ? SIPResponseStatusCodesEnum.CallLegTransactionDoesNotExist : SIPResponseStatusCodesEnum.Ok, null);
                     if (transaction != null && request.Header.To.ToTag == null) ok.Header.To.ToTag = transaction.LocalTag;
                     await SendResponseAsync(ok);
                     transaction?.Cancelled(request);

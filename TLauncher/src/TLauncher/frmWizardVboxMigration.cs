@@ -466,11 +466,11 @@ public partial class frmWizardVboxMigration : frmBase
         // session is connected to it.
         var dbCliente = new CDatabase(_parametriConnessioneDB!.getConnectionStringForSystemDB());
 
-        var riserinominadb = await dbCliente.RinominaDatabase(_parametriConnessioneDB.Database, GetNomeArchivioRinominato());
-        if (riserinominadb.Failure)
+        var esitoRinominaDb = await dbCliente.RinominaDatabase(_parametriConnessioneDB.Database, GetNomeArchivioRinominato());
+        if (esitoRinominaDb.Failure)
         {
             AggiornaLabelConEsito(lblTestoStep2, $"Fallita rinomina del db {_parametriConnessioneDB.Database} in {GetNomeArchivioRinominato()}.\n\n" +
-                        $"Dettaglio: {riserinominadb.GetMessage()}.", ColoriMessaggiEnum.red);
+                        $"Dettaglio: {esitoRinominaDb.GetMessage()}.", ColoriMessaggiEnum.red);
             return false;
         }
         AggiornaLabelConEsito(lblTestoStep2, $"Tentativo di rinominare il db {_parametriConnessioneDB.Database} in {GetNomeArchivioRinominato()} " +
@@ -589,10 +589,10 @@ public partial class frmWizardVboxMigration : frmBase
         {
             var esito = new CEsitoOperazione();
 
-            // The port is fixed as "5432" rather than taken from the service data. Database
+            // The port is the fixed V-Box port rather than one taken from the service data. Database
             // creation is off, ownership is not restored, and nome_db is passed both as the target
             // database and as the role name.
-            var eRestore = await EseguiRestoreBackup(_percorsoBackup, _servizioVBOX.nome_db, _utente.LoginVBox, _passwordVBOX, _servizioVBOX.ip_db, "5432", false, true, _servizioVBOX.nome_db);
+            var eRestore = await EseguiRestoreBackup(_percorsoBackup, _servizioVBOX.nome_db, _utente.LoginVBox, _passwordVBOX, _servizioVBOX.ip_db, CUtility.PORTA_DB_VBOX.ToString(), false, true, _servizioVBOX.nome_db);
 
             // Elaborazione dell'esito del restore
             if (eRestore.IsErrore)
@@ -681,7 +681,7 @@ public partial class frmWizardVboxMigration : frmBase
 
         // Riconfigura il file di configurazione
         var esitoConfigura = _gestionale.SalvaFileConfigurazioneDB(_servizioVBOX.nome_db, _utente.LoginVBox, _passwordVBOX,
-            _servizioVBOX.ip_db, "5432", CSoftwareGeco.XMLCONFIG_MODIFICACONNESSIONE_ESISTENTE);
+            _servizioVBOX.ip_db, CUtility.PORTA_DB_VBOX.ToString(), CSoftwareGeco.XMLCONFIG_MODIFICACONNESSIONE_ESISTENTE);
 
         if( esitoConfigura.Failure)
         {
@@ -697,13 +697,13 @@ public partial class frmWizardVboxMigration : frmBase
         AggiornaLabelConEsito(lblTestoStep4, "Creazione credenziali windows per cartella condivisa...", ColoriMessaggiEnum.orange);
 
         // Salva le credenziali di windows per cartella condivisa
-        var risesito = _utente.SalvaCredenzialiWindowsVBox(_servizioVBOX, false);
-        if (!risesito.IsOk)
+        var esitoCredenziali = _utente.SalvaCredenzialiWindowsVBox(_servizioVBOX, false);
+        if (!esitoCredenziali.IsOk)
         {
             AggiornaLabelConEsito(lblTestoStep4, 
                     $"Fallita la creazione delle credenziali " +
                     $"windows per la connessione alla cartella condivisa {_servizioVBOX.ip_samba}.\n\n" +
-                    $"Dettaglio: {risesito.GetEsitiErrore()}.", ColoriMessaggiEnum.red);
+                    $"Dettaglio: {esitoCredenziali.GetEsitiErrore()}.", ColoriMessaggiEnum.red);
 
             return false;
         }

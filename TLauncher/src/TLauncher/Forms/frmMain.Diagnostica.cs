@@ -548,10 +548,10 @@ namespace TLauncher.forms
                                 if (downloadComplRes == null) return;
                                 App.ModuloDownload.ClearEnqueueEventFlag();
                                 App.LogService?.LogMessage($"App.ModuloDownload.CurrentJobCompleteEvent su {downloadComplRes?.Risorsa?.nomeRisorsa ?? "nomeRisorsa null"}", Varie.Logging.EnumGravita.OK, "", "App.ModuloDownload.CurrentJobCompleteEvent");
-                                if (downloadComplRes?.Risorsa?.Nome?.EndsWith("MonitorTBoxGeco.zip", StringComparison.OrdinalIgnoreCase) == true &&
+                                if (downloadComplRes?.Risorsa?.Nome?.EndsWith(CManagerMonitorTBoxGecoInstaller.NomeFilePacchetto, StringComparison.OrdinalIgnoreCase) == true &&
                                     !downloadComplRes.EsitoDownload.IsOk)
                                     esitoPreparazione = downloadComplRes.EsitoDownload;
-                                if (downloadComplRes?.Risorsa?.Nome?.EndsWith("MonitorTBoxGeco.zip", StringComparison.OrdinalIgnoreCase) == true &&
+                                if (downloadComplRes?.Risorsa?.Nome?.EndsWith(CManagerMonitorTBoxGecoInstaller.NomeFilePacchetto, StringComparison.OrdinalIgnoreCase) == true &&
                                     downloadComplRes.EsitoDownload.IsOk)
                                 {
                                     App.ModuloDownload.ClearEnqueueEventFlag();
@@ -635,18 +635,18 @@ namespace TLauncher.forms
                     (string humanReadableNatServer, string? CodiceNatserver)
                         tupleData = (frm.txtIndirizzoNatServer.Text.Trim(), null);
                     // The NAT server field is read as "address:code" and split on the colon.
-                    var spilData = tupleData.humanReadableNatServer.Split([':']);
-                    if (spilData.Length == 2)
+                    var parti = tupleData.humanReadableNatServer.Split([':']);
+                    if (parti.Length == 2)
                     {
-                        tupleData.humanReadableNatServer = spilData[0];
-                        tupleData.CodiceNatserver = spilData[1];
+                        tupleData.humanReadableNatServer = parti[0];
+                        tupleData.CodiceNatserver = parti[1];
                     }
                     else
                         tupleData.CodiceNatserver = null;
 
                     //Testo fisso installazione TBOX
-                    infoVolatileRes.HumanReadableNatServer = spilData[0];
-                    infoVolatileRes.CodiceNatServer = int.Parse (spilData[1]);
+                    infoVolatileRes.HumanReadableNatServer = parti[0];
+                    infoVolatileRes.CodiceNatServer = int.Parse (parti[1]);
                     infoVolatileRes.Tenant = frm.txtTenant.Text.Trim();
                     infoVolatileRes.EmailUtente = frm.txtEmailUtente.Text.Trim();
                     infoVolatileRes.CodiceCliente = frm.txtCodCliente.Text.Trim();

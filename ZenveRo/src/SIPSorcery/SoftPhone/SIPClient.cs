@@ -41,7 +41,7 @@ namespace SIPSorcery.SoftPhone
             {
                 // 481 Call/Transaction Does Not Exist for a BYE of no call of ours.
                 bool nostra = _chiamate.TryRemove(sipRequest.Header.CallId, out _);
-                var risposta = SIPResponse.GetResponse(sipRequest, nostra ? SIPResponseStatusCodesEnum.Ok : (SIPResponseStatusCodesEnum)481, null);
+                var risposta = SIPResponse.GetResponse(sipRequest, nostra ? SIPResponseStatusCodesEnum.Ok : SIPResponseStatusCodesEnum.CallLegTransactionDoesNotExist, null);
                 var invio = _sipTransport.SendResponseAsync(risposta);
                 if (nostra)
                 {

@@ -75,10 +75,10 @@ internal sealed class CGestionaleLaunchService
         try
         {
 
-            var rOk = gestionale.VerificaSeInstallato();
-            if (rOk.Failure)
+            var esitoInstallato = gestionale.VerificaSeInstallato();
+            if (esitoInstallato.Failure)
             {
-                MessageBox.Show(rOk.GetMessage(), "Attenzione", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                MessageBox.Show(esitoInstallato.GetMessage(), "Attenzione", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return false;
             }
             
@@ -186,7 +186,7 @@ internal sealed class CGestionaleLaunchService
                 }
 
                 // verifica se necessario collegare vpn verso la vbox
-                var rDa = await CWireGuardManager.Instance.CheckWireguardVpnVbox(gestionale, () =>
+                var esitoWireGuard = await CWireGuardManager.Instance.CheckWireguardVpnVbox(gestionale, () =>
                 {
                     var cRisposta = MessageBox.Show("Il gestionale necessita connessione vpn " +
                         "ma il software \"WireGuard\" per la " +
@@ -199,7 +199,7 @@ internal sealed class CGestionaleLaunchService
                     return cRisposta;
                 }, _app.FormPrincipale);
 
-                if (rDa.GetdatoAggiuntivoTipizzato().MustRecheckDbAccess == true)
+                if (esitoWireGuard.GetdatoAggiuntivoTipizzato().MustRecheckDbAccess == true)
                 {
                     await Task.Delay(2000);
                     rDb = await gestionale.VerificaDB();
@@ -331,13 +331,13 @@ internal sealed class CGestionaleLaunchService
         {
             var servizioVBox = eservizioVBox.GetdatoAggiuntivoTipizzato();
 
-            var cRisost = MessageBox.Show("Il gestionale ha il servizio V-Box\n" + 
+            var risposta = MessageBox.Show("Il gestionale ha il servizio V-Box\n" + 
                 "Vuoi impostare automaticamente i parametri di connessione all'archivio in V-Box?", "Configurazione V-Box",
                             MessageBoxButtons.YesNo, MessageBoxIcon.Question);
             
-            if (cRisost != DialogResult.Yes) return;
+            if (risposta != DialogResult.Yes) return;
 
-            gestionale.SalvaFileConfigurazioneDB(servizioVBox.nome_db, utente.LoginVBox, utente.Password, servizioVBox.ip_db, "5432",
+            gestionale.SalvaFileConfigurazioneDB(servizioVBox.nome_db, utente.LoginVBox, utente.Password, servizioVBox.ip_db, CUtility.PORTA_DB_VBOX.ToString(),
                             CSoftwareGeco.XMLCONFIG_MODIFICACONNESSIONE_ESISTENTE);
                 
             // salvo le credenziali di accesso alla condivisione di rete xml

@@ -19,7 +19,7 @@ public class CProcessHelper
     }
 
     /// <summary>Win32 error of a start refused at the elevation prompt (verb "runas").</summary>
-    private const int ERROR_CANCELLED = 1223;
+    internal const int ERROR_CANCELLED = 1223;
 
     private static CContestoApplicazione App => CContestoApplicazione.GetInstance();
 

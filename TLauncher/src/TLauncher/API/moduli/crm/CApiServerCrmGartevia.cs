@@ -1,3 +1,4 @@
+using System.Net;
 using DalriVex;
 using MessaggiTrayGeco;
 using Newtonsoft.Json;
@@ -110,7 +111,7 @@ public class CApiServerCrmGartevia : CApiServer, IApiCrm
         var isTokenError = response.Content.Contains("Token non valido")
             || response.Content.Contains("Token scaduto o non valido");
 
-        return (statusCode == 401 && isTokenError) || (statusCode == 403 && isTokenError);
+        return (statusCode == (int)HttpStatusCode.Unauthorized && isTokenError) || (statusCode == (int)HttpStatusCode.Forbidden && isTokenError);
     }
 
     /// <summary>

@@ -118,7 +118,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     }
                 }
             }
-            catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            catch (Win32Exception ex) when (ex.NativeErrorCode == CProcessHelper.ERROR_CANCELLED)
             {
                 esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
             }
@@ -205,7 +205,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     }
                 }
             }
-            catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            catch (Win32Exception ex) when (ex.NativeErrorCode == CProcessHelper.ERROR_CANCELLED)
             {
                 esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
             }
@@ -287,7 +287,7 @@ namespace TLauncher.Applicazione.Varie.WireGuard
                     }
                 }
             }
-            catch (Win32Exception ex) when (ex.NativeErrorCode == 1223)
+            catch (Win32Exception ex) when (ex.NativeErrorCode == CProcessHelper.ERROR_CANCELLED)
             {
                 esito.AggiungiSottoEsito(new CEsitoOperazione(EsitoOperazioneEnum.Avviso, "Operazione annullata dall'utente (prompt UAC)."));
             }

@@ -607,7 +607,7 @@ exit 0
                     }
                 }
             }
-            catch (Win32Exception wex) when (wex.NativeErrorCode == 1223) // UAC annullato
+            catch (Win32Exception wex) when (wex.NativeErrorCode == CProcessHelper.ERROR_CANCELLED) // UAC annullato
             {
                 esito.AssegnaEsito(EsitoOperazioneEnum.Errore, TipoErroreEnum.AnnullaOperazione, "Elevazione annullata dall'utente.");
 

@@ -67,11 +67,11 @@ namespace TLauncher
                 {
                     frm.Text = pTitolo;
                 }
-                DialogResult i = frm.ShowDialog();
+                DialogResult esitoDialogo = frm.ShowDialog();
 
                 // ClienteAggiunto is always the dialog's customer, even on cancel. Callers should
                 // check HaInseritoCliente before using it.
-                CInserimentoClienteResult res = new CInserimentoClienteResult { DialogResult = i, HaInseritoCliente = frm._clienteAggiunto, ClienteAggiunto = frm._cliente };
+                CInserimentoClienteResult res = new CInserimentoClienteResult { DialogResult = esitoDialogo, HaInseritoCliente = frm._clienteAggiunto, ClienteAggiunto = frm._cliente };
 
                 return res;
             }

@@ -232,8 +232,8 @@ namespace TLauncher
             grdSw.MultiSelect = false;
             grdSw.SelectionMode = GridViewSelectionMode.FullRowSelect;
 
-            grdSw.CellFormatting += grdUtenti_CellFormatting;
-            grdSw.SelectionChanged += grdUtenti_SelectionChanged;
+            grdSw.CellFormatting += grdSw_CellFormatting;
+            grdSw.SelectionChanged += grdSw_SelectionChanged;
 
             var column = new GridViewTextBoxColumn("Descrizione");
             column.HeaderText = "Nome";
@@ -244,14 +244,14 @@ namespace TLauncher
 
             // CellFormatting is already attached earlier in this method, so the handler runs twice
             // for every cell.
-            grdSw.CellFormatting += grdUtenti_CellFormatting;
+            grdSw.CellFormatting += grdSw_CellFormatting;
             grdSw.TableElement.DrawBorder = false;
-            grdSw.CellDoubleClick += GrdUtenti_CellDoubleClick;
+            grdSw.CellDoubleClick += grdSw_CellDoubleClick;
         }
 
 
 
-        private void GrdUtenti_CellDoubleClick(object sender, GridViewCellEventArgs e)
+        private void grdSw_CellDoubleClick(object sender, GridViewCellEventArgs e)
         {
             // Only data rows confirm the choice, so a double-click on the header does not close
             // the dialog.
@@ -264,7 +264,7 @@ namespace TLauncher
 
         }
 
-        private void grdUtenti_CellFormatting(object sender, CellFormattingEventArgs e)
+        private void grdSw_CellFormatting(object sender, CellFormattingEventArgs e)
         {
 
 
@@ -272,7 +272,7 @@ namespace TLauncher
         }
 
 
-        private void grdUtenti_SelectionChanged(object sender, EventArgs e)
+        private void grdSw_SelectionChanged(object sender, EventArgs e)
         {
             if (grdSw.SelectedRows.Count > 0)
             {

@@ -274,7 +274,7 @@ namespace TLauncher.Comunicazioni
             public TRichiesta msgRichiesta { get; set; }
             public TRisposta msgRisposta { get; set; }
 
-            public CDatiClient pClientData { get; set; }
+            public CDatiClient ClientData { get; set; }
             public CUtenteCliente utenteCliente { get; set; }
             public CConfigurazioneGestionale gestionale { get; set; }
         }

@@ -264,7 +264,7 @@ namespace TLauncher.Comunicazioni
                 {
                     msgRichiesta = msgRichiesta,
                     msgRisposta = msgRisposta,
-                    pClientData = pClientData,
+                    ClientData = pClientData,
                     utenteCliente = utenteCliente,
                     gestionale = gestionale
                 };

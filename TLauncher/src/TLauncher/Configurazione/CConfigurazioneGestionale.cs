@@ -684,11 +684,11 @@ public class CConfigurazioneGestionale
         var listaGestionali = App.Configurazione.ListaConfigurazioniGestionali;
         // Acts as a toggle: calling it on the current default clears it, leaving no default at
         // all. Only switching it on clears the flag on all the other configurations.
-        var val = Default;
+        var eraPredefinito = Default;
 
-        Default = !val;
+        Default = !eraPredefinito;
 
-        if (!val)
+        if (!eraPredefinito)
         {
             foreach (var configurazioneGestionale in listaGestionali)
             {

@@ -466,8 +466,8 @@ namespace TLauncher.forms
             var refreshToken = CGestioneUtenti.GetRefreshToken(utente);
             // If the token refresh fails, connectivity is checked a second time. A failure caused
             // by the network then gives a connectivity warning instead of a forced login.
-            var tokenResut = await api.DoRefreshToken(utente, accessToken, refreshToken);
-            if (tokenResut.Failure)
+            var esitoRefresh = await api.DoRefreshToken(utente, accessToken, refreshToken);
+            if (esitoRefresh.Failure)
             {
                 if (!await VerificaConnettivitaOAuth())
                     return false;

@@ -699,7 +699,7 @@ namespace TLauncher.forms
             // The rows are rebuilt from configuration first, then events are wired, then the list
             // is bound. The rows must exist before their events can be wired and before the list
             // shows them.
-            _viewGestionali.GetDataRowsFromConfiguration();
+            _viewGestionali.LoadDataRowsFromConfiguration();
             CollegaEventiRigheGestionali();
             ucElencoAggiornamenti.SetDataSource(_viewGestionali.ListaGestionali);
 

@@ -39,23 +39,23 @@ namespace TLauncher.forms
             Grid.SelectionMode = GridViewSelectionMode.FullRowSelect;
             // The handler is attached again a few lines below, so it runs twice per cell; harmless
             // only while it stays empty.
-            Grid.CellFormatting += grdUtenti_CellFormatting;
-            Grid.SelectionChanged += grdUtenti_SelectionChanged;
+            Grid.CellFormatting += Grid_CellFormatting;
+            Grid.SelectionChanged += Grid_SelectionChanged;
 
             GridViewTextBoxColumn colDescrizione = new GridViewTextBoxColumn("Descrizione");
             colDescrizione.HeaderText = "Nome";
             Grid.Columns.Add(colDescrizione);
-            Grid.CellFormatting += grdUtenti_CellFormatting;
+            Grid.CellFormatting += Grid_CellFormatting;
 
             Grid.TableElement.DrawBorder = false;
-            Grid.CellDoubleClick += GrdUtenti_CellDoubleClick;
+            Grid.CellDoubleClick += Grid_CellDoubleClick;
         }
 
         /// <summary>
         /// Double-clicking a data row confirms the dialog; header and filter rows are not
         /// GridViewDataRowInfo and are ignored.
         /// </summary>
-        private void GrdUtenti_CellDoubleClick(object sender, GridViewCellEventArgs e)
+        private void Grid_CellDoubleClick(object sender, GridViewCellEventArgs e)
         {
             if (e.Row is Telerik.WinControls.UI.GridViewDataRowInfo)
             {
@@ -64,12 +64,12 @@ namespace TLauncher.forms
             }
         }
 
-        private void grdUtenti_CellFormatting(object sender, CellFormattingEventArgs e)
+        private void Grid_CellFormatting(object sender, CellFormattingEventArgs e)
         {
             
         }
 
-        private void grdUtenti_SelectionChanged(object sender, EventArgs e)
+        private void Grid_SelectionChanged(object sender, EventArgs e)
         {
             if (Grid.SelectedRows.Count > 0)
             {

@@ -221,14 +221,14 @@ namespace TLauncher.Varie
             // of a success.
             if (image == null) throw new ArgumentNullException(nameof(image));
 
-            var res = new Rectangle(0, 0, width, height);
+            var areaDestinazione = new Rectangle(0, 0, width, height);
             // 32bpp ARGB keeps the alpha channel so transparent PNG areas stay transparent after
             // resizing.
-            var res2 = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            var immagineRidimensionata = new Bitmap(width, height, PixelFormat.Format32bppArgb);
             // Copying the source DPI keeps the resized bitmap at the same physical scale when it
             // is drawn with a resolution-aware method.
-            res2.SetResolution(image.HorizontalResolution, image.VerticalResolution);
-            using (var graphics = Graphics.FromImage(res2))
+            immagineRidimensionata.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+            using (var graphics = Graphics.FromImage(immagineRidimensionata))
             {
                 graphics.CompositingQuality = CompositingQuality.HighQuality;
                 graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
@@ -241,11 +241,11 @@ namespace TLauncher.Varie
                     // instead of blending with transparency, which keeps the high-quality bicubic
                     // filter from drawing a faint halo along the edges.
                     wrapMode.SetWrapMode(WrapMode.TileFlipXY);
-                    graphics.DrawImage(image, res, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, wrapMode);
+                    graphics.DrawImage(image, areaDestinazione, 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, wrapMode);
                 }
             }
 
-            return res2;
+            return immagineRidimensionata;
         }
 
         public static RadSvgImage? ResizeImageSvg(RadSvgImage? image, int width, int height)

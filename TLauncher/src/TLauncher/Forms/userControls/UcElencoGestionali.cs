@@ -573,10 +573,10 @@ namespace TLauncher.forms.userControls
 
         private void ListView_ItemDataBound(object? sender, Telerik.WinControls.UI.ListViewItemEventArgs e)
         {
-            CDataRowGestionali? cdgrg = e?.Item?.DataBoundItem as CDataRowGestionali;
-            if (cdgrg == null) { return; }
+            CDataRowGestionali? rigaGestionale = e?.Item?.DataBoundItem as CDataRowGestionali;
+            if (rigaGestionale == null) { return; }
 
-            CConfigurazioneGestionale? cg = cdgrg.GetGestionaleFromRiga();
+            CConfigurazioneGestionale? cg = rigaGestionale.GetGestionaleFromRiga();
 
             if (cg != null)
             {

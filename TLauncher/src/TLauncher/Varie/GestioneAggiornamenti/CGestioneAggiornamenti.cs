@@ -389,9 +389,9 @@ namespace TLauncher.varie.GestioneAggiornamenti
                 App.LogService.LogMessage("Prima di verifica gestionali in esecuzione");
                 // Running programs are removed from the list in place; the returned result is only
                 // logged, so the update still goes on for the programs that are not running.
-                var a = VerificaEsecuzioneGestionali(_listaGestionali);
+                var esitoVerificaEsecuzione = VerificaEsecuzioneGestionali(_listaGestionali);
 
-                App.LogService.LogMessage($"Dopo di verifica gestionali in esecuzione, success:{a.Success}");
+                App.LogService.LogMessage($"Dopo di verifica gestionali in esecuzione, success:{esitoVerificaEsecuzione.Success}");
                 App.LogService.LogMessage($"Inizio aggiornamento di {_listaGestionali.Count} gestionali");
 
                 // If every selected program was running, nothing is left to update and the batch

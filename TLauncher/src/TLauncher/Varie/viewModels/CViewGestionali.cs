@@ -27,7 +27,7 @@ public class CViewGestionali
     /// fails to build is logged and skipped, so the list can be shorter than the configuration. Any
     /// other failure returns an error result.
     /// </summary>
-    public CResult<bool> GetDataRowsFromConfiguration()
+    public CResult<bool> LoadDataRowsFromConfiguration()
     {
         try
         {
@@ -70,7 +70,7 @@ public class CViewGestionali
     public CResult<bool> SalvaConfigurazioneEOrdinaListaGestionali()
     {
         // The position of each row in the current list becomes its Ordine. For rows A, B, C the
-        // orders become 0, 1, 2, which GetDataRowsFromConfiguration later sorts by.
+        // orders become 0, 1, 2, which LoadDataRowsFromConfiguration later sorts by.
         try
         {
             for (int i = 0; i < _listaGestionali.Count; i++)

@@ -38,38 +38,38 @@ namespace TLauncher.API.moduli.pago_pa.richieste
                 result.descrizione = pMessaggio.descrizione;
                 result.doppiaConferma = pMessaggio.doppia_conferma;
 
-                foreach(CDisposizionePagoPA x in pMessaggio.disposizioni)
+                foreach(CDisposizionePagoPA disposizione in pMessaggio.disposizioni)
                 {
-                    CReqInvioFlussoPos x1 = new ();
+                    CReqInvioFlussoPos posizione = new ();
 
                     // importo viene "moltiplicato per 100" perché in viene fornito in "euro" ma
                     // deve essere fornito in "centesimi di euro"
-                    x1.importo = (int)(x.amount * 100);
+                    posizione.importo = (int)(disposizione.amount * 100);
 
-                    x1.dataScadenza = x.dueDate;
-                    x1.descrizione = x.description;
-                    x1.codiceFiscale = x.taxCodeOrVATNumber;
+                    posizione.dataScadenza = disposizione.dueDate;
+                    posizione.descrizione = disposizione.description;
+                    posizione.codiceFiscale = disposizione.taxCodeOrVATNumber;
 
                     // A code that is empty or shorter than 11 characters is replaced by sixteen
                     // zeros, so every position always carries a value.
-                    if (string.IsNullOrEmpty(x1.codiceFiscale) || x1.codiceFiscale.Length < 11)
+                    if (string.IsNullOrEmpty(posizione.codiceFiscale) || posizione.codiceFiscale.Length < 11)
                     {
-                        string valorePiùGrande = new string('0', 16);
-                        x1.codiceFiscale = valorePiùGrande;
+                        string codiceFiscaleVuoto = new string('0', 16);
+                        posizione.codiceFiscale = codiceFiscaleVuoto;
                     }
 
-                    x1.nome = x.name;
-                    x1.indirizzo = x.address;
+                    posizione.nome = disposizione.name;
+                    posizione.indirizzo = disposizione.address;
 
-                    x1.personaGiuridica = x.isLegalEntity;
-                    x1.bloccaAScadenza = x.switchToExpired;
-                    x1.categoria = x.category;
-                    x1.identificativoPd = x.clientDebtPositionId;
-                    x1.iban = x.iban;
-                    x1.codicePdf = x.codice_pdf;
+                    posizione.personaGiuridica = disposizione.isLegalEntity;
+                    posizione.bloccaAScadenza = disposizione.switchToExpired;
+                    posizione.categoria = disposizione.category;
+                    posizione.identificativoPd = disposizione.clientDebtPositionId;
+                    posizione.iban = disposizione.iban;
+                    posizione.codicePdf = disposizione.codice_pdf;
 
                     // Positions keep the order of the incoming message.
-                    result.posizioniDebitorie.Add(x1);
+                    result.posizioniDebitorie.Add(posizione);
                 }
 
                 return result;

@@ -161,27 +161,27 @@ namespace TLauncher.Applicazione.API.moduli.privacy
         /// </summary>
         protected override CEsitoOperazione InterpretaRispostaErrori(RestSharp.RestResponse response)
         {
-            var Esito = base.InterpretaRispostaErrori(response);
+            var esito = base.InterpretaRispostaErrori(response);
 
-            var rris = CApiClientRS.Deserializza<CErrorResponsePrivacy>(response.Content);
-            if (rris.Failure)
+            var esitoDeserializza = CApiClientRS.Deserializza<CErrorResponsePrivacy>(response.Content);
+            if (esitoDeserializza.Failure)
             {
-                Esito.codiceErrore = TipoErroreEnum.NonErrore;
-                Esito.esito = EsitoOperazioneEnum.Errore;
-                Esito.descrizione = $"Errore restituito dalla chiamata API: {response.Request.Resource} - {response.StatusCode}";
-                _logger.LogError(Esito.descrizione + $" (response content: {response.Content} - errore nella deserializzazione in {nameof(CErrorResponsePrivacy)} dettaglio errore: {rris.GetMessage()})");
-                return Esito;
+                esito.codiceErrore = TipoErroreEnum.NonErrore;
+                esito.esito = EsitoOperazioneEnum.Errore;
+                esito.descrizione = $"Errore restituito dalla chiamata API: {response.Request.Resource} - {response.StatusCode}";
+                _logger.LogError(esito.descrizione + $" (response content: {response.Content} - errore nella deserializzazione in {nameof(CErrorResponsePrivacy)} dettaglio errore: {esitoDeserializza.GetMessage()})");
+                return esito;
             }
-            var errorResponse = rris.Data;
+            var errorResponse = esitoDeserializza.Data;
 
-            Esito.esito = EsitoOperazioneEnum.Errore;
-            Esito.codiceErrore = TipoErroreEnum.NonErrore;
-            Esito.CodiceErroreString = errorResponse.codice;
-            Esito.descrizione = errorResponse.descrizione;
+            esito.esito = EsitoOperazioneEnum.Errore;
+            esito.codiceErrore = TipoErroreEnum.NonErrore;
+            esito.CodiceErroreString = errorResponse.codice;
+            esito.descrizione = errorResponse.descrizione;
 
             // The separator is chosen once, before details are added, so it depends only on
             // whether the service gave a description.
-            var sep = string.IsNullOrEmpty(Esito.descrizione) ? "" : " - ";
+            var sep = string.IsNullOrEmpty(esito.descrizione) ? "" : " - ";
             if (errorResponse.dettagli != null && errorResponse.dettagli.Count > 0)
             {
                 foreach (var errorDetails in errorResponse.dettagli)
@@ -189,11 +189,11 @@ namespace TLauncher.Applicazione.API.moduli.privacy
                     // Each detail's location parts are joined with dots, e.g.
                     // ["body","codiceFiscale"] becomes "body.codiceFiscale".
                     var campo = string.Join(".", errorDetails.loc);
-                    Esito.descrizione += $"{sep}Dettagli: {campo}";
+                    esito.descrizione += $"{sep}Dettagli: {campo}";
                 }
             }
 
-            return Esito;
+            return esito;
         }
 
         #region CErrorResponsePrivacy

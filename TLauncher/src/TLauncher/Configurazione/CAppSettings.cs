@@ -22,8 +22,7 @@ public class CAppSettings<T> where T : new()
     {
         get
         {
-            var pathUField = Path.Combine(CUtility.GetPercorsoCartellaUtenteLauncher(), "configurazione.json");
-            return pathUField;
+            return Path.Combine(CUtility.GetPercorsoCartellaUtenteLauncher(), "configurazione.json");
         }
     }
 

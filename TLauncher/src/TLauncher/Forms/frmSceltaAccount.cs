@@ -56,7 +56,7 @@ namespace TLauncher.forms
 
             this.Grid.CellFormatting += grdUtenti_CellFormatting;
 
-            ((GridTableElement)this.Grid.TableElement).DrawBorder = false;
+            this.Grid.TableElement.DrawBorder = false;
 
             Grid.CellDoubleClick += GrdUtenti_CellDoubleClick;
         }

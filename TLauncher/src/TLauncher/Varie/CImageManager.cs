@@ -435,8 +435,7 @@ namespace TLauncher.Varie
         {
             // Images are looked up next to the executable, under Tema\Immagini, not in the working
             // directory.
-            string pathImmagini = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Tema", "Immagini");
-            return pathImmagini;
+            return Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Tema", "Immagini");
         }
 
         /// <summary>

@@ -190,7 +190,7 @@ public class UcElencoAggiornamenti : UserControl
             // (Operazione_In_Corso_Installazione). Such rows get the selection but no menu.
             if (dataRow.Stato.esito < DalriNixCommon.EsitoOperazioneEnum.Operazione_In_Corso_Installazione)
             {
-                _menuContestualeGestionale.Show((Control)listView, e.OriginalEventArgs.X, e.OriginalEventArgs.Y);
+                _menuContestualeGestionale.Show(listView, e.OriginalEventArgs.X, e.OriginalEventArgs.Y);
             }
         }
     }
@@ -461,8 +461,7 @@ public class UcElencoAggiornamenti : UserControl
         // Returns null when the row is not bound or has no custom visual, for example in icon
         // view. AggiornaStato then does nothing.
         ListViewDataItem item = (from r in listView.Items where r.DataBoundItem == riga select r).FirstOrDefault();
-        CRigaCustomListView visualItem = listView.ListViewElement.ViewElement.GetElement(item) as CRigaCustomListView;
-        return visualItem;
+        return listView.ListViewElement.ViewElement.GetElement(item) as CRigaCustomListView;
     }
 
     public int GetNumeroTotaleRighe()

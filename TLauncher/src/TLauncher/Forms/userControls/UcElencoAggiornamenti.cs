@@ -215,7 +215,7 @@ public class UcElencoAggiornamenti : UserControl
         }
         if (dataRow.ErroriGestionali.Count > 0)
         {
-            sErrori = FormattaErrori(dataRow.DatiAggiornamento.StatoAggiornamentoErroList.Select(e => e.ToString()), horizontalSpace) + FormattaErrori(dataRow.ErroriGestionali.Select(e => e.GetMessaggioCompleto()), horizontalSpace);
+            sErrori = getHtmlTooltipErrori(dataRow, horizontalSpace);
         }
         string serverdb = "";
         // Server and port are shown as "server : port". When there is no port, only the server is
@@ -339,9 +339,8 @@ public class UcElencoAggiornamenti : UserControl
         }
         return sErrori;
     }
-    private string getHtmlTooltipErrori(CDataRowGestionali dataRow)
+    private string getHtmlTooltipErrori(CDataRowGestionali dataRow, string TagsNuovaRiga = "\n")
     {
-        string TagsNuovaRiga = "\n";
         string htmlPart = "";
         htmlPart += FormattaErrori(dataRow.DatiAggiornamento.StatoAggiornamentoErroList.Select(e => e.ToString()), TagsNuovaRiga);
         htmlPart += FormattaErrori(dataRow.ErroriGestionali.Select(e => e.GetMessaggioCompleto()), TagsNuovaRiga);

@@ -68,8 +68,7 @@ namespace DalriVex.risposte
         /// </summary>
         public override string ConvertiFormatoGestionale()
         {
-            string resposta = "04|" + string.Format("{0}|", generazione_file ? 1 : 0) + string.Format("{0}|", invio_file ? 1 : 0) + string.Format("{0}", anno_fiscale);
-            return resposta;
+            return "04|" + string.Format("{0}|", generazione_file ? 1 : 0) + string.Format("{0}|", invio_file ? 1 : 0) + string.Format("{0}", anno_fiscale);
         }
     }
 
@@ -82,8 +81,7 @@ namespace DalriVex.risposte
         /// </summary>
         public override String ConvertiFormatoGestionale()
         {
-            String resposta = "04|" + String.Format("{0}", numero_utenti);
-            return resposta;
+            return "04|" + String.Format("{0}", numero_utenti);
         }
     }
 
@@ -94,8 +92,7 @@ namespace DalriVex.risposte
         public string ConvertiFormatoGestionale()
         {
             // Example: "CS" and 100 gives "01|CS|100".
-            String resposta = "01|" + codice_servizio + "|" + String.Format("{0}", importo);
-            return resposta;
+            return "01|" + codice_servizio + "|" + String.Format("{0}", importo);
         }
     }
 
@@ -704,8 +701,7 @@ namespace DalriVex.risposte
 
         List<String> GetCodiciServiziGestionali()
         {
-            List<string> risultato = new List<string>() { "GECO", "CAR" };
-            return risultato;
+            return new List<string>() { "GECO", "CAR" };
         }
 
         /// <summary>

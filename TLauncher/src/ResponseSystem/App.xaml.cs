@@ -74,8 +74,7 @@ namespace ResponseSystem
         /// args were successfully processed.</returns>
         public bool SignalExternalCommandLineArgs(IList<string> args)
         {
-            bool argsOk = new ViewModel.ViewModelLocator().ProcessCommandLineArgs(args);
-            return argsOk;
+            return new ViewModel.ViewModelLocator().ProcessCommandLineArgs(args);
         }
 
         #endregion

@@ -71,9 +71,7 @@ namespace TLauncher
 
                 // ClienteAggiunto is always the dialog's customer, even on cancel. Callers should
                 // check HaInseritoCliente before using it.
-                CInserimentoClienteResult res = new CInserimentoClienteResult { DialogResult = esitoDialogo, HaInseritoCliente = frm._clienteAggiunto, ClienteAggiunto = frm._cliente };
-
-                return res;
+                return new CInserimentoClienteResult { DialogResult = esitoDialogo, HaInseritoCliente = frm._clienteAggiunto, ClienteAggiunto = frm._cliente };
             }
         }
 

@@ -657,9 +657,7 @@ public partial class frmWizardVboxMigration : frmBase
             }
         };
 
-        var eRestore = await gestoreBackupRestore.EseguiRestorePostgres(nomeFileBackupInput, nomeDB, user, password, host, port, creazionedb, noOwnerShip, roleName);
-
-        return eRestore;
+        return await gestoreBackupRestore.EseguiRestorePostgres(nomeFileBackupInput, nomeDB, user, password, host, port, creazionedb, noOwnerShip, roleName);
     }
 
     /// <summary>

@@ -118,8 +118,7 @@ namespace ResponseSystem.Controls
                     }
                 }
                 saveTopID = results.ElementAt(0).ID;
-                string json = JsonConvert.SerializeObject(wordlist);
-                return json;
+                return JsonConvert.SerializeObject(wordlist);
 
             }
             return String.Empty;

@@ -59,8 +59,7 @@ namespace TLauncher.Comunicazioni
             }
             catch (Exception ex)
             {
-                var errorResult = CUtility.CreaErroreDaEccezione<CDatiTrovatiPerGestionale>(ex, "", GetType().Name);
-                return errorResult;
+                return CUtility.CreaErroreDaEccezione<CDatiTrovatiPerGestionale>(ex, "", GetType().Name);
             }
         }
 

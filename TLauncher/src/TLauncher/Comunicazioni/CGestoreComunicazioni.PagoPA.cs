@@ -110,10 +110,9 @@ namespace TLauncher.Comunicazioni
                             // NON esco dal processo, passo al successivo ciclo
                             continue; // Non bloccante! Passo al prossimo flusso nella lista
                         }
-                        string dirTemp2 = Path.GetTempPath();
                         // Same pattern as the zip name without the extension, used as the
                         // extraction folder.
-                        cartellaTemp = Path.Combine(dirTemp2, $"download_pdf_flussi_{flusso.codice_fiscale_condominio}_{flusso.submission_id}_{DateTime.Now.Formatta("yyyyMMddHHmmss")}");
+                        cartellaTemp = Path.Combine(dirTemp, $"download_pdf_flussi_{flusso.codice_fiscale_condominio}_{flusso.submission_id}_{DateTime.Now.Formatta("yyyyMMddHHmmss")}");
 
                         CResult<bool> resDecomprimi = CUtility.DecomprimiFilesInCartella(pdfZipRisposta, cartellaTemp, true);
 

@@ -322,8 +322,7 @@ namespace TLauncher.Comunicazioni
         private static T IstanziaMessaggioNotifica<T>()
             where T : CMessaggioNamedPipesBase, new()
         {
-            T msgRisposta = new T();
-            return msgRisposta;
+            return new T();
         }
 
         private static void InviaMessaggioRisposta<T>(CMessaggioNamedPipesBase pMessaggio, CDatiClient pClientData, T pMessaggioDaIncapsulare, bool pErrore = false, string pMessaggioErrore = "")

@@ -533,8 +533,7 @@ namespace TLauncher.forms
                 DalriNixCommon.CEsitoOperazione<CInfoMonitorTBoxFile>? esitoInfoTBoxFile = await FrmProgress.MostraFormCancellable("Gestione monitor T-Box", "Aggiornamento monitor T-Box...", App.FormPrincipale, new CMonitorTBoxDownLoader().Componi(
                     async (ct, progress) =>
                     {
-                        var esito = await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(App.Configurazione.RequestDataSorgentiAggiornamenti , App.LogService).GetInfoFileTBox(ct);
-                        return esito;
+                        return await TLauncher.varie.tools.CManagerMonitorTBoxGecoInstaller.GetInstance(App.Configurazione.RequestDataSorgentiAggiornamenti , App.LogService).GetInfoFileTBox(ct);
                     },
                     async (ct, progress) =>
                     {

@@ -187,9 +187,7 @@ namespace TLauncher.varie
         private CEsitoOperazione DefaultInterpretaErroriRispostaAPI(HttpResponseMessage response)
         {
 
-            CEsitoOperazione esito = new CEsitoOperazione(EsitoOperazioneEnum.ESITO_KO, TipoErroreEnum.NON_DEFINITO, $"{response.RequestMessage.RequestUri} {response.Content.ReadAsStringAsync().Result}");
-            
-            return esito;
+            return new CEsitoOperazione(EsitoOperazioneEnum.ESITO_KO, TipoErroreEnum.NON_DEFINITO, $"{response.RequestMessage.RequestUri} {response.Content.ReadAsStringAsync().Result}");
         }
 
         #endregion
@@ -367,9 +365,7 @@ namespace TLauncher.varie
 
             CResult<bool> esitoChiamata = await ChiamataAPI(pCancellationToken);
 
-            var risultato = InterpretaRisultatoApiInner<TResponse>(esitoChiamata);
-
-            return risultato;
+            return InterpretaRisultatoApiInner<TResponse>(esitoChiamata);
         }
         /// <summary>
         /// Sends the file as multipart form data under the field name "file", using the file's name
@@ -429,9 +425,7 @@ namespace TLauncher.varie
 
             CResult<bool> esitoChiamata = await ChiamataAPI(pCancellationToken);
 
-            var risultato = InterpretaRisultatoApiInner<TResponse>(esitoChiamata);
-
-            return risultato;
+            return InterpretaRisultatoApiInner<TResponse>(esitoChiamata);
         }
 
 
@@ -510,9 +504,7 @@ namespace TLauncher.varie
 
             CResult<bool> esitoChiamata = await ChiamataAPI(pCancellationToken);
 
-            var risultato = InterpretaRisultatoApiInnerNoDeserialize<CResponseApiBase>(esitoChiamata);
-
-            return risultato;
+            return InterpretaRisultatoApiInnerNoDeserialize<CResponseApiBase>(esitoChiamata);
         }
 
         public async Task<CRisultatoApi<TResponse>> EseguiApi<TRequest, TResponse>(String pEndPoint, HttpMethod pHttpMethod, TRequest pDatiRequest, CancellationToken pCancellationToken, string pBearerToken = "")

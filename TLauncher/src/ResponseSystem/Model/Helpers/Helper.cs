@@ -39,9 +39,7 @@ namespace ResponseSystem.Model.Helpers
                 // after the stream is disposed.
                 using (var decoded = Image.FromStream(stream))
                 {
-                    var img = new Bitmap(decoded);
-
-                    return img;
+                    return new Bitmap(decoded);
                 }
             }
         }
@@ -97,8 +95,7 @@ namespace ResponseSystem.Model.Helpers
             {
                 try
                 {
-                    var doc = XDocument.Load(filePath, LoadOptions.None);
-                    return doc;
+                    return XDocument.Load(filePath, LoadOptions.None);
                 }
                 catch (Exception e)
                 {
@@ -238,9 +235,7 @@ namespace ResponseSystem.Model.Helpers
             sb.Replace(na.nu.MJ(), endFragmentCoordinate.ToString(na.nu.MI()));
             sb.Replace(na.nu.Mj(), endFragmentConvertedCoordinate.ToString(na.nu.MI()));
 
-            var returnCode = sb.ToString();
-
-            return returnCode;
+            return sb.ToString();
         }
 
         public static string StripHTML(string htmlString)
@@ -249,8 +244,7 @@ namespace ResponseSystem.Model.Helpers
             // Tags are removed before entities are decoded, so encoded angle brackets come through
             // as literal text and are not stripped.
             var decoded = Regex.Replace(htmlString, pattern, string.Empty);
-            var result = WebUtility.HtmlDecode(decoded);
-            return result;
+            return WebUtility.HtmlDecode(decoded);
         }
     }
 }

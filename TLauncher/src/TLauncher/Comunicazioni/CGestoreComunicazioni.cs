@@ -126,19 +126,19 @@ public partial class CGestoreComunicazioni : IDisposable
 	    }
     }
 
-    private void _serverNPLinks_OnMessaggioRicevuto(CMessaggioNamedPipesBase pMessaggio, CDatiClient arg2)
+    private void _serverNPLinks_OnMessaggioRicevuto(CMessaggioNamedPipesBase pMessaggio, CDatiClient pDatiClient)
     {
 	    // The returned task is not awaited; exceptions are caught and logged inside
 	    // GestisciMessaggioRicevutoAsync, so nothing escapes to the pipe server's event thread.
-	    GestisciMessaggioRicevutoAsync(pMessaggio, arg2);
+	    GestisciMessaggioRicevutoAsync(pMessaggio, pDatiClient);
     }
 
-    private async Task GestisciMessaggioRicevutoAsync(CMessaggioNamedPipesBase pMessaggio, CDatiClient arg2)
+    private async Task GestisciMessaggioRicevutoAsync(CMessaggioNamedPipesBase pMessaggio, CDatiClient pDatiClient)
     {
 	    try
 	    {
 		    string prefixMsg = "Ricezione messaggio named pipes per le operazioni in avvio: ";
-		    _logger.LogMessage($"{prefixMsg}Ricevuto messaggio {pMessaggio} da {arg2}");
+		    _logger.LogMessage($"{prefixMsg}Ricevuto messaggio {pMessaggio} da {pDatiClient}");
 		    
 		    switch (pMessaggio.Action)
 		    {
@@ -297,14 +297,14 @@ public partial class CGestoreComunicazioni : IDisposable
 
         serverNP.OnMessaggioRicevuto += onMessageReceived;
 
-        serverNP.OnVerificataEccezione += (arg1, arg2) =>
+        serverNP.OnVerificataEccezione += (datiEccezione, origine) =>
         {
-            _logger.LogError("[NamedPipesServer] Si è verificato un errore imprevisto " + arg1.Messaggio + arg2);
+            _logger.LogError("[NamedPipesServer] Si è verificato un errore imprevisto " + datiEccezione.Messaggio + origine);
             MessageBox.Show($"Si è verificato un errore imprevisto:\n\n" +
-                               $"Messaggio:  {arg1.Messaggio}\n" +
-                               $"Contesto:  {arg1.Contesto}\n" +
-                               $"Exception:  {arg1.Exception}\n" +
-                               $"Generato da named pipes: {arg2}",
+                               $"Messaggio:  {datiEccezione.Messaggio}\n" +
+                               $"Contesto:  {datiEccezione.Contesto}\n" +
+                               $"Exception:  {datiEccezione.Exception}\n" +
+                               $"Generato da named pipes: {origine}",
                 "Errore su messaggi named pipes", MessageBoxButtons.OK, MessageBoxIcon.Error);
         };
 

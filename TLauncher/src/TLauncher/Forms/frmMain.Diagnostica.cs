@@ -68,9 +68,9 @@ namespace TLauncher.forms
                 {
                     // The typed payload of a failed result carries the severity and full message
                     // that the row state shows.
-                    var errore2 = esitoCompleta.GetdatoAggiuntivoTipizzato();
-                    riga.AggiungiErroreGestionale(errore2);
-                    riga.ImpostaStato(EnumStatoDatiGestionale.DatiNonCaricati , errore2.Severita , errore2.GetMessaggioCompleto ());
+                    var errore = esitoCompleta.GetdatoAggiuntivoTipizzato();
+                    riga.AggiungiErroreGestionale(errore);
+                    riga.ImpostaStato(EnumStatoDatiGestionale.DatiNonCaricati , errore.Severita , errore.GetMessaggioCompleto ());
                     return false;
                 }
 

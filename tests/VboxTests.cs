@@ -413,6 +413,24 @@ namespace TLauncher.Tests
             Assert.Equal(100, ripresa.Progress);
         }
 
+        /// <summary>A copy cut short leaves a shorter destination: without checksums, as the V-Box migration copies, it is copied again.</summary>
+        [Fact]
+        public async Task CopiaFiles_SenzaChecksumRicopiaUnaDestinazioneTroncata()
+        {
+            _vbox.Contesto();
+            string origine = Directory.CreateDirectory(Path.Combine(_vbox.Cartella, "tronco_origine")).FullName;
+            string destinazione = Directory.CreateDirectory(Path.Combine(_vbox.Cartella, "tronco_destinazione")).FullName;
+            File.WriteAllText(Path.Combine(origine, "archivio.dat"), new string('x', 5000));
+            File.WriteAllText(Path.Combine(destinazione, "archivio.dat"), new string('x', 1200));
+
+            var job = new CCopiaFilesJob { PathPercorsoRecuperoCopiaInterrotta = Path.Combine(_vbox.Cartella, "CopiaFilesJob_Recupero_tronco.json"), UtilizzaCheckSum = false };
+            job.AggiungiCartelle(origine, destinazione);
+            var esito = await job.EsecuzioneAsync(CancellationToken.None);
+
+            Assert.True(esito.IsOk, esito.GetEsitiErrore());
+            Assert.Equal(5000, new FileInfo(Path.Combine(destinazione, "archivio.dat")).Length);
+        }
+
         private sealed class ProgressoSincrono : IProgress<CopiaProgress>
         {
             private readonly Action<CopiaProgress> _azione;

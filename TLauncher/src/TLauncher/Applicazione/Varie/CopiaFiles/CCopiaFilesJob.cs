@@ -332,8 +332,8 @@ namespace TLauncher.Applicazione.Varie.CopiaFiles
         #region Private Methods
 
         /// <summary>
-        /// Without checksums, any existing destination counts as already copied, whatever its
-        /// content or size. With checksums, both files are read in full.
+        /// Without checksums, an existing destination of the source's size counts as already
+        /// copied, whatever its content. With checksums, both files are read in full.
         /// </summary>
         private async Task<bool> VerificaSeGiaCopiato(CopiaFileEntry pFile)
         {
@@ -361,7 +361,7 @@ namespace TLauncher.Applicazione.Varie.CopiaFiles
                 else
                 {
                     // Se il file è già in stato copiato imposto soltanto a OK
-                    if (File.Exists(pFile.Destinazione))
+                    if (File.Exists(pFile.Destinazione) && new FileInfo(pFile.Destinazione).Length == new FileInfo(pFile.Origine).Length)
                     {
                         pFile.Copiato = true;
                         return true;

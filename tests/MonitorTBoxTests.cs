@@ -58,6 +58,7 @@ namespace TLauncher.Tests
                 Assert.Contains("Stato dischi", allarme.Message);
                 Assert.Equal(TBoxSeverity.Critical, connessione.StatoSalute);
                 Assert.Equal(2, connessione.LastData.Disks["sda"]);
+                Assert.Equal($"RAM: {35:F1}%", connessione.CurrentAlertStates.Single(s => s.Id == "system.memory").LastValue);
 
                 await writer.WriteAsync(Riga(2) + "\n");
                 await writer.FlushAsync();

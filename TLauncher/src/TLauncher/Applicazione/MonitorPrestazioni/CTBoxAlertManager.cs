@@ -103,7 +103,7 @@ namespace TLauncher.Applicazione.MonitorPrestazioni
 				UpdateAlertState(AlertType.Cpu, cpuSeverity, $"CPU: {pDatiTBox.Cpu:F1}%", pDatiTBox.Cpu.ToString("F1"));
 
 				var memSeverity = pDatiTBox.Mem > ThresholdMemory ? TBoxSeverity.Warning : TBoxSeverity.Ok;
-				UpdateAlertState(AlertType.Memory, memSeverity, $"RAM: {pDatiTBox.Mem / 1024.0:F1} GB", pDatiTBox.Mem.ToString("F0"));
+				UpdateAlertState(AlertType.Memory, memSeverity, $"RAM: {pDatiTBox.Mem:F1}%", pDatiTBox.Mem.ToString("F0"));
 
 				var tempSeverity = pDatiTBox.Temp > ThresholdTemperature ? TBoxSeverity.Warning : TBoxSeverity.Ok;
 				UpdateAlertState(AlertType.Temperature, tempSeverity, $"Temperatura: {pDatiTBox.Temp:F1}°C", pDatiTBox.Temp.ToString("F1"));

@@ -427,6 +427,7 @@ namespace TLauncher.forms
                             if (!esitoFileConf.IsOk)
                             {
                                 MessageBox.Show(App.FormPrincipale, "Errore durante la creazione del file di configurazione per WireGuard: " + esitoFileConf.descrizione, "Errore", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                return new CEsitoOperazione(EsitoOperazioneEnum.Errore, esitoFileConf.descrizione);
                             }
                             // The configuration is written into the launcher's WireGuard folder as
                             // VBOX.conf before InstallService reads that same path.

@@ -38,7 +38,11 @@ namespace MessaggiTrayGeco
         public CEsitoOperazione Esito { get; set; } = new CEsitoOperazione();
     }
 
-    public class CMessaggioRichiestaConfermaFlussoPagoPA : CMessaggioNamedPipesBase { }
+    /// <summary>Confirms a flow already sent, by the IdFlusso that its sending returned.</summary>
+    public class CMessaggioRichiestaConfermaFlussoPagoPA : CMessaggioNamedPipesBase
+    {
+        public int IdFlusso { get; set; }
+    }
 
     /// <summary>State of flows, asked by condominium (tax code, year, code).</summary>
     public class CMessaggioRichiestaStatoPagoPA : CMessaggioNamedPipesBase

@@ -30,6 +30,7 @@ namespace TLauncher.API.moduli.pago_pa.richieste
             {
                 CReqConfermaFlusso result = new ();
 
+                result.idFlusso = pMessaggio.IdFlusso;
                 result.chiave = "";
                 result.conferma = true;
                 

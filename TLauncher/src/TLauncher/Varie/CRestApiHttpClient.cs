@@ -37,6 +37,7 @@ namespace TLauncher.varie
         private readonly IHttpClientFactory _httpClientFactory;
         private HttpRequestMessage _httpRequestMessage;
         private HttpResponseMessage _httpResponseMessage;
+        private bool _requestInviata = false;
 
         /// <summary>
         /// Response statuses that count as a usable reply. ChiamataAPI uses the wider
@@ -93,13 +94,13 @@ namespace TLauncher.varie
         }
 
         /// <summary>
-        /// Adds or replaces one query-string value on the current request URI. A repeated name
+        /// Adds or replaces one query-string value for the next call. A repeated name
         /// overwrites the earlier value. valore must not be null because ToString is called on it.
         /// </summary>
         public void AddParameter(String nome, Object valore)
         {
 
-            if (_httpRequestMessage == null)
+            if (_httpRequestMessage == null || _requestInviata)
             {
                 CreateRequest();
             }
@@ -262,7 +263,8 @@ namespace TLauncher.varie
 
         /// <summary>
         /// A new message is created on each call, keeping the earlier headers except the key and
-        /// Accept headers. Only the URI, the method and the key header are set here.
+        /// Accept headers, and the query of a message not yet sent. Only the URI, the method and
+        /// the key header are set here.
         /// </summary>
         protected void CreateRequest()
         {
@@ -281,6 +283,9 @@ namespace TLauncher.varie
             }
 
             UriBuilder uriBuilder = new UriBuilder(_baseUrl);
+            if (richiestaPrecedente != null && !_requestInviata)
+                uriBuilder.Query = richiestaPrecedente.RequestUri.Query.TrimStart('?');
+            _requestInviata = false;
 
             if (!String.IsNullOrEmpty(_apiVersion))
             {
@@ -320,6 +325,7 @@ namespace TLauncher.varie
                 Stopwatch sw = new Stopwatch();
                 sw.Start();
 
+                _requestInviata = true;
                 _httpResponseMessage = await _httpClientFactory.CreateClient().SendAsync(_httpRequestMessage, pCancellationToken);
 
                 sw.Stop();

@@ -53,6 +53,7 @@ namespace TLauncher.varie
         private RestClient _restClient;
         private RestRequest _restRequest;
         private RestResponse _restResponse;
+        private bool _requestInviata = false;
         private bool _alwaysMultiPartFormData;
         private bool _needBearerToken = false;
 
@@ -132,11 +133,11 @@ namespace TLauncher.varie
         /// <param name="tipo"></param>
         public void AddParameter(string nome, object valore, ParameterType tipo = ParameterType.GetOrPost)
         {
-            if (_restRequest == null)
+            if (_restRequest == null || _requestInviata)
                 CreateRequest();
 
-            // The parameter is added to the current _restRequest. Because CreateRequest keeps that
-            // request, the parameter is sent with every later call on this instance as well.
+            // The parameter is added to the current _restRequest. CreateRequest keeps a request not
+            // yet sent, so the parameter is sent with the next call only.
             _restRequest.AddParameter(nome, valore, tipo);
         }
 
@@ -302,6 +303,7 @@ namespace TLauncher.varie
             // Each call replaces _restResponse, the single field that logging, the retry check and
             // every result builder read afterwards. Only one call at a time can run on an
             // instance; two overlapping calls would mix their requests and responses.
+            _requestInviata = true;
             _restResponse = await _restClient.ExecuteAsync(_restRequest, pCancellationToken);
             stopwatch.Stop();
 
@@ -656,11 +658,13 @@ namespace TLauncher.varie
         /// </summary>
         protected void CreateRequest()
         {
-            // The request is reused rather than recreated when it already exists. Headers and
-            // parameters added by earlier calls on this instance, including the API key header,
-            // therefore stay on it. Only Resource, Method and Timeout are overwritten.
-            if (_restRequest == null)
+            // A request not yet sent is reused, so parameters added through AddParameter go with
+            // the next call. After a call a new request is started.
+            if (_restRequest == null || _requestInviata)
+            {
                 _restRequest = new RestRequest();
+                _requestInviata = false;
+            }
 
             // Crezione Path nella rest api
             if (!string.IsNullOrEmpty(_apiVersion))
@@ -673,7 +677,7 @@ namespace TLauncher.varie
             // The API key header is added only when a key is set. The header name falls back to
             // "X-API-KEY-CLIENT" when the constructor gets none.
             if (!string.IsNullOrEmpty(_apiKey))
-                _restRequest.AddHeader(_apiKeyHeaderName, _apiKey);
+                _restRequest.AddOrUpdateHeader(_apiKeyHeaderName, _apiKey);
 
             // When no timeout is set, the RestSharp default applies. Example: 2.5 gives 2500 ms.
             if (_timeoutInSeconds != null)
